@@ -1,0 +1,84 @@
+using System;
+using System.Web;
+using Bralera.Framework.Common;
+using Bralera.Utils;
+using Bralera.Core;
+using Bralera.Models;
+using System.Linq;
+using System.Data;
+
+namespace Bralera.Web.WebAPI.API
+{
+    public partial class GCWorkOrderHandler : BaseHandler
+    {
+        protected void GetStaticDistributeData(Bralera.Models.SecureWorker user, System.Web.HttpContext context)
+        {
+
+            string AssignCode = user.WorkerCode;
+            string tabName = string.Format(" [dbo].[gc_WorkOrder] "); ;
+            string flagtime = context.Request["flagtime"] ?? "0";
+            string datetime = string.Empty;
+            // flagtime picks the window: "0" for today, "1" for this week, "2" for this month.
+            // DATEDIFF counts calendar boundaries crossed, so "this week" means the same SQL
+            // Server week as getdate(), not the last seven days.
+            if (flagtime == "0")
+            {
+                datetime = "DateDiff(dd,AssignTime,getdate())=0 ";
+            }
+            if (flagtime == "1")
+            {
+                datetime = "datediff(week,AssignTime,getdate())=0 ";
+            }
+            if (flagtime == "2")
+            {
+                datetime = "datediff(month,AssignTime,getdate())=0 ";
+            }
+            //获取员工派单次数 ，员工派单数量（）
+            ParamQuery param = ParamQuery.Instance()
+                                   .Select(" COUNT(*) as WorkCount, Status, WorkerCode")
+                                   .From(tabName)
+                                   .AndWhere("AssignTime ", datetime, Cp.SQL)
+                                   .AndWhere("Assigner ", AssignCode)
+                                   .AndWhere("WorkerCode", "WorkerCode <> '' and WorkerCode is not null", Cp.SQL)
+                                   .GroupBy("WorkerCode ,Status");
+
+            // Each row is one (WorkerCode, Status) pair with its count, so one worker can have
+            // several rows.
+            var source = new gc_WorkOrderService().GetDynamicList(param);
+            //查看有多少不同的派发人
+            var source1 = source.Select(p => p.WorkerCode).ToList();
+            // Distinct keeps first-seen order, which sets the order of workers in the JSON.
+            var distwo = source1.Distinct().ToList();
+            string ss = string.Empty;
+            if (distwo.Count > 0)
+            {
+                for (int i = 0; i < distwo.Count; i++)
+                {
+                    string telnumber = distwo[i];
+                    // This runs one name lookup per distinct worker.
+                    string Name = new sms_workerService().GetField<string>(
+                        ParamQuery.Instance().Select("WorkerName").From("sms_worker ").AndWhere("WorkerCode", telnumber));
+
+                    var layiddirectoutere = source.Where(p => p.WorkerCode == telnumber).ToList();
+
+                    // Status holds the code as a string, so each numeric code is compared through
+                    // ToString().
+                    var yujianazhuangjiancha = layiddirectoutere
+                        .Where(p => p.Status == 613.ToString() || p.Status == 731.ToString() || p.Status == 608.ToString()).Sum(p => p.WorkCount);
+                    var jianchangtongguo = layiddirectoutere.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 618.ToString() || p.Status == 786.ToString()).Sum(p => p.WorkCount);
+
+                    var Dreagan=layiddirectoutere.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString()).Sum(p => p.WorkCount);
+                    var zonggongfa = layiddirectoutere.Where(p => p.Status == 614.ToString()).Sum(p => p.WorkCount);
+                    // The data array order is fixed for the client: jianchangtongguo,
+                    // yujianazhuangjiancha, Dreagan, zonggongfa. This differs from the order the
+                    // sums are computed in. A status outside all four sets is not counted.
+                    ss += "{\"Name\": \"" + Name + "\"," +
+                        "\"tel\": \"" + telnumber + "\"," +
+                        "\"data\":[" + jianchangtongguo.ToString()+"," + yujianazhuangjiancha.ToString()+ "," + Dreagan.ToString()+ "," + zonggongfa.ToString()+ "]}" + ",";
+                }
+            }
+            // TrimEnd drops the comma after the last entry, and no workers gives "[]".
+            Bralera.Utils.APIUtility.AjaxSuccess("[" + ss.TrimEnd(',') + "]", "操作成功！", context);
+        }
+    }
+}

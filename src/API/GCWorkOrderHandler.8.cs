@@ -1,0 +1,6 @@
+namespace Bralera.Web.WebAPI.API
+{
+    public partial class GCWorkOrderHandler : BaseHandler
+    {
+    }
+}

@@ -1,0 +1,77 @@
+using Kingdee.CAPP.Common.AlgorithmsIntegration;
+using Kingdee.CAPP.Common.SmartCut;
+using Kingdee.CAPP.Common.SmartCutEntity;
+using Newtonsoft.Json;
+using Bralera.Core;
+using Bralera.Data;
+using Bralera.EtDataEx.ExcelEntity;
+using Bralera.Models;
+using Bralera.Utils;
+using Bralera.Utils.CommonObject;
+using Bralera.Utils.ThirdPartyHelper;
+using Bralera.WeChat.MP.CommonAPIs;
+using System;
+using System.Linq;
+using System.Net;
+using System.Web;
+using System.Web.WebSockets;
+
+namespace Bralera.Web.WebAPI.API
+{
+    public partial class OLFactoryOrderHandler : OLBaseHandler
+    {
+
+        /// <summary>
+        /// Adds the partner's remark to one open work order, looked up by the partner's order
+        /// number (FactoryWO). Every failure, including any exception, is answered with
+        /// HttpStatusCode.NotImplemented; only success answers with code 0.
+        /// </summary>
+        protected void RemarkOrder(HttpContext context, AcceptWorkOrder model)
+        {
+            dynamic reqModel = model.data.action;
+            try
+            {
+                int resumeCount = 0;
+                sms_WorkOrderService serviceResume = new sms_WorkOrderService();
+                string word = reqModel.order_number;
+                // Orders whose status is 788 are excluded, so a FactoryWO matching only such
+                // orders is reported as not existing.
+                var modelWorkOrder = serviceResume.GetModel(ParamQuery.Instance()
+                    .Select("WorkOrderID")
+                    .AndWhere("FactoryWO", word)
+                    .AndWhere("A.Status", 788.ToString(), Cp.NotEqual), true);
+                if (string.IsNullOrEmpty(modelWorkOrder.WorkOrderID))
+                {
+                    APIUtility.OLAjaxReturnInfo("", "不存在此工单", HttpStatusCode.NotImplemented, context);
+                    return;
+                }
+
+                // Overwrites Remark with "type:remarks" and sets IsReminder to 1; UpdatePerson is
+                // the fixed prefix followed by the partner's Operator.
+                resumeCount = serviceResume.Update(ParamUpdate.Instance()
+                    .Column("Remark", reqModel.type + ":" + reqModel.remarks)
+                    .Column("IsReminder", 1)
+                    .Column("UpdatePerson", "明岚" + reqModel.Operator)
+                    .Column("UpdateDate", DateTime.Now)
+                    .Where("WorkOrderID", modelWorkOrder.WorkOrderID));
+                if (resumeCount <= 0)
+                {
+                    APIUtility.OLAjaxReturnInfo("", "Not Implemented!", HttpStatusCode.NotImplemented, context);
+                    return;
+                }
+                // The success reply is sent before the log insert, so a failing insert lands in
+                // the catch after the caller has already been told "succeed".
+                APIUtility.OLAjaxReturnInfo(model.key, "succeed", 0, context, "RemarkOrder");
+
+                serviceResume.InsertWorkOrderLog(modelWorkOrder.WorkOrderID, reqModel.type + ":" + reqModel.remarks, "", "明岚"
+                    + reqModel.Operator, "", "");
+
+            }
+            catch (Exception)
+            {
+                APIUtility.OLAjaxReturnInfo("", "Not Implemented!", HttpStatusCode.NotImplemented, context);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,115 @@
+namespace Bralera.Web.WebAPI.API
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using System;
+    using System.Data;
+    using System.Linq;
+    using System.Net;
+    using System.Web;
+    using Bralera.Core;
+    using Bralera.Models;
+    using Bralera.Utils;
+    using Bralera.Web;
+
+    public partial class UserHandler : BaseHandler
+    {
+        public void loginTest(HttpContext context)
+        {
+            string str = context.Request["username"];
+            string str2 = context.Request["password"];
+            string str1 = context.Request["createtime"];
+            if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(str2))
+            {
+                APIUtility.AjaxFail("0", "用户名或验证码不能为空!", HttpStatusCode.MethodNotAllowed, context);
+            }
+            else
+            {
+                string appid = context.Request["appid"];
+                if ("null" == appid) appid = "";
+                string device = context.Request["device"];
+                string iosToken = context.Request["iosToken"];
+                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", str, null, new object[0]), true);
+                SiteSettings masterSettings = SettingsManager.GetMasterSettings(false);
+                model.WorkerType = "worker";
+                if ((model == null) || string.IsNullOrEmpty(model.WorkerCode))
+                {
+                    sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", str, null, new object[0]), true);
+                    if ((user == null) || string.IsNullOrEmpty(user.UserCode))
+                    {
+                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", str, null, new object[0]), true);
+                    }
+                    model.WorkerCode = user.UserMobile;
+                    model.WorkerNo = user.UserCode;
+                    model.WorkerName = user.UserName;
+                    sys_organize organize = new sys_organizeService().GetModel(ParamQuery.Instance().AndWhere("OrganizeCode", user.OrganizeCode, null, new object[0]), true);
+                    if (!string.IsNullOrEmpty(user.UserCode))
+                    {
+                        model.WorkerType = "clerk";
+                    }
+                    model.OrganizeCode = user.OrganizeCode;
+                    model.OrganizeName = "";
+                    model.Mobile = user.UserMobile;
+                    if ((user == null) || string.IsNullOrEmpty(user.UserCode))
+                    {
+                        model.WorkerCode = str;
+                        model.OrganizeCode = str1;
+                        model.Password = str2;
+                        APIUtility.AjaxFail("0", "用户不存在，请加盟注册后进行登陆!", HttpStatusCode.MethodNotAllowed, context);
+                        return;
+                    }
+                }
+                if (!string.IsNullOrEmpty(model.Pic))
+                {
+                    model.Pic = ZConfig.GetOtherConfigString("ProductImg") + model.Pic.Replace(@"..\..\Upload", "");
+                }
+                if (string.IsNullOrEmpty(model.OrganizeCode))
+                {
+                    APIUtility.AjaxFail("0", "师傅的服务网点不存在，请联系管理员设置!", HttpStatusCode.MethodNotAllowed, context);
+                }
+                else
+                {
+                    dynamic workerOrganize = new sms_WorkerOrganizeService().GetDynamic(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", str, null, new object[0]).OrderBy(" ServiceEndTime desc "), true);
+                    if (workerOrganize != null)
+                    {
+                        if (workerOrganize.ServiceEndTime != null && workerOrganize.ServiceEndTime < DateTime.Now && model.IsStationLeader)
+                        {
+                            model.PointContactEndTime = workerOrganize.ServiceEndTime;
+                        }
+                        else if (!(workerOrganize.ServiceEndTime != null && workerOrganize.ServiceEndTime < DateTime.Now))
+                        {
+                            model.PointContactEndTime = workerOrganize.ServiceEndTime;
+                        }
+                    }
+                    else
+                    {
+                        model.PointContactEndTime = DateTime.Now.AddDays(30);
+                    }
+                    if (!string.IsNullOrEmpty(model.OrganizeCode) && model.OrganizeCode.StartsWith("04010203"))
+                    {
+                        model.OrganizeCode += ",1";
+                    } else {
+                        model.OrganizeCode += ",0";
+                    }
+                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", str, null, new object[0]).AndWhere("Code", str2, null, new object[0]).AndWhere("TimeToken", str1, null, new object[0]), true);
+                    if (!string.IsNullOrEmpty(model1.GUID))
+                    {
+                        if (!string.IsNullOrEmpty(context.Request["openid"]))
+                        {
+                            string str8 = string.Empty;
+                            string str9 = context.Request["openid"];
+                            model.WXNumber = str9;
+                            new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", str9).Column("ConfigJSON", str8).AndWhere("WorkerCode", str, null, new object[0]));
+                        }
+                        model.Password = "";
+                        this.GetDataForLoginTest(model, str2, context);
+                    }
+                    else
+                    {
+                        APIUtility.AjaxFail("0", "验证码错误!", HttpStatusCode.MethodNotAllowed, context);
+                    }
+                }
+            }
+        }
+    }
+}

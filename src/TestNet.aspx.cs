@@ -1,0 +1,171 @@
+using Bralera.Core;
+using Bralera.Core.Enum;
+using Bralera.Models;
+using Bralera.Utils;
+using Bralera.Web.Modules;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Data;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Timers;
+using System.Web;
+using System.Web.UI;
+using Bralera.Data;
+
+namespace Bralera.Web.WebAPI
+{
+    public class TestNet : System.Web.UI.Page
+    {
+        protected async void Page_Load(object sender, EventArgs e)
+        {
+        }
+
+        //协议提交
+        public void SubmitOrganize(string data)
+        {
+            int ret = 0;
+            dynamic jo = (JObject)JsonConvert.DeserializeObject(data);
+            string OrganizeName = jo["OrganizeName"];
+            string PointManageMan = jo["PointManageMan"];
+            string PointManageTel = jo["PointManageTel"];
+            string PointAddress = jo["PointAddress"];
+            string Industry = jo["Industry"];
+            string IsPractice = jo["IsPractice"];
+            string OrganizeLevel = jo["OrganizeLevel"];
+            string UperOrganize = jo["UperOrganize"];
+            string MicroOpenID = jo["MicroOpenID"];
+            string PicUrl = jo["PicUrl"];
+            string ID = "";
+
+            new app_error_logService().Insert(ParamInsert.Instance().Column("errortime", DateTime.Now).Column("errormessage", data).Column("targetpage", "SubmitOrganize"));
+
+            if (jo["OrganizeCode"] != null && jo["OrganizeCode"] != "")
+            {
+                ID = jo["OrganizeCode"];
+
+                ret = new sys_organizeService().Update(ParamUpdate.Instance()
+                .Column("PointShortName", OrganizeName)
+                .Column("OrganizeName", OrganizeName)
+                .Column("PointManageMan", PointManageMan)
+
+                .Column("PointAddress", PointAddress)
+                .Column("Industry", Industry)
+                .Column("IsPractice", IsPractice)
+                .Column("IsValidPoint", "1")
+                .Column("PicUrl", PicUrl)
+                .Column("IsServicePoint", "1")
+
+
+                .AndWhere("OrganizeCode", ID));
+            }
+            else
+            {
+
+                Models.sys_organize regAgent = new sys_organizeService().GetModel(ParamQuery.Instance().Select("*").From("sys_organize ").AndWhere("NetPointType", "03"));
+                if (regAgent == null || string.IsNullOrEmpty(regAgent.OrganizeCode))
+                {
+                    return;
+                }
+
+                dynamic maxCode = new sys_organizeService().GetDynamic(ParamQuery.Instance().Select("max(substring(organizecode,(" + (UperOrganize.Length + 1).ToString() + "),2)) as Num").From("sys_organize ").AndWhere("", "organizecode like '" + UperOrganize.Replace("'", "''") + "%'", Cp.SQL));
+                string parentcode = UperOrganize;
+                Models.sys_organize model = new sys_organizeService().GetModel(ParamQuery.Instance().Select("*").From("sys_organize ").AndWhere("OrganizeCode", UperOrganize));
+                if (Convert.ToInt32(model.OrganizeLevel) >= Convert.ToInt32(OrganizeLevel))
+                {
+                    string UperOrganizeCode = model.UperOrganize;
+
+                    dynamic uperLevel = new sys_organizeService().GetDynamic(ParamQuery.Instance().Select("OrganizeLevel").From("sys_organize ").AndWhere("OrganizeCode", UperOrganizeCode));
+                    string OrganizeLevel1 = !string.IsNullOrEmpty(uperLevel.OrganizeLevel) ? uperLevel.OrganizeLevel : "01";
+                    if (uperLevel != null && Convert.ToInt32(OrganizeLevel1) >= Convert.ToInt32(OrganizeLevel))
+                    {
+                        parentcode = "";
+                    }
+                }
+                string RecommandOrganizeName = "";
+                if (model != null)
+                {
+                    RecommandOrganizeName = model.OrganizeName;
+                }
+                string dcl = "01";
+                if (maxCode.Num != "")
+                {
+                    dcl = (Convert.ToInt16(maxCode.Num) + 1 < 10 ? "0" + (Convert.ToInt16(maxCode.Num) + 1) : Convert.ToInt16(maxCode.Num) + 1).ToString();
+                }
+
+                ID = UperOrganize + dcl.ToString();
+
+                //生成表数据
+                ret = new sys_organizeService().Insert(ParamInsert.Instance()
+                    .Column("OrganizeCode", ID)
+                    .Column("ParentCode", UperOrganize)
+                    .Column("PointShortName", OrganizeName)
+                    .Column("OrganizeName", OrganizeName)
+                    .Column("PointManageMan", PointManageMan)
+                    .Column("PointManageTel", PointManageTel)
+                    .Column("PointAddress", PointAddress)
+                    .Column("Industry", Industry)
+                    .Column("IsPractice", IsPractice)
+                    .Column("IsValidPoint", "1")
+                    .Column("OrganizeLevel", OrganizeLevel)
+                    .Column("RecommandOrganize", UperOrganize)
+                    .Column("RecommandOrganizeName", RecommandOrganizeName)
+                    .Column("UperOrganize", UperOrganize)
+                    .Column("MicroOpenID", MicroOpenID)
+                    .Column("PicUrl",PicUrl)
+                    .Column("OrganizeID", ApiUtils.GetOrganizeID(ID, OrganizeName))
+                    .Column("NetPointType", "03")
+                    .Column("AuditState", "1")
+                    .Column("IsServicePoint", "1")
+                    );
+                if (ret > 0)
+                {
+                    new sys_WebMessageService().SendMsg(UperOrganize, AgentMessageType.RegAgent, PointManageMan + "加盟审核", String.Format(AgentMicroPath.RegAgent, ID), PointManageMan, ID);
+                }
+            }
+
+        }
+
+        public string Draw(string myorganizecode, string myorganizename, string tuiorganizename, string level, string headimgurl, string nickname)
+        {
+            string path = Server.MapPath("/MallApi/static/home/template.jpg");
+            Image fromImage = Image.FromFile(path);
+            string path1 = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/" + myorganizecode + ".jpg");
+            Image qrImage = ApiUtils.ReduceImage(path1, 360, 360);
+            headimgurl = "https://thirdwx.qlogo.cn/mmopen/vi_32/Q0j4TwGTfTLvDC4niccQ2ywph3bTJoLxicMmzaJeK3tMzD8F4Cq521Go0iaQFtcviade4bohbfuDNo1kxCqCDDOmqA/132";
+            Image image = ApiUtils.CircleImage(headimgurl, 100, 100);
+            using (Graphics g = Graphics.FromImage(fromImage))
+            {
+
+                g.DrawImage(qrImage, new Rectangle((fromImage.Width - qrImage.Width) - 195, (fromImage.Height - qrImage.Height) - 480, qrImage.Width, qrImage.Height), 0, 0, qrImage.Width, qrImage.Height, GraphicsUnit.Pixel);
+
+                g.DrawImage(image, 330, 90, image.Width, image.Height);
+                Font font = new Font("Microsoft YaHei", 22, FontStyle.Regular);
+                g.DrawString(nickname, font, new SolidBrush(Color.White), 350, 210);
+
+                Font font2 = new Font("Microsoft YaHei", 22, FontStyle.Regular);
+                g.DrawString(myorganizename, font2, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 290, 270);
+
+
+                Font font3 = new Font("Microsoft YaHei", 26, FontStyle.Regular);
+                g.DrawString("邀请您成为", font3, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 275, 370);
+
+                Font font4 = new Font("Microsoft YaHei", 26, FontStyle.Regular);
+                g.DrawString(tuiorganizename, font4, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 290, 430);
+            }
+
+            string path2 = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg");
+            fromImage.Save(path2, ImageFormat.Jpeg);
+            return path2;
+        }
+
+        private void HandleWorkOrder(JObject item)
+        {
+            sms_WorkOrderService ser = new sms_WorkOrderService();
+            Response.Write("<br/>");
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Bralera.Core;
+
+namespace Bralera.Web.WebAPI
+{
+    public partial class ConfigWhiteMessge : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (!IsPostBack)
+            {
+                SiteSettings settings = SettingsManager.GetMasterSettings(false);
+                this.MessageWhiteSheet.Text = settings.MessageWhiteSheet;
+            }
+        }
+
+        protected void Button1_Click(object sender, EventArgs e)
+        {
+            string whiteSheetStr = this.MessageWhiteSheet.Text;
+            SiteSettings settings = new SiteSettings();
+            settings.MessageWhiteSheet = whiteSheetStr;
+            SettingsManager.Save(settings);
+            Response.Write("<script>alert('修改成功')</script>");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bralera.Web.WebAPI
+{
+    public partial class testpost
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
