@@ -1,9 +1,4 @@
-using System;
-using System.Linq;
 using System.Web;
-using System.Web.Security;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using Bralera.Core;
 using Bralera.Core.Enum;
 using Bralera.Models;

@@ -2,19 +2,11 @@ using Bralera.Core;
 using Bralera.Core.Enum;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Modules;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Timers;
-using System.Web;
-using System.Web.UI;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI
 {

@@ -1,9 +1,6 @@
 using Bralera.Core;
 using Bralera.Data;
 using System;
-using System.Web;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 
 namespace Bralera.Web.WebAPI
 {

@@ -1,25 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System;
-using System.Data;
-using Bralera.Business;
-using Bralera.DataAccess;
 using Bralera.Models;
 using Bralera.Utils;
-using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
-using Bralera.Utils.KingdeeHelpers;
-using System.Transactions;
-using Bralera.WeChat.MP;
-using iTextSharp.text;
-using Bralera.Utils.OSS;
-using Bralera.Utils.Pdf;
 using System.Web;
-using System.Web.UI;
-using static Bralera.Business.Common;
-using Bralera.Web.WebAPI.Models;
-using Newtonsoft.Json.Linq;
-using Bralera.Utils.Pdf;
 
 
 namespace Bralera.Web.WebAPI.API

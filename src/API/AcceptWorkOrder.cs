@@ -1,4 +1,3 @@
-using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API
 {
@@ -14,17 +13,17 @@ namespace Bralera.Web.WebAPI.API
     public class OLData
     {
         /// <summary>
-        /// Typed as object, so the JSON deserializer accepts any shape here.
+        /// Typed as dynamic, so the JSON deserializer accepts any shape here and the handlers read its members.
         /// </summary>
-        public object action { get; set; }
-        public object order { get; set; }
-        public object product { get; set; }
-        public object data { get; set; }
+        public dynamic action { get; set; }
+        public dynamic order { get; set; }
+        public dynamic product { get; set; }
+        public dynamic data { get; set; }
     }
     public class ServiceManual
     {
-        public object Content { get; set; }
-        public object Manualcode { get; set; }
-        public object Title { get; set; }
+        public string Content { get; set; }
+        public string Manualcode { get; set; }
+        public string Title { get; set; }
     } 
 }

@@ -3,12 +3,10 @@ using Bralera.Web.Areas.Sms.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Text.RegularExpressions;
 using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -3,19 +3,11 @@ using Newtonsoft.Json.Linq;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Models.PayModel;
 using Bralera.Utils;
-using Bralera.Web.Manage;
-using Bralera.Web.Models;
-using Bralera.WeChat.MP.Apis;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
-using Bralera.WeChat.MP.Models;
-using static Bralera.Models.Enums;
-using static Bralera.WeChat.MP.Models.MpUserInfo;
 using System.Timers;
 
 namespace Bralera.Web.WebAPI.API

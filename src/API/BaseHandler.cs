@@ -1,17 +1,13 @@
 using System; 
 using System.Collections.Generic; 
-using System.Text; 
 using System.Web; 
 using System.Reflection; 
-using System.Data; 
 using System.Net; 
 using Bralera.Data; 
 using Bralera.Core; 
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Areas.Sms.Models;
 using System.Configuration;
-using System.Collections;
 using Newtonsoft.Json;
 using System.Dynamic;
 

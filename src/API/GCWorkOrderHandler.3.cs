@@ -1,11 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
-using Bralera.Data;
 using Bralera.Utils;
-using Bralera.Web;
 using Bralera.Models;
 using Bralera.Core;
 using Newtonsoft.Json;

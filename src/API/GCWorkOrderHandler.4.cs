@@ -1,21 +1,11 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
-using System.Runtime.InteropServices.ComTypes;
 using System.Text.RegularExpressions;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Areas.Basic.Models;
-using Bralera.Web.Areas.DE.Models;
-using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.Sms.ViewModels.Out;
 using System.Web;
-using Bralera.Web.WechatAPI.Common;
 
 namespace Bralera.Web.WebAPI.API
 {

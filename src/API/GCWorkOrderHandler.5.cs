@@ -1,11 +1,6 @@
-using System;
-using System.Web;
-using Bralera.Framework.Common;
-using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
 using System.Linq;
-using System.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
-using Bralera.Models.gc_servicetype;
 using Bralera.Utils;
-using Bralera.Web.Controller;
 
-using Bralera.VirtualMobile;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,23 +1,10 @@
-using System;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
-using Bralera.Web.WebAPI.Models;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Bralera.Core;
 using System.Net;
-using Bralera.WeChat.MP.AdvancedAPIs.QRCode;
-using Bralera.Data;
-using Bralera.WeChat.MP.HttpUtility;
-using static Bralera.Web.WebAPI.API.GCWorkOrderHandler;
-using static iTextSharp.text.pdf.AcroFields;
-using KingdeeSDK.GSY.KingdeeK3Demo.KingdeeK3.WSObjects;
-using Bralera.WeChat.MP.AdvancedAPIs.MerChantShip;
-using System.Linq;
-using static Newtonsoft.Json.JsonConvert;
-using static Bralera.Web.WebAPI.API.WorkOrderHandler;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Core;
 using System.Text.RegularExpressions;
-using Bralera.WeChat.MP;
-using System.Data;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using KingdeeService;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

@@ -5,9 +5,7 @@ using System.Reflection;
 using System.Web;
 using Newtonsoft.Json;
 using Bralera.Utils;
-using Bralera.Core;
 using Bralera.Models;
-using System.Runtime.CompilerServices;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,11 +1,6 @@
-using Newtonsoft.Json;
 using System.Web;
 using System.Net;
-using KingdeeData;
-using Bralera.BLL;
-using Bralera.Data;
 using Bralera.Models;
-using Bralera.Utils;
 using static Bralera.Utils.APIUtility;
 namespace Bralera.Web.WebAPI.API
 {

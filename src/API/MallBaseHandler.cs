@@ -1,15 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Net;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
-using Bralera.Core;
 using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API

@@ -6,8 +6,6 @@ using System.Web;
 using Newtonsoft.Json;
 using Bralera.Utils;
 using Bralera.Core;
-using Bralera.Models;
-using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,9 +1,6 @@
 using System;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
 using Bralera.Models;
 

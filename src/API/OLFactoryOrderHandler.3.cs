@@ -1,20 +1,9 @@
-using Kingdee.CAPP.Common.AlgorithmsIntegration;
-using Kingdee.CAPP.Common.SmartCut;
-using Kingdee.CAPP.Common.SmartCutEntity;
-using Newtonsoft.Json;
 using Bralera.Core;
-using Bralera.Data;
-using Bralera.EtDataEx.ExcelEntity;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Utils.CommonObject;
-using Bralera.Utils.ThirdPartyHelper;
-using Bralera.WeChat.MP.CommonAPIs;
 using System;
-using System.Linq;
 using System.Net;
 using System.Web;
-using System.Web.WebSockets;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,20 +1,10 @@
 using System;
 using System.Net;
 using System.Web;
-using System.Web.SessionState;
-using System.Data;
 
 using Bralera.Utils;
-using Bralera.Data;
-using Bralera.UI;
-using Bralera.UI.Bases;
-using Bralera.DBUtility;
-using Bralera.BLL;
 using Bralera.Models;
-using Bralera.WeChat.Cqs;
-using Bralera.XMS;
 
-using IE.Pdf;
 using Bralera.Core;
 
 namespace Bralera.Web.WebAPI.API

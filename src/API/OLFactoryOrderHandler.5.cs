@@ -1,33 +1,20 @@
-using Newtonsoft.Json;
 using System;
 using System.Net;
 using System.Web;
 using Bralera.Utils;
-using Bralera.WebAPI.APIs;
 
-using WebApiModel;
-using Newtonsoft.Json.Linq;
 
-using Bralera.Utils.Common;
-using Bralera.Utils.Config;
 using Bralera.Models;
-using System.Linq;
-using System.Collections.Generic;
-using Bralera.Data.SqlClient;
     
-using Bralera.Models.API;
-using System.Data;
 using Bralera.Core;
-using Bralera.Utils.Reflection;
 using Bralera.Web.Areas.Sms.Models;
-using System.Data.Common;
 
 namespace Bralera.Web.WebAPI.API
 {
     /// <summary>
     /// 欧琳创建工单
     /// </summary>
-    public class OLFactoryOrderHandler : OLBaseHandler
+    public partial class OLFactoryOrderHandler : OLBaseHandler
     {
 
         protected void CreateWorkOrder(HttpContext context, AcceptWorkOrder model)

@@ -1,13 +1,8 @@
 using System;
 using System.Web;
-using System.Data;
-using System.Net;
-using System.Linq;
-using System.Security.Cryptography;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web;
 
 
 namespace Bralera.Web.WebAPI.API

@@ -1,13 +1,6 @@
-using Newtonsoft.Json;
 using System.Net;
 using System.Web;
-using Bralera.BLL;
-using Bralera.BLL.Basis;
-using Bralera.BLL.OL_Production;
-using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.TestJson.OPTsystemData;
 namespace Bralera.Web.WebAPI.API
 {
     public partial class OLFactoryOrderHandler : OLBaseHandler

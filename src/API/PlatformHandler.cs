@@ -1,20 +1,10 @@
 namespace Bralera.Web.WebAPI.API
 {
     #region using 引用命名空间
-    using System;
-    using System.Linq;
     using System.Net;
     using System.Web;
-    using Bralera.Core.Core;
     using Bralera.Models;
     using Bralera.Utils;
-    using Bralera.Utils.Log;
-    using System.IO.Compression;
-    using Bralera.Core;
-    using AlibabaCloud.SDK.Dyplsapi20170525;
-    using Bralera.Models.VirtualMobile;
-    using Bralera.Utils.Ali;
-    using AlibabaCloud.SDK.Dyplsapi20170525.Models;
 
     #endregion using 引用命名空间
 

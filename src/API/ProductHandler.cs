@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Model;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.WeChat.MP.Work;
-using Bralera.WeChat.MP.Work.Response.Base;
-using Bralera.WeChat.MP.Work.Response.Message;
 using System.Net;
 using Newtonsoft.Json;
-using static Bralera.Core.SiteSettings;
 
 
 namespace Bralera.Web.WebAPI.API

@@ -2,11 +2,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Web;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,23 +1,14 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web.WebAPI;
-using Bralera.Models.Entity;
 using System.Net;
-using System.Web.SessionState;
-using System.Data;
-using Bralera.Models.Plugin;
-using System.Data.SqlClient;
-using System.Security.Cryptography;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class SellTaoCanHandler : BaseHandler
+    public partial class SellTaoCanHandler : BaseHandler
     {
         public void GetConsumerDeviceList(SecureWorker user, HttpContext context)
         {

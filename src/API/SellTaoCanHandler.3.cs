@@ -4,14 +4,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Bralera.Core.Configuration;
-using Bralera.WeChat.MP.Core;
-using Bralera.Data.Base;
 using Bralera.Models;
-using Bralera.Web.Common;
 using Bralera.Utils;
-using Bralera.Utils.Cache;
-using Bralera.Utils.Helpers;
 
 namespace Bralera.Web.WebAPI.API
 {

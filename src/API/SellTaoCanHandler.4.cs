@@ -5,7 +5,6 @@ using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Newtonsoft.Json;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API
@@ -13,7 +12,7 @@ namespace Bralera.Web.WebAPI.API
     /// <summary>
     /// 销售套餐
     /// </summary>
-    public class SellTaoCanHandler : BaseHandler
+    public partial class SellTaoCanHandler : BaseHandler
     {
         /// <summary>
         /// 获取设备套餐列表

@@ -5,16 +5,11 @@ using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
 using System.Web;
-using Bralera.WeChat.MP;
-using Bralera.Web.WebAPI.MP;
-using Bralera.Utils.LinqToModel;
-using Bralera.Utils.WeChat;
-using System.Data;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class SellTaoCanHandler : BaseHandler
+    public partial class SellTaoCanHandler : BaseHandler
     {
         #region 获取消费者套餐购买信息
         /// <summary>

@@ -1,17 +1,13 @@
 using System;
 using System.Collections;
-using System.Linq;
 using System.Text;
 using System.Web;
-using System.Data;
 using System.Net;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

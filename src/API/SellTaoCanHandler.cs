@@ -1,17 +1,11 @@
 #region
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
-using KingdeeData;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.WeChat.MP.Business.API;
-using Bralera.WeChat.MP.CommonAPIs;
-using Bralera.WeChat.MP.CoreBase;
-using System.Dynamic;
 #endregion
 
 

@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 
 namespace Bralera.Web.WebAPI.API

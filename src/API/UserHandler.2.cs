@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Data;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web.Areas.Sms;
 using Bralera.Messages;
 
 namespace Bralera.Web.WebAPI.API

@@ -3,9 +3,7 @@ using System.Net;
 
 using System.Web;
 
-using System.Security.Cryptography;
 using Bralera.Utils;
-using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Core.Enum;
 using Bralera.Models;

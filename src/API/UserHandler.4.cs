@@ -5,11 +5,7 @@ using System.Web;
 using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Model;
 using Bralera.Utils;
-using Bralera.WechatWork;
-using System.Windows;
-using Bralera.Cust;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,5 +1,3 @@
-using Microsoft.CSharp.RuntimeBinder;
-using Newtonsoft.Json;
 using System;
 using System.Web;
 using Bralera.Core;

@@ -1,16 +1,11 @@
 namespace Bralera.Web.WebAPI.API
 {
-    using Newtonsoft.Json;
-    using Newtonsoft.Json.Linq;
     using System;
-    using System.Data;
-    using System.Linq;
     using System.Net;
     using System.Web;
     using Bralera.Core;
     using Bralera.Models;
     using Bralera.Utils;
-    using Bralera.Web;
 
     public partial class UserHandler : BaseHandler
     {

@@ -1,15 +1,13 @@
 using System;
-using System.Security.Cryptography;
 using System.Web;
 using System.Web.Security;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class UserHandler : BaseHandler
+    public partial class UserHandler : BaseHandler
     {
         #region   登录验证
         public void AuthLogin(HttpContext context)

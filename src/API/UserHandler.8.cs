@@ -2,7 +2,6 @@ namespace Bralera.Web.WebAPI.API
 {
     using Newtonsoft.Json;
     using System;
-    using System.Data;
     using System.Net;
     using System.Web;
     using Bralera.Core;

@@ -1,16 +1,11 @@
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Net;
-using System.Reflection;
 using System.Security.Cryptography;
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.VirtualMobile;
-using Bralera.WeChat.MP;
 using System.Web.Security;
 
 namespace Bralera.Web.WebAPI.API

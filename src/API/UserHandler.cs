@@ -8,10 +8,7 @@ using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
 using System.Drawing;
-using System.Drawing.Imaging;
 using Bralera.WeChat.MP.app;
-using Newtonsoft.Json;
-using Bralera.WeChat.MP.Common;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
@@ -11,7 +9,7 @@ namespace Bralera.Web.WebAPI.API
     /// <summary>
     /// WaterCaseSolutionHandler 的摘要说明
     /// </summary>
-    public class WaterCaseSolutionHandler : BaseHandler
+    public partial class WaterCaseSolutionHandler : BaseHandler
     {
         protected void GetProductType(HttpContext context)
         {

@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.Areas.Sys.Models;
 using System.Drawing;
 using Newtonsoft.Json;
 using System.IO;
 using System.Net;
-using System.Drawing.Drawing2D;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Data;
-using Bralera.Web;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using System.Data.SqlClient;
-using System.Web.SessionState;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,7 +1,5 @@
-using AlibabaCloud.SDK.Dyplsapi20170525;
 using System;
 using System.IO;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;

@@ -1,9 +1,6 @@
-using Newtonsoft.Json;
 using System;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
 namespace Bralera.Web.WebAPI.API

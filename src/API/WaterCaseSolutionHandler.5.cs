@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;

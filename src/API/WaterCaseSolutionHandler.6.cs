@@ -1,14 +1,10 @@
 using System;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Web.Areas.Sms.Models;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using System.IO;
-using System.Web.UI.WebControls;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Core;
-using System.Data;
 using Bralera.Models;
-using System.Net;
-using Bralera.VirtualMobile.Models;
 using Bralera.Web.Areas.Sms.Models;
 
-using Bralera.Web.BLL;
-using Bralera.Web.Areas.Sms.Handler;
-using Newtonsoft.Json.Linq;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
-using Bralera.Models.Vo;
 using Bralera.Utils;
-using Bralera.Web.Business.WCF.Material;
-using Bralera.Web.Business.WCF.Service;
-using Bralera.Web.Mvc.Controllers.Admin.Sales;
-using Bralera.Web.Business.Platform;
 
 namespace Bralera.Web.WebAPI.API
 {

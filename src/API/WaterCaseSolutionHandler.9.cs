@@ -1,16 +1,10 @@
 using System;
 using System.Web;
 using Bralera.Utils;
-using Bralera.Web;
 using Bralera.Core;
-using System.Data;
 using System.Net;
-using System.Linq;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Models;
 using Bralera.Models;
-using Bralera.Web.BLL;
-using Newtonsoft.Json;
 
 namespace Bralera.Web.WebAPI.API
 {

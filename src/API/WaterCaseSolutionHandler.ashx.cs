@@ -1,11 +1,7 @@
 using System;
-using System.Linq;
 using System.Web;
-using System.Dapper;
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Web.Models;
-using Bralera.Web.WeChat.Models;
 using System.Net;
 
 

@@ -1,26 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Net;
 using Newtonsoft.Json;
 using Bralera.Utils;
-using System.Data;
-using KingdeeData;
 using System.Text.RegularExpressions;
 using Bralera.Models;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Core;
-using Bralera.Web.Models;
-using Bralera.WeChat;
-using Bralera.WeChat.MobileClient;
 
 namespace Bralera.Web.WebAPI.API
 {
     /// <summary>
     /// 水案处理模块
     /// </summary>
-    public class WaterCaseSolutionHandler : BaseHandler
+    public partial class WaterCaseSolutionHandler : BaseHandler
     {
         /// <summary>
         /// 获取方案的产品和Bom單信息

@@ -1,18 +1,15 @@
 using System;
-using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using System.Net;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
-using System.Data;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         /// <summary>
         /// Builds a product line for a work order from an ERP sales-order item and its material; it

@@ -6,22 +6,12 @@ using Bralera.Utils;
 using Newtonsoft.Json;
 using System.Net;
 using System.Web;
-using Bralera.WeChat.MP.Message.Helper;
-using Bralera.WeChat.MP.Common;
-using Bralera.Web.Common;
-using Bralera.VirtualMobile.AliCloud;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web;
 using System.Linq;
-using Bralera.WeChat.MP;
-using System.Data;
-using System.Net.Http;
-using Bralera.WeChat.MP.TenPayLib;
-using System.Net.Http.Headers;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         /// <summary>
         /// 创建销售出库单(领料单)

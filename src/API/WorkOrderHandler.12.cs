@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using Bralera.Core;
-using Bralera.Models;
 using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
@@ -11,7 +9,7 @@ namespace Bralera.Web.WebAPI.API
     /// <summary>
     /// 工单API处理程序
     /// </summary>
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         protected void GetWorkPlan(Bralera.Models.SecureWorker user, System.Web.HttpContext context)
         {

@@ -3,14 +3,13 @@ using Bralera.Utils;
 using Bralera.Models;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Bralera.Web.WebAPI.API {
-    public class WorkOrderHandler : BaseHandler {
+    public partial class WorkOrderHandler : BaseHandler {
 
         protected void GetReturningData(SecureWorker user, HttpContext context) {
             string workername = user.WorkerCode;

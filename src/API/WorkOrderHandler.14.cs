@@ -1,26 +1,12 @@
-using NPOI.HPSF;
-using System;
-using System.Data;
 using System.Web;
-using System.Web.SessionState;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
 using System.Net;
-using System.Web.Configuration;
-using System.Linq.Expressions;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
-using System.Data.Entity;
 using System.Text.RegularExpressions;
-using Bralera.WeChat.MP.Helpers;
 using Newtonsoft.Json;
-using SaleSms.API.BusinessController;
 using Newtonsoft.Json.Linq;
 using Cp = Bralera.Core.Cp;
-using Bralera.Models.API;
-using SaleSms.BusinessController;
 
 
 

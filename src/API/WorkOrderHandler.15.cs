@@ -1,16 +1,10 @@
-using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Net;
 using Bralera.Core;
-using Bralera.DBUtility;
-using Bralera.Handlers;
 using Bralera.Models;
 using Bralera.Utils;
 using System.Web;
-using Bralera.Utils.ExCode;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,14 +1,10 @@
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.WeChat;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Web;
-using Bralera.Web;
-using iTextSharp.text.pdf;
-using iTextSharp.text;
 using System.Net;
 using System.Text.RegularExpressions;
 

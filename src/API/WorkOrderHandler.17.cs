@@ -3,14 +3,9 @@ using System;
 using System.Collections.Generic;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.Models;
-using System.Data;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
-using Bralera.Data;
 using System.Text.RegularExpressions;
-using Bralera.Web;
 using Newtonsoft.Json.Linq;
 
 

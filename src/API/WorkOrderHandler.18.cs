@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Models.helper;
 using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
@@ -16,7 +14,7 @@ namespace Bralera.Web.WebAPI.API
     /// <summary>
     /// 工单处理
     /// </summary>
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         /// <summary>
         /// 获取已完成和历史的

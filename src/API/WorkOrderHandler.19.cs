@@ -1,13 +1,9 @@
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
 using System;
 using System.Collections;
-using System.Data.SqlClient;
 using System.Web;
-using System.Web.UI;
-using System.Dynamic;
 namespace Bralera.Web.WebAPI.API
 {
     public partial class WorkOrderHandler : BaseHandler

@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Utils;
 using Bralera.Core;
 using System.Net;
 using Newtonsoft.Json;
-using Bralera.WeChat.MP.Entities.JsSdk;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.Entities;
-using Bralera.WeChat.MP.Entities.MssageTemplates;
 using Bralera.Models;
-using Model;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public partial class WorkOrderHandler : Bralera.Web.BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
 
 

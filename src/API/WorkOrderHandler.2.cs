@@ -1,13 +1,10 @@
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Core.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.API
 {

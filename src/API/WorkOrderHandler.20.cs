@@ -1,17 +1,14 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         #region 获取待定工单列表
         /// <summary>

@@ -1,17 +1,10 @@
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using Newtonsoft.Json;
-using System;
 using System.Collections.Generic;
-using System.Diagnostics.Eventing.Reader;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Entity;
 namespace Bralera.Web.WebAPI.API
 {
     /// <summary>

@@ -1,7 +1,4 @@
 using System;
-using System.Data;
-using System.Linq;
-using System.Linq.Expressions;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Models;
@@ -9,7 +6,7 @@ using Bralera.Core;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         #region 工单管理
         /// <summary>

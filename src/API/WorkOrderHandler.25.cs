@@ -1,22 +1,15 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.OleDb;
-using System.Linq;
 using System.Net;
-using System.Security;
 using System.Web;
 using Bralera.Core;
 using Bralera.Core.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.VirtualMobile;
-using Bralera.WeChat.MP;
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         protected void ReturnWorkOrder(SecureWorker user, HttpContext context)
         {

@@ -1,7 +1,4 @@
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
-using System.Data;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;

@@ -1,23 +1,11 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Data;
 using Bralera.Models;
-using Bralera.Web.Models;
-using System.Data.SqlClient;
-using Bralera.Utils.ToolUtils;
-using System.Web.Http.ExceptionHandling;
-using Bralera.Web.Extensions;
-using Bralera.Web.Filters;
-using Bralera.Web.Areas.ProductGC.Models;
 using Bralera.Web.Areas.Sms.Models;
-using Kingdee.BOS.WebApi.Client;
-using System.Web.UI.WebControls;
-using Kingdee.BOS.WebApi.FormService;
-using Newtonsoft.Json;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Dynamic;
-using System.Linq;
 using System.Net;
 using System.Web;
-using System.Web.Security;
 using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Security;
 
 namespace Bralera.Web.WebAPI.API
 {

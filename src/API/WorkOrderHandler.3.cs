@@ -1,19 +1,10 @@
-using Newtonsoft.Json;
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Web.Utils;
-using Bralera.Web.Helper;
-using Bralera.Utils.Models;
 
 using Bralera.Utils;
 using System.Dynamic;
-using Bralera.Utils.Helpers;
 using System.Net;
 
 namespace Bralera.Web.WebAPI.API

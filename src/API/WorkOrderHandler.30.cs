@@ -1,15 +1,7 @@
-using System.Linq;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web;
 using System.Web;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Bralera.VirtualMobile;
-using Bralera.WeChat.MP;
-using Bralera.Data;
-using System.Web.UI;
 
 namespace Bralera.Web.WebAPI.API
 {

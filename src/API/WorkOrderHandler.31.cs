@@ -1,20 +1,12 @@
-using Newtonsoft.Json;
 
-using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
-using Bralera.Areas.Sms.Models;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.Sys.BLL;
-using Bralera.Web.Areas.Sys.Models;
-using Bralera.Web.WebAPI.Utils;
-using Bralera.WeChat;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,11 +1,8 @@
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Data;
 using System.Web;
 using Bralera.Models;
-using Bralera.Web.WebAPI;
 using System;
-using Bralera.Web.WebAPI.API;
 using System.Net;
 using Newtonsoft.Json;
 

@@ -2,23 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Web;
-using AlibabaCloud.SDK.Dyplsapi20170525;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
 using Newtonsoft.Json;
-using System.Web.UI;
 using Bralera.Core;
-using Bralera.Data.Models;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.Sms.Models.Kingdee;
-using Bralera.Web.Utility;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.API;
-using Bralera.WeChat.MP.Entities;
-using Bralera.WeChat.MP.Weixin.CommonAPIs;
-using Bralera.WeChat.MP.Weixin.MP.AdvancedAPIs;
-using Bralera.VirtualMobile;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -8,7 +8,7 @@ using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         protected void GetDataByParent(HttpContext context)
         {

@@ -2,11 +2,9 @@ using System;
 using System.Web;
 using System.Net;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using System.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

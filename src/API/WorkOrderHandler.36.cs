@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Web;
 using System.Collections.Generic;
 using System.Net;
@@ -6,24 +5,7 @@ using System.Net;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
-using Bralera.Web.Business;
-using System.Data;
-using System.Data.SqlClient;
-using System.Data.OleDb;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using System.Data.Odbc;
 
-using Bralera.WeChat.MP.Entities.OAuth;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.CommonAPIs;
-using Bralera.WeChat.MP.Entities;
-using Bralera.WeChat.MP.AdvancedAPIs;
-using Bralera.WeChat.MP.AdvancedAPIs.GroupMessage;
-using Bralera.WeChat.MP.AdvancedAPIs.Sns;
-using Bralera.WeChat.MP.AdvancedAPIs.OAuth;
-using Bralera.WeChat.MP.AdvancedAPIs.QrCode;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,16 +1,7 @@
-using System;
-using System.Web;
-using System.Data;
-using System.Linq;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Data;
-using Bralera.WeChat.WxApiToYL;
-using System.Net.Http;
 
 namespace Bralera.Web.WebAPI.API
 {

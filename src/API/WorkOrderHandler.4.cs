@@ -1,19 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.UI.WebControls;
 using Newtonsoft.Json;
-using System.Data;
-using System.Data.SqlClient;
-using System.Web.Security;
 using Bralera.Utils;
 using Bralera.Core;
-using Bralera.Data;
-using Bralera.Configuration;
-using Bralera.Managements;
 using Bralera.Models;
-using Bralera.Entity;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API

@@ -1,17 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Web;
-using System.Web.SessionState;
-using Newtonsoft.Json;
-using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
  
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
  
  

@@ -1,8 +1,5 @@
-using Kingdee.BOS.WebApi.ServicesStub;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -13,7 +10,7 @@ namespace Bralera.Web.WebAPI.API
     /// Handler for the engineer app's work order calls. Each method writes its own success or
     /// failure response to the context.
     /// </summary>
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
 
         /// <summary>

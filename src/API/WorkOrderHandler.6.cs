@@ -1,21 +1,13 @@
 using Bralera.Models;
-using Bralera.VirtualMobile;
-using Model.BaseInterface;
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
 using System.Web;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.Entity;
 using System.Net;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         //获取维修单信息
         public void WXRepairInfo(SecureWorker user, HttpContext context)

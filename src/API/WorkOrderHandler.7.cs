@@ -1,12 +1,8 @@
-using Microsoft.CSharp.RuntimeBinder;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 
 namespace Bralera.Web.WebAPI.API
 {

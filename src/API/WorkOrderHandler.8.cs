@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.API;
-using Bralera.Web.WebAPI.API.Helper;
 
 
 namespace Bralera.Web.WebAPI.API

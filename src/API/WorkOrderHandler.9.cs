@@ -1,47 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 
 using Bralera.Utils;
 using Bralera.Core;
-using System.Web.Security;
-using Bralera.Web;
 using Bralera.Models;
-using Bralera.WeChat.MP.Common;
 using System.Net;
-using Bralera.WeChat.MP.CommonAPIs;
-using Bralera.WeChat.MP.AdvancedAPIs.MerChant;
-using Bralera.WeChat.MP;
-using Kingdee.BOS.WebApi.Client;
 using Newtonsoft.Json;
-using Bralera.VirtualMobile;
 
-using Bralera.Web.Areas.Sys.Models;
-using Bralera.Web.Areas.Hr.Models;
-using Bralera.Web.Areas.Wd.Models;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Data;
-using System.Data;
-using Bralera.WeChat.MP.Entities;
-using Bralera.Web.Areas.Mp.Models;
-using Bralera.Core.Logging;
-using System.Net.Mail;
-using Bralera.Models.Bundle;
-using Bralera.WeChat.MP.AdvancedAPIs.OAuth;
-using Bralera.WeChat.MP.AdvancedAPIs.TemplateMessage;
-using Bralera.FileServerApi;
 
-using Bralera.WebApi.Hr.Models;
-using Bralera.WebApi.Sys.Models;
-using Bralera.NewRetail.Models;
-using Imagineer.WeChat;
 
-using Bralera.Models.ZalbeVan;
-using Bralera.Models.RealEstate;
 
-using Bralera.Web.WebAPI.Pages;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,13 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.Business;
-using System.Data;
-using static Bralera.Web.WebAPI.API.WorkOrderHandler;
 
 namespace Bralera.Web.WebAPI.API
 {

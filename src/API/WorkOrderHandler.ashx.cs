@@ -1,15 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkOrderHandler : BaseHandler
+    public partial class WorkOrderHandler : BaseHandler
     {
         public void WXMaintainInfo(SecureWorker user, HttpContext context)
         {

@@ -1,17 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
-using AlibabaCloud.OpenApiClient.Models;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using AlibabaCloud.TeaUtil.Models;
-using AlibabaCloud.SDK.Dyplsapi20170525;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,22 +1,14 @@
 using System;
-using System.Data;
 using System.Collections.Generic;
 
 using System.Net;
 using System.Web;
-using System.Web.Security;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Zephyr.Utils.YLPay;
-using Bralera.WeChat.MP;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Bralera.Utils.Wechat;
 using System.Collections;
-using Bralera.Models.Base;
-using Bralera.Web.Areas.Sms.Models;
-using Bralera.Data.Iface;
 
 
 

@@ -1,16 +1,11 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 using Newtonsoft.Json;
-using Bralera.Models.Core;
 using Bralera.Core;
 using System.Net;
 using Bralera.Core.Core;
-using System.Data;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,19 +1,10 @@
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
-using System.Web.Security;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Data;
 using Bralera.Core;
-using static Bralera.Data.DataEntityBase;
-using Bralera.Api;
-using Bralera.Web.Areas.Orders.Models;
-using Bralera.Hubs;
 
 namespace Bralera.Web.WebAPI.API
 {

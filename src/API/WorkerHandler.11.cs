@@ -1,19 +1,15 @@
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Utils.CommonModel;
-using Bralera.Web.Base;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Net;
-using System.Web.SessionState;
-using System.Data;
 using Bralera.Core;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler : BaseHandler
+    public partial class WorkerHandler : BaseHandler
     {
         /// <summary>
         /// 编辑员工信息

@@ -1,48 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Web;
 using Bralera.Models;
-using Bralera.Models.Amodel;
 using Bralera.Utils;
 
-using System.Net.Http;
 using Bralera.Core;
-using Bralera.Web;
-using Bralera.Models.DTO;
-using Bralera.Models.Device;
-using Newtonsoft.Json.Linq;
-using System.Net.Security;
-using Newtonsoft.Json;
-using Bralera.Web.Enum;
-using Bralera.Data;
-using Org.BouncyCastle.Utilities;
 
-using AlibabaCloud.SDK.Dyplsapi20170525;
-using Aliyun.OSS;
-using Deploy.Service;
-using Bralera.Models.VMT;
-using SecureValues = Bralera.Web.Models.SecureValues;
-using System.Linq.Expressions;
-using Bralera.FlowModels;
-using System.Text.Json;
-using Azure;
-using System.Security.Policy;
-using Bralera.Web.WebAPI.Controllers.DeployTask;
-using Unity;
-using Bralera.SecurityFramework;
-using Bralera.Web.WebAPI.Extensions;
-using Bralera.Models.Message;
-using Bralera.Extensions.Kingdee.Utility;
-using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Core.CommonFilter;
-using Kingdee.BOS.Core.DynamicForm;
-using System.Data.SqlTypes;
-using Kingdee.BOS;
-using Kingdee.BOS.Core.Validation;
-using Kingdee.BOS.JSON;
-using Kingdee.BOS.Core.DynamicForm.Operation;
-using Bralera.Extensions;
-using Bralera.Extensions.Kingdee.Entities;
 
 namespace Bralera.Web.WebAPI.API
 {

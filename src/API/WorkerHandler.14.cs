@@ -3,9 +3,7 @@
 
 using System;
 using System.Collections;
-using System.Data.SqlClient;
 using System.Web;
-using System.Net;
 
 using Bralera.Models;
 using Bralera.Utils;
@@ -14,13 +12,11 @@ using Bralera.Core;
 using Newtonsoft.Json;
 
 
-using Newtonsoft.Json.Linq;
 
-using System.Security.Cryptography;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler : BaseHandler
+    public partial class WorkerHandler : BaseHandler
     {
         #region BindingSecond 绑定中间号
         /// <summary>

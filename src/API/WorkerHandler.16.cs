@@ -1,4 +1,3 @@
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -6,10 +5,8 @@ using System.Net;
 using System.Web;
 
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 
 namespace Bralera.Web.WebAPI.API
 {

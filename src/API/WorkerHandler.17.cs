@@ -1,9 +1,7 @@
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 namespace Bralera.Web.WebAPI.API

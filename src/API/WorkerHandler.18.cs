@@ -1,16 +1,13 @@
-using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.HttpHandler;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler:BaseHandler
+    public partial class WorkerHandler:BaseHandler
     {
 
         public void GetWorkOrderInfo(HttpContext context)

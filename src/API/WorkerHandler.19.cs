@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.WebAPI.Models;
 using Bralera.Models;
 using System.Net;
-using System.Web.SessionState;
-using Bralera.Web.Helpers;
 using Bralera.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

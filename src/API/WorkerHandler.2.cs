@@ -1,19 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Runtime.Serialization.Json;
 using System.Web;
-using System.Web.SessionState;
-using System.Web.Security;
-using System.Data.OleDb;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Core;
-using System.Drawing.Imaging;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Bralera.Utils.Verify;
-using System.Data.SqlClient;
 
 namespace Bralera.Web.WebAPI.API
 {

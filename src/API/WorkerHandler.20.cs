@@ -1,11 +1,8 @@
 using System;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Utils;
 using Bralera.Models;
 using System.Net;
-using Bralera.Utils.DbUtil;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,20 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;
 using System.Net;
-using Bralera.Web.WebAPI;
-using System.Web.Util;
-using Bralera.AliYun;
-using Bralera.WeChat.MP.Util;
-using iTextSharp.text.pdf;
-using iTextSharp.text;
-using Bralera.WeChat.MP.SDK;
-using Bralera.WeChat.MP.SDK.Model.JsonResult;
-using Bralera.WeChat.MP;
-using System.Net.Mail;
 
 namespace Bralera.Web.WebAPI.API
 {

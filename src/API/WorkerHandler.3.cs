@@ -1,17 +1,14 @@
 using System;
-using System.Linq;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web.Areas.Sms.Models;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.API
 {
     /// <summary>
     /// 返回用户接口信息
     /// </summary>
-    public class WorkerHandler : BaseHandler
+    public partial class WorkerHandler : BaseHandler
     {
         /// <summary>
         /// 返回员工信息

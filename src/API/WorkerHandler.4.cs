@@ -1,34 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Controls;
 using Bralera.Models;
-using System.Web.Configuration;
-using Utility;
-using Bralera.WebHandler;
-using Bralera.WeChat.MP.CommonAPIs;
-using Bralera.WeChat.MP.Entities;
-using Bralera.WeChat.MP.Entities.Menu;
-using Newtonsoft.Json.Linq;
 using System.Net;
-using Newtonsoft.Json;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using System.Drawing.Imaging;
-using System.Data;
-using System.Net.Sockets;
-using AlibabaCloud.SDK.Dyplsapi20170525;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using AlibabaCloud.OpenApiClient.Models;
-using AlibabaCloud.Tea.Utils.Models;
-using KingdeeData;
-using System.Collections.Concurrent;
-using System.Security.Policy;
-using System.Linq.Expressions;
-using KingdeeData.Entitys;
 
 namespace Bralera.Web.WebAPI.API
 {

@@ -1,22 +1,15 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net;
 using System.Web;
-using System.Data;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Web;
 using Bralera.Utils;
 using Bralera.WeChat.MP.app;
-using Newtonsoft.Json;
-using System.Data.SqlClient;
 
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler: BaseHandler
+    public partial class WorkerHandler: BaseHandler
     {
 
         /// <summary>

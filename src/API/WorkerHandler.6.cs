@@ -1,12 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
 using System.Net;
-using Newtonsoft.Json;
 using Bralera.Models;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.API
 {

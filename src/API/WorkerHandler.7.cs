@@ -1,34 +1,23 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 #region
 
-using System.Dynamic;
 
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
 using System.Net;
 using Bralera.Messages;
-using System.Data;
 using Bralera.WeChat.MP.app;
-using Bralera.WeChat.MP;
 using System.Drawing;
-using Newtonsoft.Json;
-using Bralera.Messages.ErpSyncData;
-using dr = System.Dynamic.ExpandoObject;
 
-using Bralera.Web.WebAPI.Sms;
-using Bralera.Web.WebAPI.API;
-using System.Net.NetworkInformation;
 
-using Bralera.Web.WebAPI;
 
 #endregion
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler : BaseHandler
+    public partial class WorkerHandler : BaseHandler
     {
         public void GetWorkertQRCode(SecureWorker user, HttpContext context)
         {

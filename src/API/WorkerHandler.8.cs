@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
@@ -11,7 +10,7 @@ using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.API
 {
-    public class WorkerHandler : BaseHandler
+    public partial class WorkerHandler : BaseHandler
     {
         public void WorkerReg(HttpContext context)
         {

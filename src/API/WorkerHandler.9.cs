@@ -1,5 +1,4 @@
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,5 @@
-using KingdeeData;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Design.Serialization;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;

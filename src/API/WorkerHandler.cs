@@ -1,14 +1,11 @@
-using Newtonsoft.Json;
 using System;
 using System.IO;
 using Bralera.Core;
 using Bralera.Models;
 using System.Drawing;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
 using Bralera.WeChat.MP.app;
 
 namespace Bralera.Web.WebAPI.API

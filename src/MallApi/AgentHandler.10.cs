@@ -10,7 +10,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     ///  代理人业务接口
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 获取业绩记录

@@ -1,16 +1,13 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Data;
 using Bralera.Web.WebAPI.API;
 using Bralera.Models;
-using Newtonsoft.Json;
 using Bralera.Utils;
 using Bralera.Core;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-	public class AgentHandler : BaseHandler
+	public partial class AgentHandler : BaseHandler
 	{
 		public void GetLowerProfitList(HttpContext context, SecureWorker Secureuser)
 		{

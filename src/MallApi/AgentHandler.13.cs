@@ -3,20 +3,16 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Core.Enum;
-using Bralera.Core.Util;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.VirtualMobile;
-using Bralera.Web.Areas.Sms.Controllers;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void AuditAgent(SecureWorker user, HttpContext context)
         {

@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Utils.WeiXinSale.Models;
 using Newtonsoft.Json.Linq;
-using Bralera.Data;
-using Bralera.Utils.AliDayuClient;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
+    public partial class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
     {
         /// <summary>
         /// 编辑水阀客户信息

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -13,7 +12,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 代理模块
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 using System.Web;
 using Bralera.Core;
@@ -8,11 +7,9 @@ using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 using System.Net;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Models.VModels;
-using Bralera.Models.Sms;
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 获取代理商销售库存

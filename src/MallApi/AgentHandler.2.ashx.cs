@@ -1,7 +1,6 @@
 using System;
 using System.Dynamic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Utils;
@@ -11,7 +10,6 @@ using Bralera.Core.Enum;
 using Bralera.Web.WebAPI.API;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -9,7 +8,7 @@ using System.Net;
  
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
+    public partial class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
     {
         public void GetAgentSign(SecureWorker user, HttpContext context)
         {

@@ -1,17 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
-using System.Data;
-using System.Data.SqlClient;
-using System.Data.SqlTypes;
-using System.Transactions;
-using Pages;
 using Bralera.Utils;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Web.WebAPI.API;
@@ -21,7 +10,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 代理模块＿处理
     /// </summary>
-    public class AgentHandler:BaseHandler
+    public partial class AgentHandler:BaseHandler
     {
         /// <summary>
         /// 快递公司

@@ -1,18 +1,12 @@
 using Bralera.Core;
-using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Web;
-using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
+    public partial class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
     {
         /// <summary>
         /// 显示客户详情根据id

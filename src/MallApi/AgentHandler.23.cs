@@ -1,5 +1,3 @@
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +13,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 代理人
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 根据角色获取菜单

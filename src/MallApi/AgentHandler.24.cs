@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
-using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;

@@ -1,12 +1,8 @@
-using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Bralera.Filters;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;

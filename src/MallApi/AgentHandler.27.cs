@@ -1,8 +1,5 @@
 #pragma warning disable
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
@@ -12,7 +9,7 @@ using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         #region 我现有的机构
         public void GetOrganizeArea(HttpContext context, SecureWorker user)

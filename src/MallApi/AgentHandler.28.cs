@@ -5,7 +5,6 @@ using System.Web;
 using Bralera.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 
@@ -14,7 +13,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 门店端API
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         #region 获取信息中心活动信息
         /// <summary>

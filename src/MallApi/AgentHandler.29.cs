@@ -11,7 +11,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 代理商相关
     /// </summary>
-    public class AgentHandler : API.BaseHandler
+    public partial class AgentHandler : API.BaseHandler
     {
         /// <summary>
         /// 组织机构认证提交

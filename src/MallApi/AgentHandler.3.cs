@@ -1,18 +1,11 @@
 using Newtonsoft.Json.Linq;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
-using Bralera.Web;
 using Bralera.Core;
 using Bralera.Models;
-using static Bralera.Utils.Logger;
 using Newtonsoft.Json;
 using System.Net;
-using Bralera.Data;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat;
-using System.Security.Cryptography;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
@@ -20,7 +13,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// Agent endpoints; each method writes its JSON reply to the response itself through APIUtility
     /// instead of returning a value.
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void SaleBackStock(SecureWorker user, HttpContext context)
         {

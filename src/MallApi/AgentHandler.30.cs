@@ -2,22 +2,19 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
-using System.Security.Principal;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
     /// <summary>
     /// Handlers for the agent mini-program; each one writes its own JSON reply to the context.
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         #region 公告画面
         /// <summary>

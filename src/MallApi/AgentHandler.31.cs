@@ -1,7 +1,5 @@
-using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -10,7 +8,7 @@ using Bralera.Utils;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-	public class AgentHandler : BaseHandler
+	public partial class AgentHandler : BaseHandler
 	{
 		public void PostCodeByAgent(HttpContext context)
 		{

@@ -1,14 +1,12 @@
 using System;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using System.Net;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : API.BaseHandler
+    public partial class AgentHandler : API.BaseHandler
     {
         public void PostCodeBySession(HttpContext context)
         {

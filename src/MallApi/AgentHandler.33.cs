@@ -1,12 +1,8 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using System.Linq;
 using System.Web;
 using Bralera.Models;
 using Bralera.Core;
-using Bralera.Utils;
-using System.Data;
-using System.Net;
 using Bralera.Web.WebAPI.API;
 using System.IO;
 

@@ -1,6 +1,4 @@
 using Newtonsoft.Json.Linq;
-using System.Data.Common;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;

@@ -1,17 +1,13 @@
 using Bralera.Core;
-using Bralera.Data.Mons;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.Web.WebAPI.MallApi.Model;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 获取公告提示列表

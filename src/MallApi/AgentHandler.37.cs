@@ -1,32 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Web.SessionState;
 using System.Web;
-using System.EnterpriseServices;
 using Bralera.Models;
 using Bralera.Core;
-using Newtonsoft.Json.Linq;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using AlibabaCloud.SDK.Dyplsapi20170525;
-using Aliyun.Acs.Core.Profile;
-using Aliyun.Acs.Core.Exceptions;
-using Aliyun.Acs.Dyvmsapi.Model.V20170525;
-using Bralera.VirtualMobile;
-using com.bralera.live.GetCodeDK;
-using AlibabaCloud.SDK.Dypnsapi20170525.Models;
-using AlibabaCloud.TeaUtil.Models;
 using Bralera.Utils;
-using System.Web.Configuration;
-using Newtonsoft.Json;
-using System.Data;
-using System.Drawing.Imaging;
-using System.Drawing.Drawing2D;
-using System.Security.Cryptography;
-using Bralera.WeChat.MP.GetMSCData;
-using Bralera.WeChat.MP.Sign;
-using com.bralera.webinfo.GetOrdersInfo;
-using System.Security.Policy;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
@@ -34,7 +10,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 门店
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

@@ -2,15 +2,12 @@ using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Web.WebAPI.API;
-using System;
-using System.Data;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

@@ -1,16 +1,12 @@
 using Newtonsoft.Json;
-using System;
-using System.Data;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.MP.Models.Response.OAuthResult;
-using Bralera.WeChat.MP.Service.Mp;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void NetLogin(HttpContext context)
         {

@@ -1,18 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Core.Enum;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Models.Dto;
 using System.Net;
-using System.Data;
-using Bralera.Data.Database;
-using Bralera.Data;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

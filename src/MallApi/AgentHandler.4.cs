@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Data;
 using Bralera.Web.WebAPI.API;
 using Bralera.Utils;
 using Bralera.Core;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
 namespace Bralera.Web.WebAPI.MallApi

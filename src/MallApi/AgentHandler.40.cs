@@ -1,14 +1,7 @@
-using System;
 using System.Web;
-using System.Net.NetworkInformation;
-using System.Drawing.Imaging;
 using Bralera.Utils;
-using System.Net;
-using Bralera.Data;
-using Newtonsoft.Json.Linq;
 using Bralera.Web.WebAPI.API;
 
-using System.Web.Security;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,22 +1,11 @@
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using KingdeeData;
-using Newtonsoft.Json;
-using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.VirtualMobile;
-using Bralera.Web.Common;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.MP.Utility;
-using static Bralera.Models.employeevirtualmobile;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

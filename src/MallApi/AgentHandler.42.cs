@@ -1,13 +1,11 @@
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 using Bralera.Models;
-using System.Data;
 using Bralera.Core;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
+    public partial class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
     {
         public void GetCheckOrganizeList(HttpContext context, SecureWorker Secureuser)
         {

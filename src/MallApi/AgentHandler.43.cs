@@ -1,18 +1,8 @@
-using System;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
 using System.Collections.Generic;
-using System.Data.OleDb;
-using Bralera.Utils.Log;
-using Bralera.Data.MySql;
 using Bralera.Web.WebAPI.API;
-using System.Diagnostics.CodeAnalysis;
-using System.Security.Cryptography;
-using Bralera.Utils.Excel;
-using System.Security.Policy;
 using Bralera.Models;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,17 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using System.Dynamic;
-using Bralera.Web.WebAPI.MallApi;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Models.ViewModels;
-using Bralera.Web.WebAPI.Api.JP;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,19 +1,9 @@
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Web.WebAPI.Weixin;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using System.Net;
 using Bralera.Core.Enum;
-using Bralera.WeChat.MP.Common;
-using Bralera.WeChat.MP;
-using Bralera.Core.Serialization;
-using Microsoft.CSharp.RuntimeBinder;
-using Bralera.Data.SqlBuilder;
-using Bralera.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,19 +1,14 @@
-using System.Linq;
 using System.Web;
 using System.Net;
-using System.Data;
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Bralera.Models.ConstInfo;
-using System.Data.SqlClient;
-using System.Data.Common;
 using Bralera.Web.WebAPI.API;
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         #region 删除购物车
         public void DeleteAgentShoppingCart(HttpContext context)

@@ -1,21 +1,13 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Net;
-using System.Data;
 using Bralera.Web.WebAPI.API;
 using Bralera.Utils;
-using Bralera.Web.Models;
 using Bralera.Models;
 using Newtonsoft.Json.Linq;
-using Bralera.Core.Infrastructure;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Core;
-using CCWin;
 using Newtonsoft.Json;
-using Bralera.WeChat.MP.CommonAPIs;
-using AlibabaCloud.TeaUtil.Models;
 using Bralera.Core.Enum;
 
 namespace Bralera.Web.WebAPI.MallApi
@@ -23,7 +15,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 小程序 服务中心
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 服务中心提交零售申请

@@ -1,4 +1,3 @@
-using System;
 using Bralera.Utils;
 using Bralera.Models;
 using System.Web;

@@ -1,17 +1,14 @@
-using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Linq;
 using System.Net;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
+    public partial class AgentHandler : Bralera.Web.WebAPI.API.BaseHandler
     {
 
         public void GetAgentBranchReturnedBills(HttpContext context)

@@ -3,19 +3,15 @@ using System.Web;
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
-using System.Security.Cryptography;
 
-using Newtonsoft.Json;
 
 using Bralera.Web.WebAPI.API;
 
 
-using System.Web.SessionState;
-using Bralera.WeChat.MP;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void GetOrganize(HttpContext context)
         {

@@ -8,7 +8,6 @@ using Bralera.Web.WebAPI.API;
 using Bralera.Utils;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using Bralera.Core.Enum;
 using System.Web;
 

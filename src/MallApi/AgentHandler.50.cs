@@ -1,6 +1,5 @@
 // 文件路径: MallApi/AgentHandler.cs
 using System;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -9,7 +8,6 @@ using Bralera.Web.WebAPI.API;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
-using System.Data;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,28 +1,21 @@
 namespace Bralera.Web.WebAPI.MallApi
 {
     using Newtonsoft.Json.Linq;
-    using Bralera.Data;
     using Bralera.Models;
     using Bralera.Utils;
-    using Bralera.Web.Areas.Constant.Models;
-    using Bralera.Web.Areas.Sms.Models;
-    using Bralera.Web.Areas.Sys.Models;
     using Bralera.Web.WebAPI.API;
     using Core;
     using Newtonsoft.Json;
     using System;
-    using System.Collections;
     using System.Collections.Generic;
-    using System.Data;
     using System.Dynamic;
     using System.Net;
     using System.Text;
     using System.Web;
-    using WebAPI;
     /// <summary>
     /// 经纪人
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>  
         /// 得到汉字首字母  

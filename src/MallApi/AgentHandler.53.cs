@@ -1,23 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using System.Net;
 using Bralera.Web.WebAPI.API;
-using Newtonsoft.Json;
-using System.Reflection;
 using Bralera.Web.Areas.Sms.Models;
 
 using System.Dynamic;//动态参数
-using Microsoft.Win32;
-using System.Linq.Expressions;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void GetDetailConsumer(SecureWorker user, HttpContext context)
         {

@@ -3,26 +3,15 @@ using System.Collections.Generic;
 using System.Web;
 using Newtonsoft.Json;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
 using Newtonsoft.Json.Linq;
-using Bralera.Web.Model;
-using System.Data;
-using System.Web.Security;
-using static Bralera.Utils.SmsUtils;
-using Bralera.WeChat.MP.JsAPI.OrderPayAPI;
-using Bralera.WeChat.MP.JsAPI;
-using Bralera.WeChat.MP.JsAPI.ClassBasic;
-using System.Web.Caching;
-using System.Web.UI;
-using Org.BouncyCastle.Asn1.Ocsp;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         public void GetIndustryTypeList(HttpContext context)

@@ -1,23 +1,11 @@
-using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using System.Net;
 using Bralera.Utils;
-using Bralera.Web.Areas.Sms.Controllers;
-using Bralera.Web.Areas.Sms.Models;
-using Newtonsoft.Json.Linq;
-using Bralera.Data.Helper;
 using Bralera.Models;
-using Newtonsoft.Json;
-using System.Data.SqlClient;
 using Bralera.Web.WebAPI.API;
-using System.Linq.Expressions;
-using static Bralera.Utils.UI.TreeHelper;
-using Bralera.VirtualMobile;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
 namespace Bralera.Web.WebAPI.MallApi
 {
     public partial class AgentHandler : BaseHandler

@@ -1,14 +1,9 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Net;
-using System.Security.Cryptography.X509Certificates;
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
 

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Models;
-using Bralera.Models.Schema;
 using Bralera.Utils;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
@@ -14,7 +11,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// AgentHandler 的摘要说明
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

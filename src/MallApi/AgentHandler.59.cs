@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Data;
 using System.Net;
 using System.Web;
 using Newtonsoft.Json.Linq;
@@ -8,12 +6,11 @@ using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 using Newtonsoft.Json;
-using System.Linq;
 using System;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         /// <summary>
         /// 申请退款

@@ -1,11 +1,8 @@
 using System.Web;
-using System.Web.SessionState;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Web.Security;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 using Bralera.Web.WebAPI.API;
 using Bralera.Core;
 

@@ -3,20 +3,15 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Areas.Crm.CrmController;
-using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.UserCenter.Models;
 using System.Net;
-using System.Web.UI;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : API.BaseHandler
+    public partial class AgentHandler : API.BaseHandler
     {
         public void UpdateLocation(SecureWorker user, HttpContext context)
         {

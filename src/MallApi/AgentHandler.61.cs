@@ -1,20 +1,14 @@
 using System;
-using System.Linq;
 using System.Web;
-using System.Data;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Newtonsoft.Json;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void GetSalesOrderList(SecureWorker user, HttpContext context)
         {

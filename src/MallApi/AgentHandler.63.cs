@@ -1,23 +1,13 @@
     using System;
     using System.Collections.Generic;
-    using System.Data;
     using System.Linq;
     using System.Web;
-    using System.Web.UI;
-    using System.Web.SessionState;
     using Bralera.Models;
     using Bralera.Web.WebAPI.API;
     using Newtonsoft.Json.Linq;
     using Bralera.Core;
     using Bralera.Utils;
     using System.Net;
-    using Newtonsoft.Json;
-    using Bralera.Data;
-    using System.Web.Services;
-    using System.Web.Configuration;
-    using Bralera.WeChat.MP.AdvancedAPIs.MP;
-    using Bralera.WeChat.MP.AdvancedAPIs.Media;
-    using Bralera.WeChat.MP;
 
     namespace Bralera.Web.WebAPI.MallApi
     {

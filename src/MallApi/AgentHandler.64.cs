@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Newtonsoft.Json;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Net;
 using Bralera.Core;

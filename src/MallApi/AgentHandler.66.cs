@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Bralera.Models;
 using Bralera.Utils;
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.Policy;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

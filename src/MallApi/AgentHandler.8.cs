@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,7 +7,7 @@ using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
         public void WithDrawMoney(SecureWorker Secureuser, HttpContext context)
         {

@@ -1,26 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Web;
 using System.Net;
-using Bralera.WeChat;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.WxPay;
-using Bralera.WeChat.MP.Entities;
-using Bralera.WeChat.MP.MessageHandlers;
-using Bralera.WeChat.MP.StatusCodeHandler;
-using Bralera.WeChat.MP.MPProgram;
-using Bralera.WeChat.MP.MPProgram.Request;
-using Bralera.WeChat.MP.MPProgram.Request.Message;
-using Bralera.WeChat.MP.MPProgram.Request.Order;
-using Bralera.WeChat.MP.MPProgram.Response;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

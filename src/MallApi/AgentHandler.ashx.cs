@@ -1,14 +1,8 @@
 using System;
 using System.Web;
-using System.Web.SessionState;
 using System.Net;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using Newtonsoft.Json;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Utils;
 using Bralera.Models;
-using System.Linq.Expressions;
 using Newtonsoft.Json.Linq;
 using Bralera.Core;
 using Bralera.Core.Enum;
@@ -19,7 +13,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// AgentHandler 的摘要说明-代理商相关接口
     /// </summary>
-    public class AgentHandler : BaseHandler
+    public partial class AgentHandler : BaseHandler
     {
 
         /// <summary>

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data.KingdeeCloud;
 using Bralera.Models;
-using Bralera.Models.WeChat;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 namespace Bralera.Web.WebAPI.MallApi

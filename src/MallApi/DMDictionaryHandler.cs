@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using Bralera.Models;
-using Bralera.Models.IService;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
-using Newtonsoft.Json;
 using Bralera.Core;
 using System.Dynamic;
-using Newtonsoft.Json.Linq;
-using Bralera.Web.Common;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,29 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net;
-using System.Security.Cryptography;
 using Bralera.Utils;
 using Bralera.Models;
-using System.Data;
-using Bralera.Data;
-using Bralera.Data.Cache;
 using Bralera.Web.WebAPI.API;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.Service;
-using Bralera.WeChat.MP.Model;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Bralera.WeChat.MP.Config;
 using System.Web;
 using Bralera.Core;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using QRCoder;
-using iTextSharp.tool.xml;
-using Bralera.VirtualMobile.EN;
-using TencentCloudSingleNumberBinding.Model.Utils;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,25 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Web;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.WebAPI.Handlers.API;
-using Bralera.Web.WebAPI.MallApi;
-using Bralera.Web.Models;
 using Bralera.Core;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.Sms;
 using Bralera.Web.WebAPI.API;
-using Bralera.Web.WebAPI.Models;
-using Bralera.Web.WebAPI.ViewModels;
-using Bralera.WeChat.MP.AdvancedAPIs.User;
-using Bralera.Web.Controllers;
-using Bralera.Web.Areas.FormSystem;
-using Bralera.Web.Areas.FormSystem.Models;
-using static System.DateTime;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.Web.Areas.Crm.Models;
 using System.Net;
 namespace Bralera.Web.WebAPI.MallApi
 {

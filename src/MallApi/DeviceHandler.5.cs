@@ -1,8 +1,6 @@
-using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Net;
 using System.Web;
-using System.Web.UI;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;

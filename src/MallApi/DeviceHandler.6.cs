@@ -6,10 +6,6 @@ using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.ServiceAccount.WxOrder;
-using Bralera.WeChat.MP.ServiceAccount.WxOrder.Models;
-using Bralera.WeChat.MP.ServiceAccount.WxOrder.Models.Consumer;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,20 +1,14 @@
-using System;
 using System.Web;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using Bralera.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
 using Bralera.Models;
 using System.Text.RegularExpressions;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class DeviceHandler : MallBaseHandler
+    public partial class DeviceHandler : MallBaseHandler
     {
         public void MyDevicesByAddress(HttpContext context)
         {

@@ -5,7 +5,6 @@ using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
 using Bralera.Web.WebAPI.API;
 using System;
-using System.Linq;
 using System.Web;
 using Bralera.Utils;
 

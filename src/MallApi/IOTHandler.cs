@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Bralera.Web.WebAPI.API;
 using System.Web;
-using System.Runtime.CompilerServices;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,13 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Security.Cryptography;
 using Bralera.Web.WebAPI.API;
 using System.Net;
 using Bralera.Utils;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,19 +1,8 @@
-using AjaxPro;
-using ProConst;
 using System.Web;
-using System.Web.SessionState;
-using System.Data.SqlClient;
 using System.Collections.Generic;
-using System.Net;
-using Bralera.Data;
-using Newtonsoft.Json.Linq;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
-using Bralera.Web;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.Containers;
-using Bralera.WeChat.MP.CoreAPIs;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,16 +1,10 @@
 using System;
-using System.Data;
-using System.Linq;
 using System.Web;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Bralera.Utils;
 using Bralera.Core;
 using Bralera.Models;
-using System.Net;
-using Bralera.WeChat.MP;
 using Bralera.Messages;
-using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

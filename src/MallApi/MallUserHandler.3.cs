@@ -1,15 +1,10 @@
-using Kingdee.CAPP.Report;
-using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Bralera.Core.Exceptions;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

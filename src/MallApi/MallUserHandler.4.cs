@@ -1,12 +1,8 @@
 using Bralera.Core;
 using Bralera.Models;
 using System;
-using System.Data;
-using System.Linq;
 using Bralera.Utils;
-using System.Drawing.Imaging;
 using System.Web;
-using System.Web.Security;
 using Bralera.Web.WebAPI.API;
 using System.Net;
 using Newtonsoft.Json;

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Models;
 using Bralera.Utils;
 using System.Net;
-using Bralera.Pager;
 using Bralera.Core;
-using Bralera.Web.WebAPI.Common;
-using System.Data.Odbc;
-using System.Web.SessionState;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -4,18 +4,9 @@ using Bralera.Utils;
 using System.Net;
 using System.Web;
 using Newtonsoft.Json;
-using Org.BouncyCastle.Asn1.Ocsp;
 using System;
-using Org.BouncyCastle.Utilities;
 using System.Collections.Generic;
-using System.Linq;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.MP;
-using System.Net.Http;
-using Senparc.Weixin;
-using Bralera.VirtualMobile;
-using System.Data;
-using Bralera.Web.WebAPI.Common;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

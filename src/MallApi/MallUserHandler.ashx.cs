@@ -1,26 +1,9 @@
 using System;
 using System.Web;
-using Bralera.Web.API;
-using Bralera.Web.WebAPI.API;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Enums;
 using System.Net;
-using Bralera.Data.Mall;
-using Bralera.Models.Vo;
-using Bralera.Data;
-using Bralera.Helpers;
-using System.Security.Cryptography;
-using Bralera.WeChat.MP;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Bralera.Utils.Extend;
-using Bralera.Data.Order;
-using Bralera.Web;
-using Bralera.WebServices;
-using Bralera.Web.Extend;
-using Bralera.Utils.Helpers.MallUser;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Net;
 using System.Web;
-using System.Web.SessionState;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
@@ -15,7 +14,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// MallUserHandler handler 的摘要说明
     /// </summary>
-    public class MallUserHandler : MallBaseHandler
+    public partial class MallUserHandler : MallBaseHandler
     {
         /// <summary>
         /// 已知session获取微信手机号码

@@ -1,22 +1,11 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Data;
 using System.Net;
-using System.Web.SessionState;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.WeChat.MP.app;
-using Bralera.VirtualMobile;
-using Bralera.VirtualMobile.Enum;
-using Bralera.Utils.Net;
 using System.Collections;
-using Newtonsoft.Json;
-using System.Web.UI;
-using Bralera.Data;
-using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

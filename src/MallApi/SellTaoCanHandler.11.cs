@@ -1,16 +1,11 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web.Accounts.Model;
 using Bralera.Web.WebAPI.API;
-using Bralera.WeChat.MP.app;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -9,7 +9,7 @@ using Bralera.Models;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class SellTaoCanHandler : Web.WebAPI.API.MallBaseHandler
+    public partial class SellTaoCanHandler : Web.WebAPI.API.MallBaseHandler
     {
         public void test(HttpContext context)
         {

@@ -1,5 +1,3 @@
-using System.Data;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
@@ -11,7 +9,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 套餐购买接口
     /// </summary>
-    public class SellTaoCanHandler : MallBaseHandler
+    public partial class SellTaoCanHandler : MallBaseHandler
     {
         #region 查看平台公告
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
-using System.Data;
 using Bralera.Utils;
 using System.Net;
 using Bralera.Web.WebAPI.API;

@@ -1,13 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Web.Areas.Sms.Models;
-using Newtonsoft.Json;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

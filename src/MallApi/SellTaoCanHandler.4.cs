@@ -1,18 +1,15 @@
 using System;
-using System.Data;
 using System.Linq;
 using System.Net;
 using System.Web;
 using Bralera.Core;
-using Newtonsoft.Json;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.Areas.Sms.Models;
-using Newtonsoft.Json.Linq;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class SellTaoCanHandler : Bralera.Web.WebAPI.API.MallBaseHandler
+    public partial class SellTaoCanHandler : Bralera.Web.WebAPI.API.MallBaseHandler
     {
         /// <summary>
         /// 根据序列号查询   消费者产品列表

@@ -1,12 +1,8 @@
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Utils.Helper;
 using Bralera.Web.WebAPI.API;
 using Bralera.Models;
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Web;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -7,11 +6,10 @@ using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
 using System.Net;
-using System.Data;
 using Bralera.Web.Areas.Sms.Models;
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class SellTaoCanHandler : MallBaseHandler
+    public partial class SellTaoCanHandler : MallBaseHandler
     {
         /// <summary>
         /// 查找用户序列号查套餐

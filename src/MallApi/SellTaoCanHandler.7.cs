@@ -5,20 +5,16 @@ using Bralera.Utils;
 using System.Linq;
 using System.Web;
 using Bralera.Web.WebAPI.API;
-using Bralera.Web.WebAPI.API.MallApi;
 using System.Net;
 using System.Collections.Generic;
 using Bralera.Web.Areas.Sms.Models;
-using Bralera.WeChat.MP.MessageHandlers.Template;
-using Newtonsoft.Json;
-using System.Reflection.Emit;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
     /// <summary>
     /// 处理手机端请求的
     /// </summary>
-    public class SellTaoCanHandler : MallBaseHandler
+    public partial class SellTaoCanHandler : MallBaseHandler
     {
         /// <summary>
         /// 传入客户端关联设备批次表中指定的产品型号，返回客户端关联设备批次表中指定关联设备批次ID，以及产品型号可以等于自己的搭配套餐，如果存在套餐里面返回套餐绑定的增值服务超出时间计算等

@@ -1,18 +1,15 @@
 namespace Bralera.Web.WebAPI.MallApi
 {
-    using System;
     using System.Collections.Generic;
     using System.Linq;
     using Bralera.Web.WebAPI.API;
     using System.Web;
     using Bralera.Utils;
     using Bralera.Core;
-    using Bralera.Web;
     using Bralera.Web.Areas.Sms.Models;
     using Bralera.Models;
-    using Bralera.Core.Utilities;
 
-    public class SellTaoCanHandler : MallBaseHandler
+    public partial class SellTaoCanHandler : MallBaseHandler
     {
         public void GetConsumerComboBuyInfo(HttpContext context)
         {

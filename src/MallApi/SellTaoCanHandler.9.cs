@@ -3,15 +3,12 @@ using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.WeChat.MP;
-using Bralera.WeChat.MP.app;
-using Bralera.Web.ApiHtlLib;
 using Bralera.Web.WebAPI.API;
 using static Bralera.Utils.APIUtility;
 
 namespace Bralera.Web.WebAPI.MallApi;
 
-public class SellTaoCanHandler : MallBaseHandler
+public partial class SellTaoCanHandler : MallBaseHandler
 {
     public void GetUserPayMoney(HttpContext context)
     {

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Web;
-using Bralera.WeChat.MP.Common.Utility;
 
 using Bralera.Core;
 using Bralera.Models;

@@ -4,7 +4,6 @@ using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Net;
 using System.Web;
 

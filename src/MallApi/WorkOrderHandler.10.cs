@@ -2,23 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Web.Security;
-using System.Data.SqlClient;
-using Bralera.Web.WebAPI.API;
 using Bralera.Models;
 using Bralera.Core;
 using Bralera.Utils;
-using Bralera.Web.Areas.Sys.Models;
-using System.Data;
-using System.Net.Http;
-using System.Net;
-using WSBralera.SMSComm;
 using Newtonsoft.Json;
 
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class WorkOrderHandler : Bralera.Web.WebAPI.API.MallBaseHandler
+    public partial class WorkOrderHandler : Bralera.Web.WebAPI.API.MallBaseHandler
     {
 
         #region 维修预约

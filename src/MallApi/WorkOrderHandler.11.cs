@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// 提交工单

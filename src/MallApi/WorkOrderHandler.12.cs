@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Web.SessionState;
 using System.Web;
 using System.Net;
 using Bralera.Models;

@@ -1,6 +1,4 @@
 using System;
-using System.Data;
-using System.Linq;
 using Bralera.Core;
 using Bralera.Data;
 using Bralera.Models;
@@ -12,7 +10,7 @@ using System.Net;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// 领取优惠券

@@ -1,17 +1,10 @@
 using System;
-using System.Data;
 using System.Linq;
 using System.Web;
-using System.Web.UI;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Models;
 using Bralera.Web.WebAPI.API;
-using Newtonsoft.Json;
-using Bralera.Web.WebAPI.Code;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using iTextSharp.tool.xml;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -8,7 +8,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 工单服务接口
     /// </summary>
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// Request handler for fee settlement data; the id comes straight from the request and may

@@ -3,22 +3,12 @@ using Bralera.Utils;
 using System;
 using System.Linq;
 using System.Web;
-using Newtonsoft.Json;
-using Bralera.Data;
 using Bralera.Core;
 using System.Net;
-using System.Data;
 using Bralera.Models;
-using System.Web.Security;
 
 
 using Bralera.Web.WebAPI.API;
-using Bralera.Data.Pay.UnionPay; 
-using Newtonsoft.Json.Linq;
-using Bralera.Web.WebAPI.Process;
-using Bralera.VirtualMobile;
-using Bralera.WeChat.MP;
-using Bralera.Data.Pay.WeChatPay;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

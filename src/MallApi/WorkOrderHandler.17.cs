@@ -1,12 +1,8 @@
 using System;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.Data;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Web;
-using Bralera.Web.WebAPI;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

@@ -1,18 +1,13 @@
 namespace Bralera.Web.WebAPI.MallApi {
     using System;
-    using System.Data;
     using System.Net;
     using System.Web;
     using Bralera.Utils;
     using Bralera.Web.WebAPI.API;
     using Bralera.Core;
-    using Bralera.Data;
     using Bralera.Models;
-    using Bralera.Web.MallEntity;
-    using Bralera.Web.WebAPI.Entity;
-    using Newtonsoft.Json;
 
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
 
         /// <summary>

@@ -1,22 +1,16 @@
 using System.Web;
-using System.Security.Cryptography;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Bralera.Data;
 using Bralera.Web.WebAPI.API;
-using static Bralera.WeChat.MP.SNSAPI;
 using System.Net;
-using Bralera.WeChat.MP.app;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
     /// <summary>
     /// WorkOrderHandler 的摘要说明
     /// </summary>
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// Returns the stored QR code address for the consumer named by the ConsumerID request

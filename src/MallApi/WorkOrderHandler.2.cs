@@ -1,18 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
-using Newtonsoft.Json;
 using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 using Bralera.Data;
-using System.Security.Cryptography;
-using Bralera.Web.Areas.Sms.Models;
 using Bralera.Models;
-using Bralera.Web.Areas.Sms.ServiceMethods;
-using Bralera.Web.Utility;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,10 +1,8 @@
 using System;
-using System.Data;
 using System.Web;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
-using Newtonsoft.Json;
 using System.Net;
 using Bralera.Web.WebAPI.API;
 
@@ -13,7 +11,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 获取工单列表
     /// </summary>
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// 获取消费者工单接口

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Web;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
@@ -12,7 +9,7 @@ namespace Bralera.Web.WebAPI.MallApi
     /// <summary>
     /// 商城API
     /// </summary>
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
 
         

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Web;
 using Bralera.Core;
-using Bralera.Model;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;

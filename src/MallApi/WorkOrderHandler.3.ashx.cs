@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using System.Web.Security;
 using Bralera.Web.WebAPI.API;
@@ -9,8 +8,6 @@ using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Messages;
 using System.Net;
-using System.Drawing.Imaging;
-using System.Data;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,17 +1,14 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
     /// <summary>
     /// WorkOrderHandler 的摘要说明
     /// </summary>
-    public class WorkOrderHandler : MallBaseHandler
+    public partial class WorkOrderHandler : MallBaseHandler
     {
         /// <summary>
         /// Returns the service standard matching the request's three categories, plus its extra

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
-using System.Web.SessionState;
-using System.Data;
 using Bralera.Utils;
 using Newtonsoft.Json;
 using Bralera.Core;

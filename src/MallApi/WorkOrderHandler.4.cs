@@ -1,23 +1,11 @@
-using KingdeeData;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Web;
-using System.Web.Security;
 using Bralera.Core;
-using Bralera.Data;
-using Bralera.Data.Model;
 using Bralera.Models;
 using Bralera.Utils;
-using Bralera.Utils.ExMessage;
-using Bralera.VirtualMobile;
-using Bralera.Web;
-using Bralera.Web.Claims;
-using Bralera.Web.Domain;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Web.WebAPI.MallApi

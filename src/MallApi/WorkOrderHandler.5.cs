@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 using Bralera.Core;
-using Bralera.DAL;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
-using Bralera.Web.Areas.Admin.Handler;
 using System.Net;
-using System.Web.SessionState;
-using Newtonsoft.Json;
-using System.Data;
 using Bralera.Web.Areas.Sms.Models;
 
 namespace Bralera.Web.WebAPI.MallApi

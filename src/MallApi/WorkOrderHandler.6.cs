@@ -11,7 +11,7 @@ using Bralera.WeChat.MP.app;
 
 namespace Bralera.Web.WebAPI.MallApi
 {
-    public class WorkOrderHandler : Bralera.Web.WebAPI.API.MallBaseHandler
+    public partial class WorkOrderHandler : Bralera.Web.WebAPI.API.MallBaseHandler
     {
         public void GetWorkOrderList(HttpContext context, string sign)
         {

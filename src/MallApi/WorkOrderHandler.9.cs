@@ -6,18 +6,8 @@ using Bralera.Core;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 using Bralera.Models;
-using KingdeeData;
 using Bralera.Web.Areas.Sms.Models;
 using System.Net;
-using System.Data;
-using Bralera.Data;
-using Bralera.Data.SqlSugar;
-using Bralera.Data.SqlSugar.Model;
-using AlibabaCloud.SDK.Dyplsapi20170525.Models;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using System.Net.Http;
-using Bralera.Data.PriceImport;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

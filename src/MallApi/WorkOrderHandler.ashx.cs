@@ -1,14 +1,6 @@
 using System;
 using System.Globalization;
-using System.Linq;
-using System.Text.RegularExpressions;
 using System.Web;
-using Newtonsoft.Json.Linq;
-using Bralera.Core;
-using Newtonsoft.Json;
-using Bralera.Web.WebAPI.API;
-using Bralera.Utils;
-using Bralera.Data;
 
 namespace Bralera.Web.WebAPI.MallApi
 {

@@ -1,7 +1,4 @@
-using System.Linq;
 using System.Web;
-using Bralera.Core;
-using Bralera.Data;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
 namespace Bralera.Web.WebAPI.MallApi

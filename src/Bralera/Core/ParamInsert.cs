@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Bralera.Core
+{
+    /// <summary>An insert into the service's table: Column(name, value)….</summary>
+    public class ParamInsert
+    {
+        private readonly List<KeyValuePair<string, object>> columns = new List<KeyValuePair<string, object>>();
+
+        public static ParamInsert Instance()
+        {
+            return new ParamInsert();
+        }
+
+        public ParamInsert Column(string name, object value)
+        {
+            columns.Add(new KeyValuePair<string, object>(name, value));
+            return this;
+        }
+
+        public string ToSql(string table, IList<object> parameters)
+        {
+            var markers = columns.Select(c => { parameters.Add(c.Value); return "@p" + (parameters.Count - 1); }).ToList();
+            return "insert into " + table + " (" + string.Join(",", columns.Select(c => c.Key)) + ") values (" + string.Join(",", markers) + ")";
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Bralera.Core
+{
+    /// <summary>An update of the service's table (or the one named by Update): Column(name, value)…AndWhere(…).</summary>
+    public class ParamUpdate
+    {
+        private string table;
+        private readonly List<KeyValuePair<string, object>> columns = new List<KeyValuePair<string, object>>();
+        private readonly WhereList where = new WhereList();
+
+        public static ParamUpdate Instance()
+        {
+            return new ParamUpdate();
+        }
+
+        public ParamUpdate Update(string table)
+        {
+            this.table = table;
+            return this;
+        }
+
+        public ParamUpdate Column(string name, object value)
+        {
+            columns.Add(new KeyValuePair<string, object>(name, value));
+            return this;
+        }
+
+        public ParamUpdate AndWhere(string column, object value, Func<WhereData, string> compare = null, params object[] args)
+        {
+            where.Add(column, value, compare, args);
+            return this;
+        }
+
+        public string ToSql(string defaultTable, IList<object> parameters)
+        {
+            var sets = columns.Select(c => { parameters.Add(c.Value); return c.Key + "=@p" + (parameters.Count - 1); }).ToList();
+            return "update " + (string.IsNullOrWhiteSpace(table) ? defaultTable : table) + " set " + string.Join(",", sets) + where.ToSql(parameters);
+        }
+    }
+}

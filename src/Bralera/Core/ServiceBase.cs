@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Linq;
+using Bralera.Data;
+
+namespace Bralera.Core
+{
+    /// <summary>
+    /// What every xxxService can do on its table (the class name without "Service"), with the
+    /// query builders. Each call runs on a context of its own.
+    /// </summary>
+    public class ServiceBase
+    {
+        protected virtual string TableName
+        {
+            get
+            {
+                var name = GetType().Name;
+                return name.EndsWith("Service") ? name.Substring(0, name.Length - "Service".Length) : name;
+            }
+        }
+
+        protected List<Dictionary<string, object>> Rows(ParamQuery query)
+        {
+            var parameters = new List<object>();
+            var sql = (query ?? ParamQuery.Instance()).ToSql(TableName, parameters);
+            using (var db = Db.Context())
+                return db.Query(sql, parameters);
+        }
+
+        /// <summary>The first row, or null when there is none.</summary>
+        public dynamic GetDynamic(ParamQuery query, bool useCache = false)
+        {
+            var row = Rows(query).FirstOrDefault();
+            return row == null ? null : new DynamicRow(row);
+        }
+
+        public List<dynamic> GetDynamicList(ParamQuery query)
+        {
+            return Rows(query).Select(r => (dynamic)new DynamicRow(r)).ToList();
+        }
+
+        /// <summary>One page of rows (.rows) and the count of all rows (.total).</summary>
+        public dynamic GetDynamicListWithPaging(ParamQuery query)
+        {
+            var parameters = new List<object>();
+            var countSql = query.ToCountSql(TableName, parameters);
+            dynamic result = new ExpandoObject();
+            result.rows = GetDynamicList(query);
+            using (var db = Db.Context())
+                result.total = RowMapper.ConvertTo<int>(db.Scalar(countSql, parameters));
+            return result;
+        }
+
+        /// <summary>The first column of the first row, converted; default when there is no row.</summary>
+        public T GetField<T>(ParamQuery query)
+        {
+            var parameters = new List<object>();
+            var sql = query.ToSql(TableName, parameters);
+            using (var db = Db.Context())
+                return RowMapper.ConvertTo<T>(db.Scalar(sql, parameters));
+        }
+
+        public int Insert(ParamInsert insert)
+        {
+            var parameters = new List<object>();
+            var sql = insert.ToSql(TableName, parameters);
+            using (var db = Db.Context())
+                return db.Execute(sql, parameters);
+        }
+
+        public int Update(ParamUpdate update)
+        {
+            var parameters = new List<object>();
+            var sql = update.ToSql(TableName, parameters);
+            using (var db = Db.Context())
+                return db.Execute(sql, parameters);
+        }
+
+        public int Delete(ParamDelete delete)
+        {
+            var parameters = new List<object>();
+            var sql = delete.ToSql(TableName, parameters);
+            using (var db = Db.Context())
+                return db.Execute(sql, parameters);
+        }
+
+        /// <summary>
+        /// A new key for column of table: prefix, today's date in format (yyyy, yy, mm = month, dd),
+        /// and a sequence of length digits, one past the highest key of today.
+        /// </summary>
+        public string StoreKeyWithType(string prefix, string format, int length, string table, string column)
+        {
+            var now = DateTime.Now;
+            var stem = (prefix ?? "") + (format ?? "").Replace("yyyy", now.ToString("yyyy")).Replace("yy", now.ToString("yy"))
+                .Replace("mm", now.ToString("MM")).Replace("dd", now.ToString("dd"));
+            var parameters = new List<object> { stem + "%", stem.Length + length };
+            string last;
+            using (var db = Db.Context())
+                last = db.Scalar("select max(" + column + ") from " + table + " where " + column + " like @p0 and len(" + column + ")=@p1", parameters) as string;
+            long next = 1;
+            if (!string.IsNullOrEmpty(last) && long.TryParse(last.Substring(stem.Length), out var current))
+                next = current + 1;
+            return stem + next.ToString().PadLeft(length, '0');
+        }
+    }
+
+    /// <summary>A service whose rows are read as the entity T.</summary>
+    public class ServiceBase<T> : ServiceBase where T : class, new()
+    {
+        protected override string TableName => typeof(T).Name;
+
+        /// <summary>The first row as T, or null when there is none.</summary>
+        public T GetModel(ParamQuery query, bool useCache = false)
+        {
+            var row = Rows(query).FirstOrDefault();
+            return row == null ? null : RowMapper.ToModel<T>(row);
+        }
+
+        public List<T> GetModelList(ParamQuery query)
+        {
+            return Rows(query).Select(RowMapper.ToModel<T>).ToList();
+        }
+    }
+}

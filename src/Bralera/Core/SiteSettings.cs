@@ -1,0 +1,15 @@
+using System;
+
+namespace Bralera.Core
+{
+    /// <summary>The site's own settings, kept in config/SiteSettings.config under the web root.</summary>
+    [Serializable]
+    public class SiteSettings
+    {
+        /// <summary>The key partner factories send with their orders.</summary>
+        public string OLKey { get; set; }
+        /// <summary>"true" where several companies share one deployment.</summary>
+        public string HunHeBuShu { get; set; }
+        public string CurrentSite { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Bralera.Data
+{
+    /// <summary>Fluent insert: Insert(table).Column(name, value[, type]).Execute().</summary>
+    public class InsertBuilder
+    {
+        private readonly IDbContext context;
+        private readonly string table;
+        private readonly List<string> columns = new List<string>();
+        private readonly List<object> values = new List<object>();
+
+        public InsertBuilder(IDbContext context, string table)
+        {
+            this.context = context;
+            this.table = table;
+        }
+
+        public InsertBuilder Column(string name, object value, DataTypes type = DataTypes.Object)
+        {
+            columns.Add(name);
+            values.Add(value);
+            return this;
+        }
+
+        public int Execute()
+        {
+            var sql = "insert into " + table + " (" + string.Join(",", columns) + ") values ("
+                + string.Join(",", columns.Select((c, i) => "@p" + i)) + ")";
+            return context.Execute(sql, values);
+        }
+    }
+}

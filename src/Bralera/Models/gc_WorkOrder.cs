@@ -1,0 +1,22 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>Project (engineering) work orders (table gc_WorkOrder).</summary>
+    public class gc_WorkOrderService : ServiceBase
+    {
+        /// <summary>Adds a line to a work order's history (table sms_serviceLog).</summary>
+        public int InsertWorkOrderLog(string workOrderId, string remark, string serviceStatus, string operaterCode, string organize, string operateType)
+        {
+            return new sms_serviceLogService().Insert(ParamInsert.Instance()
+                .Column("WorkOrderID", workOrderId)
+                .Column("Remark", remark)
+                .Column("ServiceStatus", serviceStatus)
+                .Column("OperaterCode", operaterCode)
+                .Column("OperateOrgnaize", organize)
+                .Column("OperateType", operateType)
+                .Column("OperateDate", DateTime.Now));
+        }
+    }
+}

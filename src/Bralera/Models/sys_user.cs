@@ -1,0 +1,16 @@
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>A system (back-office) user (table sys_user).</summary>
+    public class sys_user
+    {
+        public string UserCode { get; set; }
+        public string UserMobile { get; set; }
+        public string OrganizeCode { get; set; }
+    }
+
+    public class sys_userService : ServiceBase<sys_user>
+    {
+    }
+}

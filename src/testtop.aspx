@@ -1,0 +1,14 @@
+<%@ Page Language="C#" AutoEventWireup="true" Async="true" Inherits="Bralera.Web.WebAPI.TestTop" %>
+<!DOCTYPE html>
+<html>
+<head>
+    <meta charset="utf-8" />
+    <title>testtop</title>
+</head>
+<body>
+    <form method="post">
+        <div>
+        </div>
+    </form>
+</body>
+</html>
