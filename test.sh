@@ -79,5 +79,12 @@ MONO_IOMAP=all mono --debug "$RUNNER_DIR/xunit.console.exe" "$TEST_DLL" -noappdo
     -xml "$BRALERA_RUN_DIR/test-results.xml" "$@"
 rc=$?
 set -e
+# the plain closing line: N passed, N failed, N skipped
+python3 - "$BRALERA_RUN_DIR/test-results.xml" <<'PY' || true
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().findall("assembly")
+n = lambda k: sum(int(x.get(k, 0)) for x in a)
+print(f"{n('passed')} passed, {n('failed') + n('errors')} failed, {n('skipped')} skipped")
+PY
 [ $rc = 0 ] || bralera_log "tests failed (runner exit code $rc)"
 exit $rc

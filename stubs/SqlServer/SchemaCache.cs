@@ -7,7 +7,7 @@ using MySqlConnector;
 
 namespace Stubs.SqlServer
 {
-    internal enum ColKind { Unknown, String, Int, DateTime, Other }
+    internal enum ColKind { Unknown, String, Int, Number, DateTime, Other }
 
     internal sealed class SchemaInfo
     {
@@ -35,6 +35,8 @@ namespace Stubs.SqlServer
                     return ColKind.String;
                 case "tinyint": case "smallint": case "mediumint": case "int": case "integer": case "bigint": case "bit":
                     return ColKind.Int;
+                case "decimal": case "numeric": case "float": case "double": case "real":
+                    return ColKind.Number;
                 case "datetime": case "date": case "timestamp":
                     return ColKind.DateTime;
                 default:

@@ -161,6 +161,8 @@ namespace Stubs.SqlServer
                     Problems.Add("OUTPUT clause is not rewritten");
                 else if (n.IsWord("INTO") && i > 0 && !l[i - 1].IsWord("INSERT") && !l[i - 1].IsWord("MERGE"))
                     Problems.Add("SELECT ... INTO is not rewritten");
+                else if (n.IsWord("FOR") && i + 1 < l.Count && l[i + 1].IsWord("XML"))
+                    Problems.Add("FOR XML is not rewritten");
                 else if (n.IsWord("FROM") && StatementStartsWith(l, i, "UPDATE"))
                     Problems.Add("UPDATE ... FROM is not rewritten");
             }
@@ -987,10 +989,12 @@ namespace Stubs.SqlServer
                 return x.End;
             }
 
-            // String concatenation: a + 'b' + c -> CONCAT(a, 'b', c)
+            // String concatenation: a + 'b' + c -> CONCAT(a, 'b', c). As in T-SQL, one numeric
+            // operand makes it an addition (the strings are converted to numbers).
             bool anyPlus = x.Ops.Any(o => l[o].IsOp("+")), anyMinus = x.Ops.Any(o => l[o].IsOp("-"));
             if (!anyPlus) return x.End;
             bool stringy = x.Terms.Any(t => t.Single && OpStringy(l, t.Operands[0]));
+            if (stringy && x.Terms.Any(t => !t.Single || OpNumeric(l, t.Operands[0]))) return x.End;
             if (stringy)
             {
                 if (anyMinus)
@@ -1030,6 +1034,8 @@ namespace Stubs.SqlServer
             if (v is DateTime || v is DateTimeOffset) return ColKind.DateTime;
             if (v is int || v is long || v is short || v is byte || v is sbyte || v is uint || v is ulong || v is ushort || v is bool || v is Enum)
                 return ColKind.Int;
+            if (v is decimal || v is double || v is float)
+                return ColKind.Number;
             return ColKind.Other;
         }
 
@@ -1119,6 +1125,34 @@ namespace Stubs.SqlServer
                 return vals.Count > 0 && vals.All(ExprInteger);
             }
             return IsName(n) && NameKind(l, s, e) == ColKind.Int;
+        }
+
+        static readonly HashSet<string> NumberFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "ROUND", "ABS", "SUM", "AVG", "FLOOR", "CEILING", "CEIL", "POWER", "POW", "SQRT", "PI", "SIN", "COS",
+            "TAN", "ASIN", "ACOS", "ATAN", "ATN2", "ATAN2", "EXP", "LOG", "LOG10", "RAND", "TRUNCATE"
+        };
+
+        bool OpNumeric(List<TSqlNode> l, int[] op)
+        {
+            int s = op[0], e = op[1];
+            var n = l[s];
+            if (e - s == 1)
+            {
+                switch (n.Kind)
+                {
+                    case NodeKind.Num: return true;
+                    case NodeKind.Raw: return n.Integer;
+                    case NodeKind.Param: var k = ParamKind(n.Text); return k == ColKind.Int || k == ColKind.Number;
+                    case NodeKind.Group: return ExprInteger(n.Kids);
+                    case NodeKind.Str: return false;
+                }
+            }
+            string fn = CallName(l, s, e);
+            if (fn != null) return IntFunctions.Contains(fn) || NumberFunctions.Contains(fn);
+            if (!IsName(n)) return false;
+            var kind = NameKind(l, s, e);
+            return kind == ColKind.Int || kind == ColKind.Number;
         }
 
         bool ExprStringy(List<TSqlNode> l)
