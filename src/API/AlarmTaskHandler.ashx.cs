@@ -70,7 +70,7 @@ namespace Bralera.Web.WebAPI.API
             sms_AlarmTask model = new sms_AlarmTaskService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderBH), true);
             int result = -1;
             var wob = new sms_AlarmTaskService();
-            if (model.WorkOrderID == null)
+            if (model?.WorkOrderID == null)
             {
                 APIUtility.AjaxFail("0", "工单信息异常", System.Net.HttpStatusCode.NotAcceptable, context: context);
             }
@@ -120,11 +120,11 @@ namespace Bralera.Web.WebAPI.API
                 sms_AlarmTask model = new sms_AlarmTaskService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderBH), true);
                 int result = -1;
                 var wob = new sms_AlarmTaskService();
-                if (model.Status == "617" || model.Status == "786" || model.Status == "790")
+                if (model?.Status == "617" || model?.Status == "786" || model?.Status == "790")
                 {
                     APIUtility.AjaxFail("0", "工单已完工，请勿重新预约", System.Net.HttpStatusCode.NotAcceptable, context: context);
                 }
-                else if (model.WorkOrderID == null)
+                else if (model?.WorkOrderID == null)
                 {
                     APIUtility.AjaxFail("0", "工单信息异常", System.Net.HttpStatusCode.NotAcceptable, context: context);
 

@@ -432,7 +432,7 @@ namespace Bralera.Web.WebAPI.API
                 if (Type == "2")
                 {
                     var prevModel = new sms_workerLocation();
-                    prevModel = new sms_workerLocationService().GetModel(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", user.WorkerCode).AndWhere("", " DateDiff(dd,CreateDate,getdate())=0 ", Cp.SQL).OrderBy(" CreateDate  desc"), true);
+                    prevModel = new sms_workerLocationService().GetModel(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", user.WorkerCode).AndWhere("", " DateDiff(dd,CreateDate,getdate())=0 ", Cp.SQL).OrderBy(" CreateDate  desc"), true) ?? prevModel;
                     var dis = ApiUtils.GetDistance(Convert.ToDouble(prevModel.Lat), Convert.ToDouble(prevModel.Lng), Convert.ToDouble(Lat), Convert.ToDouble(Lng));
                     DateTime overTime = prevModel.CreateDate ?? DateTime.Now;
                     DateTime prevCreateDate = prevModel.UpdateDate ?? DateTime.Now;

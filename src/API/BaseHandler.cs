@@ -202,7 +202,7 @@ namespace Bralera.Web.WebAPI.API
         {
             sys_addressCodeService service = new sys_addressCodeService();
             var result = service.GetDynamic(ParamQuery.Instance().AndWhere("id", code));
-            return result.name == null ? null : result.name;
+            return result?.name;
 
         }
         public static string CodeString(string code)

@@ -104,6 +104,12 @@ namespace Bralera.Core
                 next = current + 1;
             return stem + next.ToString().PadLeft(length, '0');
         }
+
+        /// <summary>As above; db is the caller's unit of work, if any (the key is read on its own context).</summary>
+        public string StoreKeyWithType(IDbContext db, string prefix, string format, int length, string table, string column)
+        {
+            return StoreKeyWithType(prefix, format, length, table, column);
+        }
     }
 
     /// <summary>A service whose rows are read as the entity T.</summary>

@@ -11,5 +11,7 @@ namespace Bralera.Core
         /// <summary>"true" where several companies share one deployment.</summary>
         public string HunHeBuShu { get; set; }
         public string CurrentSite { get; set; }
+        /// <summary>"true" to mask customers' phone numbers in the apps.</summary>
+        public string MobileSecret { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -10,6 +11,7 @@ namespace Bralera.Models
         public string WorkerName { get; set; }
         public string OrganizeName { get; set; }
         public string OrganizeNameTwo { get; set; }
+        public string Password { get; set; }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>
@@ -18,6 +20,27 @@ namespace Bralera.Models
         public sms_worker GetWorkerModel(string workerCode)
         {
             return GetModel(ParamQuery.Instance().AndWhere("WorkerCode", workerCode));
+        }
+
+        /// <summary>Saves every field of the technician (found by WorkerCode); the rows changed.</summary>
+        public int UpdateModel(sms_worker model)
+        {
+            var update = ParamUpdate.Instance();
+            foreach (var prop in typeof(sms_worker).GetProperties().Where(p => p.Name != "WorkerCode"))
+                update.Column(prop.Name, prop.GetValue(model));
+            return Update(update.AndWhere("WorkerCode", model.WorkerCode));
+        }
+
+        /// <summary>
+        /// Work orders still assigned by a technician's number (WorkerID = WorkerNo, as older
+        /// orders were) are moved to his code; the orders changed.
+        /// </summary>
+        public int UpdateWorkerCodeInWorkOrder()
+        {
+            using (var db = Db.Context())
+                return db.Sql("update sms_WorkOrder set WorkerID=(select max(W.WorkerCode) from sms_worker W where W.WorkerNo=sms_WorkOrder.WorkerID) "
+                    + "where WorkerID in (select WorkerNo from sms_worker where WorkerNo<>WorkerCode) "
+                    + "and WorkerID not in (select WorkerCode from sms_worker)").Execute();
         }
     }
 }

@@ -1,9 +1,46 @@
+using System.Collections.Generic;
+using System.Dynamic;
 using Bralera.Core;
+using Bralera.Data;
 
 namespace Bralera.Models
 {
     /// <summary>Province, city and district codes (table sys_addressCode).</summary>
     public class sys_addressCodeService : ServiceBase
     {
+        /// <summary>
+        /// The codes of an address given by names (keys province, city, district, Zone), each level
+        /// looked up under the one above (pid, 0 at the top) by its full name or, failing that, by
+        /// the name it starts with. .Province, .City, .Town ("" where a level is not found) and
+        /// .Zone (null then); null when the province is not found. db: the caller's unit of work.
+        /// </summary>
+        public dynamic GetAddressOnline(IDbContext db, Dictionary<string, string> names)
+        {
+            var own = db == null ? Db.Context() : null;
+            try
+            {
+                string Find(string key, string pid)
+                {
+                    if (string.IsNullOrEmpty(pid) || !names.TryGetValue(key, out var name) || string.IsNullOrWhiteSpace(name))
+                        return null;
+                    name = name.Trim();
+                    return (db ?? own).Sql("select top 1 id from sys_addressCode where pid=@0 and (name=@1 or name like @2) "
+                        + "order by case when name=@1 then 0 else 1 end,id", pid, name, name + "%").QuerySingle<string>();
+                }
+                var province = Find("province", "0");
+                if (province == null)
+                    return null;
+                dynamic result = new ExpandoObject();
+                result.Province = province;
+                result.City = Find("city", province) ?? "";
+                result.Town = Find("district", (string)result.City) ?? "";
+                result.Zone = Find("Zone", (string)result.Town);
+                return result;
+            }
+            finally
+            {
+                own?.Dispose();
+            }
+        }
     }
 }

@@ -12,5 +12,10 @@ namespace Bralera.Models
 
     public class sys_codeService : ServiceBase<sys_code>
     {
+        /// <summary>The text of the code; "" when the code is unknown.</summary>
+        public string GetTextByCode(string code)
+        {
+            return GetField<string>(ParamQuery.Instance().Select("Text").AndWhere("Code", code)) ?? "";
+        }
     }
 }

@@ -8,6 +8,8 @@ namespace Bralera.Models
         public string UserCode { get; set; }
         public string UserMobile { get; set; }
         public string OrganizeCode { get; set; }
+        /// <summary>The user sees only the consumers he handles himself.</summary>
+        public bool? IsSelfView { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>

@@ -28,6 +28,11 @@ namespace Bralera.Utils
             Write(context, status, Answer(code, msg, null));
         }
 
+        public static void AjaxFail(string code, string msg, HttpContext context)
+        {
+            AjaxFail(code, msg, HttpStatusCode.NotAcceptable, context);
+        }
+
         /// <summary>Writes the failure and returns the JSON written.</summary>
         public static string AjaxFailReturn(string code, string msg, HttpStatusCode status, HttpContext context)
         {

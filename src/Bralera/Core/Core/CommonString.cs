@@ -1,0 +1,13 @@
+namespace Bralera.Core.Core
+{
+    /// <summary>Shared constants: the sys_code codes of a work order's status stages.</summary>
+    public static class CommonString
+    {
+        /// <summary>Dispatched to the technician, not yet taken up.</summary>
+        public const string SEND_SERVICE_STATUS = "731";
+        /// <summary>Taken up (booked) by the technician and being handled.</summary>
+        public const string RECEIVING_SERVICE_STATUS = "613";
+        /// <summary>Completed by the technician.</summary>
+        public const string COMPLETE_SERVICE_STATUS = "617";
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>The addresses of consumers (table sms_ConsumerAddress); deleted marks removed ones.</summary>
+    public class sms_ConsumerAddressService : ServiceBase
+    {
+        /// <summary>Adds an address of the consumer (codes and names of each level); its new ID.</summary>
+        public int InsertReturnID(string province, string provinceName, string city, string cityName, string town, string townName,
+            string consumerId, string address, string detailAddress)
+        {
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                db.Sql("insert into sms_ConsumerAddress (ConsumerID,Province,ProvinceName,City,CityName,Town,TownName,Address,DetailAddress,deleted,CreateDate) "
+                    + "values (@0,@1,@2,@3,@4,@5,@6,@7,@8,0,@9)",
+                    consumerId, province, provinceName, city, cityName, town, townName, address, detailAddress, DateTime.Now).Execute();
+                var id = db.Sql("select max(ID) from sms_ConsumerAddress where ConsumerID=@0", consumerId).QuerySingle<int>();
+                db.Commit();
+                return id;
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>The devices installed at consumers (table sms_DeviceRecord); DeviceStatus 0 in use, 1 removed.</summary>
+    public class sms_DeviceRecordService : ServiceBase
+    {
+        /// <summary>
+        /// The filter maintenance of the device: each material replaced on its work orders, with
+        /// how often and when it was last replaced (the finish date of the work order), latest first.
+        /// </summary>
+        public List<object> GetDeviceFilterMantaince(string deviceNo)
+        {
+            return GetDynamicList(ParamQuery.Instance()
+                .Select("B.GoodNo,max(B.Name) as Name,max(B.Model) as Model,count(*) as ReplaceCount,max(A.FinishDate) as LastReplaceDate")
+                .From("sms_WorkOrder A inner join sms_WorkOrderMaterials B on B.BillNo=A.WorkOrderID")
+                .AndWhere("A.DeviceNo", deviceNo)
+                .GroupBy("B.GoodNo")
+                .OrderBy("max(A.FinishDate) desc"));
+        }
+    }
+}

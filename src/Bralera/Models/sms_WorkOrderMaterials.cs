@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>The materials used on a work order (table sms_WorkOrderMaterials, BillNo = the work order).</summary>
+    public class sms_WorkOrderMaterialsService : ServiceBase
+    {
+        /// <summary>
+        /// The consumer's devices in use, with brand and category text; IsAlarm 1 marks the device
+        /// the (alarm) work order is about.
+        /// </summary>
+        public List<object> GetWorkOrderDevice(string workOrderId, string workerCode, string consumerId)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select D.DeviceNo,D.ProductCode,D.Model,B.Text as BrandName,C.Text as CategoryName,D.InstallDate,"
+                    + "case when D.DeviceNo in (select DeviceNo from sms_AlarmTask where WorkOrderID=@1) "
+                    + "or D.DeviceNo in (select DeviceNo from sms_WorkOrder where WorkOrderID=@1) then 1 else 0 end as IsAlarm "
+                    + "from sms_DeviceRecord D left join sys_code B on D.Brand=B.Code left join sys_code C on D.Category=C.Code "
+                    + "where D.ConsumerID=@0 and D.DeviceStatus=0 order by D.InstallDate desc", consumerId, workOrderId).QueryMany<object>();
+        }
+    }
+}
