@@ -11,5 +11,7 @@ namespace Bralera.Core
         /// <summary>"true" where several companies share one deployment.</summary>
         public string HunHeBuShu { get; set; }
         public string CurrentSite { get; set; }
+        /// <summary>"false" where a consumer may be sold a package before he has a device on record.</summary>
+        public string IsConsumerHaveDevice { get; set; }
     }
 }

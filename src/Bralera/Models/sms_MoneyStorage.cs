@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bralera.Core;
+using Bralera.Data;
 
 namespace Bralera.Models
 {
@@ -51,6 +52,28 @@ namespace Bralera.Models
                 .From("sms_WorkOrderMoneyStorage A left join sms_MoneyStorage B on B.StorageNo=A.StorageNo")
                 .AndWhere("A.WorkOrderID", workOrderID)
                 .OrderBy("A.ID"));
+        }
+
+        /// <summary>As above; each call reads on a context of its own, so db is not needed.</summary>
+        public List<dynamic> GetWorkOrderSaleMoneyStorage(string workOrderID, IDbContext db)
+        {
+            return GetWorkOrderSaleMoneyStorage(workOrderID);
+        }
+
+        /// <summary>
+        /// The stored-value balance (AmountLess, with ConsumerID and Mobile) of the consumer with
+        /// this mobile, summed over his organizes or only the given organize's; null when he has none.
+        /// </summary>
+        public dynamic GetAmountLess(string mobile, string organize)
+        {
+            var query = ParamQuery.Instance()
+                .Select("B.ConsumerID,B.Mobile,sum(A.AmountLess) as AmountLess")
+                .From("sms_ConsumerPrestoreMap A inner join sms_Consumer B on B.ConsumerID=A.ConsumerID")
+                .AndWhere("B.Mobile", mobile ?? "")
+                .GroupBy("B.ConsumerID,B.Mobile");
+            if (!string.IsNullOrEmpty(organize))
+                query.AndWhere("A.Organize", organize);
+            return GetDynamic(query);
         }
     }
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -12,5 +15,76 @@ namespace Bralera.Models
 
     public class sys_codeService : ServiceBase<sys_code>
     {
+        /// <summary>Enabled codes (Code as value, Text as text) in Seq order.</summary>
+        private ParamQuery Codes(string codeType)
+        {
+            var query = ParamQuery.Instance().Select("Code as value,Text as text,ParentCode").AndWhere("IsEnable", 1).OrderBy("Seq,Code");
+            if (codeType != null)
+                query.AndWhere("CodeType", codeType);
+            return query;
+        }
+
+        /// <summary>Only the organize's own codes and those shared by all (no organize).</summary>
+        private static ParamQuery OfOrganize(ParamQuery query, string organize)
+        {
+            return query.AndWhere("OrganizeCode", organize ?? "", w => "(isnull(OrganizeCode,'')='' or OrganizeCode=" + w.Param() + ")");
+        }
+
+        /// <summary>The enabled children of a code that have a text.</summary>
+        public List<dynamic> GetValueTextListByParentCodeNoNull(string parentCode)
+        {
+            return GetDynamicList(Codes(null).AndWhere("ParentCode", parentCode).AndWhere("Text", null, Cp.NotFitNULL));
+        }
+
+        /// <summary>The codes of a type for an organize (its own and the shared ones), read anew.</summary>
+        public List<object> GetCodeTextListByTypeNoCache(string codeType, dynamic organize)
+        {
+            return GetDynamicList(OfOrganize(Codes(codeType), (string)organize)).Cast<object>().ToList();
+        }
+
+        /// <summary>The codes of a type for an organize (its own and the shared ones).</summary>
+        public IEnumerable<dynamic> GetInterfaceValueTextListByType(string codeType, string organize)
+        {
+            return GetDynamicList(OfOrganize(Codes(codeType), organize));
+        }
+
+        /// <summary>The top codes of a type (no parent).</summary>
+        public List<dynamic> GetFirstUsedType(string codeType)
+        {
+            return GetDynamicList(Codes(codeType).AndWhere("ParentCode", null, Cp.FitNULL));
+        }
+
+        /// <summary>All codes of a type with their parents, read anew.</summary>
+        public List<dynamic> GetValueTextListByTypeParentNoCache(string codeType)
+        {
+            return GetDynamicList(Codes(codeType));
+        }
+
+        /// <summary>The codes of a type under a parent.</summary>
+        public List<dynamic> GetSecondUsedType(string codeType, string parentCode)
+        {
+            return GetDynamicList(Codes(codeType).AndWhere("ParentCode", parentCode));
+        }
+
+        /// <summary>The codes of a type under a parent, for an organize (its own and the shared ones).</summary>
+        public List<dynamic> GetValueTextListByTypeAndParentCodeInterface(string codeType, string parentCode, dynamic organize)
+        {
+            return GetDynamicList(OfOrganize(Codes(codeType).AndWhere("ParentCode", parentCode), (string)organize));
+        }
+
+        /// <summary>
+        /// A new key for column of sys_code; rule "maxplus": the highest numeric key plus step.
+        /// </summary>
+        public string GetNewKey(string column, string rule, int step)
+        {
+            var keys = GetDynamicList(ParamQuery.Instance().Select(column + " as k"));
+            long max = 0;
+            foreach (var row in keys)
+            {
+                if (long.TryParse(Convert.ToString(row.k), out long value) && value > max)
+                    max = value;
+            }
+            return (max + Math.Max(step, 1)).ToString();
+        }
     }
 }

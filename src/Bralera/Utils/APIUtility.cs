@@ -1,5 +1,6 @@
 using System.Net;
 using System.Web;
+using Bralera.WeChat.MP.app;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -42,6 +43,26 @@ namespace Bralera.Utils
         public static void OLAjaxReturnInfo(string orderNumber, string message, int code, HttpContext context, string action = "")
         {
             Write(context, HttpStatusCode.OK, OLAnswer(orderNumber, message, code, action));
+        }
+
+        /// <summary>The WeChat official account (its pay API), as configured.</summary>
+        public static WXAPI GetWXInstance()
+        {
+            return new WXAPI(ZConfig.GetConfigString("WxAppID"), ZConfig.GetConfigString("WxAppSecret"));
+        }
+
+        /// <summary>The technicians' and consumers' mini program: appId, or the configured one when empty.</summary>
+        public static WXAppAPI GetWXAppInstance(string appId)
+        {
+            return string.IsNullOrEmpty(appId)
+                ? new WXAppAPI(ZConfig.GetConfigString("WxMiniAppID"), ZConfig.GetConfigString("WxMiniAppSecret"))
+                : new WXAppAPI(appId, "");
+        }
+
+        /// <summary>The mall's mini program, as configured.</summary>
+        public static WXAppAPI GetWXMallAppInstance()
+        {
+            return new WXAppAPI(ZConfig.GetConfigString("WxMallAppID"), ZConfig.GetConfigString("WxMallAppSecret"));
         }
 
         private static JObject Answer(string code, string msg, JToken data)

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Bralera.Web.WebAPI.API;
 
 namespace Bralera.Utils
@@ -9,6 +10,12 @@ namespace Bralera.Utils
         public static string GetGUID()
         {
             return Guid.NewGuid().ToString();
+        }
+
+        /// <summary>The text without the characters that would break SQL, HTML or JSON (quotes, brackets, separators).</summary>
+        public static string FilterSpecial(string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : Regex.Replace(text, @"['""<>;&\\%\[\]{}|]", "").Trim();
         }
 
         /// <summary>Writes one row to app_error_log (as BaseHandler.logDB does).</summary>

@@ -1,0 +1,60 @@
+using System;
+using Bralera.Core;
+using Bralera.Web.Areas.Sms.Models;
+
+namespace Bralera.Models
+{
+    /// <summary>A sales order (table psi_salesOrder; its lines are psi_salesOrderGoods rows).</summary>
+    public class psi_salesOrder
+    {
+        public string BillNo { get; set; }
+        public string ConsumerID { get; set; }
+        public string PayType { get; set; }
+        public decimal? PayMoeny { get; set; }
+        public bool? IsPay { get; set; }
+    }
+
+    public class psi_salesOrderService : ServiceBase<psi_salesOrder>
+    {
+        /// <summary>
+        /// Places a package (filter combo) order for a consumer: a psi_salesOrder (BillNo
+        /// TCyymmdd#####, unpaid, PayMoeny = the package's sale price), its one line, and the
+        /// consumer's package (sms_consumerProduct, valid LimitedTime days from now). The new
+        /// BillNo, or "" when the consumer or the package (enabled, not deleted) is unknown.
+        /// </summary>
+        public string SetShopOrderList(string productCode, string isPointStock, string organize, string consumerID, string payType,
+            string orderPeopleName, string beinviteWorkerNo, string tuiJianWorkerID, string deviceNo, string remark)
+        {
+            if (string.IsNullOrEmpty(consumerID) || string.IsNullOrEmpty(productCode))
+                return "";
+            var package = new sms_materialService().GetModel(ParamQuery.Instance()
+                .AndWhere("MaterialCode", productCode).AndWhere("Deleted", 0).AndWhere("IsEnable", 1));
+            if (package == null)
+                return "";
+            var billNo = StoreKeyWithType("TC", "yymmdd", 5, "psi_salesOrder", "BillNo");
+            var now = DateTime.Now;
+            var price = package.SalePrice ?? 0;
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var serialNum = string.IsNullOrEmpty(deviceNo) ? null
+                    : db.Sql("select SerialNum from sms_DeviceRecord where DeviceNo=@0", deviceNo).QuerySingle<string>();
+                db.Sql("insert into psi_salesOrder (BillNo,ConsumerID,Organize,BillDate,PayType,PayMoeny,TotalMoney,IsPay,DeviceNo,OrderPeopleName,TaoBaoTradeNo,TuiJianWorkerID,IsPointStock,Remark,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,@10,@11,@12,@13,@14,@15)",
+                    billNo, consumerID, organize, now, payType, price, price, false, deviceNo, orderPeopleName, beinviteWorkerNo, tuiJianWorkerID, isPointStock, remark, tuiJianWorkerID, now).Execute();
+                db.Sql("insert into psi_salesOrderGoods (BillNo,Seq,ProductCode,GoodName,Model,Unit,Num,UnitPrice,Money) values (@0,@1,@2,@3,@4,@5,@6,@7,@8)",
+                    billNo, 1, package.MaterialCode, package.MaterialName, package.Model, package.Unit, 1, price, price).Execute();
+                db.Sql("insert into sms_consumerProduct (SaleOrderID,ConsumerID,ProductCode,ProductName,DeviceNo,SerialNum,ServiceTimes,EndDate,TuiPeople,Status,Remark,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,@10,@11)",
+                    billNo, consumerID, package.MaterialCode, package.MaterialName, deviceNo, serialNum, package.ServiceTimes ?? 0,
+                    now.AddDays(package.LimitedTime ?? 0), tuiJianWorkerID, sms_consumerProductService.Unpaid, remark, now).Execute();
+                db.Commit();
+            }
+            return billNo;
+        }
+
+        /// <summary>Whether the work order's sales order is paid.</summary>
+        public bool GetPayStatus(string workOrderID)
+        {
+            return GetField<int>(ParamQuery.Instance().Select("count(*)")
+                .AndWhere("WorkOrderID", workOrderID).AndWhere("IsPay", 1)) > 0;
+        }
+    }
+}

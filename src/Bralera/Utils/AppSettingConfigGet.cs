@@ -1,0 +1,20 @@
+using System.Configuration;
+
+namespace Bralera.Utils
+{
+    /// <summary>The WeChat Pay merchant settings (web.config appSettings).</summary>
+    public class AppSettingConfigGet
+    {
+        /// <summary>The merchant number (mch_id) payments go to.</summary>
+        public static string WxSupplyID => ConfigurationManager.AppSettings["WxSupplyID"] ?? "";
+
+        /// <summary>The merchant's signing key.</summary>
+        public static string WxSupplyKey => ConfigurationManager.AppSettings["WxSupplyKey"] ?? "";
+
+        /// <summary>The address WeChat Pay notifies of a payment.</summary>
+        public static string GetCallBackUrl()
+        {
+            return ConfigurationManager.AppSettings["WxPayCallBackUrl"] ?? "";
+        }
+    }
+}

@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Bralera.Core;
+using Bralera.Models;
+
+namespace Bralera.Web.Areas.Sms.Models
+{
+    /// <summary>
+    /// A material (table sms_material): a device (EquipmentType 618), a package of goods (732, its
+    /// goods in sms_productGoods) or a part / filter; Deleted and IsEnable say whether it is offered.
+    /// </summary>
+    public class sms_material
+    {
+        public string MaterialCode { get; set; }
+        public string MaterialName { get; set; }
+        public string Model { get; set; }
+        public string Unit { get; set; }
+        public decimal? SalePrice { get; set; }
+        public string UsedBrand { get; set; }
+        public string UsedType { get; set; }
+        public string EquipmentType { get; set; }
+        public string FactoryCode { get; set; }
+        public int? ServiceTimes { get; set; }
+        public int? LimitedTime { get; set; }
+    }
+
+    public class sms_materialService : ServiceBase<sms_material>
+    {
+        /// <summary>Equipment types: devices, packages.</summary>
+        public const string Device = "618";
+        public const string Package = "732";
+
+        private const string Fields = "A.MaterialCode,A.MaterialName,A.Model,A.Unit,A.SalePrice,A.UsedBrand,A.UsedType,A.EquipmentType,A.FactoryCode,A.Specifications,A.Pic";
+
+        /// <summary>Offered materials (not deleted, enabled) as A.</summary>
+        private static ParamQuery Offered(string fields = Fields)
+        {
+            return ParamQuery.Instance().Select(fields).From("sms_material A").AndWhere("A.Deleted", 0).AndWhere("A.IsEnable", 1);
+        }
+
+        /// <summary>Any of the columns contains the value.</summary>
+        private static Func<WhereData, string> AnyLike(params string[] columns)
+        {
+            return w =>
+            {
+                var p = w.Param("%" + w.Value + "%");
+                return "(" + string.Join(" or ", columns.Select(c => c + " like " + p)) + ")";
+            };
+        }
+
+        private static ParamQuery Search(ParamQuery query, string key, params string[] columns)
+        {
+            return string.IsNullOrEmpty(key) ? query : query.AndWhere("", key, AnyLike(columns));
+        }
+
+        /// <summary>A.MaterialCode is a good of the package whose code is the value.</summary>
+        private static readonly Func<WhereData, string> InPackage =
+            w => "A.MaterialCode in (select GoodNo from sms_productGoods where deleted=0 and BillNo=" + w.Param() + ")";
+
+        /// <summary>The technician (value) has A's material in stock.</summary>
+        private static readonly Func<WhereData, string> InStock =
+            w => "exists (select 1 from wsi_warehouseStock S inner join sys_userWarehouseMap U on U.WarehouseCode=S.WarehouseCode where S.MaterialCode=A.MaterialCode and S.StockNum>0 and U.UserCode=" + w.Param() + ")";
+
+        /// <summary>The technician's stock per material, over his warehouses.</summary>
+        public static Dictionary<string, int> WorkerStock(string workerCode)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select S.MaterialCode,sum(S.StockNum) as StockNum from wsi_warehouseStock S inner join sys_userWarehouseMap U on U.WarehouseCode=S.WarehouseCode where U.UserCode=@0 group by S.MaterialCode", workerCode ?? "")
+                    .QueryMany<object>().Cast<dynamic>()
+                    .ToDictionary(r => (string)r.MaterialCode, r => Convert.ToInt32((object)r.StockNum), StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The pieces of each material already on the work order.</summary>
+        private static Dictionary<string, int> UsedOnWorkOrder(string workOrderID)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select GoodNo,sum(Num) as Num from sms_WorkOrderMaterials where BillNo=@0 group by GoodNo", workOrderID ?? "")
+                    .QueryMany<object>().Cast<dynamic>().Where(r => r.GoodNo != null)
+                    .ToDictionary(r => (string)r.GoodNo, r => Convert.ToInt32((object)r.Num ?? 0), StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Adds StockNum (the technician's) and/or UsedNum (on the work order) to each row.</summary>
+        private static IEnumerable<dynamic> WithNums(IEnumerable<dynamic> rows, string workerCode, string workOrderID)
+        {
+            var stock = workerCode == null ? null : WorkerStock(workerCode);
+            var used = workOrderID == null ? null : UsedOnWorkOrder(workOrderID);
+            foreach (var row in rows)
+            {
+                string code = row.MaterialCode;
+                if (stock != null)
+                    row.StockNum = stock.TryGetValue(code, out var s) ? s : 0;
+                if (used != null)
+                    row.UsedNum = used.TryGetValue(code, out var u) ? u : 0;
+            }
+            return rows;
+        }
+
+        private dynamic Page(ParamQuery query, int pageNum, int pageSize, string workerCode, string workOrderID)
+        {
+            var page = GetDynamicListWithPaging(query.OrderBy("A.MaterialCode").Paging(pageNum, pageSize));
+            WithNums(page.rows, workerCode, workOrderID);
+            return page;
+        }
+
+        /// <summary>Each package of the query with its goods (name and pieces).</summary>
+        private List<object> Packages(ParamQuery query)
+        {
+            var goods = new sms_productGoodsService();
+            return GetDynamicList(query.OrderBy("A.MaterialCode")).Select(p => (object)new
+            {
+                product = p,
+                goodsList = goods.GetDynamicList(ParamQuery.Instance().Select("A.GoodNo as MaterialCode,B.MaterialName,B.Model,A.Num")
+                    .From("sms_productGoods A left join sms_material B on B.MaterialCode=A.GoodNo")
+                    .AndWhere("A.BillNo", (string)p.MaterialCode).AndWhere("A.deleted", 0).OrderBy("A.Seq,A.GoodNo"))
+            }).ToList();
+        }
+
+        private static ParamQuery PackageQuery()
+        {
+            return Offered(Fields + ",A.ServiceTimes,A.LimitedTime,A.BindSecuritys").AndWhere("A.EquipmentType", Package);
+        }
+
+        /// <summary>The packages of a brand and use type (each when empty), with their goods.</summary>
+        public List<object> GetPackageList(string brand, string usedType)
+        {
+            var query = PackageQuery();
+            if (!string.IsNullOrEmpty(brand))
+                query.AndWhere("A.UsedBrand", brand);
+            if (!string.IsNullOrEmpty(usedType))
+                query.AndWhere("A.UsedType", usedType);
+            return Packages(query);
+        }
+
+        /// <summary>The packages that go with a main product (sms_PackageGoods), with their goods.</summary>
+        public List<object> GetPackageList(string goodNo)
+        {
+            return Packages(PackageQuery().AndWhere("", goodNo ?? "",
+                w => "A.MaterialCode in (select BillNo from sms_PackageGoods where GoodNo=" + w.Param() + ")"));
+        }
+
+        /// <summary>All devices offered: code, name and model.</summary>
+        public List<dynamic> GetAllProductForIndexList()
+        {
+            return GetDynamicList(Offered("A.MaterialCode as value,A.MaterialName as text,A.Model").AndWhere("A.EquipmentType", Device).OrderBy("A.MaterialCode"));
+        }
+
+        /// <summary>The devices whose model or name contains the keyword.</summary>
+        public List<dynamic> GetProductsByModel(string keyName)
+        {
+            return GetDynamicList(Search(Offered().AndWhere("A.EquipmentType", Device), keyName, "A.Model", "A.MaterialName").OrderBy("A.MaterialCode"));
+        }
+
+        /// <summary>A material and the goods of its BOM (of that equipment type when given).</summary>
+        public object GetProductAndFilterListByMaterialCode(SecureWorker user, string materialCode, string energyType)
+        {
+            var product = GetDynamic(ParamQuery.Instance().Select(Fields).From("sms_material A").AndWhere("A.MaterialCode", materialCode ?? "").AndWhere("A.Deleted", 0));
+            var filters = Offered(Fields + ",G.Num").From("sms_material A inner join sms_productGoods G on G.GoodNo=A.MaterialCode")
+                .AndWhere("G.BillNo", materialCode ?? "").AndWhere("G.deleted", 0);
+            if (!string.IsNullOrEmpty(energyType))
+                filters.AndWhere("A.EquipmentType", energyType);
+            return new { product, filters = GetDynamicList(filters.OrderBy("G.Seq,A.MaterialCode")) };
+        }
+
+        /// <summary>A page of the packages (name or code search, brand, the organize's and the shared ones).</summary>
+        public dynamic AddProductsWorkOder(string keyName, string brand, int pageSize, int pageNum, string organizeCode)
+        {
+            var query = Search(PackageQuery(), keyName, "A.MaterialName", "A.MaterialCode");
+            if (!string.IsNullOrEmpty(brand))
+                query.AndWhere("A.UsedBrand", brand);
+            if (!string.IsNullOrEmpty(organizeCode))
+                query.AndWhere("", organizeCode, w => "(isnull(A.Organize,'')='' or A.Organize=" + w.Param() + ")");
+            return Page(query, pageNum, pageSize, null, null);
+        }
+
+        private static ParamQuery IndexQuery(string type, string code, string keyWords)
+        {
+            var query = Search(Offered().AndWhere("A.EquipmentType", type), keyWords, "A.MaterialName", "A.Model", "A.MaterialCode", "A.FactoryCode");
+            return string.IsNullOrEmpty(code) ? query : query.AndWhere("", code, InPackage);
+        }
+
+        /// <summary>
+        /// A page of the materials of an equipment type (the goods of package code only, when
+        /// given; keyword search), with the technician's stock and the pieces on the work order.
+        /// </summary>
+        public dynamic GetAllMaterialForIndexList(string workOrderID, string type, string workerCode, string code, string keyWords, int pageSize, int pageNum, out int total)
+        {
+            var page = Page(IndexQuery(type, code, keyWords), pageNum, pageSize, workerCode, workOrderID);
+            total = page.total;
+            return page.rows;
+        }
+
+        /// <summary>As GetAllMaterialForIndexList, all of them at once.</summary>
+        public List<dynamic> GetAllMaterialForIndexListOld(string workOrderID, string type, string workerCode, string code, string keyWords)
+        {
+            return WithNums(GetDynamicList(IndexQuery(type, code, keyWords).OrderBy("A.MaterialCode")), workerCode, workOrderID).ToList();
+        }
+
+        /// <summary>
+        /// A page of the parts (no devices) for a work order: of a brand, name/model search, only
+        /// the BOM of the order's product line productsRowID (isBom "1"), only those in the
+        /// technician's stock (isStock "1"); with his stock and the pieces on the order.
+        /// </summary>
+        public dynamic GetFilterList(string workerCode, string workOrderID, string productsRowID, string brand, string name, string isBom, string isStock, int currentPage, int perPage)
+        {
+            var query = Search(Offered().AndWhere("A.EquipmentType", Device, Cp.NotEqual), name, "A.MaterialName", "A.Model");
+            if (!string.IsNullOrEmpty(brand))
+                query.AndWhere("A.UsedBrand", brand);
+            if (isBom == "1")
+                query.AndWhere("", productsRowID ?? "", w => "A.MaterialCode in (select G.GoodNo from sms_productGoods G inner join sms_WorkOrderProducts P on P.GoodNo=G.BillNo where G.deleted=0 and P.RowId=" + w.Param() + ")");
+            if (isStock == "1")
+                query.AndWhere("", workerCode ?? "", InStock);
+            return Page(query, currentPage, perPage, workerCode, workOrderID);
+        }
+
+        /// <summary>
+        /// A page of the materials a technician may apply for: of an equipment type, brand and use
+        /// type, key search, only packages with a BOM (isBom "1"), the organize's and the shared
+        /// ones; with his stock.
+        /// </summary>
+        public dynamic GetMaterialList(string workerCode, string type, string key, string usedBrand, string usedType, string isBom, int pageSize, int pageNum, string organizeCode)
+        {
+            var query = Search(Offered(), key, "A.MaterialName", "A.Model", "A.MaterialCode");
+            if (!string.IsNullOrEmpty(type))
+                query.AndWhere("A.EquipmentType", type);
+            if (!string.IsNullOrEmpty(usedBrand))
+                query.AndWhere("A.UsedBrand", usedBrand);
+            if (!string.IsNullOrEmpty(usedType))
+                query.AndWhere("A.UsedType", usedType);
+            if (isBom == "1")
+                query.AndWhere("", "exists (select 1 from sms_productGoods G where G.BillNo=A.MaterialCode and G.deleted=0)", Cp.SQL);
+            if (!string.IsNullOrEmpty(organizeCode))
+                query.AndWhere("", organizeCode, w => "(isnull(A.Organize,'')='' or A.Organize=" + w.Param() + ")");
+            return Page(query, pageNum, pageSize, workerCode, null);
+        }
+
+        /// <summary>A page of the parts (no devices) by key, with the pieces already on the work order.</summary>
+        public dynamic GetMaterialPage(string workOrderID, string key, int pageSize, int pageNum)
+        {
+            return Page(Search(Offered().AndWhere("A.EquipmentType", Device, Cp.NotEqual), key, "A.MaterialName", "A.Model", "A.MaterialCode"),
+                pageNum, pageSize, null, workOrderID);
+        }
+
+        /// <summary>The technician's warehouses (code and name).</summary>
+        public List<dynamic> GetWarehouseStock(string workerCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("A.WarehouseCode,A.WarehouseName")
+                .From("sys_warehouse A inner join sys_userWarehouseMap B on B.WarehouseCode=A.WarehouseCode")
+                .AndWhere("B.UserCode", workerCode ?? "").OrderBy("A.WarehouseCode"));
+        }
+
+        /// <summary>
+        /// Saves a product: the material with materialCode is updated when it exists, else added
+        /// (code CPyymmdd#### when none is given), enabled. The rows written.
+        /// </summary>
+        public int AddProduct(string materialCode, string workerCode, string equipmentType, string companyCode, string materialName, string model,
+            string usedBrand, string usedType, string pic, string reminderTime)
+        {
+            int.TryParse(reminderTime, out var reminder);
+            if (!string.IsNullOrEmpty(materialCode) && GetModel(ParamQuery.Instance().Select("MaterialCode").AndWhere("MaterialCode", materialCode)) != null)
+                return Update(ParamUpdate.Instance().Column("EquipmentType", equipmentType).Column("CompanyCode", companyCode)
+                    .Column("MaterialName", materialName).Column("Model", model).Column("UsedBrand", usedBrand).Column("UsedType", usedType)
+                    .Column("Pic", pic).Column("ReminderTime", reminder).Column("Deleted", 0).AndWhere("MaterialCode", materialCode));
+            if (string.IsNullOrEmpty(materialCode))
+                materialCode = StoreKeyWithType("CP", "yymmdd", 4, "sms_material", "MaterialCode");
+            return Insert(ParamInsert.Instance().Column("MaterialCode", materialCode).Column("EquipmentType", equipmentType)
+                .Column("CompanyCode", companyCode).Column("MaterialName", materialName).Column("Model", model)
+                .Column("UsedBrand", usedBrand).Column("UsedType", usedType).Column("Pic", pic).Column("ReminderTime", reminder)
+                .Column("IsEnable", 1).Column("Deleted", 0).Column("CreatePerson", workerCode).Column("CreateDate", DateTime.Now));
+        }
+
+        /// <summary>
+        /// Puts a product on the work order (a sms_WorkOrderProducts line from the material): 1;
+        /// -1 when it is on the order already; -2 when the order or the material is unknown.
+        /// </summary>
+        public int ApplyWorkProduct(string workOrderID, string materialCode, string workerCode)
+        {
+            using (var db = Db.Context())
+            {
+                var material = db.Sql("select MaterialCode,MaterialName,Model,Unit,SalePrice,UsedBrand,UsedType,EquipmentType,FactoryCode,LimitedTime from sms_material where MaterialCode=@0 and Deleted=0", materialCode ?? "").QuerySingle<sms_material>();
+                if (material == null || db.Sql("select WorkOrderID from sms_WorkOrder where WorkOrderID=@0", workOrderID ?? "").QuerySingle<string>() == null)
+                    return -2;
+                if (db.Sql("select count(*) from sms_WorkOrderProducts where BillNo=@0 and GoodNo=@1 and IsDeleted=0", workOrderID, materialCode).QuerySingle<int>() > 0)
+                    return -1;
+                db.Sql("insert into sms_WorkOrderProducts (RowId,BillNo,GoodNo,Name,Model,Unit,Num,UnitPrice,Money,Brand,BrandName,UsedType,UsedTypeName,EquipmentType,FactoryCode,LimitedTime,IsDeleted,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,(select Text from sys_code where Code=@9),@10,(select Text from sys_code where Code=@10),@11,@12,@13,@14,@15,@16)",
+                    Guid.NewGuid().ToString(), workOrderID, material.MaterialCode, material.MaterialName, material.Model, material.Unit, 1,
+                    material.SalePrice ?? 0, material.SalePrice ?? 0, material.UsedBrand, material.UsedType, material.EquipmentType,
+                    material.FactoryCode, material.LimitedTime, 0, workerCode, DateTime.Now).Execute();
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Takes a product (the line rowID when given) off the work order, with the materials used
+        /// on it: 1; -2 when it is not on the order.
+        /// </summary>
+        public int DelWorkProduct(string workOrderID, string materialCode, string workerCode, string rowID)
+        {
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var rowId = db.Sql("select RowId from sms_WorkOrderProducts where BillNo=@0 and GoodNo=@1 and (@2='' or RowId=@2)",
+                    workOrderID ?? "", materialCode ?? "", rowID ?? "").QuerySingle<string>();
+                if (rowId == null)
+                    return -2;
+                db.Sql("delete from sms_WorkOrderMaterials where BillNo=@0 and WorkProductsRowID=@1", workOrderID, rowId).Execute();
+                db.Sql("delete from sms_WorkOrderProducts where BillNo=@0 and RowId=@1", workOrderID, rowId).Execute();
+                db.Commit();
+                return 1;
+            }
+        }
+    }
+}
