@@ -53,7 +53,7 @@ namespace Bralera.Models
         }
 
         /// <summary>
-        /// Takes back package goods used without work order number: the line (ID, or RowId) of
+        /// Takes back package goods used without work order number: the line (ID, or RowId, or any) of
         /// workOrderID from package sales order billNo loses num pieces, or is removed when num is
         /// 0 or all of it. The lines changed.
         /// </summary>
@@ -61,7 +61,7 @@ namespace Bralera.Models
         {
             using (var db = Db.Context())
             {
-                dynamic line = db.Sql("select ID,Num from sms_WorkOrderMaterials where BillNo=@0 and CardNumber=@1 and (ID=@2 or (@2=0 and RowId=@3))",
+                dynamic line = db.Sql("select ID,Num from sms_WorkOrderMaterials where BillNo=@0 and CardNumber=@1 and (ID=@2 or (@2=0 and (@3='' or RowId=@3)))",
                     workOrderID, billNo, id, rowID ?? "").QuerySingle();
                 if (line == null)
                     return 0;
