@@ -60,7 +60,11 @@ CREATE TABLE sys_code (
   Seq         INT,
   Description VARCHAR(500),
   PicUrl      VARCHAR(500),
-  IsDefault   TINYINT(1)
+  IsDefault   TINYINT(1),
+  Value        VARCHAR(200),
+  OrganizeCode VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
 );
 
 CREATE TABLE sys_addressCode (
@@ -80,7 +84,8 @@ CREATE TABLE sys_organize (
   ParentCode     VARCHAR(50),
   NetPointType   VARCHAR(10),
   IsServicePoint TINYINT(1),
-  OrganizeID     VARCHAR(50)
+  OrganizeID     VARCHAR(50),
+  ManageBrandName VARCHAR(1000)
 );
 
 CREATE TABLE sms_serviceLog (
@@ -127,7 +132,20 @@ CREATE TABLE sms_WorkOrderProducts (
   Name       VARCHAR(200),
   Brand      VARCHAR(50),
   UsedType   VARCHAR(50),
-  ProductPic VARCHAR(500)
+  ProductPic VARCHAR(500),
+  RowId         VARCHAR(50),
+  Unit          VARCHAR(20),
+  Num           DECIMAL(18,2),
+  UnitPrice     DECIMAL(18,2),
+  Money         DECIMAL(18,2),
+  BrandName     VARCHAR(200),
+  UsedTypeName  VARCHAR(200),
+  EquipmentType VARCHAR(50),
+  FactoryCode   VARCHAR(100),
+  LimitedTime   INT,
+  IsDeleted     TINYINT(1),
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME
 );
 
 CREATE TABLE sys_menu (
@@ -155,7 +173,8 @@ CREATE TABLE sms_WorkOrder (
   DeviceNo          VARCHAR(50),
   AppointmentDate   DATETIME,
   DistributeDate    DATETIME,
-  FinishDate        DATETIME
+  FinishDate        DATETIME,
+  ProductNo    VARCHAR(50)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -167,7 +186,20 @@ CREATE TABLE sms_WorkOrderMaterials (
   Unit      VARCHAR(20),
   Num       INT,
   UnitPrice DECIMAL(18,2),
-  Money     DECIMAL(18,2)
+  Money     DECIMAL(18,2),
+  Seq               INT,
+  RowId             VARCHAR(50),
+  Brand             VARCHAR(50),
+  UsedType          VARCHAR(50),
+  EquipmentType     VARCHAR(50),
+  Specifications    VARCHAR(200),
+  FactoryCode       VARCHAR(100),
+  SourceGoodNo      VARCHAR(50),
+  WorkProductsRowID VARCHAR(50),
+  CardNumber        VARCHAR(50),
+  UsedSource        INT,
+  CreatePerson      VARCHAR(50),
+  CreateDate        DATETIME
 );
 
 CREATE TABLE sms_MoneyStorage (
@@ -203,7 +235,14 @@ CREATE TABLE psi_salesOrder (
   IsPay        TINYINT(1),
   IsUse        VARCHAR(10),
   CreatePerson VARCHAR(50),
-  CreateDate   DATETIME
+  CreateDate   DATETIME,
+  PayDate         DATETIME,
+  DeviceNo        VARCHAR(50),
+  OrderPeopleName VARCHAR(100),
+  TaoBaoTradeNo   VARCHAR(100),
+  TuiJianWorkerID VARCHAR(50),
+  IsPointStock    VARCHAR(10),
+  Remark          VARCHAR(500)
 );
 
 CREATE TABLE psi_salesOrderGoods (
@@ -335,7 +374,12 @@ CREATE TABLE sms_Consumer (
   CreatePerson             VARCHAR(50),
   CreateDate               DATETIME,
   UpdatePerson             VARCHAR(50),
-  UpdateDate               DATETIME
+  UpdateDate               DATETIME,
+  Province      VARCHAR(50),
+  City          VARCHAR(50),
+  Area          VARCHAR(50),
+  DetailAddress VARCHAR(500),
+  OrganizeName  VARCHAR(100)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -358,7 +402,10 @@ CREATE TABLE sms_ConsumerAddress (
   Address       VARCHAR(500),
   DetailAddress VARCHAR(500),
   deleted       TINYINT(1) NOT NULL DEFAULT 0,
-  CreateDate    DATETIME
+  CreateDate    DATETIME,
+  Name          VARCHAR(100),
+  Mobile        VARCHAR(20),
+  Area          VARCHAR(50)
 );
 
 CREATE TABLE sms_material (
@@ -367,7 +414,22 @@ CREATE TABLE sms_material (
   Model        VARCHAR(100),
   UsedType     VARCHAR(50),
   UsedBrand    VARCHAR(50),
-  pic          VARCHAR(500)
+  pic          VARCHAR(500),
+  Unit           VARCHAR(20),
+  SalePrice      DECIMAL(18,2),
+  EquipmentType  VARCHAR(50),
+  FactoryCode    VARCHAR(100),
+  CompanyCode    VARCHAR(100),
+  Specifications VARCHAR(200),
+  ServiceTimes   INT,
+  LimitedTime    INT,
+  ReminderTime   INT,
+  BindSecuritys  VARCHAR(500),
+  Organize       VARCHAR(50),
+  IsEnable       TINYINT(1),
+  Deleted        TINYINT(1),
+  CreatePerson   VARCHAR(50),
+  CreateDate     DATETIME
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -389,7 +451,8 @@ CREATE TABLE sms_DeviceRecord (
   CreatePerson      VARCHAR(50),
   CreateDate        DATETIME,
   UpdatePerson      VARCHAR(50),
-  UpdateDate        DATETIME
+  UpdateDate        DATETIME,
+  SerialNum         VARCHAR(100)
 );
 
 CREATE TABLE sms_maintainLog (
@@ -481,7 +544,230 @@ CREATE TABLE sms_Announcement (
   ID         INT AUTO_INCREMENT PRIMARY KEY,
   Title      VARCHAR(200),
   Content    TEXT,
-  CreateDate DATETIME
+  CreateDate DATETIME,
+  AnnouncementID VARCHAR(50)
+);
+
+CREATE TABLE sms_consumerProduct (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  SaleOrderID  VARCHAR(50),
+  ConsumerID   VARCHAR(50),
+  ProductCode  VARCHAR(50),
+  ProductName  VARCHAR(200),
+  DeviceNo     VARCHAR(50),
+  SerialNum    VARCHAR(100),
+  ServiceTimes INT,
+  EndDate      DATETIME,
+  TuiPeople    VARCHAR(50),
+  Status       VARCHAR(20),
+  Remark       VARCHAR(500),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_ConsumerStorageLog (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID     VARCHAR(50),
+  StorageNo      VARCHAR(50),
+  SaleOrderNo    VARCHAR(50),
+  PrincipalMoney DECIMAL(18,2),
+  InterestsMoney DECIMAL(18,2),
+  PayMoney       DECIMAL(18,2),
+  TuiJianID      VARCHAR(50),
+  TaoBaoTradeNo  VARCHAR(100),
+  platform       VARCHAR(20),
+  PayStatus      VARCHAR(20),
+  PayType        VARCHAR(50),
+  Remark         VARCHAR(500),
+  CreateDate     DATETIME
+);
+
+CREATE TABLE sms_ConsumerPrestoreMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID VARCHAR(50),
+  Organize   VARCHAR(50),
+  TotalMoney DECIMAL(18,2),
+  UsedMoney  DECIMAL(18,2),
+  AmountLess DECIMAL(18,2),
+  UpdateDate DATETIME
+);
+
+CREATE TABLE sms_WXRepair (
+  RepairOrder VARCHAR(50) NOT NULL PRIMARY KEY,
+  Mobile      VARCHAR(20),
+  Remark      VARCHAR(500),
+  totalPrice  DECIMAL(18,2),
+  IsPay       TINYINT(1),
+  PayType     VARCHAR(50),
+  PayDate     DATETIME
+);
+
+CREATE TABLE sms_productGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     INT,
+  Seq     INT,
+  deleted TINYINT(1)
+);
+
+CREATE TABLE sms_PackageGoods (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo        VARCHAR(50),
+  GoodNo        VARCHAR(50),
+  EquipmentType VARCHAR(50)
+);
+
+CREATE TABLE sms_SecurityProduct (
+  Number         VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name           VARCHAR(200),
+  ExtendYearName INT,
+  SellPrice      DECIMAL(18,2)
+);
+
+CREATE TABLE sms_SecurityContrast (
+  ID        INT AUTO_INCREMENT PRIMARY KEY,
+  ProductID VARCHAR(50),
+  Model     VARCHAR(1000)
+);
+
+CREATE TABLE sms_product (
+  ProductCode VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductName VARCHAR(200),
+  Model       VARCHAR(100),
+  Unit        VARCHAR(20),
+  Price       DECIMAL(18,2),
+  IsService   TINYINT(1),
+  IsEnable    TINYINT(1),
+  Deleted     TINYINT(1),
+  Seq         INT
+);
+
+CREATE TABLE sms_WorkOrderProduct (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  ProductCode  VARCHAR(50),
+  ProductName  VARCHAR(200),
+  Num          INT,
+  Price        DECIMAL(18,2),
+  Money        DECIMAL(18,2),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_WorkOrderMaterialsTemp (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo       VARCHAR(50),
+  GoodNo       VARCHAR(50),
+  Name         VARCHAR(200),
+  Model        VARCHAR(100),
+  Unit         VARCHAR(20),
+  Num          INT,
+  UnitPrice    DECIMAL(18,2),
+  Money        DECIMAL(18,2),
+  PackageCode  VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_WorkerPackageGoods (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  PackageCode  VARCHAR(50),
+  WorkOrderID  VARCHAR(50),
+  WorkerCode   VARCHAR(50),
+  WorkerName   VARCHAR(50),
+  ServiceYear  INT,
+  GoodNo       VARCHAR(50),
+  MaterialName VARCHAR(200),
+  Num          INT,
+  SalePrice    DECIMAL(18,2),
+  UnitPrice    DECIMAL(18,2),
+  Money        DECIMAL(18,2),
+  Extend       VARCHAR(10),
+  IsPointStock VARCHAR(10),
+  RuleNo       VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_TempPackageText (
+  BillNo                 VARCHAR(50) NOT NULL PRIMARY KEY,
+  ServiceYear            INT,
+  ServiceYearDescription VARCHAR(500),
+  Text                   VARCHAR(1000),
+  OrganizeCode           VARCHAR(50)
+);
+
+CREATE TABLE sms_TempPackageTextBrand (
+  ID        INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo    VARCHAR(50),
+  UsedBrand VARCHAR(50)
+);
+
+CREATE TABLE psi_demolitionRules (
+  RuleNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  RuleName      VARCHAR(200),
+  ActivityType  VARCHAR(10),
+  FullAmount    DECIMAL(18,2),
+  AmountReduced DECIMAL(18,2),
+  DiscountRate  DECIMAL(18,4),
+  Organize      VARCHAR(50),
+  ServiceYear   INT,
+  IsEnable      TINYINT(1),
+  IsPass        VARCHAR(20),
+  CheckDate     DATETIME
+);
+
+CREATE TABLE Psi_DemolitionRulesBrandMap (
+  ID     INT AUTO_INCREMENT PRIMARY KEY,
+  RuleNo VARCHAR(50),
+  Brand  VARCHAR(50)
+);
+
+CREATE TABLE Psi_DemolitionRulesRepairTypeMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  RuleNo     VARCHAR(50),
+  RepairType VARCHAR(50)
+);
+
+CREATE TABLE sys_warehouse (
+  WarehouseCode VARCHAR(50) NOT NULL PRIMARY KEY,
+  WarehouseName VARCHAR(100)
+);
+
+CREATE TABLE sys_userWarehouseMap (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode      VARCHAR(50),
+  WarehouseCode VARCHAR(50)
+);
+
+CREATE TABLE wsi_warehouseStock (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  WarehouseCode VARCHAR(50),
+  MaterialCode  VARCHAR(50),
+  StockNum      INT
+);
+
+CREATE TABLE wsi_warehouseStockHistory (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkerCode   VARCHAR(50),
+  MaterialCode VARCHAR(50),
+  SrcBillNo    VARCHAR(50),
+  SrcBillType  VARCHAR(20),
+  Num          INT,
+  StockNum     INT,
+  CreateDate   DATETIME
+);
+
+CREATE TABLE wsi_salesOut (
+  BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkerID   VARCHAR(50),
+  AuditState VARCHAR(20)
+);
+
+CREATE TABLE wsi_salesOutGoods (
+  ID     INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo VARCHAR(50),
+  GoodNo VARCHAR(50),
+  Num    INT
 );
 
 CREATE VIEW view_WorkOrder AS
@@ -504,3 +790,4 @@ LEFT JOIN sms_Consumer C ON C.ConsumerID = M.ConsumerID
 LEFT JOIN sms_ConsumerAddress A ON A.ID = D.ConsumerAddressID
 LEFT JOIN sms_worker W ON W.WorkerCode = D.MaintainPerson
 LEFT JOIN sys_code R ON R.Code = M.ReviewResult;
+

@@ -13,5 +13,7 @@ namespace Bralera.Core
         public string CurrentSite { get; set; }
         /// <summary>"true" to mask customers' phone numbers in the apps.</summary>
         public string MobileSecret { get; set; }
+        /// <summary>"false" where a consumer may be sold a package before he has a device on record.</summary>
+        public string IsConsumerHaveDevice { get; set; }
     }
 }

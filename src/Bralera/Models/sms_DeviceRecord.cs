@@ -3,7 +3,7 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
-    /// <summary>The devices installed at consumers (table sms_DeviceRecord); DeviceStatus 0 in use, 1 removed.</summary>
+    /// <summary>Consumers' devices (table sms_DeviceRecord), each at one of the consumer's addresses.</summary>
     public class sms_DeviceRecordService : ServiceBase
     {
         /// <summary>
@@ -19,5 +19,6 @@ namespace Bralera.Models
                 .GroupBy("B.GoodNo")
                 .OrderBy("max(A.FinishDate) desc"));
         }
+
     }
 }

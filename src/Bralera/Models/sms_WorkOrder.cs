@@ -3,8 +3,15 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
-    /// <summary>After-sales work orders (table sms_WorkOrder); WorkerID is the technician, Status a sys_code code.</summary>
-    public class sms_WorkOrderService : ServiceBase
+    /// <summary>A work order (table sms_WorkOrder); Status 613 = in service, 616 = finished.</summary>
+    public class sms_WorkOrder
+    {
+        public string WorkOrderID { get; set; }
+        public string Status { get; set; }
+        public string RepairType { get; set; }
+    }
+
+    public class sms_WorkOrderService : ServiceBase<sms_WorkOrder>
     {
         /// <summary>The statuses of a finished order: completed, audited, settled.</summary>
         public static readonly string[] FinishedStatuses = { "616", "617", "786", "790", "793", "959" };
@@ -20,5 +27,6 @@ namespace Bralera.Models
         {
             return GetField<int>(query.Select("count(*)"));
         }
+
     }
 }
