@@ -36,7 +36,11 @@ CREATE TABLE sms_worker (
   WorkerNo        VARCHAR(50),
   WorkerName      VARCHAR(50),
   OrganizeName    VARCHAR(50),
-  OrganizeNameTwo VARCHAR(50)
+  OrganizeNameTwo VARCHAR(50),
+  IsStationLeader TINYINT(1),
+  UseStatus       TINYINT(1),
+  JobStatus       TINYINT(1),
+  AuditState      VARCHAR(20)
 );
 
 CREATE TABLE sys_user (
@@ -46,9 +50,14 @@ CREATE TABLE sys_user (
 );
 
 CREATE TABLE sys_code (
-  Code     VARCHAR(50) NOT NULL PRIMARY KEY,
-  CodeType VARCHAR(50),
-  Text     VARCHAR(200)
+  Code        VARCHAR(50) NOT NULL PRIMARY KEY,
+  CodeType    VARCHAR(50),
+  Text        VARCHAR(200),
+  Value       VARCHAR(50),
+  Description VARCHAR(200),
+  ParentCode  VARCHAR(50),
+  IsEnable    TINYINT(1),
+  Pic         VARCHAR(500)
 );
 
 CREATE TABLE sys_addressCode (
@@ -58,7 +67,8 @@ CREATE TABLE sys_addressCode (
 
 CREATE TABLE sms_materialType (
   MaterialType     VARCHAR(50) NOT NULL PRIMARY KEY,
-  MaterialTypeName VARCHAR(100)
+  MaterialTypeName VARCHAR(100),
+  GCType           TINYINT(1)
 );
 
 CREATE TABLE sys_organize (
@@ -186,4 +196,102 @@ CREATE TABLE psi_salesOrderGoods (
   Num         INT,
   UnitPrice   DECIMAL(18,2),
   Money       DECIMAL(18,2)
+);
+
+CREATE TABLE gc_WorkOrder (
+  WorkOrderID   VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProjectNO     VARCHAR(50),
+  DeviceNo      VARCHAR(100),
+  IndustryType  VARCHAR(50),
+  ServiceType   VARCHAR(50),
+  ServicePoint  VARCHAR(50),
+  StandCode     VARCHAR(50),
+  ManagerCode   VARCHAR(50),
+  WorkerCode    VARCHAR(50),
+  Assigner      VARCHAR(50),
+  AssignTime    DATETIME,
+  Status        VARCHAR(20),
+  StatusName    VARCHAR(50),
+  ApproveState  VARCHAR(20),
+  ApprovePerson VARCHAR(50),
+  ApproveDate   DATETIME,
+  BackRemark    VARCHAR(500),
+  Address       VARCHAR(500),
+  UserName      VARCHAR(50),
+  UserPhone     VARCHAR(30),
+  UserPhone1    VARCHAR(30),
+  Remark        VARCHAR(500),
+  FinishDate    DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME,
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE gc_WorkOrderWorkerMembers (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  WorkerCode  VARCHAR(50),
+  WorkerName  VARCHAR(50),
+  IsLeader    TINYINT(1),
+  Rate        INT
+);
+
+CREATE TABLE gc_WorkOrderMaterials (
+  ID               INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID      VARCHAR(50),
+  GoodNo           VARCHAR(50),
+  Name             VARCHAR(200),
+  Model            VARCHAR(100),
+  Unit             VARCHAR(20),
+  Num              INT,
+  AuditState       VARCHAR(20),
+  BackNum          INT,
+  BackState        VARCHAR(20),
+  BackWorker       VARCHAR(50),
+  LogisticsCompany VARCHAR(50),
+  LogisticsBillNo  VARCHAR(100),
+  BackRemark       VARCHAR(500),
+  BackDate         DATETIME,
+  UserSign         TEXT,
+  FinishRemark     VARCHAR(500),
+  FinishDate       DATETIME
+);
+
+CREATE TABLE gc_ProjectList (
+  ProjectNO   VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProjectName VARCHAR(200)
+);
+
+CREATE TABLE sms_PendingApply (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  ApplyType   VARCHAR(20),
+  WorkerCode  VARCHAR(50),
+  Reason      VARCHAR(200),
+  Remark      VARCHAR(500),
+  ApplyDate   DATETIME
+);
+
+CREATE TABLE sms_Questionnaire (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  ProjectNO    VARCHAR(50),
+  IndustryType VARCHAR(50),
+  ServiceType  VARCHAR(50),
+  ServicePoint VARCHAR(50),
+  WorkerCode   VARCHAR(50),
+  ManagerCode  VARCHAR(50),
+  VisitState   VARCHAR(10),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_WorkOrderInfo (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  InfoName    VARCHAR(100),
+  InfoValue   TEXT,
+  WorkerCode  VARCHAR(50),
+  CreateDate  DATETIME
 );

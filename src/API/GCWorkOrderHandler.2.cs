@@ -97,7 +97,7 @@ namespace Bralera.Web.WebAPI.API
                     .Column(gc_WorkOrder._.Status, "618")
                     .Column(gc_WorkOrder._.StatusName, "财务待审核")
                     .Column(gc_WorkOrder._.ApprovePerson, user.WorkerName)
-                    .Column(gc_WorkOrder._.ApproveState, "reject")
+                    .Column(gc_WorkOrder._.ApproveState, "rejected")
                     .Column(gc_WorkOrder._.ApproveDate, DateTime.Now)
                     .Column(gc_WorkOrder._.BackRemark, AuditReason)
                     .Column(gc_WorkOrder._.UpdatePerson, user.WorkerName)
@@ -106,6 +106,7 @@ namespace Bralera.Web.WebAPI.API
                 //添加工单日志
                 nRet = new sms_WorkOrderService().InsertWorkOrderLog(WorkOrderID, "客服审核完成！", "618", user.WorkerName, organize.OrganizeName, organize.OrganizeName);
             }
+            APIUtility.AjaxSuccess("0", "操作成功！", context);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace Bralera.Web.WebAPI.API
                     .AndWhere("WorkOrderID", WorkOrderID).AndWhere("Deleted", 0),true);
 
                 int i;
-                if (gcModel.WorkOrderID  == null)
+                if (gcModel?.WorkOrderID  == null)
                 {
                     APIUtility.AjaxFail("0", "工单信息异常", System.Net.HttpStatusCode.NotAcceptable, context);
                     return;

@@ -10,6 +10,12 @@ namespace Bralera.Models
         public string WorkerName { get; set; }
         public string OrganizeName { get; set; }
         public string OrganizeNameTwo { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string WorkerCode = "WorkerCode";
+        }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>

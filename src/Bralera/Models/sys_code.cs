@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -12,5 +13,10 @@ namespace Bralera.Models
 
     public class sys_codeService : ServiceBase<sys_code>
     {
+        /// <summary>The enabled codes of a type as {value (the code's Value), text, pic}, in code order.</summary>
+        public List<object> GetValueValueTextPicListByType(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Value as value,Text as text,Pic as pic").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code"));
+        }
     }
 }
