@@ -1,19 +1,43 @@
-// Stand-in for the relay to another copy of this API (and other HTTP partners): records each
-// request instead of sending it. No other copy answers here, so the reply is empty.
+// Stands in for the relay to another copy of this API (its MicroAPI handlers at the setting
+// InternatAddress), used when the setting UseNetPort is "1". Nothing goes over the network: every
+// call is recorded in Calls, and its answer is what Remote (the other copy) gives; with no other
+// copy set, nothing comes back (an empty answer).
+using System;
 using System.Collections.Generic;
 
 namespace Bralera.Utils
 {
     public static class WebRequestHelper
     {
-        /// <summary>The requests made: the URL and the form data posted.</summary>
-        public static readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
+        public class Call
+        {
+            public string Method;
+            public string Url;
+            public string Data;
+        }
 
+        public static readonly List<Call> Calls = new List<Call>();
+
+        /// <summary>The other copy of the API: (method, url, form data) to its answer.</summary>
+        public static Func<string, string, string, string> Remote;
+
+        /// <summary>GET url?data; the answer's text.</summary>
+        public static string GetData(string data, string url)
+        {
+            return Send("GET", data, url);
+        }
+
+        /// <summary>POST of the form data to url; the answer's text.</summary>
         public static string PostData(string data, string url)
         {
-            lock (Posts)
-                Posts.Add(new KeyValuePair<string, string>(url, data));
-            return "";
+            return Send("POST", data, url);
+        }
+
+        private static string Send(string method, string data, string url)
+        {
+            lock (Calls)
+                Calls.Add(new Call { Method = method, Url = url, Data = data });
+            return Remote?.Invoke(method, url, data) ?? "";
         }
     }
 }

@@ -13,6 +13,12 @@ namespace Bralera.Models
 
     public class sms_WorkOrderService : ServiceBase<sms_WorkOrder>
     {
+        /// <summary>Adds a line to a work order's history (table sms_serviceLog), as gc_WorkOrderService does.</summary>
+        public int InsertWorkOrderLog(string workOrderId, string remark, string serviceStatus, string operaterCode, string organize, string operateType)
+        {
+            return new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, remark, serviceStatus, operaterCode, organize, operateType);
+        }
+
         /// <summary>The statuses of a finished order: completed, audited, settled.</summary>
         public static readonly string[] FinishedStatuses = { "616", "617", "786", "790", "793", "959" };
 

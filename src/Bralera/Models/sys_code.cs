@@ -92,5 +92,11 @@ namespace Bralera.Models
             }
             return (max + Math.Max(step, 1)).ToString();
         }
+
+        /// <summary>The enabled codes of a type as {value (the code's Value), text, pic}, in code order.</summary>
+        public List<object> GetValueValueTextPicListByType(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Value as value,Text as text,PicUrl as pic").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code"));
+        }
     }
 }
