@@ -48,12 +48,15 @@ CREATE TABLE sys_user (
 CREATE TABLE sys_code (
   Code     VARCHAR(50) NOT NULL PRIMARY KEY,
   CodeType VARCHAR(50),
-  Text     VARCHAR(200)
+  Text     VARCHAR(200),
+  ParentCode VARCHAR(50),
+  IsEnable   TINYINT(1)
 );
 
 CREATE TABLE sys_addressCode (
   id   VARCHAR(20) NOT NULL PRIMARY KEY,
-  name VARCHAR(100)
+  name VARCHAR(100),
+  pid  VARCHAR(20)
 );
 
 CREATE TABLE sms_materialType (
@@ -108,7 +111,32 @@ CREATE TABLE sms_WorkerReadServiceManual (
 CREATE TABLE sms_WorkOrderProducts (
   ID     INT AUTO_INCREMENT PRIMARY KEY,
   BillNo VARCHAR(50),
-  Model  VARCHAR(100)
+  Model  VARCHAR(100),
+  RowId         VARCHAR(50),
+  GoodNo        VARCHAR(50),
+  Name          VARCHAR(200),
+  Brand         VARCHAR(50),
+  BrandName     VARCHAR(100),
+  SerialNum     VARCHAR(100),
+  DeviceNo      VARCHAR(50),
+  FactoryCode   VARCHAR(50),
+  EquipmentType VARCHAR(50),
+  UsedType      VARCHAR(50),
+  UsedTypeName  VARCHAR(100),
+  MaterialType  VARCHAR(50),
+  SaleType      VARCHAR(50),
+  Unit          VARCHAR(20),
+  Num           INT,
+  UnitPrice     DECIMAL(18,2),
+  Money         DECIMAL(18,2),
+  LimitedTime   INT,
+  IsInstall     TINYINT(1),
+  IsInContract  TINYINT(1),
+  IsFactory     TINYINT(1),
+  ServiceTimes  INT,
+  IsDeleted     INT,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME
 );
 
 CREATE TABLE sys_menu (
@@ -124,7 +152,46 @@ CREATE TABLE sms_WorkOrder (
   ConsumerID   VARCHAR(50),
   SaleOrderNum VARCHAR(50),
   PayType      VARCHAR(50),
-  PayBillNo    VARCHAR(100)
+  PayBillNo    VARCHAR(100),
+  ConsumerAddressId    INT,
+  DeviceNo             VARCHAR(50),
+  ServiceType          VARCHAR(50),
+  RepairType           VARCHAR(50),
+  ServiceCategory      VARCHAR(50),
+  Status               VARCHAR(20),
+  FactoryWO            VARCHAR(100),
+  FactoryWO_Id         VARCHAR(100),
+  FactoryOrderType     VARCHAR(50),
+  FactoryRework        VARCHAR(50),
+  FactoryPayType       VARCHAR(50),
+  PayTypeName          VARCHAR(50),
+  InformationSources   VARCHAR(50),
+  IsInContract         VARCHAR(20),
+  IsReminder           TINYINT(1) NOT NULL DEFAULT 0,
+  Remark               TEXT,
+  CancelReason         VARCHAR(200),
+  ConsumerType         VARCHAR(50),
+  Assigner             VARCHAR(50),
+  WorkOrderOldID       VARCHAR(100),
+  ServicePolicy        VARCHAR(200),
+  SaleType             VARCHAR(50),
+  Seller               VARCHAR(50),
+  ExpectDate           DATETIME,
+  ExpectTimeSlot       VARCHAR(50),
+  UserAppointedDate    DATETIME,
+  BuyDate              DATETIME,
+  ReceivePoint         VARCHAR(50),
+  Priority             VARCHAR(20),
+  WorkOrderLimitedTime INT,
+  IsNeedReback         TINYINT(1),
+  RebackStatus         VARCHAR(20),
+  FinishDate           DATETIME,
+  SettlePerson         VARCHAR(50),
+  LastOperateDate      DATETIME,
+  CreatePerson         VARCHAR(50),
+  CreateDate           DATETIME,
+  UpdatePerson         VARCHAR(50),
+  UpdateDate           DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -186,4 +253,99 @@ CREATE TABLE psi_salesOrderGoods (
   Num         INT,
   UnitPrice   DECIMAL(18,2),
   Money       DECIMAL(18,2)
+);
+
+CREATE TABLE sms_Consumer (
+  ConsumerID    VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name          VARCHAR(100),
+  Mobile        VARCHAR(20),
+  Tel           VARCHAR(50),
+  Phone         VARCHAR(50),
+  SpareMobile   VARCHAR(100),
+  Type          VARCHAR(20),
+  Status        VARCHAR(20),
+  Province      VARCHAR(20),
+  ProvinceName  VARCHAR(100),
+  City          VARCHAR(20),
+  CityName      VARCHAR(100),
+  Town          VARCHAR(20),
+  TownName      VARCHAR(100),
+  Zone          VARCHAR(20),
+  ZoneName      VARCHAR(100),
+  Community     VARCHAR(50),
+  CommunityName VARCHAR(100),
+  DetailAddress VARCHAR(500),
+  Area          VARCHAR(500),
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
+CREATE TABLE sms_ConsumerAddress (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID    VARCHAR(50),
+  Province      VARCHAR(20),
+  ProvinceName  VARCHAR(100),
+  City          VARCHAR(20),
+  CityName      VARCHAR(100),
+  Town          VARCHAR(20),
+  TownName      VARCHAR(100),
+  Zone          VARCHAR(20),
+  ZoneName      VARCHAR(100),
+  Community     VARCHAR(50),
+  CommunityName VARCHAR(100),
+  DetailAddress VARCHAR(500),
+  IsActived     TINYINT(1),
+  Deleted       INT NOT NULL DEFAULT 0,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME
+);
+
+CREATE TABLE sms_material (
+  MaterialCode  VARCHAR(50) NOT NULL PRIMARY KEY,
+  MaterialName  VARCHAR(200),
+  MaterialType  VARCHAR(50),
+  Model         VARCHAR(100),
+  FactoryCode   VARCHAR(50),
+  UsedBrand     VARCHAR(50),
+  UsedType      VARCHAR(50),
+  EquipmentType VARCHAR(50),
+  SaleType      VARCHAR(50),
+  Unit          VARCHAR(20),
+  SalePrice     DECIMAL(18,2),
+  LimitedTime   INT,
+  IsInstall     TINYINT(1),
+  IsEnable      TINYINT(1),
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sms_maintainLog (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  deviceNo     VARCHAR(50),
+  ReviewStatus VARCHAR(20)
+);
+
+CREATE TABLE sms_ReviewLog (
+  ReviewLogId   VARCHAR(50) NOT NULL PRIMARY KEY,
+  MaintainLogId INT,
+  ReviewResult  VARCHAR(200),
+  Reason        VARCHAR(500),
+  Remark        VARCHAR(500),
+  ReviewPerson  VARCHAR(50),
+  ReviewData    DATETIME
+);
+
+CREATE TABLE sys_SingleSource (
+  Code VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name VARCHAR(200)
+);
+
+CREATE TABLE sys_ServiceTypeSettleCondition (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  CompareType VARCHAR(50),
+  UsedBrand   VARCHAR(50),
+  FactoryData VARCHAR(100),
+  CompareData VARCHAR(50)
 );

@@ -22,9 +22,9 @@ namespace Bralera.Web.WebAPI.API
                 string order_number = action.order_number;
                 // The lookup skips rows already in status 788, the status this method writes, so a
                 // repeated cancel finds no open order and gets the already-cancelled reply.
-                sms_WorkOrder sms_WorkOrder = serviceBase.GetModel(ParamQuery.Instance().Select("WorkOrderID,DeviceNo").AndWhere("FactoryWO",order_number).AndWhere("Status", 788.ToString(), Cp.NotEqual), true);
-                // An empty WorkOrderID, not a null model, is treated as "not found", so GetModel
-                // is relied on to return an empty model when nothing matches.
+                sms_WorkOrder sms_WorkOrder = serviceBase.GetModel(ParamQuery.Instance().Select("WorkOrderID,DeviceNo").AndWhere("FactoryWO",order_number).AndWhere("Status", 788.ToString(), Cp.NotEqual), true) ?? new Bralera.Models.sms_WorkOrder();
+                // GetModel gives null when nothing matches; an empty model stands in, so an empty
+                // WorkOrderID means "not found".
                 if (string.IsNullOrEmpty(sms_WorkOrder.WorkOrderID))
                 {
                     APIUtility.OLAjaxReturnInfo("", "该工单已被取消", System.Net.HttpStatusCode.NotImplemented, context, "0");
@@ -34,7 +34,7 @@ namespace Bralera.Web.WebAPI.API
                 // The reason text must match the Text of an enabled BrandData code exactly; only
                 // the match is checked, and the stored CancelReason is the fixed 1541, not this
                 // Code.
-                string Code = codeService.GetModel(ParamQuery.Instance().Select("Code").AndWhere("CodeType", "BrandData").AndWhere("Text", data.cancel_reason).AndWhere("IsEnable", 1)).Code;
+                string Code = (codeService.GetModel(ParamQuery.Instance().Select("Code").AndWhere("CodeType", "BrandData").AndWhere("Text", data.cancel_reason).AndWhere("IsEnable", 1)) ?? new sys_code()).Code;
                 if (string.IsNullOrEmpty(Code))
                 {
                     APIUtility.OLAjaxReturnInfo("", "取消原因未匹配", System.Net.HttpStatusCode.NotImplemented, context, "0");

@@ -28,7 +28,7 @@ namespace Bralera.Web.WebAPI.API
                 string factoryWO = action.order_number;
                 // Orders in the repair status are excluded, so an order in that status reads as
                 // missing here.
-                var list = service.GetModel(ParamQuery.Instance().Select("WorkOrderID,IsReminder").AndWhere("FactoryWO", factoryWO).AndWhere("A.Status", ((int)WorkOrder_StatusEnum.repair).ToString(), Cp.NotEqual));
+                var list = service.GetModel(ParamQuery.Instance().Select("WorkOrderID,IsReminder").AndWhere("FactoryWO", factoryWO).AndWhere("Status", ((int)WorkOrder_StatusEnum.repair).ToString(), Cp.NotEqual)) ?? new sms_WorkOrder();
                 if (string.IsNullOrEmpty(list.WorkOrderID))
                 {
                     APIUtility.OLAjaxReturnInfo("", "不存在此工单", HttpStatusCode.NotImplemented, context, "0");

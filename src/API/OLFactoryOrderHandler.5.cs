@@ -34,7 +34,7 @@ namespace Bralera.Web.WebAPI.API
                 sms_WorkOrderProductsService wopSrv = new sms_WorkOrderProductsService();
 
                 //判断工单是否已经派发过
-                var workInfo = srv.GetModel(ParamQuery.Instance().Select("WorkOrderID").AndWhere("FactoryWO", action.order_number));
+                var workInfo = srv.GetModel(ParamQuery.Instance().Select("WorkOrderID").AndWhere("FactoryWO", action.order_number)) ?? new sms_WorkOrder();
 
                 if (!string.IsNullOrEmpty(workInfo.WorkOrderID)&&action.type=="工单派发")
                 {
@@ -52,11 +52,11 @@ namespace Bralera.Web.WebAPI.API
                 //获取物料   根据工厂代码 品牌 的物料信息获取物料编码 便于后续派工供使用
                 sms_materialService wms = new sms_materialService();
                 Bralera.Web.Areas.Sms.Models.sms_material materialInfo = new Bralera.Web.Areas.Sms.Models.sms_material();
-                if (!string.IsNullOrEmpty(product.product_code))
+                if (!string.IsNullOrEmpty((string)product.product_code))
                 {
                     materialInfo = wms.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("Deleted", 0).AndWhere("UsedBrand", usedBrand)
                         .AndWhere("IsEnable", 1).AndWhere("FactoryCode", product.product_code)
-                        .AndWhere("EquipmentType", 618));//略过型号匹配条件，获取的只有商用机信息
+                        .AndWhere("EquipmentType", 618)) ?? new sms_material();//略过型号匹配条件，获取的只有商用机信息
                 }
 
 
@@ -64,7 +64,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     materialInfo = wms.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("Deleted", 0).AndWhere("UsedBrand", usedBrand)
                         .AndWhere("IsEnable", 1)
-                        .AndWhere("Model", product.machine_type).AndWhere("EquipmentType", 618));
+                        .AndWhere("Model", product.machine_type).AndWhere("EquipmentType", 618)) ?? new sms_material();
                 }
 
 
@@ -107,7 +107,7 @@ namespace Bralera.Web.WebAPI.API
 
                 //根据联系电话查找客户
                 string safePhone = customerContactPhone.Replace("'", "''");
-                consumerInfo = consumerService.GetModel(ParamQuery.Instance().AndWhere("Deleted", "0").AndWhere("", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", safePhone), new Func<WhereData, string>(Cp.SQL)).AndWhere("Deleted", 0));
+                consumerInfo = consumerService.GetModel(ParamQuery.Instance().AndWhere("Deleted", "0").AndWhere("", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", safePhone), new Func<WhereData, string>(Cp.SQL)).AndWhere("Deleted", 0)) ?? new sms_Consumer();
 
 
 
@@ -136,11 +136,11 @@ namespace Bralera.Web.WebAPI.API
                         {
                             case 0:
                                 provinceInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                    AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0));
+                                    AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(provinceInfo.id))
                                 {
                                     provinceInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1,1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0));
+                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1,1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0)) ?? new sys_addressCode();
 
                                     if (string.IsNullOrEmpty(provinceInfo.id))
                                     {
@@ -153,11 +153,11 @@ namespace Bralera.Web.WebAPI.API
                                 break;
                             case 1:
                                 cityInfo = adCodeSrv.GetModel(ParamQuery.Instance().
-                                    Select("id,name").AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId));
+                                    Select("id,name").AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(cityInfo.id))
                                 {
                                     cityInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId));
+                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
 
                                     if (string.IsNullOrEmpty(cityInfo.id))
                                     {
@@ -173,7 +173,7 @@ namespace Bralera.Web.WebAPI.API
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
                                     .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", CityId));
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", CityId));
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", CityId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(countyInfo.id))
                                 {
                                     APIUtility.OLAjaxReturnInfo("", "地址格式有误!", HttpStatusCode.NotImplemented, context, "0");
@@ -186,7 +186,7 @@ namespace Bralera.Web.WebAPI.API
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
                                     .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", DistrictId));
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", DistrictId));
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", DistrictId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(countyInfo.id))
                                 {
                                     APIUtility.OLAjaxReturnInfo("", "地址格式有误!", HttpStatusCode.NotImplemented, context, "0");
@@ -263,7 +263,7 @@ namespace Bralera.Web.WebAPI.API
                     int InsertResult = 0;
                     //判断地址是否存在
                     sms_ConsumerAddress consumerAddressInfo = new sms_ConsumerAddressService().GetModel(
-                        ParamQuery.Instance().Select("top 1 ConsumerID").AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("DetailAddress", "[" + ProvinceName + CityName + "]" + DistrictName + TownName + order.service_detail_address));
+                        ParamQuery.Instance().Select("top 1 ConsumerID").AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("DetailAddress", "[" + ProvinceName + CityName + "]" + DistrictName + TownName + order.service_detail_address)) ?? new sms_ConsumerAddress();
                     if (string.IsNullOrEmpty(consumerAddressInfo.ConsumerID))
                     {
 
@@ -326,7 +326,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     foreach (var item in orderList)
                     {
-                        var item_product = wopSrv.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("billno", item.WorkOrderID).AndWhere("Model",materialInfo.Model));
+                        var item_product = wopSrv.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("billno", item.WorkOrderID).AndWhere("Model",materialInfo.Model)) ?? new sms_WorkOrderProducts();
 
                         if (!string.IsNullOrEmpty(item_product.RowId))
                         {
@@ -423,22 +423,22 @@ namespace Bralera.Web.WebAPI.API
                     case "报单维修":
                     case"漏水维修":
                     case "技改":
-                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "上门维修").AndWhere("CodeType", "ServiceType"));
+                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "上门维修").AndWhere("CodeType", "ServiceType")) ?? new sys_code();
                         break;
                     case "检测":
                     case "故障鉴定":
-                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "鉴定单").AndWhere("CodeType", "ServiceType"));
+                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "鉴定单").AndWhere("CodeType", "ServiceType")) ?? new sys_code();
                         break;
                     case "巡检":
                     case "批量巡检":
-                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "保养检测").AndWhere("CodeType", "ServiceType"));
+                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "保养检测").AndWhere("CodeType", "ServiceType")) ?? new sys_code();
                         break;
                     case "场地勘测":
                     case "铺设管路":
-                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "现场勘查").AndWhere("CodeType", "ServiceType"));
+                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "现场勘查").AndWhere("CodeType", "ServiceType")) ?? new sys_code();
                         break;
                     case "换芯":
-                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "自费保养").AndWhere("CodeType", "ServiceType"));
+                        tempServiceType = cs.GetModel(ParamQuery.Instance().AndWhere("Text", "自费保养").AndWhere("CodeType", "ServiceType")) ?? new sys_code();
                         break;
                 }
 
@@ -492,13 +492,13 @@ namespace Bralera.Web.WebAPI.API
                 info.SaleType="1671";
                 info.Seller = new sys_SingleSourceService().GetModel(ParamQuery.Instance().Select("Code")
                     .AndWhere("Name", "宁波欧净科技有限公司"),true).Code;
-                string[] strHopeAppointTime = order.expected_time.Split(' ');
+                string[] strHopeAppointTime = ((string)order.expected_time).Split(' ');
                 if (strHopeAppointTime.Length > 1 && order.expected_time != "0000-00-00 00:00:00")
                 {
                     info.ExpectDate = strHopeAppointTime[0];
                     info.ExpectTimeSlot = strHopeAppointTime[1];
                 }
-                if (!string.IsNullOrEmpty(order.expected_time) && order.expected_time != "0000-00-00 00:00:00")
+                if (!string.IsNullOrEmpty((string)order.expected_time) && order.expected_time != "0000-00-00 00:00:00")
                     info.UserAppointedDate = Convert.ToDateTime(order.expected_time);
                 info.WorkOrderID = newWorkorderIDNo;
                 info.CreatePerson = "zenreza" + action.Operator;

@@ -20,7 +20,7 @@ namespace Bralera.Web.WebAPI.API
 
                 // Several orders can share one factory order number; only the most recently
                 // created one is acted on.
-                sms_WorkOrder dd = orderNo.GetModel(ParamQuery.Instance().Select("top 1 WorkOrderID,DeviceNo").AndWhere("FactoryWO", action.order_number).OrderBy(" CreateDate desc "));
+                sms_WorkOrder dd = orderNo.GetModel(ParamQuery.Instance().Select("top 1 WorkOrderID,DeviceNo").AndWhere("FactoryWO", action.order_number).OrderBy(" CreateDate desc ")) ?? new sms_WorkOrder();
 
                 // An unknown order number is answered here with a failure reply, and the method
                 // returns before any update.

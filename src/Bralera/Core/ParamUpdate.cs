@@ -34,6 +34,12 @@ namespace Bralera.Core
             return this;
         }
 
+        /// <summary>The same as AndWhere with an equal compare.</summary>
+        public ParamUpdate Where(string column, object value)
+        {
+            return AndWhere(column, value);
+        }
+
         public string ToSql(string defaultTable, IList<object> parameters)
         {
             var sets = columns.Select(c => { parameters.Add(c.Value); return c.Key + "=@p" + (parameters.Count - 1); }).ToList();

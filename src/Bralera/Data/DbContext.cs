@@ -78,6 +78,12 @@ namespace Bralera.Data
             return new InsertBuilder(this, table);
         }
 
+        /// <summary>An insert of the model's properties (AutoMap) or of the columns given.</summary>
+        public InsertBuilder Insert<T>(string table, T model)
+        {
+            return new InsertBuilder(this, table, model);
+        }
+
         public SqlBuilder Sql(string sql, params object[] parameters)
         {
             return new SqlBuilder(this, sql, parameters);

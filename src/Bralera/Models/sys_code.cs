@@ -8,6 +8,7 @@ namespace Bralera.Models
         public string Code { get; set; }
         public string CodeType { get; set; }
         public string Text { get; set; }
+        public string ParentCode { get; set; }
     }
 
     public class sys_codeService : ServiceBase<sys_code>

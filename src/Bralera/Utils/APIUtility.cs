@@ -34,9 +34,10 @@ namespace Bralera.Utils
             return Write(context, status, Answer(code, msg, null));
         }
 
+        /// <summary>Code 0 is success and goes out as HTTP 200 (no HTTP status 0 exists).</summary>
         public static void OLAjaxReturnInfo(string orderNumber, string message, HttpStatusCode status, HttpContext context, string action = "")
         {
-            Write(context, status, OLAnswer(orderNumber, message, (int)status, action));
+            Write(context, status == 0 ? HttpStatusCode.OK : status, OLAnswer(orderNumber, message, (int)status, action));
         }
 
         public static void OLAjaxReturnInfo(string orderNumber, string message, int code, HttpContext context, string action = "")

@@ -1,0 +1,9 @@
+namespace Bralera.Models
+{
+    /// <summary>Kinds of equipment (codes of the EquipmentType list).</summary>
+    public enum EquipmentType
+    {
+        /// <summary>Commercial machines.</summary>
+        商用 = 618
+    }
+}

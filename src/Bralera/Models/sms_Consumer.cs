@@ -1,0 +1,62 @@
+using System;
+using Bralera.Core;
+using Bralera.Data;
+
+namespace Bralera.Models
+{
+    /// <summary>A consumer (end customer) of the business (table sms_Consumer).</summary>
+    public class sms_Consumer
+    {
+        public string ConsumerID { get; set; }
+        public string Name { get; set; }
+        public string Mobile { get; set; }
+        public string Tel { get; set; }
+        public string Type { get; set; }
+        public string Status { get; set; }
+        public string Province { get; set; }
+        public string ProvinceName { get; set; }
+        public string City { get; set; }
+        public string CityName { get; set; }
+        public string Town { get; set; }
+        public string TownName { get; set; }
+        public string Zone { get; set; }
+        public string ZoneName { get; set; }
+        public string Community { get; set; }
+        public string CommunityName { get; set; }
+        public string DetailAddress { get; set; }
+        public string Area { get; set; }
+        public bool Deleted { get; set; }
+        public string CreatePerson { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public string UpdatePerson { get; set; }
+        public DateTime? UpdateDate { get; set; }
+    }
+
+    public class sms_ConsumerService : ServiceBase<sms_Consumer>
+    {
+        /// <summary>
+        /// Saves a new consumer on the given context (a context of its own when null); area is the
+        /// region text the consumer's Area takes when it has none. Rows written.
+        /// </summary>
+        public int InsertConsumer(IDbContext db, sms_Consumer consumer, string area = "")
+        {
+            if (string.IsNullOrEmpty(consumer.Area) && !string.IsNullOrEmpty(area))
+                consumer.Area = area;
+            if (db != null)
+                return db.Insert(TableName, consumer).AutoMap().Execute();
+            using (var own = Db.Context())
+                return own.Insert(TableName, consumer).AutoMap().Execute();
+        }
+
+        /// <summary>Saves an address of a consumer (table sms_ConsumerAddress); its new ID, 0 when nothing was written.</summary>
+        public int InsertInfo(sms_ConsumerAddress address)
+        {
+            using (var db = Db.Context())
+            {
+                if (db.Insert("sms_ConsumerAddress", address).AutoMap("ID").Execute() <= 0)
+                    return 0;
+                return RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+            }
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>An after-sales work order (table sms_WorkOrder).</summary>
+    public class sms_WorkOrder
+    {
+        public string WorkOrderID { get; set; }
+        public string ConsumerID { get; set; }
+        public int ConsumerAddressId { get; set; }
+        public string DeviceNo { get; set; }
+        public string ServiceType { get; set; }
+        public string RepairType { get; set; }
+        public string ServiceCategory { get; set; }
+        public string Status { get; set; }
+        public string FactoryWO { get; set; }
+        public string FactoryOrderType { get; set; }
+        public string FactoryRework { get; set; }
+        public string FactoryPayType { get; set; }
+        public string PayTypeName { get; set; }
+        public string InformationSources { get; set; }
+        public string IsInContract { get; set; }
+        public bool IsReminder { get; set; }
+        public string Remark { get; set; }
+        public string ConsumerType { get; set; }
+        public string Assigner { get; set; }
+        public string WorkOrderOldID { get; set; }
+        public string ServicePolicy { get; set; }
+        public string SaleType { get; set; }
+        public string Seller { get; set; }
+        public string ExpectDate { get; set; }
+        public string ExpectTimeSlot { get; set; }
+        public DateTime? UserAppointedDate { get; set; }
+        public DateTime? BuyDate { get; set; }
+        public string ReceivePoint { get; set; }
+        public string Priority { get; set; }
+        public int WorkOrderLimitedTime { get; set; }
+        public string CreatePerson { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public DateTime? UpdateDate { get; set; }
+    }
+
+    public class sms_WorkOrderService : ServiceBase<sms_WorkOrder>
+    {
+        /// <summary>A new work order number: WS, today as yymmdd and a 5-digit sequence.</summary>
+        public string GetNewWorkorderIDs()
+        {
+            return StoreKeyWithType("WS", "yymmdd", 5, "sms_WorkOrder", "WorkOrderID");
+        }
+
+        /// <summary>
+        /// Saves a work order pushed by a factory or ERP system: a row with every property set.
+        /// The district (sys_addressCode id) of the service address is kept on the consumer's
+        /// address (ConsumerAddressId), not on the order. Rows written.
+        /// </summary>
+        public int AddOrderByOLFactory(sms_WorkOrder order, string district)
+        {
+            using (var db = Db.Context())
+                return db.Insert(TableName, order).AutoMap().Execute();
+        }
+
+        /// <summary>
+        /// Adds a line to a work order's history (table sms_serviceLog); the remark may be text built
+        /// from a partner's JSON values.
+        /// </summary>
+        public int InsertWorkOrderLog(string workOrderId, object remark, string serviceStatus, string operaterCode, string organize, string operateType)
+        {
+            return new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, Convert.ToString(remark), serviceStatus, operaterCode, organize, operateType);
+        }
+    }
+}
