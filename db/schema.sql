@@ -150,7 +150,15 @@ CREATE TABLE sms_WorkOrderProducts (
   LimitedTime   INT,
   IsDeleted     TINYINT(1),
   CreatePerson  VARCHAR(50),
-  CreateDate    DATETIME
+  CreateDate    DATETIME,
+  SerialNum     VARCHAR(100),
+  DeviceNo      VARCHAR(50),
+  MaterialType  VARCHAR(50),
+  SaleType      VARCHAR(50),
+  IsInstall     TINYINT(1),
+  IsInContract  TINYINT(1),
+  IsFactory     TINYINT(1),
+  ServiceTimes  INT
 );
 
 CREATE TABLE sys_menu (
@@ -179,7 +187,38 @@ CREATE TABLE sms_WorkOrder (
   AppointmentDate   DATETIME,
   DistributeDate    DATETIME,
   FinishDate        DATETIME,
-  ProductNo    VARCHAR(50)
+  ProductNo    VARCHAR(50),
+  ServiceCategory      VARCHAR(50),
+  FactoryWO            VARCHAR(100),
+  FactoryWO_Id         VARCHAR(100),
+  FactoryOrderType     VARCHAR(50),
+  FactoryRework        VARCHAR(50),
+  FactoryPayType       VARCHAR(50),
+  PayTypeName          VARCHAR(50),
+  InformationSources   VARCHAR(50),
+  IsReminder           TINYINT(1) NOT NULL DEFAULT 0,
+  Remark               TEXT,
+  CancelReason         VARCHAR(200),
+  ConsumerType         VARCHAR(50),
+  Assigner             VARCHAR(50),
+  WorkOrderOldID       VARCHAR(100),
+  ServicePolicy        VARCHAR(200),
+  SaleType             VARCHAR(50),
+  Seller               VARCHAR(50),
+  ExpectDate           DATETIME,
+  ExpectTimeSlot       VARCHAR(50),
+  UserAppointedDate    DATETIME,
+  BuyDate              DATETIME,
+  Priority             VARCHAR(20),
+  WorkOrderLimitedTime INT,
+  IsNeedReback         TINYINT(1),
+  RebackStatus         VARCHAR(20),
+  SettlePerson         VARCHAR(50),
+  LastOperateDate      DATETIME,
+  CreatePerson         VARCHAR(50),
+  CreateDate           DATETIME,
+  UpdatePerson         VARCHAR(50),
+  UpdateDate           DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -384,7 +423,16 @@ CREATE TABLE sms_Consumer (
   City          VARCHAR(50),
   Area          VARCHAR(50),
   DetailAddress VARCHAR(500),
-  OrganizeName  VARCHAR(100)
+  OrganizeName  VARCHAR(100),
+  Status        VARCHAR(20),
+  ProvinceName  VARCHAR(100),
+  CityName      VARCHAR(100),
+  Town          VARCHAR(20),
+  TownName      VARCHAR(100),
+  Zone          VARCHAR(20),
+  ZoneName      VARCHAR(100),
+  Community     VARCHAR(50),
+  CommunityName VARCHAR(100)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -410,7 +458,9 @@ CREATE TABLE sms_ConsumerAddress (
   CreateDate    DATETIME,
   Name          VARCHAR(100),
   Mobile        VARCHAR(20),
-  Area          VARCHAR(50)
+  Area          VARCHAR(50),
+  IsActived     TINYINT(1),
+  CreatePerson  VARCHAR(50)
 );
 
 CREATE TABLE sms_material (
@@ -434,7 +484,10 @@ CREATE TABLE sms_material (
   IsEnable       TINYINT(1),
   Deleted        TINYINT(1),
   CreatePerson   VARCHAR(50),
-  CreateDate     DATETIME
+  CreateDate     DATETIME,
+  MaterialType  VARCHAR(50),
+  SaleType      VARCHAR(50),
+  IsInstall     TINYINT(1)
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -862,6 +915,19 @@ CREATE TABLE sms_Questionnaire (
   ManagerCode  VARCHAR(50),
   VisitState   VARCHAR(10),
   CreateDate   DATETIME
+);
+
+CREATE TABLE sys_SingleSource (
+  Code VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name VARCHAR(200)
+);
+
+CREATE TABLE sys_ServiceTypeSettleCondition (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  CompareType VARCHAR(50),
+  UsedBrand   VARCHAR(50),
+  FactoryData VARCHAR(100),
+  CompareData VARCHAR(50)
 );
 
 CREATE VIEW view_WorkOrder AS

@@ -19,6 +19,10 @@ namespace Bralera.Models
                 .GroupBy("B.GoodNo")
                 .OrderBy("max(A.FinishDate) desc"));
         }
-
+    }
+    /// <summary>A device installed at a consumer (table sms_DeviceRecord).</summary>
+    public class sms_DeviceRecord
+    {
+        public string DeviceNo { get; set; }
     }
 }

@@ -23,6 +23,9 @@ namespace Bralera.Web.Areas.Sms.Models
         public string FactoryCode { get; set; }
         public int? ServiceTimes { get; set; }
         public int? LimitedTime { get; set; }
+        public string MaterialType { get; set; }
+        public string SaleType { get; set; }
+        public bool? IsInstall { get; set; }
     }
 
     public class sms_materialService : ServiceBase<sms_material>
