@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -39,6 +40,17 @@ namespace Bralera.Web.WebAPI.Tests
             handler.ProcessRequest(context);
             context.Response.Flush();
             return new Answer { Status = request.Status, Body = writer.ToString() };
+        }
+
+        /// <summary>Asks the program test.sh started, over HTTP (for handlers that need the hosted runtime).</summary>
+        public static Answer Http(string pathAndQuery, HttpContent body = null)
+        {
+            var url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("BRALERA_HTTP_PORT") ?? "8080") + pathAndQuery;
+            using (var client = new HttpClient())
+            {
+                var response = body == null ? client.GetAsync(url).Result : client.PostAsync(url, body).Result;
+                return new Answer { Status = (int)response.StatusCode, Body = response.Content.ReadAsStringAsync().Result };
+            }
         }
 
         /// <summary>Runs SQL on the test database (values bound to @0, @1, …).</summary>

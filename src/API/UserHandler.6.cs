@@ -24,7 +24,7 @@ namespace Bralera.Web.WebAPI.API
                 if ("null" == appid) appid = "";
                 string device = context.Request["device"];
                 string iosToken = context.Request["iosToken"];
-                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", str, null, new object[0]), true);
+                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", str, null, new object[0]), true) ?? new View_WorkerLogin();
                 SiteSettings masterSettings = SettingsManager.GetMasterSettings(false);
                 model.WorkerType = "worker";
                 if ((model == null) || string.IsNullOrEmpty(model.WorkerCode))
@@ -32,7 +32,7 @@ namespace Bralera.Web.WebAPI.API
                     sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", str, null, new object[0]), true);
                     if ((user == null) || string.IsNullOrEmpty(user.UserCode))
                     {
-                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", str, null, new object[0]), true);
+                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", str, null, new object[0]), true) ?? new sys_user();
                     }
                     model.WorkerCode = user.UserMobile;
                     model.WorkerNo = user.UserCode;
@@ -86,7 +86,7 @@ namespace Bralera.Web.WebAPI.API
                     } else {
                         model.OrganizeCode += ",0";
                     }
-                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", str, null, new object[0]).AndWhere("Code", str2, null, new object[0]).AndWhere("TimeToken", str1, null, new object[0]), true);
+                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", str, null, new object[0]).AndWhere("Code", str2, null, new object[0]).AndWhere("TimeToken", str1, null, new object[0]), true) ?? new sms_SendMsg();
                     if (!string.IsNullOrEmpty(model1.GUID))
                     {
                         if (!string.IsNullOrEmpty(context.Request["openid"]))
@@ -97,7 +97,7 @@ namespace Bralera.Web.WebAPI.API
                             new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", str9).Column("ConfigJSON", str8).AndWhere("WorkerCode", str, null, new object[0]));
                         }
                         model.Password = "";
-                        this.GetDataForLoginTest(model, str2, context);
+                        GetDataForLoginTest(model, str2, context);
                     }
                     else
                     {

@@ -155,7 +155,7 @@ namespace Bralera.Web.WebAPI.API
                 string safeMobile = (Mobile ?? "").Replace("'", "''");
                 sms_Consumer reConsumer = consumerService.GetModel(ParamQuery.Instance().Select("ConsumerID,Name,Mobile,Tel,ConsumerIntegral")
                     .AndWhere("", " (Mobile='" + safeMobile + "' or Tel like '%" + safeMobile + "%') ", Cp.SQL)
-                    .AndWhere("Deleted", 0), true);
+                    .AndWhere("Deleted", 0), true) ?? new sms_Consumer();
                 if (!string.IsNullOrEmpty(reConsumer.ConsumerID))
                 {
                     // 3  检查是否存在多个手机号，并根据多个手机号，是否积分

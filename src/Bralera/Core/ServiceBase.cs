@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
+using Bralera.Core.Enum;
 using Bralera.Data;
 
 namespace Bralera.Core
@@ -92,9 +93,7 @@ namespace Bralera.Core
         /// </summary>
         public string StoreKeyWithType(string prefix, string format, int length, string table, string column)
         {
-            var now = DateTime.Now;
-            var stem = (prefix ?? "") + (format ?? "").Replace("yyyy", now.ToString("yyyy")).Replace("yy", now.ToString("yy"))
-                .Replace("mm", now.ToString("MM")).Replace("dd", now.ToString("dd"));
+            var stem = Stem(prefix, format);
             var parameters = new List<object> { stem + "%", stem.Length + length };
             string last;
             using (var db = Db.Context())
@@ -103,6 +102,33 @@ namespace Bralera.Core
             if (!string.IsNullOrEmpty(last) && long.TryParse(last.Substring(stem.Length), out var current))
                 next = current + 1;
             return stem + next.ToString().PadLeft(length, '0');
+        }
+
+        /// <summary>
+        /// A new key for column field of the service's table (KeyType.Number): prefix, today's date
+        /// in format (as StoreKeyWithType), then one past the highest number that follows them,
+        /// at least length digits.
+        /// </summary>
+        public string GetModelKey(KeyType type, string field, string prefix, string format = "", int length = 1)
+        {
+            var stem = Stem(prefix, format);
+            List<Dictionary<string, object>> rows;
+            using (var db = Db.Context())
+                rows = db.Query("select " + field + " from " + TableName + " where " + field + " like @p0", new List<object> { stem + "%" });
+            long max = 0;
+            foreach (var key in rows.Select(r => Convert.ToString(r.Values.First())))
+            {
+                if (long.TryParse(key.Substring(stem.Length), out var n) && n > max)
+                    max = n;
+            }
+            return stem + (max + 1).ToString().PadLeft(length, '0');
+        }
+
+        private static string Stem(string prefix, string format)
+        {
+            var now = DateTime.Now;
+            return (prefix ?? "") + (format ?? "").Replace("yyyy", now.ToString("yyyy")).Replace("yy", now.ToString("yy"))
+                .Replace("mm", now.ToString("MM")).Replace("dd", now.ToString("dd"));
         }
     }
 

@@ -11,5 +11,11 @@ namespace Bralera.Core
         /// <summary>"true" where several companies share one deployment.</summary>
         public string HunHeBuShu { get; set; }
         public string CurrentSite { get; set; }
+        /// <summary>Mobiles (any separator) that sign in with the fixed code 666666, no SMS sent.</summary>
+        public string MessageWhiteSheet { get; set; }
+        /// <summary>SMS gateway for codes: "0" (or empty) AliYun, "1" the Yun gateway, "2" none (code 666666).</summary>
+        public string AliYunMsgSend { get; set; }
+        /// <summary>"1": a coupon taken also hands the taker's mobile to the unclaimed coupons of its state.</summary>
+        public string SupplyNewCashCoupon { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 using Bralera.Core;
+using Bralera.Utils;
 
 namespace Bralera.Models
 {
@@ -13,6 +15,10 @@ namespace Bralera.Models
         public string WorkerName { get; set; }
         public DateTime? createTime { get; set; }
         public DateTime? endTime { get; set; }
+        public string ipaddress { get; set; }
+        public string WorkerAgent { get; set; }
+        /// <summary>The app version the technician signed in with.</summary>
+        public string version { get; set; }
     }
 
     public class AccessTokenService : ServiceBase<AccessToken>
@@ -21,6 +27,60 @@ namespace Bralera.Models
         public AccessToken GetToken(string token)
         {
             return GetModel(ParamQuery.Instance().AndWhere("token", token)) ?? new AccessToken();
+        }
+
+        /// <summary>The token row of the technician (or system user); an empty AccessToken when he has none.</summary>
+        public AccessToken GetToken(string workerCode, string workerNo)
+        {
+            return GetModel(ParamQuery.Instance().AndWhere("WorkerCode", workerCode).AndWhere("WorkerNo", workerNo)) ?? new AccessToken();
+        }
+
+        public int InsertModel(AccessToken token)
+        {
+            return Insert(Columns(ParamInsert.Instance(), token, (q, c, v) => q.Column(c, v)));
+        }
+
+        /// <summary>Writes the row of the token's technician (WorkerCode and WorkerNo) with the token's values.</summary>
+        public int UpdateModel(AccessToken token)
+        {
+            return Update(Columns(ParamUpdate.Instance(), token, (q, c, v) => q.Column(c, v))
+                .AndWhere("WorkerCode", token.WorkerCode).AndWhere("WorkerNo", token.WorkerNo));
+        }
+
+        private static T Columns<T>(T query, AccessToken token, Func<T, string, object, T> column)
+        {
+            foreach (var prop in typeof(AccessToken).GetProperties())
+                query = column(query, prop.Name, prop.GetValue(token));
+            return query;
+        }
+
+        /// <summary>
+        /// Signs the technician in: his token row gets a new token value valid for 7 days (a first
+        /// sign-in adds the row), with the caller's address, user agent and app version.
+        /// The rows written; 0 when none was.
+        /// </summary>
+        public int TokenLogin(View_WorkerLogin worker, string version)
+        {
+            var token = GetToken(worker.WorkerCode, worker.WorkerNo);
+            var isNew = token.WorkerCode == null;
+            var request = HttpContext.Current?.Request;
+            token.token = Guid.NewGuid().ToString("N");
+            token.WorkerCode = worker.WorkerCode;
+            token.WorkerNo = worker.WorkerNo;
+            token.WorkerName = worker.WorkerName;
+            token.createTime = DateTime.Now;
+            token.endTime = DateTime.Now.AddDays(7);
+            token.ipaddress = request == null ? "" : ApiUtils.GetIPAdress(request);
+            token.WorkerAgent = request?.UserAgent;
+            token.version = version;
+            return isNew ? InsertModel(token) : UpdateModel(token);
+        }
+
+        /// <summary>Adds the token as signed in now to the sign-in history (table sys_LoginLog).</summary>
+        public void InsertLoginLog(AccessToken token)
+        {
+            using (var db = Db.Context())
+                Columns(db.Insert("sys_LoginLog"), token, (q, c, v) => q.Column(c, v)).Column("LoginTime", DateTime.Now).Execute();
         }
     }
 }

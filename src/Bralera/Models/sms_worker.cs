@@ -1,3 +1,5 @@
+using System;
+using System.Web.Security;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -10,6 +12,9 @@ namespace Bralera.Models
         public string WorkerName { get; set; }
         public string OrganizeName { get; set; }
         public string OrganizeNameTwo { get; set; }
+        public string Mobile { get; set; }
+        public string Password { get; set; }
+        public string AuditState { get; set; }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>
@@ -18,6 +23,31 @@ namespace Bralera.Models
         public sms_worker GetWorkerModel(string workerCode)
         {
             return GetModel(ParamQuery.Instance().AndWhere("WorkerCode", workerCode));
+        }
+
+        /// <summary>
+        /// Signs a technician in again with the hashCode the password sign-in gave him: the MD5
+        /// (hex) of his WorkerNo followed by his password. "-1" when there is no such technician,
+        /// "-2" when the hash does not match, else "1", and a push client id given (cid) is stored.
+        /// </summary>
+        public string App_AutoLogin(string workerCode, string hashCode, string cid)
+        {
+            var worker = GetWorkerModel(workerCode);
+            if (worker == null)
+                return "-1";
+            var expected = FormsAuthentication.HashPasswordForStoringInConfigFile(worker.WorkerNo + worker.Password, "MD5");
+            if (!string.Equals(expected, hashCode, StringComparison.OrdinalIgnoreCase))
+                return "-2";
+            if (!string.IsNullOrEmpty(cid))
+                Update(ParamUpdate.Instance().Column("Cid", cid).AndWhere("WorkerCode", workerCode));
+            return "1";
+        }
+
+        /// <summary>Stores the app's push client id, device and iOS token for the technician; the rows written.</summary>
+        public int UpdateCid(string workerCode, string cid, string device, string iosToken)
+        {
+            return Update(ParamUpdate.Instance().Column("Cid", cid).Column("Device", device).Column("IosToken", iosToken)
+                .AndWhere("WorkerCode", workerCode));
         }
     }
 }

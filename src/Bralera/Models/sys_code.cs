@@ -12,5 +12,10 @@ namespace Bralera.Models
 
     public class sys_codeService : ServiceBase<sys_code>
     {
+        /// <summary>The text of a code; "" when the code is unknown.</summary>
+        public string GetTextByCode(string code)
+        {
+            return GetModel(ParamQuery.Instance().AndWhere("Code", code))?.Text ?? "";
+        }
     }
 }

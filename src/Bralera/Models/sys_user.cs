@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -8,9 +9,15 @@ namespace Bralera.Models
         public string UserCode { get; set; }
         public string UserMobile { get; set; }
         public string OrganizeCode { get; set; }
+        public string UserName { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>
     {
+        /// <summary>The users of an organize: value (UserCode) and text (UserName).</summary>
+        public List<dynamic> GetUserListByOrganizeCode(string organizeCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("UserCode as value,UserName as text").AndWhere("OrganizeCode", organizeCode).OrderBy("UserCode"));
+        }
     }
 }

@@ -1,5 +1,8 @@
 using System.Net;
 using System.Web;
+using Bralera.Core;
+using Bralera.Models;
+using Bralera.WeChat.MP.app;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -42,6 +45,24 @@ namespace Bralera.Utils
         public static void OLAjaxReturnInfo(string orderNumber, string message, int code, HttpContext context, string action = "")
         {
             Write(context, HttpStatusCode.OK, OLAnswer(orderNumber, message, code, action));
+        }
+
+        /// <summary>The WeChat mini program of a merchant (an organize's app).</summary>
+        public static WXAppAPI GetAgentAppInstance(string appId, string secret)
+        {
+            return new WXAppAPI(appId, secret);
+        }
+
+        /// <summary>
+        /// The WeChat mini program appId: the business's own (appSettings WXAppID, WXAppSecret) when
+        /// empty, else an organize's (its secret from sys_OrganizeAppSettings).
+        /// </summary>
+        public static WXAppAPI GetWXAppInstance(string appId)
+        {
+            if (string.IsNullOrEmpty(appId))
+                return new WXAppAPI(ZConfig.GetConfigString("WXAppID"), ZConfig.GetConfigString("WXAppSecret"));
+            var app = new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", appId));
+            return new WXAppAPI(appId, app == null ? "" : (string)app.MerchantSecretKey);
         }
 
         private static JObject Answer(string code, string msg, JToken data)

@@ -1,5 +1,11 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
 using Bralera.Web.WebAPI.API;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Bralera.Utils
 {
@@ -9,6 +15,75 @@ namespace Bralera.Utils
         public static string GetGUID()
         {
             return Guid.NewGuid().ToString();
+        }
+
+        /// <summary>The caller's address: the first of X-Forwarded-For (set by a proxy), else the peer's.</summary>
+        public static string GetIPAdress(HttpRequest request)
+        {
+            var forwarded = request.Headers["X-Forwarded-For"];
+            return string.IsNullOrWhiteSpace(forwarded) ? request.UserHostAddress : forwarded.Split(',')[0].Trim();
+        }
+
+        /// <summary>The current request's caller address; "" outside a request.</summary>
+        public static string GetClientIp()
+        {
+            return HttpContext.Current == null ? "" : GetIPAdress(HttpContext.Current.Request);
+        }
+
+        /// <summary>A random code of length digits, or digits and letters when letters is set.</summary>
+        public static string Str_char(int length, bool letters)
+        {
+            const string chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+            var bytes = new byte[length];
+            using (var rng = RandomNumberGenerator.Create())
+                rng.GetBytes(bytes);
+            return new string(bytes.Select(b => chars[b % (letters ? chars.Length : 10)]).ToArray());
+        }
+
+        /// <summary>"a,b" as the SQL list 'a','b' (for Cp.In), quotes doubled.</summary>
+        public static string StringToDeleteSQLNoBrace(string list)
+        {
+            return string.Join(",", (list ?? "").Split(',').Select(v => "'" + v.Replace("'", "''") + "'"));
+        }
+
+        /// <summary>The openid WeChat gives for a mini-program login code (null when it refuses the code), and its session key.</summary>
+        public static string GetOpenIdInWxAppByCode(string code, out string sessionKey)
+        {
+            var session = GetModelOpenIdInWxAppByCode(code, out sessionKey);
+            return (string)session["openid"];
+        }
+
+        /// <summary>WeChat's whole answer for a mini-program login code (openid, session_key, unionid or errcode, errmsg).</summary>
+        public static JObject GetModelOpenIdInWxAppByCode(string code, out string sessionKey)
+        {
+            var session = JObject.FromObject(APIUtility.GetWXAppInstance("").JsCode2Session(code));
+            sessionKey = (string)session["session_key"];
+            return session;
+        }
+
+        /// <summary>
+        /// The phone number data a mini program got from WeChat (phoneNumber, purePhoneNumber, …):
+        /// encryptedData decrypted with the session key and iv (AES-128-CBC, all Base64); null when it does not decrypt.
+        /// </summary>
+        public static dynamic GetUserPhone(string sessionKey, string encryptedData, string iv)
+        {
+            try
+            {
+                using (var aes = Aes.Create())
+                {
+                    aes.Mode = CipherMode.CBC;
+                    aes.Padding = PaddingMode.PKCS7;
+                    aes.Key = Convert.FromBase64String(sessionKey);
+                    aes.IV = Convert.FromBase64String(iv);
+                    var data = Convert.FromBase64String(encryptedData);
+                    using (var decryptor = aes.CreateDecryptor())
+                        return JObject.Parse(Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 0, data.Length)));
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is CryptographicException || e is ArgumentException || e is JsonException)
+            {
+                return null;
+            }
         }
 
         /// <summary>Writes one row to app_error_log (as BaseHandler.logDB does).</summary>

@@ -1,0 +1,9 @@
+namespace Bralera.Core.Enum
+{
+    /// <summary>How ServiceBase.GetModelKey makes a new key.</summary>
+    public enum KeyType
+    {
+        /// <summary>Prefix, date, then a running number.</summary>
+        Number
+    }
+}

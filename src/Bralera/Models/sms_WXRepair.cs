@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>
+    /// Service bookings consumers make from WeChat (table sms_WXRepair), for a service point
+    /// (Organize); ServiceStatus "0" while the point has not taken them up.
+    /// </summary>
+    public class sms_WXRepairService : ServiceBase
+    {
+        /// <summary>True when the mobile has no booking for this model still waiting, so a new one may be made.</summary>
+        public bool RepairCheck(string mobile, string model)
+        {
+            return GetField<int>(ParamQuery.Instance().Select("count(*)")
+                .AndWhere("Mobile", mobile).AndWhere("Model", model).AndWhere("ServiceStatus", "0")) == 0;
+        }
+
+        /// <summary>Adds a waiting booking under the number repairOrder; the rows written.</summary>
+        public int RepairInsertXiu(string consumerName, string workerCode, string mobile, string address, string area, string brand, string model,
+            string organize, string serviceTime, string remark, string type, string typeName, string pUrls, string vUrls, string repairOrder)
+        {
+            return Insert(ParamInsert.Instance()
+                .Column("RepairOrder", repairOrder)
+                .Column("ConsumerName", consumerName)
+                .Column("WorkerCode", workerCode)
+                .Column("Mobile", mobile)
+                .Column("Address", address)
+                .Column("Area", area)
+                .Column("Brand", brand)
+                .Column("Model", model)
+                .Column("Organize", organize)
+                .Column("ServiceTime", serviceTime)
+                .Column("Remark", remark)
+                .Column("Type", type)
+                .Column("TypeName", typeName)
+                .Column("Pic", pUrls)
+                .Column("Video", vUrls)
+                .Column("ServiceStatus", "0")
+                .Column("CreateDate", DateTime.Now));
+        }
+
+        /// <summary>
+        /// Waiting bookings made with other service points in the areas the organize serves
+        /// (its towns in sys_userProvinceMap), which it may take over.
+        /// </summary>
+        public int GetWorkForeignUserCount(string workerCode, string organizeCode)
+        {
+            return GetField<int>(ParamQuery.Instance().Select("count(*)")
+                .AndWhere("ServiceStatus", "0")
+                .AndWhere("Area", organizeCode, w => w.Column + " in (select ProvinceID from sys_userProvinceMap where UserCode=" + w.Param() + ")")
+                .AndWhere("Organize", organizeCode, Cp.NotEqual));
+        }
+
+        /// <summary>
+        /// One page of the organize's bookings, newest first or descending by the column sortWord;
+        /// only those in status when given, and with keywords in the mobile or name when given.
+        /// totalCount, pageCount and currIndex get the number of bookings, of pages and the page.
+        /// </summary>
+        public List<object> GetUserWXReportServiceList(string sortWord, string organizeCode, int pageIndex, int pageSize,
+            ref int totalCount, ref int pageCount, ref int currIndex, string status, string keywords)
+        {
+            var sort = !string.IsNullOrEmpty(sortWord) && Regex.IsMatch(sortWord, "^[A-Za-z_][A-Za-z0-9_]*$") ? sortWord : "CreateDate";
+            var query = ParamQuery.Instance()
+                .Select("RepairOrder,ConsumerName,WorkerCode,Mobile,Address,Area,Brand,Model,ServiceTime,Remark,Type,TypeName,Pic,Video,ServiceStatus,CreateDate")
+                .AndWhere("Organize", organizeCode)
+                .OrderBy(sort + " desc")
+                .Paging(pageIndex, pageSize);
+            if (!string.IsNullOrEmpty(status))
+                query.AndWhere("ServiceStatus", status);
+            if (!string.IsNullOrEmpty(keywords))
+                query.AndWhere("", "%" + keywords + "%", w => "(Mobile like " + w.Param() + " or ConsumerName like " + w.Param() + ")");
+            var page = GetDynamicListWithPaging(query);
+            totalCount = page.total;
+            pageCount = pageSize > 0 ? (totalCount + pageSize - 1) / pageSize : 0;
+            currIndex = query.PageIndex;
+            return ((List<dynamic>)page.rows).Cast<object>().ToList();
+        }
+    }
+}

@@ -1,0 +1,72 @@
+// Stand-in for the WeChat mini-program server API (api.weixin.qq.com) of one mini program:
+// jscode2session (login code to openid) and getwxacodeunlimit (mini-program code image).
+// Login codes are the ones WeChat handed out (IssueCode, called by a test); every call is recorded in Calls.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+
+namespace Bralera.WeChat.MP.app
+{
+    public class WXAppAPI
+    {
+        private static readonly Dictionary<string, Dictionary<string, string>> Codes = new Dictionary<string, Dictionary<string, string>>();
+        /// <summary>"method appId argument…" of every call.</summary>
+        public static readonly List<string> Calls = new List<string>();
+
+        private readonly string appId;
+        private readonly string secret;
+
+        public WXAppAPI(string appId, string secret)
+        {
+            this.appId = appId;
+            this.secret = secret;
+        }
+
+        /// <summary>WeChat hands a user of the mini program a login code (wx.login).</summary>
+        public static void IssueCode(string code, string openId, string unionId, string sessionKey)
+        {
+            lock (Codes)
+                Codes[code] = new Dictionary<string, string> { { "openid", openId }, { "unionid", unionId }, { "session_key", sessionKey } };
+        }
+
+        /// <summary>The user's openid, unionid and session_key for a login code (usable once), or errcode and errmsg.</summary>
+        public Dictionary<string, string> JsCode2Session(string code)
+        {
+            lock (Codes)
+            {
+                Calls.Add("jscode2session " + appId + " " + code);
+                if (string.IsNullOrEmpty(appId) || string.IsNullOrEmpty(secret))
+                    return Error("40013", "invalid appid");
+                if (code == null || !Codes.TryGetValue(code, out var session))
+                    return Error("40029", "invalid code");
+                Codes.Remove(code);
+                return new Dictionary<string, string>(session);
+            }
+        }
+
+        /// <summary>The code image that opens page with scene: here the bits of "page?scene" drawn as 4-pixel modules.</summary>
+        public Image GetWXACodeUnlimited(string page, string scene)
+        {
+            lock (Codes)
+                Calls.Add("getwxacodeunlimit " + appId + " " + page + " " + scene);
+            var bytes = Encoding.UTF8.GetBytes(page + "?" + scene);
+            var side = 1;
+            while (side * side < bytes.Length * 8)
+                side++;
+            var image = new Bitmap(side * 4, side * 4);
+            using (var g = Graphics.FromImage(image))
+            {
+                g.Clear(Color.White);
+                for (var i = 0; i < bytes.Length * 8; i++)
+                    if ((bytes[i / 8] >> (7 - i % 8) & 1) == 1)
+                        g.FillRectangle(Brushes.Black, i % side * 4, i / side * 4, 4, 4);
+            }
+            return image;
+        }
+
+        private static Dictionary<string, string> Error(string code, string message)
+        {
+            return new Dictionary<string, string> { { "errcode", code }, { "errmsg", message } };
+        }
+    }
+}
