@@ -7,7 +7,10 @@ CREATE TABLE AccessToken (
   WorkerNo     VARCHAR(50),
   WorkerName   VARCHAR(50),
   createTime   DATETIME,
-  endTime      DATETIME
+  endTime      DATETIME,
+  ipaddress    VARCHAR(50),
+  WorkerAgent  VARCHAR(500),
+  version      VARCHAR(50)
 );
 
 CREATE TABLE app_error_log (
@@ -44,7 +47,14 @@ CREATE TABLE sms_worker (
   IsStationLeader TINYINT(1),
   UseStatus       TINYINT(1),
   JobStatus       TINYINT(1),
-  AuditState      VARCHAR(20)
+  AuditState      VARCHAR(20),
+  Mobile          VARCHAR(20),
+  Pic             VARCHAR(500),
+  WXNumber        VARCHAR(100),
+  ConfigJSON      TEXT,
+  Cid             VARCHAR(100),
+  Device          VARCHAR(50),
+  IosToken        VARCHAR(200)
 );
 
 CREATE TABLE sys_user (
@@ -52,7 +62,8 @@ CREATE TABLE sys_user (
   UserMobile   VARCHAR(20),
   OrganizeCode VARCHAR(50),
   IsSelfView   TINYINT(1),
-  IsEnable     TINYINT(1)
+  IsEnable     TINYINT(1),
+  UserName     VARCHAR(50)
 );
 
 CREATE TABLE sys_code (
@@ -90,7 +101,8 @@ CREATE TABLE sys_organize (
   NetPointType   VARCHAR(10),
   IsServicePoint TINYINT(1),
   OrganizeID     VARCHAR(50),
-  ManageBrandName VARCHAR(1000)
+  ManageBrandName VARCHAR(1000),
+  Department     VARCHAR(50)
 );
 
 CREATE TABLE sms_serviceLog (
@@ -218,7 +230,11 @@ CREATE TABLE sms_WorkOrder (
   CreatePerson         VARCHAR(50),
   CreateDate           DATETIME,
   UpdatePerson         VARCHAR(50),
-  UpdateDate           DATETIME
+  UpdateDate           DATETIME,
+  DispatchWorkerID   VARCHAR(50),
+  IsDistribution_CSM VARCHAR(10),
+  DistributionType   INT,
+  DistributionStatus INT
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -432,7 +448,9 @@ CREATE TABLE sms_Consumer (
   Zone          VARCHAR(20),
   ZoneName      VARCHAR(100),
   Community     VARCHAR(50),
-  CommunityName VARCHAR(100)
+  CommunityName VARCHAR(100),
+  OpenID           VARCHAR(100),
+  ConsumerIntegral INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -656,7 +674,21 @@ CREATE TABLE sms_WXRepair (
   totalPrice  DECIMAL(18,2),
   IsPay       TINYINT(1),
   PayType     VARCHAR(50),
-  PayDate     DATETIME
+  PayDate     DATETIME,
+  ConsumerName  VARCHAR(50),
+  WorkerCode    VARCHAR(50),
+  Address       VARCHAR(500),
+  Area          VARCHAR(50),
+  Brand         VARCHAR(100),
+  Model         VARCHAR(100),
+  Organize      VARCHAR(50),
+  ServiceTime   VARCHAR(50),
+  Type          VARCHAR(50),
+  TypeName      VARCHAR(50),
+  Pic           TEXT,
+  Video         TEXT,
+  ServiceStatus VARCHAR(10),
+  CreateDate    DATETIME
 );
 
 CREATE TABLE sms_productGoods (
@@ -930,10 +962,141 @@ CREATE TABLE sys_ServiceTypeSettleCondition (
   CompareData VARCHAR(50)
 );
 
+CREATE TABLE sys_LoginLog (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  token       VARCHAR(64),
+  WorkerCode  VARCHAR(50),
+  WorkerNo    VARCHAR(50),
+  WorkerName  VARCHAR(50),
+  createTime  DATETIME,
+  endTime     DATETIME,
+  ipaddress   VARCHAR(50),
+  WorkerAgent VARCHAR(500),
+  version     VARCHAR(50),
+  LoginTime   DATETIME
+);
+
+CREATE TABLE sms_SendMsg (
+  GUID      VARCHAR(50) NOT NULL PRIMARY KEY,
+  Moblie    VARCHAR(20),
+  Code      VARCHAR(50),
+  Method    VARCHAR(50),
+  TimeToken VARCHAR(50),
+  IP        VARCHAR(50),
+  IsSucceed TINYINT(1),
+  SendTime  DATETIME
+);
+
+CREATE TABLE sms_WorkerOrganize (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  WorkerCode     VARCHAR(50),
+  OrganizeCode   VARCHAR(50),
+  ServiceEndTime DATETIME,
+  IsDeleted      INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sms_WorkerMemo (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  WorkerCode VARCHAR(50),
+  status     INT NOT NULL DEFAULT 0,
+  Deleted    INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sys_userProvinceMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode   VARCHAR(50),
+  ProvinceID VARCHAR(50)
+);
+
+CREATE TABLE sys_WebMessage (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  Title       VARCHAR(100),
+  Content     TEXT,
+  OrderType   VARCHAR(50),
+  Url         VARCHAR(500),
+  CreateDate  DATETIME,
+  HasCheck    TINYINT(1) NOT NULL DEFAULT 0,
+  ConsumerID  VARCHAR(50)
+);
+
+CREATE TABLE sms_ConsumerRecommend (
+  ID              INT AUTO_INCREMENT PRIMARY KEY,
+  RecommendMobile VARCHAR(20),
+  LogonMobile     VARCHAR(20),
+  LogonDate       DATETIME,
+  PlatType        VARCHAR(10)
+);
+
+CREATE TABLE sys_OrganizeAppSettings (
+  MerchantNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  MerchantSecretKey VARCHAR(100),
+  Organize          VARCHAR(50)
+);
+
+CREATE TABLE sms_ClientCashCouponList (
+  ID              INT AUTO_INCREMENT PRIMARY KEY,
+  CashCouponID    VARCHAR(50),
+  CashCouponName  VARCHAR(100),
+  CouponCode      VARCHAR(50),
+  ClientID        VARCHAR(50),
+  ConsumerID      VARCHAR(50),
+  OpenID          VARCHAR(100),
+  ClientMobile    VARCHAR(20),
+  State           VARCHAR(10),
+  CashCouponMoney DECIMAL(18,2),
+  UseToMoney      DECIMAL(18,2),
+  DealCode        VARCHAR(50),
+  EndDate         DATETIME,
+  CreateDate      DATETIME
+);
+
+CREATE TABLE Sms_CashCouponRepairTypeMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  RuleNo     VARCHAR(50),
+  RepairType VARCHAR(50)
+);
+
+CREATE TABLE Sms_CashCouponBrandMap (
+  ID     INT AUTO_INCREMENT PRIMARY KEY,
+  RuleNo VARCHAR(50),
+  Brand  VARCHAR(50)
+);
+
+CREATE TABLE sms_ConsumerIntegralHistory (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  InAcc        VARCHAR(50),
+  ClientMobile VARCHAR(20),
+  Name         VARCHAR(50),
+  OpenID       VARCHAR(100),
+  Type         INT,
+  DoJiFen      INT,
+  NowIntegral  INT,
+  Description  VARCHAR(500),
+  WorkOrderID  VARCHAR(50),
+  Intime       DATETIME,
+  DeleteFlag   INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sys_config (
+  SettingCode  VARCHAR(50) NOT NULL PRIMARY KEY,
+  SettingValue VARCHAR(500)
+);
+
+CREATE TABLE sys_WXTemplate (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  TemplateType VARCHAR(50),
+  TemplateID   VARCHAR(100)
+);
+
+CREATE TABLE sms_WorkerWXFormInfo (
+  WorkerCode VARCHAR(50) NOT NULL PRIMARY KEY,
+  FormId     VARCHAR(100),
+  CreateDate DATETIME
+);
+
 CREATE VIEW view_WorkOrder AS
-SELECT A.WorkOrderID, A.ConsumerID, B.Name, B.Mobile, A.WorkerID, A.Status, A.ServiceType, A.RepairType,
-       A.ReceivePoint, A.ServicePoint, A.IsInContract, C.Province, C.City, C.Town, C.Zone, C.DetailAddress,
-       A.AppointmentDate, A.DistributeDate
+SELECT A.*, B.Name, B.Mobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
 FROM sms_WorkOrder A
 LEFT JOIN sms_Consumer B ON B.ConsumerID = A.ConsumerID
 LEFT JOIN sms_ConsumerAddress C ON C.ID = A.ConsumerAddressId;
@@ -950,4 +1113,9 @@ LEFT JOIN sms_Consumer C ON C.ConsumerID = M.ConsumerID
 LEFT JOIN sms_ConsumerAddress A ON A.ID = D.ConsumerAddressID
 LEFT JOIN sms_worker W ON W.WorkerCode = D.MaintainPerson
 LEFT JOIN sys_code R ON R.Code = M.ReviewResult;
+
+CREATE VIEW View_WorkerLogin AS
+  SELECT A.WorkerCode, A.WorkerNo, A.WorkerName, A.Mobile, A.Password, A.Pic, A.WXNumber, A.IsStationLeader,
+         A.OrganizeName AS OrganizeCode, B.OrganizeName
+  FROM sms_worker A LEFT JOIN sys_organize B ON B.OrganizeCode = A.OrganizeName;
 

@@ -1,6 +1,9 @@
 // Stand-in for the partner factory's CSS (the "Hongyuan" order system that pushes work orders to
-// OLFactoryOrderHandler): answers its order queries from the orders it holds, records every call.
+// OLFactoryOrderHandler): answers its order queries from the orders it holds, records every call;
+// and for the WeChat shop's API it posts to (UserHandler.ashx?api=CustomerIntegral&Mobile=…: the
+// shop's points of a mobile): records every post in Posts, answers from ShopPoints (a test fills it).
 using System.Collections.Generic;
+using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace Bralera.Models
@@ -21,6 +24,23 @@ namespace Bralera.Models
                 Queries.Add(orderNumber);
                 return orderNumber != null && Orders.TryGetValue(orderNumber, out var json) ? JObject.Parse(json) : null;
             }
+        }
+
+        public static readonly Dictionary<string, int> ShopPoints = new Dictionary<string, int>();
+        /// <summary>(url, data) of every post.</summary>
+        public static readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
+
+        /// <summary>Posts data to url; the answer's body ("" for an api the shop does not have).</summary>
+        public static string PostData(string data, string url)
+        {
+            lock (Posts)
+                Posts.Add(new KeyValuePair<string, string>(url, data));
+            var question = url.IndexOf('?') < 0 ? "" : url.Substring(url.IndexOf('?') + 1);
+            var query = HttpUtility.ParseQueryString(question);
+            if (query["api"] != "CustomerIntegral")
+                return "";
+            ShopPoints.TryGetValue(query["Mobile"] ?? "", out var points);
+            return "{\"JiFen\":" + points + "}";
         }
     }
 }

@@ -1,6 +1,10 @@
-// Stand-in for the WeChat mini-program API client (its WeChat Pay part): see WeChatPay.cs.
+// Stand-in for the WeChat mini-program server API client: login codes (jscode2session) a test
+// issues, mini-program code images, and its WeChat Pay part (see WeChatPay.cs). Records every call.
 using System.Collections;
 using Stubs.WeChat;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
 
 namespace Bralera.WeChat.MP.app
 {
@@ -19,6 +23,56 @@ namespace Bralera.WeChat.MP.app
         public Hashtable GetWXPayPackage(string mchId, string key, string body, string outTradeNo, int totalFee, string ip, string notifyUrl, string openId, string charset = "utf-8")
         {
             return WeChatPay.UnifiedOrder(AppId, mchId, key, body, outTradeNo, totalFee, ip, notifyUrl, openId, charset);
+        }
+        private static readonly Dictionary<string, Dictionary<string, string>> Codes = new Dictionary<string, Dictionary<string, string>>();
+        /// <summary>"method AppId argument…" of every call.</summary>
+        public static readonly List<string> Calls = new List<string>();
+
+        /// <summary>WeChat hands a user of the mini program a login code (wx.login).</summary>
+        public static void IssueCode(string code, string openId, string unionId, string sessionKey)
+        {
+            lock (Codes)
+                Codes[code] = new Dictionary<string, string> { { "openid", openId }, { "unionid", unionId }, { "session_key", sessionKey } };
+        }
+
+        /// <summary>The user's openid, unionid and session_key for a login code (usable once), or errcode and errmsg.</summary>
+        public Dictionary<string, string> JsCode2Session(string code)
+        {
+            lock (Codes)
+            {
+                Calls.Add("jscode2session " + AppId + " " + code);
+                if (string.IsNullOrEmpty(AppId) || string.IsNullOrEmpty(AppSecret))
+                    return Error("40013", "invalid appid");
+                if (code == null || !Codes.TryGetValue(code, out var session))
+                    return Error("40029", "invalid code");
+                Codes.Remove(code);
+                return new Dictionary<string, string>(session);
+            }
+        }
+
+        /// <summary>The code image that opens page with scene: here the bits of "page?scene" drawn as 4-pixel modules.</summary>
+        public Image GetWXACodeUnlimited(string page, string scene)
+        {
+            lock (Codes)
+                Calls.Add("getwxacodeunlimit " + AppId + " " + page + " " + scene);
+            var bytes = Encoding.UTF8.GetBytes(page + "?" + scene);
+            var side = 1;
+            while (side * side < bytes.Length * 8)
+                side++;
+            var image = new Bitmap(side * 4, side * 4);
+            using (var g = Graphics.FromImage(image))
+            {
+                g.Clear(Color.White);
+                for (var i = 0; i < bytes.Length * 8; i++)
+                    if ((bytes[i / 8] >> (7 - i % 8) & 1) == 1)
+                        g.FillRectangle(Brushes.Black, i % side * 4, i / side * 4, 4, 4);
+            }
+            return image;
+        }
+
+        private static Dictionary<string, string> Error(string code, string message)
+        {
+            return new Dictionary<string, string> { { "errcode", code }, { "errmsg", message } };
         }
     }
 }

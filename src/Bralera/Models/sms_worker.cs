@@ -1,5 +1,7 @@
 using System.Linq;
 using Bralera.Core;
+using System;
+using System.Web.Security;
 
 namespace Bralera.Models
 {
@@ -18,6 +20,8 @@ namespace Bralera.Models
         {
             public const string WorkerCode = "WorkerCode";
         }
+        public string Mobile { get; set; }
+        public string AuditState { get; set; }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>
@@ -47,6 +51,31 @@ namespace Bralera.Models
                 return db.Sql("update sms_WorkOrder set WorkerID=(select max(W.WorkerCode) from sms_worker W where W.WorkerNo=sms_WorkOrder.WorkerID) "
                     + "where WorkerID in (select WorkerNo from sms_worker where WorkerNo<>WorkerCode) "
                     + "and WorkerID not in (select WorkerCode from sms_worker)").Execute();
+        }
+
+        /// <summary>
+        /// Signs a technician in again with the hashCode the password sign-in gave him: the MD5
+        /// (hex) of his WorkerNo followed by his password. "-1" when there is no such technician,
+        /// "-2" when the hash does not match, else "1", and a push client id given (cid) is stored.
+        /// </summary>
+        public string App_AutoLogin(string workerCode, string hashCode, string cid)
+        {
+            var worker = GetWorkerModel(workerCode);
+            if (worker == null)
+                return "-1";
+            var expected = FormsAuthentication.HashPasswordForStoringInConfigFile(worker.WorkerNo + worker.Password, "MD5");
+            if (!string.Equals(expected, hashCode, StringComparison.OrdinalIgnoreCase))
+                return "-2";
+            if (!string.IsNullOrEmpty(cid))
+                Update(ParamUpdate.Instance().Column("Cid", cid).AndWhere("WorkerCode", workerCode));
+            return "1";
+        }
+
+        /// <summary>Stores the app's push client id, device and iOS token for the technician; the rows written.</summary>
+        public int UpdateCid(string workerCode, string cid, string device, string iosToken)
+        {
+            return Update(ParamUpdate.Instance().Column("Cid", cid).Column("Device", device).Column("IosToken", iosToken)
+                .AndWhere("WorkerCode", workerCode));
         }
     }
 }

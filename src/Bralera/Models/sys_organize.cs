@@ -16,6 +16,7 @@ namespace Bralera.Models
         public string NetPointType { get; set; }
         public bool? IsServicePoint { get; set; }
         public string ManageBrandName { get; set; }
+        public string Department { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>

@@ -1,4 +1,5 @@
 using Bralera.Core;
+using System.Collections.Generic;
 
 namespace Bralera.Models
 {
@@ -10,9 +11,15 @@ namespace Bralera.Models
         public string OrganizeCode { get; set; }
         /// <summary>The user sees only the consumers he handles himself.</summary>
         public bool? IsSelfView { get; set; }
+        public string UserName { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>
     {
+        /// <summary>The users of an organize: value (UserCode) and text (UserName).</summary>
+        public List<dynamic> GetUserListByOrganizeCode(string organizeCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("UserCode as value,UserName as text").AndWhere("OrganizeCode", organizeCode).OrderBy("UserCode"));
+        }
     }
 }

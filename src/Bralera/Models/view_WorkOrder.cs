@@ -1,5 +1,6 @@
 using System;
 using Bralera.Core;
+using Bralera.Utils;
 
 namespace Bralera.Models
 {
@@ -28,5 +29,18 @@ namespace Bralera.Models
 
     public class view_WorkOrderService : ServiceBase<view_WorkOrder>
     {
+        /// <summary>
+        /// The organize's orders it handed out to service points of other areas (transferred,
+        /// foreign pick-up) that no point has taken yet.
+        /// </summary>
+        public int GetForeignDistributeOrderCount(string workerCode, string organizeCode)
+        {
+            return GetField<int>(ParamQuery.Instance().Select("count(*)")
+                .AndWhere("ReceivePoint", organizeCode)
+                .AndWhere("Status", WorkOrder_Enums.Status.ApplyForServiceSuccess)
+                .AndWhere("IsDistribution_CSM", "1")
+                .AndWhere("DistributionType", 0)
+                .AndWhere("DistributionStatus", WorkOrder_Enums.AllotOrderMethp.ForeignOrder));
+        }
     }
 }

@@ -3,6 +3,8 @@ using System.Web;
 using Bralera.WeChat.MP.app;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Bralera.Core;
+using Bralera.Models;
 
 namespace Bralera.Utils
 {
@@ -109,6 +111,12 @@ namespace Bralera.Utils
             response.TrySkipIisCustomErrors = true;
             response.Write(json);
             return json;
+        }
+
+        /// <summary>The WeChat mini program of a merchant (an organize's app).</summary>
+        public static WXAppAPI GetAgentAppInstance(string appId, string secret)
+        {
+            return new WXAppAPI(appId, secret);
         }
     }
 }

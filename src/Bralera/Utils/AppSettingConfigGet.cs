@@ -16,5 +16,7 @@ namespace Bralera.Utils
         {
             return ConfigurationManager.AppSettings["WxPayCallBackUrl"] ?? "";
         }
+        /// <summary>The service shop (H5) where a technician's recommendation link leads.</summary>
+        public static string ServiceShopUrl => ZConfig.GetConfigString("ServiceShopUrl");
     }
 }

@@ -1,3 +1,5 @@
+
+
 namespace Bralera.Core.Core
 {
     /// <summary>Shared constants: the sys_code codes of a work order's status stages.</summary>
@@ -9,5 +11,7 @@ namespace Bralera.Core.Core
         public const string RECEIVING_SERVICE_STATUS = "613";
         /// <summary>Completed by the technician.</summary>
         public const string COMPLETE_SERVICE_STATUS = "617";
+        /// <summary>The audit state of an account that may sign in (as sms_MoneyStorageService.Audited).</summary>
+        public const string AUDIT_PASSED = "已审核";
     }
 }
