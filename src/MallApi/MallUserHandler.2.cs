@@ -178,7 +178,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_SendMsg sendModel = new sms_SendMsgService().GetModel(
                    ParamQuery.Instance().Select("top 1 Code,Moblie")
                        .AndWhere("", "DateDiff(dd,SendTime,getdate())=0 ", Cp.SQL)
-                       .AndWhere("TimeToken", TimeToken), true);
+                       .AndWhere("TimeToken", TimeToken), true) ?? new sms_SendMsg();
             if (string.IsNullOrEmpty(sendModel.Code) || sendModel.Code != code)
             {
                 APIUtility.AjaxFail("0", "验证码不匹配", System.Net.HttpStatusCode.NotAcceptable, context);
@@ -194,7 +194,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select("ConsumerID")
                 .AndWhere("", "(Mobile like '%" + safeMobile + "%' or tel like '%" + safeMobile + "%' or Phone='" + safeMobile + "' or SpareMobile like '%" + safeMobile + "%')", Cp.SQL)
                 .AndWhere("Deleted", 0)
-                , true);
+                , true) ?? new sms_Consumer();
             if (string.IsNullOrEmpty(consumer.ConsumerID))
             {
                 APIUtility.AjaxFail("0", "该号码不存在客户档案", System.Net.HttpStatusCode.NotAcceptable, context);
@@ -209,7 +209,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_ConsumerVisitor visitM = service.GetModel(ParamQuery.Instance().Select("ID,NickName,MicroOpenID")
                 .AndWhere("Mobile", VisitMobile)
                 .AndWhere("ConsumerID", ConsumerID)
-                .AndWhere("Deleted", 0), true);
+                .AndWhere("Deleted", 0), true) ?? new sms_ConsumerVisitor();
             //不存在时插入注册信息 
             if (visitM.ID == 0)
             {

@@ -54,7 +54,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_EveryDayDateSignService serviceSign = new sys_EveryDayDateSignService();
             DateTime Intime = DateTime.Now;
             sys_EveryDayDateSign signModel = serviceSign.GetModel(ParamQuery.Instance()
-                .AndWhere("ConsumerID", consumer.ConsumerID));
+                .AndWhere("ConsumerID", consumer.ConsumerID)) ?? new sys_EveryDayDateSign();
             int AddIntegral = Convert.ToInt32(model[0].Value.Split(',')[1]);
             if (string.IsNullOrEmpty(signModel.ConsumerID))
             {

@@ -25,7 +25,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 return;
             }
             sys_userService sUser = new sys_userService();
-            var userInfo = sUser.GetModel(ParamQuery.Instance().AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true);
+            var userInfo = sUser.GetModel(ParamQuery.Instance().AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true) ?? new sys_user();
             if (string.IsNullOrEmpty(userInfo.UserId))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -39,7 +39,7 @@ namespace Bralera.Web.WebAPI.MallApi
             }
 
             sms_SendMsgService sServive = new sms_SendMsgService();
-            var smodel = sServive.GetModel(ParamQuery.Instance().AndWhere("Moblie", Moblie).AndWhere("Code", Code).AndWhere("TimeToken", createtime), true);
+            var smodel = sServive.GetModel(ParamQuery.Instance().AndWhere("Moblie", Moblie).AndWhere("Code", Code).AndWhere("TimeToken", createtime), true) ?? new sms_SendMsg();
             if (string.IsNullOrEmpty(smodel.GUID))
             {
                 APIUtility.AjaxFail("0", "验证码错误!", HttpStatusCode.MethodNotAllowed, context);
@@ -57,7 +57,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string ParentCode = context.Request["ParentCode"];
 
             sys_userService sUser = new sys_userService();
-            var userInfo = sUser.GetModel(ParamQuery.Instance().Select("UserCode").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true);
+            var userInfo = sUser.GetModel(ParamQuery.Instance().Select("UserCode").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true) ?? new sys_user();
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);

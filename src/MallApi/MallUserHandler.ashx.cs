@@ -185,6 +185,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (string.IsNullOrEmpty(IotAppSecret))
                 {
                     Bralera.Utils.APIUtility.AjaxFail("0", "appsecret未设置", HttpStatusCode.MethodNotAllowed, context);
+                    return;
                 }
                 // Unlike PostCode, this exchange uses the APPID sent by the caller and that
                 // merchant's own secret, so each IOT app keeps its own credentials.

@@ -95,13 +95,13 @@ namespace Bralera.Web.WebAPI.MallApi
                     //混合部署模式  物流公司编码-》Organize
                     consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance()
                        .AndWhere("Organize", Organize).AndWhere("Deleted", "0")
-                       .AndWhere("Mobile", "(Mobile = '" + safeMobile + "' or tel like '%" + safeMobile + "%' or Phone='" + safeMobile + "' or SpareMobile='" + safeMobile + "' )", Cp.SQL), true); //登录验证
+                       .AndWhere("Mobile", "(Mobile = '" + safeMobile + "' or tel like '%" + safeMobile + "%' or Phone='" + safeMobile + "' or SpareMobile='" + safeMobile + "' )", Cp.SQL), true) ?? new sms_Consumer(); //登录验证
                 }
                 else
                 {
                     consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance()
                        .AndWhere("Deleted", "0")
-                      .AndWhere("Mobile", "(Mobile = '" + safeMobile + "' or tel like '%" + safeMobile + "%' or Phone='" + safeMobile + "' or SpareMobile='" + safeMobile + "' )", Cp.SQL), true); //登录验证
+                      .AndWhere("Mobile", "(Mobile = '" + safeMobile + "' or tel like '%" + safeMobile + "%' or Phone='" + safeMobile + "' or SpareMobile='" + safeMobile + "' )", Cp.SQL), true) ?? new sms_Consumer(); //登录验证
                 }
             }
             //更新会员手机号和OpenID

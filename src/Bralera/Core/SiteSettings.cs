@@ -11,5 +11,9 @@ namespace Bralera.Core
         /// <summary>"true" where several companies share one deployment.</summary>
         public string HunHeBuShu { get; set; }
         public string CurrentSite { get; set; }
+        /// <summary>Verify-code sender: "0" Alibaba Cloud SMS, "1" the Yun gateway, "2" none (code 666666).</summary>
+        public string AliYunMsgSend { get; set; }
+        /// <summary>Mobiles (test numbers) exempt from the verify-code rate limits.</summary>
+        public string MessageWhiteSheet { get; set; }
     }
 }

@@ -8,6 +8,8 @@ namespace Bralera.Models
         public string UserCode { get; set; }
         public string UserMobile { get; set; }
         public string OrganizeCode { get; set; }
+        public string UserId { get; set; }
+        public string MicroOpenID { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>

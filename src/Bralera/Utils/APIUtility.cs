@@ -23,6 +23,20 @@ namespace Bralera.Utils
             Write(context, HttpStatusCode.OK, Answer("1", msg, data));
         }
 
+        /// <summary>data is a plain string value (an openid), unionid the user's WeChat unionid beside it.</summary>
+        public static void AjaxSuccessMsg(string data, string unionid, string msg, HttpContext context)
+        {
+            var answer = Answer("1", msg, data);
+            answer["unionid"] = unionid;
+            Write(context, HttpStatusCode.OK, answer);
+        }
+
+        /// <summary>value as JSON text, written through a converter of the given type.</summary>
+        public static string SerializeObject(System.Type converterType, object value)
+        {
+            return JsonConvert.SerializeObject(value, (JsonConverter)System.Activator.CreateInstance(converterType));
+        }
+
         public static void AjaxFail(string code, string msg, HttpStatusCode status, HttpContext context)
         {
             Write(context, status, Answer(code, msg, null));

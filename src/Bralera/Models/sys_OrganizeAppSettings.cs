@@ -1,0 +1,18 @@
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>An organize's WeChat app: MerchantNo (the APPID), MerchantSecretKey, Organize (table sys_OrganizeAppSettings).</summary>
+    public class sys_OrganizeAppSettings
+    {
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string MerchantNo = "MerchantNo";
+        }
+    }
+
+    public class sys_OrganizeAppSettingsService : ServiceBase<sys_OrganizeAppSettings>
+    {
+    }
+}
