@@ -54,7 +54,8 @@ CREATE TABLE sms_worker (
   ConfigJSON      TEXT,
   Cid             VARCHAR(100),
   Device          VARCHAR(50),
-  IosToken        VARCHAR(200)
+  IosToken        VARCHAR(200),
+  IsEnable        TINYINT(1)
 );
 
 CREATE TABLE sys_user (
@@ -63,7 +64,11 @@ CREATE TABLE sys_user (
   OrganizeCode VARCHAR(50),
   IsSelfView   TINYINT(1),
   IsEnable     TINYINT(1),
-  UserName     VARCHAR(50)
+  UserName     VARCHAR(50),
+  UserId       VARCHAR(50),
+  Description  VARCHAR(500),
+  MicroOpenID  VARCHAR(100),
+  ParentCode   VARCHAR(50)
 );
 
 CREATE TABLE sys_code (
@@ -410,7 +415,10 @@ CREATE TABLE sms_ConsumerInformation (
   OpenID     VARCHAR(100),
   Name       VARCHAR(100),
   UnionID    VARCHAR(100),
-  CreateDate DATETIME
+  CreateDate DATETIME,
+  Type       VARCHAR(20),
+  NickName   VARCHAR(100),
+  UpdateDate DATETIME
 );
 
 CREATE TABLE sms_Consumer (
@@ -450,7 +458,12 @@ CREATE TABLE sms_Consumer (
   Community     VARCHAR(50),
   CommunityName VARCHAR(100),
   OpenID           VARCHAR(100),
-  ConsumerIntegral INT NOT NULL DEFAULT 0
+  ConsumerIntegral INT NOT NULL DEFAULT 0,
+  WeiXinBindMobile VARCHAR(20),
+  IsWeiXinUser     INT,
+  MicroOpenID      VARCHAR(100),
+  Unionid          VARCHAR(100),
+  BindCreateDate   DATETIME
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -688,7 +701,13 @@ CREATE TABLE sms_WXRepair (
   Pic           TEXT,
   Video         TEXT,
   ServiceStatus VARCHAR(10),
-  CreateDate    DATETIME
+  CreateDate    DATETIME,
+  ServiceRemark      VARCHAR(200),
+  CancellationRemark VARCHAR(500),
+  CancelName         VARCHAR(100),
+  CancelCode         VARCHAR(50),
+  Operator           VARCHAR(50),
+  OperatorDate       DATETIME
 );
 
 CREATE TABLE sms_productGoods (
@@ -1017,7 +1036,8 @@ CREATE TABLE sys_WebMessage (
   Url         VARCHAR(500),
   CreateDate  DATETIME,
   HasCheck    TINYINT(1) NOT NULL DEFAULT 0,
-  ConsumerID  VARCHAR(50)
+  ConsumerID  VARCHAR(50),
+  UpdateDate  DATETIME
 );
 
 CREATE TABLE sms_ConsumerRecommend (
@@ -1031,7 +1051,9 @@ CREATE TABLE sms_ConsumerRecommend (
 CREATE TABLE sys_OrganizeAppSettings (
   MerchantNo        VARCHAR(50) NOT NULL PRIMARY KEY,
   MerchantSecretKey VARCHAR(100),
-  Organize          VARCHAR(50)
+  Organize          VARCHAR(50),
+  ID                INT,
+  OrganizeCode      VARCHAR(50)
 );
 
 CREATE TABLE sms_ClientCashCouponList (
@@ -1075,7 +1097,8 @@ CREATE TABLE sms_ConsumerIntegralHistory (
   Description  VARCHAR(500),
   WorkOrderID  VARCHAR(50),
   Intime       DATETIME,
-  DeleteFlag   INT NOT NULL DEFAULT 0
+  DeleteFlag   INT NOT NULL DEFAULT 0,
+  Calculate    INT
 );
 
 CREATE TABLE sys_config (
@@ -1093,6 +1116,47 @@ CREATE TABLE sms_WorkerWXFormInfo (
   WorkerCode VARCHAR(50) NOT NULL PRIMARY KEY,
   FormId     VARCHAR(100),
   CreateDate DATETIME
+);
+
+CREATE TABLE sms_ConsumerVisitor (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID   VARCHAR(50),
+  Mobile       VARCHAR(20),
+  NickName     VARCHAR(100),
+  MicroOpenID  VARCHAR(100),
+  Deleted      TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  UpdatePerson VARCHAR(50),
+  UpdateDate   DATETIME
+);
+
+CREATE TABLE sys_EveryDayDateSign (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID    VARCHAR(50),
+  ClientMobile  VARCHAR(20),
+  AddTime       DATETIME,
+  ContinueDates INT
+);
+
+CREATE TABLE Client (
+  ID       INT AUTO_INCREMENT PRIMARY KEY,
+  OpenID   VARCHAR(100),
+  ClientId VARCHAR(100),
+  Name     VARCHAR(100),
+  Pic      VARCHAR(500),
+  Mobile   VARCHAR(20),
+  UserType INT,
+  Pass     VARCHAR(64),
+  GUID     VARCHAR(50),
+  RegTime  DATETIME,
+  JiFen    INT
+);
+
+CREATE TABLE psi_retailsales (
+  BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
+  ConsumerID VARCHAR(50),
+  PayMoeny   DECIMAL(18,2)
 );
 
 CREATE VIEW view_WorkOrder AS

@@ -19,5 +19,23 @@ namespace Bralera.Models
                     + "select ConsumerID,@0,'call',Name,@1 from sms_Consumer where (Mobile=@0 or Tel=@0 or Phone=@0 or SpareMobile=@0) "
                     + "and ConsumerID not in (select ConsumerID from sms_ConsumerInformation where Mobile=@0)", mobile, DateTime.Now).Execute();
         }
+        /// <summary>
+        /// Records that the consumer uses this mobile on this channel (e.g. "micro") with this openid,
+        /// nickname and unionid: updates his row of mobile and channel, or adds one. Nothing without
+        /// a consumer or a mobile.
+        /// </summary>
+        public int AddMobileRelation(string consumerID, string mobile, string type, string openID, string name, string unionID)
+        {
+            if (string.IsNullOrEmpty(consumerID) || string.IsNullOrEmpty(mobile))
+                return 0;
+            var n = Update(ParamUpdate.Instance().Column("OpenID", openID).Column("NickName", name).Column("UnionID", unionID)
+                .Column("UpdateDate", DateTime.Now)
+                .AndWhere("ConsumerID", consumerID).AndWhere("Mobile", mobile).AndWhere("Type", type));
+            if (n > 0)
+                return n;
+            return Insert(ParamInsert.Instance().Column("ConsumerID", consumerID).Column("Mobile", mobile).Column("Type", type)
+                .Column("OpenID", openID).Column("NickName", name).Column("UnionID", unionID)
+                .Column("CreateDate", DateTime.Now).Column("UpdateDate", DateTime.Now));
+        }
     }
 }

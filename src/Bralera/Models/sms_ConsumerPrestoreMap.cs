@@ -4,11 +4,8 @@ using Bralera.Data;
 
 namespace Bralera.Models
 {
-    /// <summary>
-    /// A consumer's stored-value balance (table sms_ConsumerPrestoreMap): TotalMoney credited,
-    /// UsedMoney spent, AmountLess left; one row per consumer and organize.
-    /// </summary>
-    public class sms_ConsumerPrestoreMapService : ServiceBase
+
+    public class sms_ConsumerPrestoreMapService : ServiceBase<sms_ConsumerPrestoreMap>
     {
         /// <summary>Credits money to the consumer's balance with the organize (a row is made when there is none).</summary>
         public static void AddBalance(IDbContext db, string consumerID, string organize, decimal money)
@@ -54,6 +51,15 @@ namespace Bralera.Models
                 if (own)
                     db.Dispose();
             }
+        }
+    }
+    /// <summary>A consumer's pre-deposit balance (table sms_ConsumerPrestoreMap).</summary>
+    public class sms_ConsumerPrestoreMap
+    {
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string ConsumerID = "ConsumerID";
         }
     }
 }

@@ -2,8 +2,17 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
-    /// <summary>The WeChat mini program (MerchantNo = its APPID) of an organize (table sys_OrganizeAppSettings).</summary>
-    public class sys_OrganizeAppSettingsService : ServiceBase
+
+    public class sys_OrganizeAppSettingsService : ServiceBase<sys_OrganizeAppSettings>
     {
+    }
+    /// <summary>An organize's WeChat app: MerchantNo (the APPID), MerchantSecretKey, Organize (table sys_OrganizeAppSettings).</summary>
+    public class sys_OrganizeAppSettings
+    {
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string MerchantNo = "MerchantNo";
+        }
     }
 }

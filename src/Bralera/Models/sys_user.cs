@@ -12,6 +12,8 @@ namespace Bralera.Models
         /// <summary>The user sees only the consumers he handles himself.</summary>
         public bool? IsSelfView { get; set; }
         public string UserName { get; set; }
+        public string UserId { get; set; }
+        public string MicroOpenID { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>

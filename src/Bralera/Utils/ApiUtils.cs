@@ -7,6 +7,7 @@ using System.Text;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Stubs.WeChat;
 
 namespace Bralera.Utils
 {
@@ -134,6 +135,47 @@ namespace Bralera.Utils
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The openid of a mall mini-program code (the app in appSettings MallWxAppID/MallWxAppSecret);
+        /// see GetOpenIdInIOTWxAppByCode for the outputs.
+        /// </summary>
+        public static string GetOpenIdInMallWxAppByCode(string code, ref string request, ref string answer, ref string errcode, ref string errmsg, ref string unionId)
+        {
+            return GetOpenIdInIOTWxAppByCode(code, ZConfig.GetConfigString("MallWxAppID"), ZConfig.GetConfigString("MallWxAppSecret"),
+                ref request, ref answer, ref errcode, ref errmsg, ref unionId);
+        }
+
+        /// <summary>
+        /// The openid ("" when WeChat refuses the code) of a code of the given mini program. Outputs:
+        /// what was asked (no secret), WeChat's answer, its errcode and errmsg, the user's unionid.
+        /// </summary>
+        public static string GetOpenIdInIOTWxAppByCode(string code, string appId, string secret, ref string request, ref string answer, ref string errcode, ref string errmsg, ref string unionId)
+        {
+            request = "jscode2session?appid=" + appId + "&js_code=" + code;
+            answer = MiniProgram.JsCode2Session(appId, secret, code);
+            var json = JObject.Parse(answer);
+            errcode = (string)json["errcode"] ?? "";
+            errmsg = (string)json["errmsg"] ?? "";
+            unionId = (string)json["unionid"] ?? "";
+            return (string)json["openid"] ?? "";
+        }
+
+        /// <summary>
+        /// WeChat's whole answer to a mini-program code (openid, session_key, unionid, or errcode and
+        /// errmsg); without appId the mall app of appSettings. error gets WeChat's errmsg.
+        /// </summary>
+        public static dynamic GetMoreOpenIdInMallWxAppByCode(string code, ref string error, string appId, string secret)
+        {
+            if (string.IsNullOrEmpty(appId))
+            {
+                appId = ZConfig.GetConfigString("MallWxAppID");
+                secret = ZConfig.GetConfigString("MallWxAppSecret");
+            }
+            var json = JObject.Parse(MiniProgram.JsCode2Session(appId, secret, code));
+            error = (string)json["errmsg"] ?? "";
+            return json;
         }
     }
 }
