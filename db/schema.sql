@@ -41,6 +41,7 @@ CREATE TABLE sms_worker (
 
 CREATE TABLE sys_user (
   UserCode     VARCHAR(50) NOT NULL PRIMARY KEY,
+  UserName     VARCHAR(50),
   UserMobile   VARCHAR(20),
   OrganizeCode VARCHAR(50)
 );
@@ -48,17 +49,23 @@ CREATE TABLE sys_user (
 CREATE TABLE sys_code (
   Code     VARCHAR(50) NOT NULL PRIMARY KEY,
   CodeType VARCHAR(50),
-  Text     VARCHAR(200)
+  Text     VARCHAR(200),
+  ParentCode VARCHAR(50),
+  IsEnable TINYINT(1),
+  PicUrl   VARCHAR(200),
+  Seq      INT
 );
 
 CREATE TABLE sys_addressCode (
   id   VARCHAR(20) NOT NULL PRIMARY KEY,
-  name VARCHAR(100)
+  name VARCHAR(100),
+  pid  VARCHAR(20)
 );
 
 CREATE TABLE sms_materialType (
   MaterialType     VARCHAR(50) NOT NULL PRIMARY KEY,
-  MaterialTypeName VARCHAR(100)
+  MaterialTypeName VARCHAR(100),
+  PicUrl           VARCHAR(200)
 );
 
 CREATE TABLE sys_organize (
@@ -108,7 +115,12 @@ CREATE TABLE sms_WorkerReadServiceManual (
 CREATE TABLE sms_WorkOrderProducts (
   ID     INT AUTO_INCREMENT PRIMARY KEY,
   BillNo VARCHAR(50),
-  Model  VARCHAR(100)
+  Model  VARCHAR(100),
+  GoodNo       VARCHAR(50),
+  Name         VARCHAR(200),
+  BrandName    VARCHAR(100),
+  UsedTypeName VARCHAR(100),
+  ProductPic   VARCHAR(500)
 );
 
 CREATE TABLE sys_menu (
@@ -124,7 +136,43 @@ CREATE TABLE sms_WorkOrder (
   ConsumerID   VARCHAR(50),
   SaleOrderNum VARCHAR(50),
   PayType      VARCHAR(50),
-  PayBillNo    VARCHAR(100)
+  PayBillNo    VARCHAR(100),
+  ProductNo       VARCHAR(50),
+  ServiceType     VARCHAR(50),
+  ServiceCategory VARCHAR(50),
+  RepairType      VARCHAR(50),
+  Priority        VARCHAR(50),
+  Feedback        TEXT,
+  Source          VARCHAR(50),
+  SourceChild     VARCHAR(50),
+  SaleBelong      VARCHAR(50),
+  FactoryID       VARCHAR(50),
+  FactoryWO       VARCHAR(100),
+  Seller          VARCHAR(50),
+  Sale_market     VARCHAR(50),
+  Remark          TEXT,
+  WorkerRemark    TEXT,
+  Status          VARCHAR(50),
+  BuyDate         DATETIME,
+  ExpectDate      VARCHAR(50),
+  ExpectTimeSlot  VARCHAR(50),
+  WorkerID        VARCHAR(50),
+  ServicePoint    VARCHAR(50),
+  ConsumerAddressId INT,
+  WorkerAppointDate VARCHAR(50),
+  WorkerTimeSlot  VARCHAR(50),
+  WorkerAppointRemark VARCHAR(500),
+  WorkerConfirmTime DATETIME,
+  DistributeDate  DATETIME,
+  FinishDate      DATETIME,
+  PaddingDuration DATETIME,
+  WakeUpDate      DATETIME,
+  LastOperateDate DATETIME,
+  HasWXReview     TINYINT(1),
+  RespondentsMobile VARCHAR(50),
+  EvaluateTime    DATETIME,
+  CreatePerson    VARCHAR(50),
+  CreateDate      DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -186,4 +234,228 @@ CREATE TABLE psi_salesOrderGoods (
   Num         INT,
   UnitPrice   DECIMAL(18,2),
   Money       DECIMAL(18,2)
+);
+
+CREATE TABLE sms_Consumer (
+  ConsumerID       VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name             VARCHAR(100),
+  Mobile           VARCHAR(50),
+  Tel              VARCHAR(50),
+  Phone            VARCHAR(50),
+  SpareMobile      VARCHAR(100),
+  WeiXinBindMobile VARCHAR(50),
+  MicroOpenID      VARCHAR(500),
+  IsWeiXinUser     INT,
+  BindCreateDate   DATETIME,
+  Type             VARCHAR(50),
+  Source           VARCHAR(50),
+  Province         VARCHAR(20),
+  City             VARCHAR(20),
+  Town             VARCHAR(20),
+  DetailAddress    VARCHAR(500),
+  ConsumerBrand    VARCHAR(50),
+  Fax              VARCHAR(50),
+  ZoneCode         VARCHAR(20),
+  PhoneTag         VARCHAR(50),
+  SpareMobileTag   VARCHAR(50),
+  Deleted          TINYINT(1) NOT NULL DEFAULT 0,
+  CreateDate       DATETIME
+);
+
+CREATE TABLE sms_ConsumerAddress (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID    VARCHAR(50),
+  DetailAddress VARCHAR(500)
+);
+
+CREATE TABLE sms_ConsumerVisitor (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID   VARCHAR(50),
+  Mobile       VARCHAR(50),
+  NickName     VARCHAR(100),
+  MicroOpenID  VARCHAR(100),
+  Deleted      TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  UpdatePerson VARCHAR(50),
+  UpdateDate   DATETIME
+);
+
+CREATE TABLE sms_MallConsumerMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  ClientID   VARCHAR(100),
+  ConsumerID VARCHAR(50),
+  ProID      VARCHAR(100),
+  Mobile     VARCHAR(50),
+  CreateDate DATETIME
+);
+
+CREATE TABLE sms_SendMsg (
+  GUID      VARCHAR(50) NOT NULL PRIMARY KEY,
+  Moblie    VARCHAR(50),
+  Code      VARCHAR(500),
+  Method    VARCHAR(50),
+  TimeToken VARCHAR(50),
+  IP        VARCHAR(50),
+  IsSucceed TINYINT(1),
+  SendTime  DATETIME
+);
+
+CREATE TABLE sms_material (
+  MaterialCode   VARCHAR(50) NOT NULL PRIMARY KEY,
+  MaterialName   VARCHAR(200),
+  Model          VARCHAR(100),
+  UsedBrand      VARCHAR(50),
+  UsedType       VARCHAR(50),
+  EquipmentType  VARCHAR(50),
+  Unit           VARCHAR(20),
+  Specifications VARCHAR(200),
+  SalePrice      DECIMAL(18,2),
+  CostPrice      DECIMAL(18,2),
+  LimitedTime    INT,
+  Pic            VARCHAR(500),
+  Introduce      MEDIUMTEXT,
+  OrganizeCode   VARCHAR(50),
+  IsEnable       TINYINT(1),
+  IsMallUsed     TINYINT(1),
+  Deleted        TINYINT(1) NOT NULL DEFAULT 0,
+  CreateDate     DATETIME,
+  UpdateDate     DATETIME
+);
+
+CREATE TABLE sms_Announcement (
+  AnnouncementID   VARCHAR(50) NOT NULL PRIMARY KEY,
+  AnnouncementType VARCHAR(50),
+  Title            VARCHAR(200),
+  Content          MEDIUMTEXT,
+  HeadImage        VARCHAR(2000),
+  NoticeKeyWords   VARCHAR(500),
+  OrganizeCode     VARCHAR(50),
+  MerchantNo       VARCHAR(100),
+  Lng              VARCHAR(50),
+  Lat              VARCHAR(50),
+  VisitNumber      INT,
+  CreatePerson     VARCHAR(50),
+  CreateDate       DATETIME
+);
+
+CREATE TABLE sms_ServiceStandard (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  Brand          VARCHAR(50),
+  Category       VARCHAR(50),
+  Type           VARCHAR(10),
+  ServiceType    VARCHAR(50),
+  Code           VARCHAR(50),
+  CodeName       VARCHAR(100),
+  CodeParent     VARCHAR(50),
+  CodeParentName VARCHAR(100),
+  Title          VARCHAR(200),
+  Content        TEXT,
+  Fee            VARCHAR(50),
+  StartDate      DATETIME,
+  EndDate        DATETIME
+);
+
+CREATE TABLE sms_TroubleList (
+  id       INT AUTO_INCREMENT PRIMARY KEY,
+  Brand    VARCHAR(50),
+  Category VARCHAR(50),
+  Title    VARCHAR(200),
+  Content  TEXT,
+  IsGood   INT NOT NULL DEFAULT 0,
+  IsNoGood INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sys_faultReason (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  Code        VARCHAR(50),
+  Text        VARCHAR(200),
+  ParentCode  VARCHAR(50),
+  brand       VARCHAR(50),
+  ServiceType VARCHAR(50),
+  IsDefault   TINYINT(1),
+  Seq         INT
+);
+
+CREATE TABLE sys_OrganizeAppSettings (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  MerchantNo VARCHAR(100),
+  Organize   VARCHAR(50)
+);
+
+CREATE TABLE sms_DeviceRecord (
+  DeviceNo         VARCHAR(50) NOT NULL PRIMARY KEY,
+  ConsumerID       VARCHAR(50),
+  ProductCode      VARCHAR(50),
+  Model            VARCHAR(100),
+  BuyDate          DATETIME,
+  LastSecurityTime DATETIME,
+  CreateDate       DATETIME
+);
+
+CREATE TABLE sms_SecurityProduct (
+  Number        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name          VARCHAR(100),
+  ExtendYearName INT,
+  RepairCode    VARCHAR(10),
+  SellPrice     DECIMAL(18,2),
+  UsedBrand     VARCHAR(50),
+  IsEnable      TINYINT(1)
+);
+
+CREATE TABLE sms_SecurityCard (
+  CardNumber VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductID  VARCHAR(50)
+);
+
+CREATE TABLE sms_SecurityContrast (
+  ID        INT AUTO_INCREMENT PRIMARY KEY,
+  ProductID VARCHAR(50),
+  Model     VARCHAR(1000)
+);
+
+CREATE TABLE sms_SellProducts (
+  ProductsNo   VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductsName VARCHAR(200),
+  ProductsType VARCHAR(50),
+  Integral     INT,
+  Stock        INT,
+  Pic          VARCHAR(500),
+  Introduce    MEDIUMTEXT,
+  IsEnable     TINYINT(1),
+  Seq          INT,
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_IOT_DeviceRenewReminder (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ReminderType VARCHAR(50),
+  DeviceNo     VARCHAR(50),
+  Content      TEXT,
+  ImportDate   DATETIME
+);
+
+CREATE TABLE sms_WorkOrderInfo (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  Title       VARCHAR(200),
+  Content     TEXT,
+  Pic         VARCHAR(2000)
+);
+
+CREATE TABLE sms_WorkerSettlementStandard (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID    VARCHAR(50),
+  WorkerID       VARCHAR(50),
+  ParentOrganize VARCHAR(50),
+  TotalMoney     DECIMAL(18,2)
+);
+
+CREATE TABLE psi_StockCheck (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo        VARCHAR(50),
+  WarehouseCode VARCHAR(50),
+  MaterialCode  VARCHAR(50),
+  Num           DECIMAL(18,2),
+  CheckDate     DATETIME
 );

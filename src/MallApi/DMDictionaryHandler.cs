@@ -463,23 +463,34 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(CardNumber))
             {
                 APIUtility.AjaxFail("0", "延保卡号不能为空!", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
             }
             if (string.IsNullOrEmpty(DeviceNo))
             {
                 APIUtility.AjaxFail("0", "设备编码不能为空!", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
             }
             var data = new sms_SecurityCardService().GetYBModel(CardNumber);
             if (data == null)
+            {
                 APIUtility.AjaxFail("0", "该卡号不存在!", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             if (string.IsNullOrEmpty(data.Products))
+            {
                 APIUtility.AjaxFail("0", "该卡号未指定延保范围，请检查延保规则是否包含此类型设备！", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             var deviceinfo = new sms_DeviceRecordService().GetModel(ParamQuery.Instance().Select("ProductCode,Model,BuyDate,LastSecurityTime").AndWhere("DeviceNo", DeviceNo), true);
             var todel = deviceinfo.Model;
             var chaxun = "0";
             DateTime v_limit = new DateTime();
             var products = new sms_SecurityContrastService().GetProductNo(data.Products);
             if (products == null || products.Count == 0)
+            {
                 APIUtility.AjaxFail("0", "该卡号未指定延保范围，请检查延保规则是否包含此类型设备!", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             for (int i = 0; i < products.Count; i++)
             {
                 if (string.IsNullOrEmpty(products[i].Model))

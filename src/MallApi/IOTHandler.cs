@@ -110,6 +110,7 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(materialcode))
             {
                 APIUtility.AjaxFail("0", "产品编码不能为空", HttpStatusCode.NotFound, context);
+                return;
             }
             sms_material info = new sms_materialService().GetModel(ParamQuery.Instance().Select("*").AndWhere("MaterialCode", materialcode), true);
             if (!string.IsNullOrEmpty(info.Pic))

@@ -45,8 +45,8 @@ namespace Bralera.Web.WebAPI.MallApi
             if (!String.IsNullOrEmpty(context.Request["code"]))
             {
                 string Nick = string.Empty;
-                string OpenId = string.Empty, AccessToken, HeadImgUrl, WxUnionId;
-                string msg = ApiUtils.GetOpenIdInMallWxAppByCode(context.Request["code"], out Nick, out OpenId, out AccessToken, out HeadImgUrl, out WxUnionId);
+                string OpenId = string.Empty, AccessToken = string.Empty, HeadImgUrl = string.Empty, WxUnionId = string.Empty;
+                string msg = ApiUtils.GetOpenIdInMallWxAppByCode(context.Request["code"], ref Nick, ref OpenId, ref AccessToken, ref HeadImgUrl, ref WxUnionId);
                 APIUtility.AjaxSuccessMsg(msg, "操作成功", context);
             }
             else
@@ -247,7 +247,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_SendMsgService service = new sms_SendMsgService();
             string sql = "top 1 Code,Moblie";
             sms_SendMsg model = service.GetModel(ParamQuery.Instance().Select(sql).AndWhere("", "DateDiff(dd,SendTime,getdate())=0 ", Cp.SQL).AndWhere("TimeToken", timeToken), true);
-            if (string.IsNullOrEmpty(model.Code) || model.Code != Code)
+            if (string.IsNullOrEmpty(model?.Code) || model.Code != Code)
             {
                 APIUtility.AjaxFail("0", "验证码不匹配", HttpStatusCode.NotAcceptable, context);
                 return;
@@ -255,7 +255,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_ConsumerService csumerService = new sms_ConsumerService();
             string safeMoblie = model.Moblie == null ? null : model.Moblie.Replace("'", "''");
             sms_Consumer csumerMode = csumerService.GetModel(ParamQuery.Instance().Select("ConsumerID").AndWhere("", "(Mobile like '%" + safeMoblie + "%' or tel like '%" + safeMoblie + "%' or Phone='" + safeMoblie + "' or SpareMobile like '%" + safeMoblie + "%')", Cp.SQL), true);
-            if (string.IsNullOrEmpty(csumerMode.ConsumerID))
+            if (string.IsNullOrEmpty(csumerMode?.ConsumerID))
             {
                 APIUtility.AjaxFail("0", "该号码不存在客户档案", HttpStatusCode.NotAcceptable, context);
                 return;
@@ -264,7 +264,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_ConsumerVisitorService visitorService = new sms_ConsumerVisitorService();
             string NickName = context.Request["NickName"] == null ? "" : context.Request["NickName"];
             sms_ConsumerVisitor model1 = visitorService.GetModel(ParamQuery.Instance().Select("ID,NickName,MicroOpenID").AndWhere("Mobile", visitMobile).AndWhere("ConsumerID", ConsumerID).AndWhere("Deleted", 0), true);
-            if (model1.ID == 0)
+            if (model1 == null || model1.ID == 0)
             {
                 visitorService.Insert(ParamInsert.Instance()
                     .Column("Mobile", visitMobile)

@@ -43,6 +43,15 @@ namespace Bralera.Models
             return null;
         }
 
+        /// <summary>The organizes of an attribute (NetPointType; all when none) as value/text options.</summary>
+        public List<object> GetInstitutionalAttributesSelect(string attribute)
+        {
+            var query = ParamQuery.Instance().Select("OrganizeCode as value,OrganizeName as text,NetPointType").OrderBy("OrganizeCode asc");
+            if (!string.IsNullOrEmpty(attribute))
+                query.AndWhere("NetPointType", attribute);
+            return GetDynamicList(query);
+        }
+
         private static bool IsPoint(sys_organize organize)
         {
             return organize.IsServicePoint == true || organize.NetPointType == "02" || organize.NetPointType == "03";

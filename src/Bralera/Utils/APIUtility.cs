@@ -23,6 +23,12 @@ namespace Bralera.Utils
             Write(context, HttpStatusCode.OK, Answer("1", msg, data));
         }
 
+        /// <summary>Writes the success answer and returns the JSON written.</summary>
+        public static string AjaxSuccessReturn(object data, string msg, HttpContext context)
+        {
+            return Write(context, HttpStatusCode.OK, Answer("1", msg, Data(data)));
+        }
+
         public static void AjaxFail(string code, string msg, HttpStatusCode status, HttpContext context)
         {
             Write(context, status, Answer(code, msg, null));

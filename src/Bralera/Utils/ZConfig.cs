@@ -1,4 +1,7 @@
+using System;
 using System.Configuration;
+using System.Web.Configuration;
+using System.Web.Hosting;
 
 namespace Bralera.Utils
 {
@@ -14,6 +17,21 @@ namespace Bralera.Utils
         public static string GetOtherConfigString(string key)
         {
             return ConfigurationManager.AppSettings[key] ?? "";
+        }
+
+        /// <summary>Sets (or adds) an appSettings key in the application's config file and rereads it.</summary>
+        public static void SetConfig(string key, string value)
+        {
+            var config = HostingEnvironment.IsHosted
+                ? WebConfigurationManager.OpenWebConfiguration("~")
+                : ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
+            var settings = config.AppSettings.Settings;
+            if (settings[key] == null)
+                settings.Add(key, value);
+            else
+                settings[key].Value = value;
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
     }
 }
