@@ -175,7 +175,9 @@ namespace Bralera.Models
         public List<object> GetSalerProgress(string type)
         {
             var rows = Rows(SalerRows, type, "S.BillDate");
-            var total = rows.Sum(r => Convert.ToDecimal(((dynamic)r).TotalMoney));
+            decimal total = 0;
+            foreach (dynamic r in rows)
+                total += Convert.ToDecimal(r.TotalMoney);
             foreach (dynamic r in rows)
                 r.Percent = total == 0 ? 0 : Math.Round(100 * Convert.ToDecimal(r.TotalMoney) / total, 2);
             return rows;

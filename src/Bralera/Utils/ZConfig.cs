@@ -1,7 +1,8 @@
 using System;
 using System.Configuration;
-using System.Web.Configuration;
+using System.Linq;
 using System.Web.Hosting;
+using System.Xml;
 
 namespace Bralera.Utils
 {
@@ -19,18 +20,24 @@ namespace Bralera.Utils
             return ConfigurationManager.AppSettings[key] ?? "";
         }
 
-        /// <summary>Sets (or adds) an appSettings key in the application's config file and rereads it.</summary>
+        /// <summary>Sets (or adds) an appSettings key in the application's config file (web.config when hosted).</summary>
         public static void SetConfig(string key, string value)
         {
-            var config = HostingEnvironment.IsHosted
-                ? WebConfigurationManager.OpenWebConfiguration("~")
-                : ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
-            var settings = config.AppSettings.Settings;
-            if (settings[key] == null)
-                settings.Add(key, value);
-            else
-                settings[key].Value = value;
-            config.Save(ConfigurationSaveMode.Modified);
+            var path = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/web.config") : AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.Load(path);
+            var settings = (XmlElement)doc.SelectSingleNode("/configuration/appSettings");
+            if (settings == null)
+                settings = (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("appSettings"));
+            var entry = settings.SelectNodes("add").Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("key") == key);
+            if (entry == null)
+            {
+                entry = doc.CreateElement("add");
+                entry.SetAttribute("key", key);
+                settings.AppendChild(entry);
+            }
+            entry.SetAttribute("value", value ?? "");
+            doc.Save(path);
             ConfigurationManager.RefreshSection("appSettings");
         }
     }
