@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Linq;
+using System.Text;
 using System.Web.Hosting;
 using System.Xml;
 
@@ -37,7 +38,8 @@ namespace Bralera.Utils
                 settings.AppendChild(entry);
             }
             entry.SetAttribute("value", value ?? "");
-            doc.Save(path);
+            using (var writer = new XmlTextWriter(path, new UTF8Encoding(false)))
+                doc.Save(writer);
             ConfigurationManager.RefreshSection("appSettings");
         }
     }
