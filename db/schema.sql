@@ -96,7 +96,8 @@ CREATE TABLE sys_addressCode (
 CREATE TABLE sms_materialType (
   MaterialType     VARCHAR(50) NOT NULL PRIMARY KEY,
   MaterialTypeName VARCHAR(100),
-  GCType           TINYINT(1)
+  GCType           TINYINT(1),
+  PicUrl           VARCHAR(200)
 );
 
 CREATE TABLE sys_organize (
@@ -239,7 +240,23 @@ CREATE TABLE sms_WorkOrder (
   DispatchWorkerID   VARCHAR(50),
   IsDistribution_CSM VARCHAR(10),
   DistributionType   INT,
-  DistributionStatus INT
+  DistributionStatus INT,
+  Feedback        TEXT,
+  Source          VARCHAR(50),
+  SourceChild     VARCHAR(50),
+  SaleBelong      VARCHAR(50),
+  FactoryID       VARCHAR(50),
+  Sale_market     VARCHAR(50),
+  WorkerRemark    TEXT,
+  WorkerAppointDate VARCHAR(50),
+  WorkerTimeSlot  VARCHAR(50),
+  WorkerAppointRemark VARCHAR(500),
+  WorkerConfirmTime DATETIME,
+  PaddingDuration DATETIME,
+  WakeUpDate      DATETIME,
+  HasWXReview     TINYINT(1),
+  RespondentsMobile VARCHAR(50),
+  EvaluateTime    DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -463,7 +480,13 @@ CREATE TABLE sms_Consumer (
   IsWeiXinUser     INT,
   MicroOpenID      VARCHAR(100),
   Unionid          VARCHAR(100),
-  BindCreateDate   DATETIME
+  BindCreateDate   DATETIME,
+  Source           VARCHAR(50),
+  ConsumerBrand    VARCHAR(50),
+  Fax              VARCHAR(50),
+  ZoneCode         VARCHAR(20),
+  PhoneTag         VARCHAR(50),
+  SpareMobileTag   VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -500,7 +523,7 @@ CREATE TABLE sms_material (
   Model        VARCHAR(100),
   UsedType     VARCHAR(50),
   UsedBrand    VARCHAR(50),
-  pic          VARCHAR(500),
+  Pic          VARCHAR(500),
   Unit           VARCHAR(20),
   SalePrice      DECIMAL(18,2),
   EquipmentType  VARCHAR(50),
@@ -518,7 +541,12 @@ CREATE TABLE sms_material (
   CreateDate     DATETIME,
   MaterialType  VARCHAR(50),
   SaleType      VARCHAR(50),
-  IsInstall     TINYINT(1)
+  IsInstall     TINYINT(1),
+  CostPrice      DECIMAL(18,2),
+  Introduce      MEDIUMTEXT,
+  OrganizeCode   VARCHAR(50),
+  IsMallUsed     TINYINT(1),
+  UpdateDate     DATETIME
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -541,7 +569,9 @@ CREATE TABLE sms_DeviceRecord (
   CreateDate        DATETIME,
   UpdatePerson      VARCHAR(50),
   UpdateDate        DATETIME,
-  SerialNum         VARCHAR(100)
+  SerialNum         VARCHAR(100),
+  BuyDate          DATETIME,
+  LastSecurityTime DATETIME
 );
 
 CREATE TABLE sms_maintainLog (
@@ -634,7 +664,16 @@ CREATE TABLE sms_Announcement (
   Title      VARCHAR(200),
   Content    TEXT,
   CreateDate DATETIME,
-  AnnouncementID VARCHAR(50)
+  AnnouncementID VARCHAR(50),
+  AnnouncementType VARCHAR(50),
+  HeadImage        VARCHAR(2000),
+  NoticeKeyWords   VARCHAR(500),
+  OrganizeCode     VARCHAR(50),
+  MerchantNo       VARCHAR(100),
+  Lng              VARCHAR(50),
+  Lat              VARCHAR(50),
+  VisitNumber      INT,
+  CreatePerson     VARCHAR(50)
 );
 
 CREATE TABLE sms_consumerProduct (
@@ -730,7 +769,10 @@ CREATE TABLE sms_SecurityProduct (
   Number         VARCHAR(50) NOT NULL PRIMARY KEY,
   Name           VARCHAR(200),
   ExtendYearName INT,
-  SellPrice      DECIMAL(18,2)
+  SellPrice      DECIMAL(18,2),
+  RepairCode    VARCHAR(10),
+  UsedBrand     VARCHAR(50),
+  IsEnable      TINYINT(1)
 );
 
 CREATE TABLE sms_SecurityContrast (
@@ -1157,6 +1199,96 @@ CREATE TABLE psi_retailsales (
   BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
   ConsumerID VARCHAR(50),
   PayMoeny   DECIMAL(18,2)
+);
+
+CREATE TABLE sms_MallConsumerMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  ClientID   VARCHAR(100),
+  ConsumerID VARCHAR(50),
+  ProID      VARCHAR(100),
+  Mobile     VARCHAR(50),
+  CreateDate DATETIME
+);
+
+CREATE TABLE sms_ServiceStandard (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  Brand          VARCHAR(50),
+  Category       VARCHAR(50),
+  Type           VARCHAR(10),
+  ServiceType    VARCHAR(50),
+  Code           VARCHAR(50),
+  CodeName       VARCHAR(100),
+  CodeParent     VARCHAR(50),
+  CodeParentName VARCHAR(100),
+  Title          VARCHAR(200),
+  Content        TEXT,
+  Fee            VARCHAR(50),
+  StartDate      DATETIME,
+  EndDate        DATETIME
+);
+
+CREATE TABLE sms_TroubleList (
+  id       INT AUTO_INCREMENT PRIMARY KEY,
+  Brand    VARCHAR(50),
+  Category VARCHAR(50),
+  Title    VARCHAR(200),
+  Content  TEXT,
+  IsGood   INT NOT NULL DEFAULT 0,
+  IsNoGood INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sys_faultReason (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  Code        VARCHAR(50),
+  Text        VARCHAR(200),
+  ParentCode  VARCHAR(50),
+  brand       VARCHAR(50),
+  ServiceType VARCHAR(50),
+  IsDefault   TINYINT(1),
+  Seq         INT
+);
+
+CREATE TABLE sms_SecurityCard (
+  CardNumber VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductID  VARCHAR(50)
+);
+
+CREATE TABLE sms_SellProducts (
+  ProductsNo   VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductsName VARCHAR(200),
+  ProductsType VARCHAR(50),
+  Integral     INT,
+  Stock        INT,
+  Pic          VARCHAR(500),
+  Introduce    MEDIUMTEXT,
+  IsEnable     TINYINT(1),
+  Seq          INT,
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_IOT_DeviceRenewReminder (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ReminderType VARCHAR(50),
+  DeviceNo     VARCHAR(50),
+  Content      TEXT,
+  ImportDate   DATETIME
+);
+
+CREATE TABLE sms_WorkerSettlementStandard (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID    VARCHAR(50),
+  WorkerID       VARCHAR(50),
+  ParentOrganize VARCHAR(50),
+  TotalMoney     DECIMAL(18,2)
+);
+
+CREATE TABLE psi_StockCheck (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo        VARCHAR(50),
+  WarehouseCode VARCHAR(50),
+  MaterialCode  VARCHAR(50),
+  Num           DECIMAL(18,2),
+  CheckDate     DATETIME
 );
 
 CREATE VIEW view_WorkOrder AS

@@ -21,5 +21,10 @@ namespace Bralera.Core
         public string AliYunMsgSend { get; set; }
         /// <summary>"1": a coupon taken also hands the taker's mobile to the unclaimed coupons of its state.</summary>
         public string SupplyNewCashCoupon { get; set; }
+        /// <summary>The site's name, company, copyright line and login logo, as the big screen shows them.</summary>
+        public string webname { get; set; }
+        public string webcompany { get; set; }
+        public string webcopyright { get; set; }
+        public string webloginlogo { get; set; }
     }
 }

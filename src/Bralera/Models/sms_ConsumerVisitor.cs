@@ -8,6 +8,8 @@ namespace Bralera.Models
         public int ID { get; set; }
         public string NickName { get; set; }
         public string MicroOpenID { get; set; }
+        public string ConsumerID { get; set; }
+        public string Mobile { get; set; }
     }
 
     public class sms_ConsumerVisitorService : ServiceBase<sms_ConsumerVisitor>

@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using Bralera.Core;
+using System;
 
 namespace Bralera.Models
 {
-    /// <summary>Consumers' devices (table sms_DeviceRecord), each at one of the consumer's addresses.</summary>
-    public class sms_DeviceRecordService : ServiceBase
+
+    public class sms_DeviceRecordService : ServiceBase<sms_DeviceRecord>
     {
         /// <summary>
         /// The filter maintenance of the device: each material replaced on its work orders, with
@@ -24,5 +25,10 @@ namespace Bralera.Models
     public class sms_DeviceRecord
     {
         public string DeviceNo { get; set; }
+        public string ConsumerID { get; set; }
+        public string ProductCode { get; set; }
+        public string Model { get; set; }
+        public DateTime? BuyDate { get; set; }
+        public DateTime? LastSecurityTime { get; set; }
     }
 }

@@ -9,6 +9,10 @@ namespace Bralera.Models
         public string GUID { get; set; }
         public string Moblie { get; set; }
         public string Code { get; set; }
+        public string TimeToken { get; set; }
+        public string IP { get; set; }
+        public bool? IsSucceed { get; set; }
+        public DateTime? SendTime { get; set; }
     }
 
     public class sms_SendMsgService : ServiceBase<sms_SendMsg>

@@ -40,6 +40,14 @@ namespace Bralera.Models
         public string CreatePerson { get; set; }
         public DateTime? CreateDate { get; set; }
         public DateTime? UpdateDate { get; set; }
+        public string ProductNo { get; set; }
+        public string Feedback { get; set; }
+        public string Source { get; set; }
+        public string SourceChild { get; set; }
+        public string SaleBelong { get; set; }
+        public string FactoryID { get; set; }
+        public string SaleOrderNum { get; set; }
+        public string Sale_market { get; set; }
     }
 
     public class sms_WorkOrderService : ServiceBase<sms_WorkOrder>

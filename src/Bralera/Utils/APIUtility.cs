@@ -132,5 +132,11 @@ namespace Bralera.Utils
         {
             return new WXAppAPI(appId, secret);
         }
+
+        /// <summary>Writes the success answer and returns the JSON written.</summary>
+        public static string AjaxSuccessReturn(object data, string msg, HttpContext context)
+        {
+            return Write(context, HttpStatusCode.OK, Answer("1", msg, Data(data)));
+        }
     }
 }

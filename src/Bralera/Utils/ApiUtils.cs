@@ -8,6 +8,8 @@ using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Stubs.WeChat;
+using Bralera.Models;
+using Stubs.QQMap;
 
 namespace Bralera.Utils
 {
@@ -176,6 +178,26 @@ namespace Bralera.Utils
             var json = JObject.Parse(MiniProgram.JsCode2Session(appId, secret, code));
             error = (string)json["errmsg"] ?? "";
             return json;
+        }
+
+        /// <summary>The location of an address (map geocoding), or null when the map does not know it.</summary>
+        public static GeoLocation? GetGeoFromAddress(string region, string address)
+        {
+            var answer = JObject.Parse(QQMapService.Geocoder(address, region));
+            if ((int)answer["status"] != 0)
+                return null;
+            var location = answer["result"]["location"];
+            return new GeoLocation { lng = (double)location["lng"], lat = (double)location["lat"] };
+        }
+
+        /// <summary>"province,city,district" at a location (reverse geocoding), or null when the map does not know it.</summary>
+        public static string GetCityNameFromGeo(double lng, double lat)
+        {
+            var answer = JObject.Parse(QQMapService.ReverseGeocoder(lat, lng));
+            if ((int)answer["status"] != 0)
+                return null;
+            var part = answer["result"]["address_component"];
+            return (string)part["province"] + "," + (string)part["city"] + "," + (string)part["district"];
         }
     }
 }

@@ -1,4 +1,9 @@
+using System;
 using System.Configuration;
+using System.Linq;
+using System.Text;
+using System.Web.Hosting;
+using System.Xml;
 
 namespace Bralera.Utils
 {
@@ -14,6 +19,28 @@ namespace Bralera.Utils
         public static string GetOtherConfigString(string key)
         {
             return ConfigurationManager.AppSettings[key] ?? "";
+        }
+
+        /// <summary>Sets (or adds) an appSettings key in the application's config file (web.config when hosted).</summary>
+        public static void SetConfig(string key, string value)
+        {
+            var path = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/web.config") : AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.Load(path);
+            var settings = (XmlElement)doc.SelectSingleNode("/configuration/appSettings");
+            if (settings == null)
+                settings = (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("appSettings"));
+            var entry = settings.SelectNodes("add").Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("key") == key);
+            if (entry == null)
+            {
+                entry = doc.CreateElement("add");
+                entry.SetAttribute("key", key);
+                settings.AppendChild(entry);
+            }
+            entry.SetAttribute("value", value ?? "");
+            using (var writer = new XmlTextWriter(path, new UTF8Encoding(false)))
+                doc.Save(writer);
+            ConfigurationManager.RefreshSection("appSettings");
         }
     }
 }

@@ -26,6 +26,15 @@ namespace Bralera.Web.Areas.Sms.Models
         public string MaterialType { get; set; }
         public string SaleType { get; set; }
         public bool? IsInstall { get; set; }
+        public string Specifications { get; set; }
+        public decimal? CostPrice { get; set; }
+        public string Pic { get; set; }
+        public string Introduce { get; set; }
+        public string OrganizeCode { get; set; }
+        public bool? IsEnable { get; set; }
+        public bool? IsMallUsed { get; set; }
+        public bool? Deleted { get; set; }
+        public DateTime? UpdateDate { get; set; }
     }
 
     public class sms_materialService : ServiceBase<sms_material>
@@ -320,6 +329,38 @@ namespace Bralera.Web.Areas.Sms.Models
                 db.Commit();
                 return 1;
             }
+        }
+        private static readonly string[] KingDeeColumns = { "MaterialName", "Model", "UsedBrand", "Unit", "SalePrice", "CostPrice", "EquipmentType", "LimitedTime", "UsedType", "Specifications" };
+
+        /// <summary>
+        /// Writes a material pushed by the ERP: FactoryCode is the material code, CompanyCode its
+        /// organize. An existing material is updated, a new one added enabled. Rows written.
+        /// </summary>
+        public int UpdateKingDeeMaterialInfo(Dictionary<string, string> data)
+        {
+            string code = data["FactoryCode"];
+            var now = DateTime.Now;
+            object Value(string column)
+            {
+                var text = data.TryGetValue(column, out var v) ? v : "";
+                if (column == "SalePrice" || column == "CostPrice")
+                    return decimal.TryParse(text, out var d) ? (object)d : null;
+                if (column == "LimitedTime")
+                    return int.TryParse(text, out var i) ? (object)i : null;
+                return text;
+            }
+            if (GetField<string>(ParamQuery.Instance().Select("MaterialCode").AndWhere("MaterialCode", code)) != null)
+            {
+                var update = ParamUpdate.Instance().Column("OrganizeCode", data["CompanyCode"]).Column("UpdateDate", now);
+                foreach (var column in KingDeeColumns)
+                    update.Column(column, Value(column));
+                return Update(update.AndWhere("MaterialCode", code));
+            }
+            var insert = ParamInsert.Instance().Column("MaterialCode", code).Column("OrganizeCode", data["CompanyCode"])
+                .Column("IsEnable", true).Column("Deleted", false).Column("CreateDate", now).Column("UpdateDate", now);
+            foreach (var column in KingDeeColumns)
+                insert.Column(column, Value(column));
+            return Insert(insert);
         }
     }
 }
