@@ -101,7 +101,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 var salesOutService = new wsi_salesOutService();
                 string Platteroncontext =$" isnull('AuditState','')=''";
-                var model = salesOutService.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("WorkerID", user.WorkerCode).AndWhere("", Platteroncontext, Cp.SQL).AndWhere("", "(Status is null or Status='" + 728.ToString() + "')", Cp.SQL).AndWhere("CreateDate", DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Cp.Greater), true);
+                var model = salesOutService.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("WorkerID", user.WorkerCode).AndWhere("", Platteroncontext, Cp.SQL).AndWhere("", "(Status is null or Status='" + 728.ToString() + "')", Cp.SQL).AndWhere("CreateDate", DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Cp.Greater), true) ?? new wsi_salesOut();
                 if (string.IsNullOrEmpty(model.BillNo))
                     Num = new wsi_salesOutGoodsService().CreateSalesOutBySingle(user.WorkerCode, materialstr, materialArray, remark);
                 else
@@ -173,7 +173,7 @@ namespace Bralera.Web.WebAPI.API
           
 
             var wsi_salesOutService = new wsi_salesOutService();
-            var model = wsi_salesOutService.GetModel(ParamQuery.Instance().AndWhere("BillNo", BillNo).AndWhere("WorkerID", user.WorkerCode), true);
+            var model = wsi_salesOutService.GetModel(ParamQuery.Instance().AndWhere("BillNo", BillNo).AndWhere("WorkerID", user.WorkerCode), true) ?? new wsi_salesOut();
             if (model.BillNo == null || model.Status != 730.ToString())
             {
                 APIUtility.AjaxFail("0", "补货申请单异常", HttpStatusCode.NotAcceptable, context);

@@ -33,7 +33,7 @@ namespace Bralera.Web.WebAPI.API
             sms_ConsumerIntegralHistoryService service = new sms_ConsumerIntegralHistoryService();
             sys_EveryDayDateSignService dta = new sys_EveryDayDateSignService();
             DateTime timenow = DateTime.Now;
-            sys_EveryDayDateSign dat = dta.GetModel(ParamQuery.Instance().AndWhere(sys_EveryDayDateSign._.ConsumerID, worker.WorkerCode));
+            sys_EveryDayDateSign dat = dta.GetModel(ParamQuery.Instance().AndWhere(sys_EveryDayDateSign._.ConsumerID, worker.WorkerCode)) ?? new sys_EveryDayDateSign();
 
             // The stored count plus one, which is today's streak if it continues.
             int continueNumber = Convert.ToInt32(dat.ContinueDates) + 1;

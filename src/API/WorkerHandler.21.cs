@@ -62,7 +62,7 @@ namespace Bralera.Web.WebAPI.API
                 .AndWhere("", $@"CONVERT(varchar(12),finishdate,112)>={thisMonthFisrt} and CONVERT(varchar(12),finishdate,112)<={thisMonthLast}", Core.Cp.SQL));
             foreach (sms_WorkOrder dr in dtInto)
             {
-                sms_ConsumerStorageLog model = new sms_ConsumerStorageLogService().GetModel(Core.ParamQuery.Instance().Select("top 1 PrestoreMoney").AndWhere("SaleOrderNo", dr.WorkOrderID).AndWhere("Type", "1351").OrderBy(" ID desc "), true);
+                sms_ConsumerStorageLog model = new sms_ConsumerStorageLogService().GetModel(Core.ParamQuery.Instance().Select("top 1 PrestoreMoney").AndWhere("SaleOrderNo", dr.WorkOrderID).AndWhere("Type", "1351").OrderBy(" ID desc "), true) ?? new sms_ConsumerStorageLog();
                 // PrestoreMoney on a type 1351 log is negated to give the balance share, and cash
                 // is the remainder. For a fee of 100 and PrestoreMoney of -30, balance is 30 and
                 // cash is 70. A null PrestoreMoney counts as 0, so the whole fee is cash.
@@ -90,7 +90,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 // Same cash and balance split, applied to the previous month's pay type 120
                 // orders.
-                sms_ConsumerStorageLog model = new sms_ConsumerStorageLogService().GetModel(Core.ParamQuery.Instance().Select("PrestoreMoney").AndWhere("SaleOrderNo", dr.WorkOrderID).AndWhere("Type", "1351"), true);
+                sms_ConsumerStorageLog model = new sms_ConsumerStorageLogService().GetModel(Core.ParamQuery.Instance().Select("PrestoreMoney").AndWhere("SaleOrderNo", dr.WorkOrderID).AndWhere("Type", "1351"), true) ?? new sms_ConsumerStorageLog();
                 moneyFee += -(model.PrestoreMoney ?? 0);
                 cashFee += (dr.GetUserFee - -(model.PrestoreMoney ?? 0));
             }

@@ -31,7 +31,7 @@ namespace Bralera.Web.WebAPI.API
                 .AndWhere("Moblie", mobile)
                 .AndWhere("Code", vcode)
                 .AndWhere("TimeToken", createtime), true
-            );
+            ) ?? new sms_SendMsg();
 
             if (string.IsNullOrEmpty(popenYD.GUID))
             {

@@ -67,9 +67,8 @@ namespace Bralera.Web.WebAPI.API
             }
 
             // The SMS record must match the mobile, the code and the client's timestamp together.
-            // The result is read without a null check.
             var member = new sms_SendMsgService().GetModel(ParamQuery.Instance()
-                .AndWhere("Moblie", mobile).AndWhere("Code", vcode).AndWhere("TimeToken", createtime), true);
+                .AndWhere("Moblie", mobile).AndWhere("Code", vcode).AndWhere("TimeToken", createtime), true) ?? new sms_SendMsg();
             if (string.IsNullOrEmpty(member.GUID))
             {
                 APIUtility.AjaxFail("0", "验证码错误!", HttpStatusCode.MethodNotAllowed, context);

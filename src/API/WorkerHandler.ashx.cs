@@ -113,6 +113,7 @@ namespace Bralera.Web.WebAPI.API
             var source5 = c.GetField<int>(ParamQuery.Instance().Select("count(*)").From($@"sms_WorkOrder ").AndWhere("ReceivePoint", workerInfo.OrganizeName)
                 .AndWhere("Status", string.Format("(Status='{0}')", 608).ToString()));
             s.Add("608", source5);
+            APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(s), "操作成功", context);
         }
     }
 }

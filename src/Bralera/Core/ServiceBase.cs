@@ -92,13 +92,20 @@ namespace Bralera.Core
         /// </summary>
         public string StoreKeyWithType(string prefix, string format, int length, string table, string column)
         {
+            using (var db = Db.Context())
+                return StoreKeyWithType(db, prefix, format, length, table, column);
+        }
+
+        /// <summary>The same, read on the caller's context (inside its transaction); a context of its own when db is null.</summary>
+        public string StoreKeyWithType(IDbContext db, string prefix, string format, int length, string table, string column)
+        {
+            if (db == null)
+                return StoreKeyWithType(prefix, format, length, table, column);
             var now = DateTime.Now;
             var stem = (prefix ?? "") + (format ?? "").Replace("yyyy", now.ToString("yyyy")).Replace("yy", now.ToString("yy"))
                 .Replace("mm", now.ToString("MM")).Replace("dd", now.ToString("dd"));
             var parameters = new List<object> { stem + "%", stem.Length + length };
-            string last;
-            using (var db = Db.Context())
-                last = db.Scalar("select max(" + column + ") from " + table + " where " + column + " like @p0 and len(" + column + ")=@p1", parameters) as string;
+            var last = db.Scalar("select max(" + column + ") from " + table + " where " + column + " like @p0 and len(" + column + ")=@p1", parameters) as string;
             long next = 1;
             if (!string.IsNullOrEmpty(last) && long.TryParse(last.Substring(stem.Length), out var current))
                 next = current + 1;

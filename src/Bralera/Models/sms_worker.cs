@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using Bralera.Core;
+using Bralera.Data;
 
 namespace Bralera.Models
 {
@@ -10,14 +13,105 @@ namespace Bralera.Models
         public string WorkerName { get; set; }
         public string OrganizeName { get; set; }
         public string OrganizeNameTwo { get; set; }
+        public decimal? WorkerPoints { get; set; }
+        public string WXNumber { get; set; }
+        public bool? IsStationLeader { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string WorkerCode = "WorkerCode";
+            public const string WorkerPoints = "WorkerPoints";
+        }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>
     {
+        /// <summary>Days a new member of a service point may work before the service fee is paid.</summary>
+        public const int TrialDays = 7;
+
         /// <summary>The technician with this code, or null.</summary>
         public sms_worker GetWorkerModel(string workerCode)
         {
             return GetModel(ParamQuery.Instance().AndWhere("WorkerCode", workerCode));
+        }
+
+        /// <summary>
+        /// Adds a technician (code = mobile) to the service point of leaderCode: the technician row
+        /// (an unfinished sign-up with this mobile is completed) and his membership with the trial
+        /// period. 1 when added, 0 when the leader is unknown.
+        /// </summary>
+        public int AddWorker(string leaderCode, string workerName, string mobile, string workerShopType, string materialType, string materialName, string remark, string employeeType)
+        {
+            var leader = GetWorkerModel(leaderCode);
+            if (leader == null || string.IsNullOrEmpty(mobile))
+                return 0;
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var exists = db.Sql("select WorkerCode from sms_worker where WorkerCode=@0", mobile).QuerySingle<string>() != null;
+                if (!exists)
+                    db.Sql("insert into sms_worker (WorkerCode,mobile,WorkerNo,CreateDate) values (@0,@0,@1,@2)",
+                        mobile, StoreKeyWithType(db, "WN", "yymmdd", 5, "sms_worker", "WorkerNo"), DateTime.Now).Execute();
+                db.Sql("update sms_worker set WorkerName=@0,WorkerShopType=@1,IndustryParentType=@2,IndustryParentTypeName=@3,Remark=@4,OrganizeName=@5,AuditState='passed',JobStatus='1',IsStationLeader=0 where WorkerCode=@6",
+                    workerName, workerShopType, materialType, materialName, remark, leader.OrganizeName, mobile).Execute();
+                db.Sql("insert into sms_WorkerOrganize (WorkerCode,OrganizeCode,IsPay,IsDeleted,WorkerType,ServiceBeginTime,ServiceEndTime) values (@0,@1,0,0,@2,@3,@4)",
+                    mobile, leader.OrganizeName, employeeType, DateTime.Now, DateTime.Now.AddDays(TrialDays)).Execute();
+                db.Commit();
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Changes a technician of leaderCode's service point (by WorkerNo); a new mobile becomes his
+        /// code everywhere. The rows changed (0 when he is not in that service point).
+        /// </summary>
+        public int EditWorker(string workerNo, string leaderCode, string name, string mobile, string workerShopType, string materialType, string materialName, string remark)
+        {
+            var leader = GetWorkerModel(leaderCode);
+            if (leader == null)
+                return 0;
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var code = db.Sql("select WorkerCode from sms_worker where WorkerNo=@0 and OrganizeName=@1", workerNo, leader.OrganizeName).QuerySingle<string>();
+                if (code == null)
+                    return 0;
+                var newCode = string.IsNullOrEmpty(mobile) ? code : mobile;
+                var rows = db.Sql("update sms_worker set WorkerName=@0,WorkerCode=@1,mobile=@1,WorkerShopType=@2,IndustryParentType=@3,IndustryParentTypeName=@4,Remark=@5 where WorkerCode=@6",
+                    name, newCode, workerShopType, materialType, materialName, remark, code).Execute();
+                db.Sql("update sms_WorkerOrganize set WorkerCode=@0 where WorkerCode=@1", newCode, code).Execute();
+                db.Commit();
+                return rows;
+            }
+        }
+
+        /// <summary>Takes a technician out of a service point: his membership is marked deleted and, when it is his current point, he leaves the job. The memberships changed.</summary>
+        public int DelWorker(string workerCode, string operatorCode, string organizeCode)
+        {
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var rows = db.Sql("update sms_WorkerOrganize set IsDeleted=1 where WorkerCode=@0 and OrganizeCode=@1", workerCode, organizeCode).Execute();
+                db.Sql("update sms_worker set JobStatus='0' where WorkerCode=@0 and OrganizeName=@1", workerCode, organizeCode).Execute();
+                db.Commit();
+                return rows;
+            }
+        }
+
+        /// <summary>The stock of one material held by each technician of workerCode's service point.</summary>
+        public List<dynamic> GetOneMaterialALLWorkerStock(string workerCode, string materialCode)
+        {
+            var organize = GetWorkerModel(workerCode)?.OrganizeName;
+            return GetDynamicList(ParamQuery.Instance()
+                .Select("w.WorkerCode,w.WorkerName,s.MaterialCode,s.MaterialName,s.NormalNum,s.RecoveryNum,s.Num")
+                .From("view_warehouseStock s inner join sms_worker w on w.WorkerCode=s.WorkerCode")
+                .AndWhere("w.OrganizeName", organize)
+                .AndWhere("s.MaterialCode", materialCode)
+                .OrderBy("s.NormalNum desc"));
+        }
+
+        /// <summary>The technician's credit limit for materials (MoneyLimited of his own warehouse; 0 when none).</summary>
+        public decimal GetWorkerLimitedMoney(string workerCode)
+        {
+            return new sys_warehouseService().GetField<decimal>(ParamQuery.Instance().Select("MoneyLimited").AndWhere("WarehouseCode", workerCode));
         }
     }
 }

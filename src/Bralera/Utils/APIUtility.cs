@@ -1,5 +1,6 @@
 using System.Net;
 using System.Web;
+using Bralera.WeChat.MP.app;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -42,6 +43,18 @@ namespace Bralera.Utils
         public static void OLAjaxReturnInfo(string orderNumber, string message, int code, HttpContext context, string action = "")
         {
             Write(context, HttpStatusCode.OK, OLAnswer(orderNumber, message, code, action));
+        }
+
+        /// <summary>The WeChat mini program of this site (appSettings WxAppID/WxAppSecret unless an app id is given).</summary>
+        public static WXAppAPI GetWXAppInstance(string appId)
+        {
+            return new WXAppAPI(string.IsNullOrEmpty(appId) ? ZConfig.GetConfigString("WxAppID") : appId, ZConfig.GetConfigString("WxAppSecret"));
+        }
+
+        /// <summary>An agent's own mini program.</summary>
+        public static WXAppAPI GetAgentAppInstance(string appId, string appSecret)
+        {
+            return new WXAppAPI(appId, appSecret);
         }
 
         private static JObject Answer(string code, string msg, JToken data)

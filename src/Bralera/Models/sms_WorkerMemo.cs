@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>A technician's memo about a (possible) customer (table sms_WorkerMemo); Status "1" = done.</summary>
+    public class sms_WorkerMemo
+    {
+        public string MemoID { get; set; }
+        public string WorkerCode { get; set; }
+        public string Name { get; set; }
+        public string Mobile { get; set; }
+        public string tel { get; set; }
+        public string InfoSource { get; set; }
+        public string DeviceModel { get; set; }
+        public string MemoPicture { get; set; }
+        public string Remark { get; set; }
+        public string IsTop { get; set; }
+        public DateTime? RemindTime { get; set; }
+        public string Tags { get; set; }
+        public string Province { get; set; }
+        public string City { get; set; }
+        public string Town { get; set; }
+        public string Zone { get; set; }
+        public string ProvinceName { get; set; }
+        public string CityName { get; set; }
+        public string TownName { get; set; }
+        public string ZoneName { get; set; }
+        public string Address { get; set; }
+        public string DetailAddress { get; set; }
+        public string Status { get; set; }
+        public string FinishRemark { get; set; }
+        public DateTime? FinishTime { get; set; }
+        public DateTime? CreateDate { get; set; }
+    }
+
+    public class sms_WorkerMemoService : ServiceBase<sms_WorkerMemo>
+    {
+        /// <summary>
+        /// One page of memos not deleted, pinned first then newest: the technician's own, or those of
+        /// every technician of organizeCode when his account sees more than his own (IsSelfView false).
+        /// Only Status when given; keywords in name, mobiles, remark or address. recordCount = memos
+        /// found, pageCount = pages, openCount = his memos not done yet.
+        /// </summary>
+        public List<dynamic> GetWorkerMemoList(string workerCode, string memoId, string keywords, string organizeCode, int pageNum, int pageSize, sys_user account,
+            ref int recordCount, ref int pageCount, ref int openCount, string status)
+        {
+            var query = ParamQuery.Instance().Select("*").AndWhere("Deleted", 0);
+            if (account != null && account.IsSelfView == false && !string.IsNullOrEmpty(organizeCode))
+                query.AndWhere("WorkerCode", organizeCode, w => w.Column + " in (select WorkerCode from sms_worker where OrganizeName=" + w.Param() + ")");
+            else
+                query.AndWhere("WorkerCode", workerCode);
+            if (!string.IsNullOrEmpty(memoId))
+                query.AndWhere("MemoID", memoId);
+            if (!string.IsNullOrEmpty(status))
+                query.AndWhere("Status", status);
+            if (!string.IsNullOrEmpty(keywords))
+                query.AndWhere("", "%" + keywords + "%", w => "(Name like " + w.Param() + " or Mobile like " + w.Param() + " or tel like " + w.Param()
+                    + " or Remark like " + w.Param() + " or DetailAddress like " + w.Param() + ")");
+            var page = GetDynamicListWithPaging(query.Paging(pageNum, pageSize).OrderBy("IsTop desc,CreateDate desc"));
+            recordCount = page.total;
+            pageCount = pageSize > 0 ? (recordCount + pageSize - 1) / pageSize : 0;
+            openCount = GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("WorkerCode", workerCode).AndWhere("Deleted", 0).AndWhere("Status", "0"));
+            return page.rows;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>
+    /// A technician's or clerk's membership of a service point (table sms_WorkerOrganize): his job
+    /// (WorkerType), whether the service fee is paid and the period it covers.
+    /// </summary>
+    public class sms_WorkerOrganize
+    {
+        public int ID { get; set; }
+        public string WorkerCode { get; set; }
+        public string OrganizeCode { get; set; }
+        public string WorkerType { get; set; }
+        public bool? IsPay { get; set; }
+        public bool? IsDeleted { get; set; }
+        public DateTime? ServiceBeginTime { get; set; }
+        public DateTime? ServiceEndTime { get; set; }
+    }
+
+    public class sms_WorkerOrganizeService : ServiceBase<sms_WorkerOrganize>
+    {
+    }
+}

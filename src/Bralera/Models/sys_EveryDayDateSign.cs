@@ -1,0 +1,27 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>The last daily check-in of a consumer or technician and his streak of days (table sys_EveryDayDateSign).</summary>
+    public class sys_EveryDayDateSign
+    {
+        public string ConsumerID { get; set; }
+        public string ClientMobile { get; set; }
+        public DateTime AddTime { get; set; }
+        public int? ContinueDates { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string ConsumerID = "ConsumerID";
+            public const string ClientMobile = "ClientMobile";
+            public const string AddTime = "AddTime";
+            public const string ContinueDates = "ContinueDates";
+        }
+    }
+
+    public class sys_EveryDayDateSignService : ServiceBase<sys_EveryDayDateSign>
+    {
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>
+    /// A technician's requisition of materials from the warehouse (table wsi_salesOut, lines in
+    /// wsi_salesOutGoods): Status 728 = applied, 730 = sent out, then the code of "Checked" once he confirmed receipt.
+    /// </summary>
+    public class wsi_salesOut
+    {
+        public string BillNo { get; set; }
+        public string WorkOrderID { get; set; }
+        public string WorkerID { get; set; }
+        public string Status { get; set; }
+        public decimal? TotalMoney { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public DateTime? CheckedDate { get; set; }
+    }
+
+    public class wsi_salesOutService : ServiceBase<wsi_salesOut>
+    {
+        public const string Applied = "728";
+
+        /// <summary>One page (.rows, .total) of the technician's requisitions, newest first, with the status text; from/to the dates and bill numbers containing key when given.</summary>
+        public dynamic GetWorkerApply(string workerCode, DateTime? startDate, DateTime? endDate, string key, int pageSize, int pageNum)
+        {
+            var query = ParamQuery.Instance()
+                .Select("A.BillNo,A.WorkOrderID,A.Status,C.Text as StatusName,A.TotalMoney,A.Remark,A.CreateDate,A.CheckedDate")
+                .From("wsi_salesOut A left join sys_code C on C.Code=A.Status")
+                .AndWhere("A.WorkerID", workerCode);
+            return DatedPage(query, "A.", startDate, endDate, key, pageSize, pageNum);
+        }
+
+        /// <summary>The requisition's head with the status text.</summary>
+        public object GetWorkerApplyDetail(string billNo)
+        {
+            return GetDynamic(ParamQuery.Instance().Select("A.*,C.Text as StatusName").From("wsi_salesOut A left join sys_code C on C.Code=A.Status").AndWhere("A.BillNo", billNo));
+        }
+
+        /// <summary>The requisition's lines with the material names.</summary>
+        public List<object> GetWorkerApplyGoodsDetail(string billNo)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("G.GoodNo,M.MaterialName,G.Num,G.UnitPrice,G.Money")
+                .From("wsi_salesOutGoods G left join sms_material M on M.MaterialCode=G.GoodNo").AndWhere("G.BillNo", billNo).OrderBy("G.ID")).Cast<object>().ToList();
+        }
+
+        /// <summary>A page of a technician's bills (alias. = the bill table's alias) within the dates, bill numbers containing key.</summary>
+        internal dynamic DatedPage(ParamQuery query, string alias, DateTime? startDate, DateTime? endDate, string key, int pageSize, int pageNum)
+        {
+            if (startDate != null)
+                query.AndWhere(alias + "CreateDate", startDate.Value.Date, Cp.GreaterEqual);
+            if (endDate != null)
+                query.AndWhere(alias + "CreateDate", endDate.Value.Date.AddDays(1), Cp.Less);
+            if (!string.IsNullOrEmpty(key))
+                query.AndWhere(alias + "BillNo", key, Cp.Like);
+            return GetDynamicListWithPaging(query.Paging(pageNum, pageSize).OrderBy(alias + "CreateDate desc"));
+        }
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the outside HTTP services the handlers post to: the privacy-number platforms
+// (AXB binding at the number pool, virtual numbers bound/unbound/dialled at AccessUrl) and the
+// relay to another copy of this API. Records every request; nothing leaves the machine.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace Bralera.Utils
+{
+    public static class WebRequestHelper
+    {
+        /// <summary>What was posted, in order: the address and the body.</summary>
+        public static readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
+        static readonly Dictionary<string, string> VirtualNumbers = new Dictionary<string, string>();
+        static long nextDid = 5000;
+
+        static void Record(string url, string data)
+        {
+            lock (Posts)
+                Posts.Add(new KeyValuePair<string, string>(url, data));
+        }
+
+        static string Answer(object code, string message, JObject result = null) =>
+            new JObject { ["code"] = JToken.FromObject(code), ["message"] = message, ["result"] = result }.ToString(Newtonsoft.Json.Formatting.None);
+
+        static JObject Parse(string data)
+        {
+            try { return JObject.Parse(data ?? ""); }
+            catch (Newtonsoft.Json.JsonReaderException) { return new JObject(); }
+        }
+
+        /// <summary>The relay to another copy of this API: not reachable from here.</summary>
+        public static string PostData(string data, string url)
+        {
+            Record(url, data);
+            return "{\"status\":\"0\",\"msg\":\"relay not reachable\",\"data\":null}";
+        }
+
+        /// <summary>The AXB number pool: changes the bound number or extends a binding (signed requests).</summary>
+        public static string PostJsonDataMobile(string data, string url)
+        {
+            Record(url, data);
+            var body = Parse(data);
+            foreach (var field in new[] { "sign", "bind_id", "ts", "corp_key" })
+            {
+                if (string.IsNullOrEmpty((string)body[field]))
+                    return Answer("10001", "missing parameter " + field);
+            }
+            if (url.EndsWith("/update_tel_binded") && string.IsNullOrEmpty((string)body["tel_update"]))
+                return Answer("10001", "missing parameter tel_update");
+            return Answer("0", "success");
+        }
+
+        /// <summary>The virtual-number platform: bindnum gives a number (did) for bind_number, unbindnum frees it, dial calls through it.</summary>
+        public static string PostVirtualTel(string data, string url, string agentId, string nonce, string timestamp, string sign)
+        {
+            Record(url, data);
+            if (string.IsNullOrEmpty(agentId) || string.IsNullOrEmpty(sign))
+                return Answer(401, "unauthorized");
+            var body = Parse(data);
+            lock (VirtualNumbers)
+            {
+                if (url.EndsWith("/bindnum") && !url.EndsWith("/unbindnum"))
+                {
+                    var did = "0571" + (++nextDid).ToString().PadLeft(7, '0');
+                    VirtualNumbers[did] = (string)body["bind_number"];
+                    return Answer(0, "success", new JObject { ["did"] = did });
+                }
+                var known = body["did"] != null && VirtualNumbers.ContainsKey((string)body["did"]);
+                if (url.EndsWith("/unbindnum") && known)
+                    VirtualNumbers.Remove((string)body["did"]);
+                return known ? Answer(0, "success") : Answer(404, "number not bound");
+            }
+        }
+    }
+}
