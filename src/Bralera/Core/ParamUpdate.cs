@@ -22,9 +22,14 @@ namespace Bralera.Core
             return this;
         }
 
+        /// <summary>Sets a column; a column set again keeps its place and takes the new value.</summary>
         public ParamUpdate Column(string name, object value)
         {
-            columns.Add(new KeyValuePair<string, object>(name, value));
+            var at = columns.FindIndex(c => string.Equals(c.Key, name, System.StringComparison.OrdinalIgnoreCase));
+            if (at >= 0)
+                columns[at] = new KeyValuePair<string, object>(name, value);
+            else
+                columns.Add(new KeyValuePair<string, object>(name, value));
             return this;
         }
 

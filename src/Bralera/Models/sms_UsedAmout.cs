@@ -1,3 +1,4 @@
+using System;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -13,7 +14,7 @@ namespace Bralera.Models
         {
             var limit = new sys_warehouseService().GetField<decimal?>(ParamQuery.Instance().Select("MoneyLimited").AndWhere("WarehouseCode", workerCode));
             var stock = new view_warehouseStockService().GetField<decimal?>(ParamQuery.Instance().Select("sum(NormalNum*UnitPrice)").AndWhere("WorkerCode", workerCode));
-            return new { limited = limit > 0 ? limit.Value : -1m, stock = stock ?? 0 };
+            return new { limited = limit > 0 ? limit.Value : -1m, stock = Math.Round(stock ?? 0, 2) };
         }
     }
 }
