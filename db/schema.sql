@@ -85,8 +85,7 @@ CREATE TABLE sys_code (
   Text     VARCHAR(200),
   Value    VARCHAR(200),
   IsEnable TINYINT(1),
-  ParentCode VARCHAR(50),
-  Organize VARCHAR(50)
+  ParentCode VARCHAR(50)
 );
 
 CREATE TABLE sys_addressCode (

@@ -46,12 +46,12 @@ namespace Bralera.Models
                 .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code")).Cast<object>().ToList();
         }
 
-        /// <summary>As GetValueTextListByType, for the mini programs: only the codes of the organize (or of no organize) when one is given.</summary>
-        public List<object> GetValueTextListByTypeMicro(string codeType, string organize)
+        /// <summary>As GetValueTextListByType, for the mini programs: only the codes under parentCode when one is given.</summary>
+        public List<object> GetValueTextListByTypeMicro(string codeType, string parentCode)
         {
             var query = ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code");
-            if (!string.IsNullOrEmpty(organize))
-                query.AndWhere("Organize", organize, w => "(" + w.Column + " is null or " + w.Column + "='' or " + w.Column + "=" + w.Param() + ")");
+            if (!string.IsNullOrEmpty(parentCode))
+                query.AndWhere("ParentCode", parentCode);
             return GetDynamicList(query).Cast<object>().ToList();
         }
 
