@@ -96,21 +96,16 @@ namespace AlibabaCloud.SDK.Dyplsapi20170525.Models
         public string DownloadUrl { get; set; }
     }
 
-    public class BindAxbResponse
+    /// <summary>What every call answers: the HTTP status and the body.</summary>
+    public class Response
     {
         public int StatusCode { get; set; }
         public ResponseBody Body { get; set; }
     }
 
-    public class UnbindSubscriptionResponse
-    {
-        public int StatusCode { get; set; }
-        public ResponseBody Body { get; set; }
-    }
+    public class BindAxbResponse : Response { }
 
-    public class QueryRecordFileDownloadUrlResponse
-    {
-        public int StatusCode { get; set; }
-        public ResponseBody Body { get; set; }
-    }
+    public class UnbindSubscriptionResponse : Response { }
+
+    public class QueryRecordFileDownloadUrlResponse : Response { }
 }
