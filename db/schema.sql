@@ -55,7 +55,26 @@ CREATE TABLE sms_worker (
   Cid             VARCHAR(100),
   Device          VARCHAR(50),
   IosToken        VARCHAR(200),
-  IsEnable        TINYINT(1)
+  IsEnable        TINYINT(1),
+  WorkerPoints    DECIMAL(18,2),
+  IsStationLeaderTwo TINYINT(1),
+  WorkerShopType  VARCHAR(50),
+  IndustryParentType     VARCHAR(200),
+  IndustryParentTypeName VARCHAR(500),
+  BankAccount     VARCHAR(100),
+  OpeningBank     VARCHAR(200),
+  BankNo          VARCHAR(50),
+  BankNoPic       VARCHAR(1000),
+  IDCardNumber    VARCHAR(30),
+  IDCardPic       VARCHAR(1000),
+  Province        VARCHAR(20),
+  City            VARCHAR(20),
+  Town            VARCHAR(20),
+  Address         VARCHAR(500),
+  Remark          VARCHAR(1000),
+  TuiMobile       VARCHAR(20),
+  RoleName        VARCHAR(50),
+  CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE sys_user (
@@ -68,7 +87,11 @@ CREATE TABLE sys_user (
   UserId       VARCHAR(50),
   Description  VARCHAR(500),
   MicroOpenID  VARCHAR(100),
-  ParentCode   VARCHAR(50)
+  ParentCode   VARCHAR(50),
+  Password     VARCHAR(100),
+  OrganizeName VARCHAR(100),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE sys_code (
@@ -106,9 +129,33 @@ CREATE TABLE sys_organize (
   ParentCode     VARCHAR(50),
   NetPointType   VARCHAR(10),
   IsServicePoint TINYINT(1),
-  OrganizeID     VARCHAR(50),
+  OrganizeID     INT,
   ManageBrandName VARCHAR(1000),
-  Department     VARCHAR(50)
+  Department     VARCHAR(50),
+  PointShortName VARCHAR(100),
+  PointManageMan VARCHAR(50),
+  PointManageTel VARCHAR(20),
+  PointServiceTel VARCHAR(20),
+  PointAddress   VARCHAR(500),
+  Industry       VARCHAR(200),
+  IndustryName   VARCHAR(500),
+  IsPractice     VARCHAR(10),
+  ServiceMeasures VARCHAR(10),
+  IsUsedMaterial TINYINT(1),
+  IsValidPoint   TINYINT(1),
+  IsGetPicFromMobile TINYINT(1),
+  IsDistribute   TINYINT(1),
+  OrganizeLevel  VARCHAR(10),
+  RecommandOrganize     VARCHAR(50),
+  RecommandOrganizeName VARCHAR(100),
+  PointContactBeginTime DATETIME,
+  PointContactEndTime   DATETIME,
+  UperOrganize   VARCHAR(50),
+  MicroOpenID    VARCHAR(100),
+  PicUrl         VARCHAR(500),
+  OfficeAddressPic VARCHAR(500),
+  AuditState     VARCHAR(20),
+  ManageAreaName VARCHAR(1000)
 );
 
 CREATE TABLE sms_serviceLog (
@@ -256,7 +303,9 @@ CREATE TABLE sms_WorkOrder (
   WakeUpDate      DATETIME,
   HasWXReview     TINYINT(1),
   RespondentsMobile VARCHAR(50),
-  EvaluateTime    DATETIME
+  EvaluateTime    DATETIME,
+  GetUserFee   DECIMAL(18,2),
+  IsReject     TINYINT(1)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -546,7 +595,9 @@ CREATE TABLE sms_material (
   Introduce      MEDIUMTEXT,
   OrganizeCode   VARCHAR(50),
   IsMallUsed     TINYINT(1),
-  UpdateDate     DATETIME
+  UpdateDate     DATETIME,
+  FactoryCode2  VARCHAR(50),
+  InternalCode  VARCHAR(50)
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -673,7 +724,8 @@ CREATE TABLE sms_Announcement (
   Lng              VARCHAR(50),
   Lat              VARCHAR(50),
   VisitNumber      INT,
-  CreatePerson     VARCHAR(50)
+  CreatePerson     VARCHAR(50),
+  AnnouncementSubType VARCHAR(50)
 );
 
 CREATE TABLE sms_consumerProduct (
@@ -706,7 +758,9 @@ CREATE TABLE sms_ConsumerStorageLog (
   PayStatus      VARCHAR(20),
   PayType        VARCHAR(50),
   Remark         VARCHAR(500),
-  CreateDate     DATETIME
+  CreateDate     DATETIME,
+  Type          VARCHAR(20),
+  PrestoreMoney DECIMAL(18,2)
 );
 
 CREATE TABLE sms_ConsumerPrestoreMap (
@@ -746,7 +800,12 @@ CREATE TABLE sms_WXRepair (
   CancelName         VARCHAR(100),
   CancelCode         VARCHAR(50),
   Operator           VARCHAR(50),
-  OperatorDate       DATETIME
+  OperatorDate       DATETIME,
+  RepairID          VARCHAR(50),
+  Description       VARCHAR(2000),
+  Status            VARCHAR(20),
+  ServicePoint      VARCHAR(50),
+  RecommendOrganize VARCHAR(50)
 );
 
 CREATE TABLE sms_productGoods (
@@ -881,7 +940,17 @@ CREATE TABLE Psi_DemolitionRulesRepairTypeMap (
 
 CREATE TABLE sys_warehouse (
   WarehouseCode VARCHAR(50) NOT NULL PRIMARY KEY,
-  WarehouseName VARCHAR(100)
+  WarehouseName VARCHAR(100),
+  ParentCode     VARCHAR(50),
+  WarehouseSeq   INT,
+  Description    VARCHAR(500),
+  IsEnable       TINYINT(1),
+  IsServicePoint TINYINT(1),
+  MoneyLimited   DECIMAL(18,2),
+  UsedLimited    DECIMAL(18,2),
+  OrganizeCode   VARCHAR(50),
+  CreatePerson   VARCHAR(50),
+  CreateDate     DATETIME
 );
 
 CREATE TABLE sys_userWarehouseMap (
@@ -894,7 +963,12 @@ CREATE TABLE wsi_warehouseStock (
   ID            INT AUTO_INCREMENT PRIMARY KEY,
   WarehouseCode VARCHAR(50),
   MaterialCode  VARCHAR(50),
-  StockNum      INT
+  StockNum      INT,
+  WorkerCode   VARCHAR(50),
+  Num          DECIMAL(18,2) DEFAULT 0,
+  NormalNum    DECIMAL(18,2) DEFAULT 0,
+  RecoveryNum  DECIMAL(18,2) DEFAULT 0,
+  UnitPrice    DECIMAL(18,2)
 );
 
 CREATE TABLE wsi_warehouseStockHistory (
@@ -911,14 +985,24 @@ CREATE TABLE wsi_warehouseStockHistory (
 CREATE TABLE wsi_salesOut (
   BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
   WorkerID   VARCHAR(50),
-  AuditState VARCHAR(20)
+  AuditState VARCHAR(20),
+  WorkOrderID  VARCHAR(50),
+  NetPointCode VARCHAR(50),
+  Status       VARCHAR(20),
+  TotalMoney   DECIMAL(18,2),
+  Remark       VARCHAR(1000),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  CheckedDate  DATETIME
 );
 
 CREATE TABLE wsi_salesOutGoods (
   ID     INT AUTO_INCREMENT PRIMARY KEY,
   BillNo VARCHAR(50),
   GoodNo VARCHAR(50),
-  Num    INT
+  Num    INT,
+  UnitPrice DECIMAL(18,2),
+  Money     DECIMAL(18,2)
 );
 
 CREATE TABLE gc_WorkOrder (
@@ -1045,7 +1129,8 @@ CREATE TABLE sms_SendMsg (
   TimeToken VARCHAR(50),
   IP        VARCHAR(50),
   IsSucceed TINYINT(1),
-  SendTime  DATETIME
+  SendTime  DATETIME,
+  ID        INT
 );
 
 CREATE TABLE sms_WorkerOrganize (
@@ -1053,14 +1138,42 @@ CREATE TABLE sms_WorkerOrganize (
   WorkerCode     VARCHAR(50),
   OrganizeCode   VARCHAR(50),
   ServiceEndTime DATETIME,
-  IsDeleted      INT NOT NULL DEFAULT 0
+  IsDeleted      INT NOT NULL DEFAULT 0,
+  WorkerType       VARCHAR(20),
+  IsPay            TINYINT(1),
+  ServiceBeginTime DATETIME
 );
 
 CREATE TABLE sms_WorkerMemo (
   ID         INT AUTO_INCREMENT PRIMARY KEY,
   WorkerCode VARCHAR(50),
   status     INT NOT NULL DEFAULT 0,
-  Deleted    INT NOT NULL DEFAULT 0
+  Deleted    INT NOT NULL DEFAULT 0,
+  MemoID        VARCHAR(50),
+  Name          VARCHAR(50),
+  Mobile        VARCHAR(20),
+  tel           VARCHAR(30),
+  InfoSource    VARCHAR(100),
+  DeviceModel   VARCHAR(100),
+  MemoPicture   VARCHAR(2000),
+  Remark        VARCHAR(2000),
+  IsTop         VARCHAR(10),
+  RemindTime    VARCHAR(30),
+  Tags          VARCHAR(500),
+  Province      VARCHAR(20),
+  City          VARCHAR(20),
+  Town          VARCHAR(20),
+  Zone          VARCHAR(20),
+  ProvinceName  VARCHAR(50),
+  CityName      VARCHAR(50),
+  TownName      VARCHAR(50),
+  ZoneName      VARCHAR(50),
+  Address       VARCHAR(500),
+  DetailAddress VARCHAR(700),
+  IsSend        TINYINT(1),
+  FinishRemark  VARCHAR(2000),
+  FinishTime    DATETIME,
+  CreateDate    DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE sys_userProvinceMap (
@@ -1291,6 +1404,149 @@ CREATE TABLE psi_StockCheck (
   CheckDate     DATETIME
 );
 
+CREATE TABLE sms_WorkerArea (
+  Rowid        VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkerCode   VARCHAR(50),
+  Province     VARCHAR(20),
+  ProvinceName VARCHAR(50),
+  City         VARCHAR(20),
+  CityName     VARCHAR(50),
+  Town         VARCHAR(20),
+  TownName     VARCHAR(50)
+);
+
+CREATE TABLE sms_WorkerSign (
+  RowId      VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkerCode VARCHAR(50),
+  SignName   VARCHAR(1000)
+);
+
+CREATE TABLE sys_userRoleMap (
+  ID       INT AUTO_INCREMENT PRIMARY KEY,
+  RoleCode VARCHAR(50),
+  UserCode VARCHAR(50)
+);
+
+CREATE TABLE sys_userOrganizeMap (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  OrganizeCode VARCHAR(50),
+  UserCode     VARCHAR(50)
+);
+
+CREATE TABLE sys_userServiceCategoryMap (
+  ID              INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode        VARCHAR(50),
+  ServiceCategory VARCHAR(50)
+);
+
+CREATE TABLE sys_warehouseOrganizeMap (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  WarehouseCode VARCHAR(50),
+  OrganizeCode  VARCHAR(50)
+);
+
+CREATE TABLE wsi_goodserial (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  WorkerCode    VARCHAR(50),
+  MaterialCode  VARCHAR(50),
+  Num           DECIMAL(18,2),
+  MaterialGroup VARCHAR(20),
+  SerialNum     VARCHAR(100)
+);
+
+CREATE TABLE wsi_badReturn (
+  BillNo       VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  WorkerID     VARCHAR(50),
+  AuditState   VARCHAR(20),
+  TotalMoney   DECIMAL(18,2),
+  Remark       VARCHAR(1000),
+  KingdeeNo    VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE wsi_badReturnGoods (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo        VARCHAR(50),
+  GoodNo        VARCHAR(50),
+  Num           DECIMAL(18,2),
+  UnitPrice     DECIMAL(18,2),
+  Money         DECIMAL(18,2),
+  MaterialGroup VARCHAR(20)
+);
+
+CREATE TABLE sms_WorkerContractFee (
+  RuleNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  RuleName      VARCHAR(100),
+  FullAmount    DECIMAL(18,2),
+  AmountReduced DECIMAL(18,2),
+  Description   VARCHAR(500),
+  IsEnable      TINYINT(1)
+);
+
+CREATE TABLE sms_WorkerContractFeePayList (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  FeeID        VARCHAR(50),
+  OrganizeCode VARCHAR(50),
+  WorkOrderID  VARCHAR(50),
+  StorageNo    VARCHAR(50),
+  WorkerCode   VARCHAR(50),
+  OpenID       VARCHAR(100),
+  OldPayAmount DECIMAL(18,2),
+  PayMoney     DECIMAL(18,2),
+  IntegralNum  INT,
+  WorkerType   VARCHAR(20),
+  PayStatus    VARCHAR(10),
+  Remark       VARCHAR(200),
+  CreateDate   DATETIME,
+  PayDate      DATETIME
+);
+
+CREATE TABLE sms_VirtualMobileBind (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID    VARCHAR(50),
+  corp_key       VARCHAR(100),
+  request_id     VARCHAR(50),
+  tel_a          VARCHAR(20),
+  tel_b          VARCHAR(20),
+  tel_x          VARCHAR(20),
+  bind_id        VARCHAR(50),
+  expiration     VARCHAR(20),
+  expirationtime DATETIME,
+  code           VARCHAR(50),
+  msg            VARCHAR(2000),
+  ts             VARCHAR(20),
+  createtime     DATETIME,
+  isbind         TINYINT(1)
+);
+
+CREATE TABLE sms_VirtualMobile (
+  mobile     VARCHAR(20) NOT NULL PRIMARY KEY,
+  bindcounts INT
+);
+
+CREATE TABLE sms_TDSLocation (
+  TDSNo         VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkerID      VARCHAR(50),
+  TDS           INT,
+  Province      VARCHAR(20),
+  City          VARCHAR(20),
+  Town          VARCHAR(20),
+  ProvinceName  VARCHAR(50),
+  CityName      VARCHAR(50),
+  TownName      VARCHAR(50),
+  Street        VARCHAR(200),
+  DetailAddress VARCHAR(500),
+  Lng           VARCHAR(30),
+  Lat           VARCHAR(30),
+  Remark        VARCHAR(500),
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
 CREATE VIEW view_WorkOrder AS
 SELECT A.*, B.Name, B.Mobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
 FROM sms_WorkOrder A
@@ -1314,4 +1570,8 @@ CREATE VIEW View_WorkerLogin AS
   SELECT A.WorkerCode, A.WorkerNo, A.WorkerName, A.Mobile, A.Password, A.Pic, A.WXNumber, A.IsStationLeader,
          A.OrganizeName AS OrganizeCode, B.OrganizeName
   FROM sms_worker A LEFT JOIN sys_organize B ON B.OrganizeCode = A.OrganizeName;
+
+CREATE VIEW view_warehouseStock AS
+  SELECT s.WorkerCode, s.MaterialCode, s.Num, s.NormalNum, s.RecoveryNum, s.UnitPrice, m.MaterialName, m.Unit
+  FROM wsi_warehouseStock s LEFT JOIN sms_material m ON m.MaterialCode = s.MaterialCode;
 

@@ -1,9 +1,12 @@
-// Stands in for the relay to another copy of this API (its MicroAPI handlers at the setting
+// Stands in for the outside HTTP services the handlers post to: the privacy-number platforms (AXB
+// binding at the number pool, virtual numbers bound/unbound/dialled at AccessUrl), and the relay to
+// another copy of this API (its MicroAPI handlers at the setting
 // InternatAddress), used when the setting UseNetPort is "1". Nothing goes over the network: every
 // call is recorded in Calls, and its answer is what Remote (the other copy) gives; with no other
 // copy set, nothing comes back (an empty answer).
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 namespace Bralera.Utils
 {
@@ -38,6 +41,61 @@ namespace Bralera.Utils
             lock (Calls)
                 Calls.Add(new Call { Method = method, Url = url, Data = data });
             return Remote?.Invoke(method, url, data) ?? "";
+        }
+
+        static readonly Dictionary<string, string> VirtualNumbers = new Dictionary<string, string>();
+        static long nextDid = 5000;
+
+        static void Record(string url, string data)
+        {
+            lock (Calls)
+                Calls.Add(new Call { Method = "POST", Url = url, Data = data });
+        }
+
+        static string Answer(object code, string message, JObject result = null) =>
+            new JObject { ["code"] = JToken.FromObject(code), ["message"] = message, ["result"] = result }.ToString(Newtonsoft.Json.Formatting.None);
+
+        static JObject Parse(string data)
+        {
+            try { return JObject.Parse(data ?? ""); }
+            catch (Newtonsoft.Json.JsonReaderException) { return new JObject(); }
+        }
+
+        /// <summary>The AXB number pool: changes the bound number or extends a binding (signed requests).</summary>
+        public static string PostJsonDataMobile(string data, string url)
+        {
+            Record(url, data);
+            var body = Parse(data);
+            foreach (var field in new[] { "sign", "bind_id", "ts", "corp_key" })
+            {
+                if (string.IsNullOrEmpty((string)body[field]))
+                    return Answer("10001", "missing parameter " + field);
+            }
+            if (url.EndsWith("/update_tel_binded") && string.IsNullOrEmpty((string)body["tel_update"]))
+                return Answer("10001", "missing parameter tel_update");
+            return Answer("0", "success");
+        }
+
+        /// <summary>The virtual-number platform: bindnum gives a number (did) for bind_number, unbindnum frees it, dial calls through it.</summary>
+        public static string PostVirtualTel(string data, string url, string agentId, string nonce, string timestamp, string sign)
+        {
+            Record(url, data);
+            if (string.IsNullOrEmpty(agentId) || string.IsNullOrEmpty(sign))
+                return Answer(401, "unauthorized");
+            var body = Parse(data);
+            lock (VirtualNumbers)
+            {
+                if (url.EndsWith("/bindnum") && !url.EndsWith("/unbindnum"))
+                {
+                    var did = "0571" + (++nextDid).ToString().PadLeft(7, '0');
+                    VirtualNumbers[did] = (string)body["bind_number"];
+                    return Answer(0, "success", new JObject { ["did"] = did });
+                }
+                var known = body["did"] != null && VirtualNumbers.ContainsKey((string)body["did"]);
+                if (url.EndsWith("/unbindnum") && known)
+                    VirtualNumbers.Remove((string)body["did"]);
+                return known ? Answer(0, "success") : Answer(404, "number not bound");
+            }
         }
     }
 }

@@ -5,6 +5,9 @@ using Stubs.WeChat;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
+using System;
+using System.Linq;
+using System.Security.Cryptography;
 
 namespace Bralera.WeChat.MP.app
 {
@@ -74,5 +77,16 @@ namespace Bralera.WeChat.MP.app
         {
             return new Dictionary<string, string> { { "errcode", code }, { "errmsg", message } };
         }
+
+        static void Record(string call)
+        {
+            lock (Calls)
+                Calls.Add(call);
+        }
+
+        static string Md5(string text) =>
+            string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
+
+        public Image GetWXACodeUnlimited(string scene) => GetWXACodeUnlimited("", scene);
     }
 }

@@ -26,5 +26,13 @@ namespace Bralera.Core
         public string webcompany { get; set; }
         public string webcopyright { get; set; }
         public string webloginlogo { get; set; }
+        /// <summary>"true" when stock movements are posted to the Kingdee ERP.</summary>
+        public string IsKingdeeSite { get; set; }
+        /// <summary>Privacy-number provider: "true" (virtual-number platform) or "aliVirtualMobile" (AlibabaCloud).</summary>
+        public string VirtualMobile { get; set; }
+        public string VirtualMobileKeyId { get; set; }
+        public string VirtualMobileKeySecret { get; set; }
+        /// <summary>The AlibabaCloud number pool (pool key).</summary>
+        public string MobileGroupKey { get; set; }
     }
 }

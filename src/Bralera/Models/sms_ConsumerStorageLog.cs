@@ -21,6 +21,8 @@ namespace Bralera.Models
         public decimal? PayMoney { get; set; }
         public string PayStatus { get; set; }
         public string Remark { get; set; }
+        public string Type { get; set; }
+        public decimal? PrestoreMoney { get; set; }
     }
 
     public class sms_ConsumerStorageLogService : ServiceBase<sms_ConsumerStorageLog>

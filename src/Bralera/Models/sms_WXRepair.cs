@@ -87,5 +87,26 @@ namespace Bralera.Models
             currIndex = query.PageIndex;
             return ((List<dynamic>)page.rows).Cast<object>().ToList();
         }
+        private List<object> Page(ParamQuery query, string keywords, string status, int pageIndex, int pageSize, ref int totalCount, ref int pageCount, ref int currIndex)
+        {
+            if (!string.IsNullOrEmpty(status))
+                query.AndWhere("Status", status);
+            if (!string.IsNullOrEmpty(keywords))
+                query.AndWhere("", "%" + keywords + "%", w => "(RepairID like " + w.Param() + " or ConsumerName like " + w.Param() + " or Mobile like " + w.Param() + " or Address like " + w.Param() + ")");
+            var page = GetDynamicListWithPaging(query.Paging(pageIndex, pageSize).OrderBy("CreateDate desc"));
+            totalCount = page.total;
+            pageCount = pageSize > 0 ? (totalCount + pageSize - 1) / pageSize : 0;
+            currIndex = pageIndex < 1 ? 1 : pageIndex;
+            return ((List<dynamic>)page.rows).Cast<object>().ToList();
+        }
+
+        /// <summary>One page of the reports the service point passed on to other points, as GetUserWXReportServiceList.</summary>
+        public List<object> GetForeignUserWXReportServiceList(string keywords, string organizeCode, int pageIndex, int pageSize, ref int totalCount, ref int pageCount, ref int currIndex, string status, string workerCode)
+        {
+            var query = ParamQuery.Instance().Select("*").AndWhere("RecommendOrganize", organizeCode).AndWhere("ServicePoint", organizeCode, Cp.NotEqual);
+            if (!string.IsNullOrEmpty(workerCode))
+                query.AndWhere("WorkerCode", workerCode);
+            return Page(query, keywords, status, pageIndex, pageSize, ref totalCount, ref pageCount, ref currIndex);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using Bralera.Core;
 using System;
+using System.Collections.Generic;
 
 namespace Bralera.Models
 {
@@ -48,6 +49,7 @@ namespace Bralera.Models
         public string FactoryID { get; set; }
         public string SaleOrderNum { get; set; }
         public string Sale_market { get; set; }
+        public decimal GetUserFee { get; set; }
     }
 
     public class sms_WorkOrderService : ServiceBase<sms_WorkOrder>
@@ -91,6 +93,19 @@ namespace Bralera.Models
         {
             using (var db = Db.Context())
                 return db.Insert(TableName, order).AutoMap().Execute();
+        }
+        /// <summary>The technician's work orders counted by service type (key ServiceType); only those created from startDate / up to endDate when given.</summary>
+        public Dictionary<string, int> GetWorkTypeCount(string workerCode, string startDate, string endDate)
+        {
+            var query = ParamQuery.Instance().Select("ServiceType,count(*) as Num").AndWhere("WorkerID", workerCode).GroupBy("ServiceType");
+            if (!string.IsNullOrEmpty(startDate))
+                query.AndWhere("CreateDate", startDate, Cp.GreaterEqual);
+            if (!string.IsNullOrEmpty(endDate))
+                query.AndWhere("CreateDate", endDate, Cp.LessEqual);
+            var counts = new Dictionary<string, int>();
+            foreach (var row in GetDynamicList(query))
+                counts[(string)row.ServiceType ?? ""] = System.Convert.ToInt32(row.Num);
+            return counts;
         }
     }
 }

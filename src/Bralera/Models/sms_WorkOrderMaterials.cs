@@ -112,5 +112,10 @@ from sms_productGoods A left join sms_material B on B.MaterialCode=A.GoodNo wher
                 .Select("PackageCode,GoodNo as MaterialCode,MaterialName,Num,SalePrice,UnitPrice,Money,ServiceYear,RuleNo")
                 .AndWhere("WorkOrderID", workOrderID).AndWhere("PackageCode", materialCode).AndWhere("WorkerCode", workerCode).OrderBy("ID"));
         }
+        /// <summary>Takes a material off a work order: the lines removed.</summary>
+        public int DelMaterial(string workOrderId, string materialCode)
+        {
+            return Delete(ParamDelete.Instance().AndWhere("BillNo", workOrderId).AndWhere("GoodNo", materialCode));
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace Bralera.Models
     {
         public string id { get; set; }
         public string name { get; set; }
+        public string pid { get; set; }
     }
 
     /// <summary>Province, city and district codes (table sys_addressCode).</summary>
@@ -68,6 +69,14 @@ namespace Bralera.Models
                 parent = ids[i];
             }
             return new Address { Province = ids[0], City = ids[1], Town = ids[2] };
+        }
+
+        private static string Find(IDbContext db, string parent, Dictionary<string, string> names, string key)
+        {
+            if (!names.TryGetValue(key, out var name) || string.IsNullOrWhiteSpace(name))
+                return null;
+            name = name.Trim();
+            return db.Sql("select id from sys_addressCode where pid=@0 and (name=@1 or name like @2) order by case when name=@1 then 0 else 1 end, id", parent, name, name + "%").QuerySingle<string>();
         }
     }
 }

@@ -13,6 +13,14 @@ namespace Bralera.Models
         public string Text { get; set; }
         public string ParentCode { get; set; }
         public string Value { get; set; }
+        public bool? IsEnable { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string CodeType = "CodeType";
+            public const string IsEnable = "IsEnable";
+        }
     }
 
     public class sys_codeService : ServiceBase<sys_code>
@@ -131,6 +139,37 @@ namespace Bralera.Models
         {
             return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text")
                 .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Seq asc"));
+        }
+        /// <summary>The code whose Value is value in the list codeType, or "".</summary>
+        public string GetCodeByValueImport(string value, string codeType)
+        {
+            return GetField<string>(ParamQuery.Instance().Select("Code").AndWhere("Value", value).AndWhere("CodeType", codeType)) ?? "";
+        }
+
+        /// <summary>The enabled codes of a list as {value = Code, text = Text}, in code order.</summary>
+        public List<object> GetValueTextListByType(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text")
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code")).Cast<object>().ToList();
+        }
+
+        /// <summary>As GetValueTextListByType, for the mini programs: only the codes under parentCode when one is given.</summary>
+        public List<object> GetValueTextListByTypeMicro(string codeType, string parentCode)
+        {
+            var query = ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code");
+            if (!string.IsNullOrEmpty(parentCode))
+                query.AndWhere("ParentCode", parentCode);
+            return GetDynamicList(query).Cast<object>().ToList();
+        }
+
+        /// <summary>The enabled codes of a list as {value = Value, text = Text} (lists whose rows are matched by Value, e.g. WorkerJob); first an "all" item (value "") when withAll.</summary>
+        public List<object> GetValueTextListByTypegendan(string codeType, bool withAll)
+        {
+            var list = GetDynamicList(ParamQuery.Instance().Select("Value as value,Text as text")
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code")).Cast<object>().ToList();
+            if (withAll)
+                list.Insert(0, new { value = "", text = "全部" });
+            return list;
         }
     }
 }

@@ -10,6 +10,8 @@ using Newtonsoft.Json.Linq;
 using Stubs.WeChat;
 using Bralera.Models;
 using Stubs.QQMap;
+using System.Drawing;
+using Bralera.Core;
 
 namespace Bralera.Utils
 {
@@ -198,6 +200,38 @@ namespace Bralera.Utils
                 return null;
             var part = answer["result"]["address_component"];
             return (string)part["province"] + "," + (string)part["city"] + "," + (string)part["district"];
+        }
+    
+        private static readonly Random Rnd = new Random();
+
+        private static string Pick(string alphabet, int length)
+        {
+            lock (Rnd)
+                return new string(Enumerable.Range(0, Math.Max(length, 0)).Select(_ => alphabet[Rnd.Next(alphabet.Length)]).ToArray());
+        }
+
+        /// <summary>A random string (nonces): letters and digits, or digits only when type is 0; with symbols when useSymbols.</summary>
+        public static string RandomString(int length, bool useSymbols, int type)
+        {
+            var alphabet = type == 0 ? "0123456789" : "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            return Pick(useSymbols ? alphabet + "!@#$%^&*" : alphabet, length);
+        }
+
+        /// <summary>The numeric id of the organize with this code: its own when it exists, else the next free one.</summary>
+        public static int GetOrganizeID(string organizeCode, string organizeName)
+        {
+            using (var db = Db.Context())
+            {
+                var own = db.Sql("select OrganizeID from sys_organize where OrganizeCode=@0", organizeCode).QuerySingle<int?>();
+                return own ?? (db.Sql("select max(OrganizeID) from sys_organize").QuerySingle<int?>() ?? 0) + 1;
+            }
+        }
+
+        /// <summary>The image file scaled to width × height.</summary>
+        public static Image ReduceImage(string path, int width, int height)
+        {
+            using (var source = Image.FromFile(path))
+                return new Bitmap(source, width, height);
         }
     }
 }

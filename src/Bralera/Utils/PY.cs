@@ -29,5 +29,12 @@ namespace Bralera.Utils
             }
             return result.ToString();
         }
+        private const string Letters = "ABCDEFGHJKLMNOPQRSTWXYZ";
+
+        private static int Code(Encoding gb, char c)
+        {
+            var bytes = gb.GetBytes(c.ToString());
+            return bytes.Length < 2 ? 0 : bytes[0] * 256 + bytes[1];
+        }
     }
 }

@@ -75,5 +75,34 @@ namespace Bralera.Utils
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             return path;
         }
+        /// <summary>The physical path of a path under the web root (the application folder outside a host).</summary>
+        private static string Physical(string relative)
+        {
+            var root = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/") : AppDomain.CurrentDomain.BaseDirectory;
+            var full = Path.GetFullPath(Path.Combine(root, relative.TrimStart('/')));
+            var uploads = Path.GetFullPath(Path.Combine(root, "UploadImg")) + Path.DirectorySeparatorChar;
+            if (!full.StartsWith(uploads, StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("Invalid upload path.", nameof(relative));
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            return full;
+        }
+
+        private static string SaveImage(Image image, string relative)
+        {
+            image.Save(Physical(relative), ImageFormat.Jpeg);
+            return relative;
+        }
+
+        /// <summary>Saves a service point's referral code; answers its path under the web root (no leading slash).</summary>
+        public static string MicroServicePointImage(string organizeCode, string organizeLevel, Image image)
+        {
+            return SaveImage(image, "UploadImg/ServicePoint/" + organizeCode + "/code_" + organizeLevel + ".jpg");
+        }
+
+        /// <summary>Saves a technician's share code; answers its site path ("/UploadImg/…").</summary>
+        public static string MicroSoftQRImage(string organizeCode, string workerCode, Image image)
+        {
+            return SaveImage(image, "/UploadImg/MicroSoftQR/" + organizeCode + "/" + workerCode + ".jpg");
+        }
     }
 }
