@@ -3,8 +3,16 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
+    /// <summary>gc_WorkOrder</summary>
+    public class gc_WorkOrder
+    {
+        public string WorkOrderID { get; set; }
+        public string DeviceNo { get; set; }
+        public string Remark { get; set; }
+    }
+
     /// <summary>Project (engineering) work orders (table gc_WorkOrder).</summary>
-    public class gc_WorkOrderService : ServiceBase
+    public class gc_WorkOrderService : ServiceBase<gc_WorkOrder>
     {
         /// <summary>Adds a line to a work order's history (table sms_serviceLog).</summary>
         public int InsertWorkOrderLog(string workOrderId, string remark, string serviceStatus, string operaterCode, string organize, string operateType)

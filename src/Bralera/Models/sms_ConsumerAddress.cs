@@ -3,8 +3,37 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
+    /// <summary>An address of a consumer (table sms_ConsumerAddress).</summary>
+    public class sms_ConsumerAddress
+    {
+        public int ID { get; set; }
+        public string ConsumerID { get; set; }
+        public string Mobile { get; set; }
+        public string Province { get; set; }
+        public string ProvinceName { get; set; }
+        public string City { get; set; }
+        public string CityName { get; set; }
+        public string Town { get; set; }
+        public string TownName { get; set; }
+        public string Zone { get; set; }
+        public string ZoneName { get; set; }
+        public string Community { get; set; }
+        public string CommunityName { get; set; }
+        public string DetailAddress { get; set; }
+        public bool? IsActived { get; set; }
+        public int? Deleted { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public string CreatePerson { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string ID = "ID";
+        }
+    }
+
     /// <summary>The addresses of consumers (table sms_ConsumerAddress); deleted marks removed ones.</summary>
-    public class sms_ConsumerAddressService : ServiceBase
+    public class sms_ConsumerAddressService : ServiceBase<sms_ConsumerAddress>
     {
         /// <summary>Adds an address of the consumer (codes and names of each level); its new ID.</summary>
         public int InsertReturnID(string province, string provinceName, string city, string cityName, string town, string townName,

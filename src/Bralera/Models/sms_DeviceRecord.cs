@@ -1,10 +1,26 @@
+using System;
 using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
 {
+    /// <summary>An installed device of a consumer (table sms_DeviceRecord).</summary>
+    public class sms_DeviceRecord
+    {
+        public string DeviceNo { get; set; }
+        public string ConsumerID { get; set; }
+        public int? ConsumerAddressId { get; set; }
+        public string ProductCode { get; set; }
+        public string Brand { get; set; }
+        public string Model { get; set; }
+        public string SerialNum { get; set; }
+        public string PurchasingChannel { get; set; }
+        public DateTime? BuyDate { get; set; }
+        public DateTime? InstallDate { get; set; }
+    }
+
     /// <summary>The devices installed at consumers (table sms_DeviceRecord); DeviceStatus 0 in use, 1 removed.</summary>
-    public class sms_DeviceRecordService : ServiceBase
+    public class sms_DeviceRecordService : ServiceBase<sms_DeviceRecord>
     {
         /// <summary>
         /// The filter maintenance of the device: each material replaced on its work orders, with

@@ -1,10 +1,43 @@
+using System;
 using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
 {
+    /// <summary>A material used on a work order (table sms_WorkOrderMaterials).</summary>
+    public class sms_WorkOrderMaterials
+    {
+        public int ID { get; set; }
+        public string RowId { get; set; }
+        public string BillNo { get; set; }
+        public string GoodNo { get; set; }
+        public string SourceGoodNo { get; set; }
+        public string Name { get; set; }
+        public string Brand { get; set; }
+        public string Model { get; set; }
+        public string EquipmentType { get; set; }
+        public string UsedType { get; set; }
+        public string Specifications { get; set; }
+        public string Unit { get; set; }
+        public int Num { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public decimal? Money { get; set; }
+        public string MaterialGroup { get; set; }
+        public string ManagementStyle { get; set; }
+        public string SerialNum { get; set; }
+        public string CardNumber { get; set; }
+        public string FactoryCode { get; set; }
+        public string IsInContract { get; set; }
+        public int? UsedSource { get; set; }
+        public int? Seq { get; set; }
+        public string ProductGoodsRowId { get; set; }
+        public string WorkProductsRowID { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public string CreatePerson { get; set; }
+    }
+
     /// <summary>The materials used on a work order (table sms_WorkOrderMaterials, BillNo = the work order).</summary>
-    public class sms_WorkOrderMaterialsService : ServiceBase
+    public class sms_WorkOrderMaterialsService : ServiceBase<sms_WorkOrderMaterials>
     {
         /// <summary>
         /// The consumer's devices in use, with brand and category text; IsAlarm 1 marks the device

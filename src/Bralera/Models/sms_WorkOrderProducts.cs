@@ -1,3 +1,4 @@
+using System;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -7,6 +8,29 @@ namespace Bralera.Models
     {
         public string BillNo { get; set; }
         public string Model { get; set; }
+        public string RowId { get; set; }
+        public string GoodNo { get; set; }
+        public string Brand { get; set; }
+        public string BrandName { get; set; }
+        public string UsedType { get; set; }
+        public string UsedTypeName { get; set; }
+        public string EquipmentType { get; set; }
+        public string Name { get; set; }
+        public string SaleType { get; set; }
+        public string MaterialType { get; set; }
+        public string Unit { get; set; }
+        public decimal? Num { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public decimal? Money { get; set; }
+        public int? LimitedTime { get; set; }
+        public string FactoryCode { get; set; }
+        public int? IsInstall { get; set; }
+        public int? FEntryID { get; set; }
+        public string SerialNum { get; set; }
+        public string DeviceNo { get; set; }
+        public int? IsDeleted { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public string CreatePerson { get; set; }
     }
 
     public class sms_WorkOrderProductsService : ServiceBase<sms_WorkOrderProducts>

@@ -12,6 +12,15 @@ namespace Bralera.Models
         public string OrganizeName { get; set; }
         public string OrganizeNameTwo { get; set; }
         public string Password { get; set; }
+        public bool? IsStationLeader { get; set; }
+        public string WXNumber { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string WorkerCode = "WorkerCode";
+            public const string OrganizeName = "OrganizeName";
+        }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>

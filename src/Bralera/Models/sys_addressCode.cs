@@ -5,8 +5,16 @@ using Bralera.Data;
 
 namespace Bralera.Models
 {
+    /// <summary>sys_addressCode</summary>
+    public class sys_addressCode
+    {
+        public string id { get; set; }
+        public string pid { get; set; }
+        public string name { get; set; }
+    }
+
     /// <summary>Province, city and district codes (table sys_addressCode).</summary>
-    public class sys_addressCodeService : ServiceBase
+    public class sys_addressCodeService : ServiceBase<sys_addressCode>
     {
         /// <summary>
         /// The codes of an address given by names (keys province, city, district, Zone), each level

@@ -8,6 +8,15 @@ namespace Bralera.Models
         public string Code { get; set; }
         public string CodeType { get; set; }
         public string Text { get; set; }
+        public string ParentCode { get; set; }
+        public string Description { get; set; }
+        public string PicUrl { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string value = "value";
+        }
     }
 
     public class sys_codeService : ServiceBase<sys_code>

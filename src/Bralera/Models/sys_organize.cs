@@ -15,6 +15,7 @@ namespace Bralera.Models
         public string ParentCode { get; set; }
         public string NetPointType { get; set; }
         public bool? IsServicePoint { get; set; }
+        public bool? IsShareMaterial { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>

@@ -10,6 +10,7 @@ namespace Bralera.Models
         public string OrganizeCode { get; set; }
         /// <summary>The user sees only the consumers he handles himself.</summary>
         public bool? IsSelfView { get; set; }
+        public string UserName { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>

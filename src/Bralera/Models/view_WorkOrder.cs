@@ -24,6 +24,20 @@ namespace Bralera.Models
         public string DetailAddress { get; set; }
         public DateTime? AppointmentDate { get; set; }
         public DateTime? DistributeDate { get; set; }
+        public string Tel { get; set; }
+        public string Phone { get; set; }
+        public string UsedBrand { get; set; }
+        public string UsedModel { get; set; }
+        public string UsedType { get; set; }
+        public string PendingType { get; set; }
+        public string ExpectTimeSlot { get; set; }
+        public DateTime? WorkerConfirmTime { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string WorkOrderID = "WorkOrderID";
+        }
     }
 
     public class view_WorkOrderService : ServiceBase<view_WorkOrder>

@@ -3,8 +3,27 @@ using Bralera.Core;
 
 namespace Bralera.Web.Areas.Sms.Models
 {
+    /// <summary>A material: product, device or part (table sms_material).</summary>
+    public class sms_material
+    {
+        public string MaterialCode { get; set; }
+        public string MaterialName { get; set; }
+        public string MaterialType { get; set; }
+        public string Model { get; set; }
+        public string Unit { get; set; }
+        public string Specifications { get; set; }
+        public string SaleType { get; set; }
+        public decimal? SalePrice { get; set; }
+        public int? LimitedTime { get; set; }
+        public string FactoryCode { get; set; }
+        public int? IsInstall { get; set; }
+        public string ManagementStyle { get; set; }
+        public string UsedBrand { get; set; }
+        public string UsedType { get; set; }
+    }
+
     /// <summary>Materials: products, devices and parts (table sms_material).</summary>
-    public class sms_materialService : ServiceBase
+    public class sms_materialService : ServiceBase<sms_material>
     {
         /// <summary>Sets the type (UsedType) of the brand's materials by model: types maps a model to
         /// its type code. The materials changed.</summary>

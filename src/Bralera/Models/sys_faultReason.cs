@@ -1,0 +1,16 @@
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>A fault (phenomenon/reason/handling) of the fault tree (table sys_faultReason).</summary>
+    public class sys_faultReason
+    {
+        public string Code { get; set; }
+        public string Text { get; set; }
+        public string ParentCode { get; set; }
+    }
+
+    public class sys_faultReasonService : ServiceBase<sys_faultReason>
+    {
+    }
+}
