@@ -40,7 +40,13 @@ CREATE TABLE sms_worker (
   Password        VARCHAR(100),
   Lng             VARCHAR(30),
   Lat             VARCHAR(30),
-  LocationTime    DATETIME
+  LocationTime    DATETIME,
+  IsStationLeader TINYINT(1),
+  WXNumber        VARCHAR(50),
+  UseStatus       VARCHAR(10),
+  Province        VARCHAR(20),
+  City            VARCHAR(20),
+  Town            VARCHAR(20)
 );
 
 CREATE TABLE sys_user (

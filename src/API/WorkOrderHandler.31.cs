@@ -15,6 +15,9 @@ namespace Bralera.Web.WebAPI.API
     /// </summary>
     public partial class WorkOrderHandler : BaseHandler
     {
+        /// <summary>A new, empty query each time it is read.</summary>
+        private ParamQuery Q => ParamQuery.Instance();
+
         /// <summary>
         /// 获取结算单列表
         /// </summary>

@@ -227,7 +227,7 @@ namespace Bralera.Web.WebAPI.API
                     QRCodePay(user, context);
                     break;
                 case "XYD_QRCodePay":
-                    XYD_QRCodePay(user, context);
+                    SYRIZO_QRCodePay(user, context);
                     break;
                 case "CashCouponMoney":
                     CashCouponMoney(user, context);

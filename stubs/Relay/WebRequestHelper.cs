@@ -15,5 +15,17 @@ namespace Bralera.Utils
                 Posts.Add(new KeyValuePair<string, string>(url, data));
             return "";
         }
+
+        /// <summary>A GET of url with the query data; recorded like PostData.</summary>
+        public static string GetData(string data, string url)
+        {
+            return PostData(data, url);
+        }
+
+        /// <summary>A GET of a picture; recorded like PostData.</summary>
+        public static string GetDataPic(string data, string url)
+        {
+            return PostData(data, url);
+        }
     }
 }

@@ -29,6 +29,11 @@ namespace Bralera.Core
             return this;
         }
 
+        public ParamQuery Select(params string[] fields)
+        {
+            return Select(string.Join(",", fields));
+        }
+
         public ParamQuery Select()
         {
             return Select("*");

@@ -20,6 +20,12 @@ namespace Bralera.Core
             }
         }
 
+        /// <summary>The settings, read afresh.</summary>
+        public static SiteSettings GetMasterSettings()
+        {
+            return GetMasterSettings(false);
+        }
+
         /// <summary>The settings; with useCache the copy read last time, if any.</summary>
         public static SiteSettings GetMasterSettings(bool useCache)
         {

@@ -13,5 +13,13 @@ namespace Bralera.Core
         public string CurrentSite { get; set; }
         /// <summary>"true" to mask customers' phone numbers in the apps.</summary>
         public string MobileSecret { get; set; }
+        public string VirtualMobile { get; set; }
+        public string VirtualMobileKeyId { get; set; }
+        public string VirtualMobileKeySecret { get; set; }
+        public string XinHaiXuSet { get; set; }
+        public string ThirdWxPay { get; set; }
+        public string OffLinePay { get; set; }
+        public string MaintainDictionary { get; set; }
+        public string IsCompanySite { get; set; }
     }
 }

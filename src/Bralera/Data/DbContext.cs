@@ -78,6 +78,17 @@ namespace Bralera.Data
             return new InsertBuilder(this, table);
         }
 
+        /// <summary>An insert of the model's properties (columns chosen by AutoMap).</summary>
+        public InsertBuilder Insert(string table, object model)
+        {
+            return new InsertBuilder(this, table, model);
+        }
+
+        public SelectBuilder Select<T>(string fields)
+        {
+            return new SelectBuilder(this, fields);
+        }
+
         public SqlBuilder Sql(string sql, params object[] parameters)
         {
             return new SqlBuilder(this, sql, parameters);

@@ -10,6 +10,8 @@ namespace Bralera.Data
         void Commit();
         void Rollback();
         InsertBuilder Insert(string table);
+        InsertBuilder Insert(string table, object model);
+        SelectBuilder Select<T>(string fields);
         SqlBuilder Sql(string sql, params object[] parameters);
         int Execute(string sql, IList<object> parameters, string prefix = "@p");
         List<Dictionary<string, object>> Query(string sql, IList<object> parameters, string prefix = "@p");

@@ -17,6 +17,25 @@ namespace Bralera.Data
             this.table = table;
         }
 
+        private readonly object model;
+
+        public InsertBuilder(IDbContext context, string table, object model) : this(context, table)
+        {
+            this.model = model;
+        }
+
+        /// <summary>Every property of the model that is set (not null) becomes a column; ID is left to the database.</summary>
+        public InsertBuilder AutoMap()
+        {
+            foreach (var prop in model.GetType().GetProperties())
+            {
+                var value = prop.GetValue(model);
+                if (value != null && prop.Name != "ID" && prop.GetIndexParameters().Length == 0)
+                    Column(prop.Name, value);
+            }
+            return this;
+        }
+
         public InsertBuilder Column(string name, object value, DataTypes type = DataTypes.Object)
         {
             columns.Add(name);

@@ -1,13 +1,10 @@
-
+using System.Collections.Generic;
 
 namespace Bralera.Models
 {
-    /// <summary>A material line of UserFeeObject.</summary>
+    /// <summary>A group of the materials a technician means to use (checked against his stock).</summary>
     public class OrderListVM
     {
-        public string MaterialCode { get; set; }
-        public string FactoryCode { get; set; }
-        public decimal? SalePrice { get; set; }
-        public int Num { get; set; }
+        public List<UserFeeObject> list { get; set; }
     }
 }

@@ -1,10 +1,11 @@
-using System.Collections.Generic;
-
 namespace Bralera.Models
 {
-    /// <summary>The materials a technician means to use (checked against his stock).</summary>
+    /// <summary>A material line of OrderListVM: the material, its price and the number to use.</summary>
     public class UserFeeObject
     {
-        public List<OrderListVM> list { get; set; }
+        public string MaterialCode { get; set; }
+        public string FactoryCode { get; set; }
+        public decimal? SalePrice { get; set; }
+        public int Num { get; set; }
     }
 }

@@ -14,6 +14,14 @@ namespace Bralera.Models
     /// <summary>Project (engineering) work orders (table gc_WorkOrder).</summary>
     public class gc_WorkOrderService : ServiceBase<gc_WorkOrder>
     {
+        /// <summary>The open order of the device with this serial number, made when there is none (see sms_WorkOrderService); without a WorkOrderID, Remark says why.</summary>
+        public gc_WorkOrder GetWorkOrderDetailBySerialNumAndAddWorkOrder(string serialNum, string serviceType, SecureWorker user)
+        {
+            var order = new sms_WorkOrderService().GetWorkOrderDetailBySerialNumAndAddWorkOrder(serialNum, serviceType, user);
+            return order == null ? new gc_WorkOrder { Remark = "不存在此序列码，该设备未被纳入系统内！" }
+                : new gc_WorkOrder { WorkOrderID = order.WorkOrderID, DeviceNo = order.DeviceNo, Remark = order.Remark };
+        }
+
         /// <summary>Adds a line to a work order's history (table sms_serviceLog).</summary>
         public int InsertWorkOrderLog(string workOrderId, string remark, string serviceStatus, string operaterCode, string organize, string operateType)
         {

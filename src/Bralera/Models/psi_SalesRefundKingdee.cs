@@ -9,5 +9,6 @@ namespace Bralera.Models
         public int FEntryID { get; set; }
         public decimal RefundQty { get; set; }
         public decimal RefundMoney { get; set; }
+        public string ConsumerID { get; set; }
     }
 }

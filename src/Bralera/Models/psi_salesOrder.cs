@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -12,5 +13,15 @@ namespace Bralera.Models
 
     public class psi_salesOrderService : ServiceBase<psi_salesOrder>
     {
+        /// <summary>Books the ERP's refunds on the sales orders (RefundMoney); the orders changed.</summary>
+        public int Refund(List<psi_SalesRefundKingdee> refunds)
+        {
+            var rows = 0;
+            using (var db = Db.Context())
+                foreach (var refund in refunds)
+                    rows += db.Sql("update psi_salesOrder set RefundMoney=isnull(RefundMoney,0)+@1 where BillNo=@0", refund.BillNo, refund.RefundMoney).Execute();
+            return rows;
+        }
+
     }
 }

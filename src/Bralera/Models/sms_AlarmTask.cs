@@ -17,6 +17,16 @@ namespace Bralera.Models
 
     public class sms_AlarmTaskService : ServiceBase<sms_AlarmTask>
     {
+        /// <summary>The leader dispatches the alarm order to a worker: worker, status 731, history; the rows changed.</summary>
+        public int DistributeWorkerOrder(string workOrderId, string leaderCode, string workerCode, string wxNumber)
+        {
+            var rows = Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("DispatchWorkerID", leaderCode).Column("Status", "731")
+                .Column("DistributeDate", DateTime.Now).AndWhere("WorkOrderID", workOrderId));
+            if (rows > 0)
+                new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, "派单给" + workerCode, "731", leaderCode, "", "Distribute");
+            return rows;
+        }
+
         public const string WaitDistribution = "608";
         public const string WaitDistributeAgain = "787";
         public const string Completed = "617";

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -17,5 +18,15 @@ namespace Bralera.Models
 
     public class sms_ConsumerPrestoreMapService : ServiceBase<sms_ConsumerPrestoreMap>
     {
+        /// <summary>Takes the ERP's refunds of prepaid money off the consumers' balances (AmountLess); the balances changed.</summary>
+        public int Refund(List<psi_SalesRefundKingdee> refunds)
+        {
+            var rows = 0;
+            using (var db = Db.Context())
+                foreach (var refund in refunds)
+                    rows += db.Sql("update sms_ConsumerPrestoreMap set AmountLess=isnull(AmountLess,0)-@1 where ConsumerID=@0", refund.ConsumerID, refund.RefundMoney).Execute();
+            return rows;
+        }
+
     }
 }

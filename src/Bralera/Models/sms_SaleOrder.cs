@@ -1,3 +1,6 @@
+using System;
+using Bralera.Core;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using System;
 namespace Bralera.Models
@@ -26,5 +29,18 @@ namespace Bralera.Models
         public KingdeeNumber F_wzrj_Assistant4 { get; set; }
         public List<ProductEntity> ProductsEntity { get; set; }
         public string WorkOrderID { get; set; }
+    }
+
+    /// <summary>Sales orders pushed by the Kingdee ERP (table sms_SaleOrder: the order's head, its JSON and work order).</summary>
+    public class sms_SaleOrderService : ServiceBase<sms_SaleOrder>
+    {
+        /// <summary>Saves the pushed order (again: an order of the same Fid is replaced); the rows written.</summary>
+        public int AddOrder(sms_SaleOrder order)
+        {
+            Delete(ParamDelete.Instance().AndWhere("Fid", order.Fid));
+            return Insert(ParamInsert.Instance().Column("Fid", order.Fid).Column("FBillno", order.FBillno).Column("FCustId", order.FCustId)
+                .Column("WorkOrderID", order.WorkOrderID).Column("FNote", order.FNote).Column("OrderJson", JsonConvert.SerializeObject(order))
+                .Column("CreateDate", DateTime.Now));
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -17,5 +19,28 @@ namespace Bralera.Models
 
     public class sms_VirtualMobileBindService : ServiceBase<sms_VirtualMobileBind>
     {
+        /// <summary>
+        /// Whether the worker called the customer on the order (a call of 10 seconds or more to
+        /// any of the numbers, in sms_CallInfoList); type "1" also counts a privacy-number binding.
+        /// </summary>
+        public bool GetDetailIsDial(string workerCode, string number1, string number2, string number3, string workOrderId, string type)
+        {
+            var numbers = new[] { number1, number2, number3 }.Where(n => !string.IsNullOrEmpty(n)).ToList();
+            if (numbers.Count == 0)
+                return false;
+            var query = ParamQuery.Instance().Select("count(*)").From("sms_CallInfoList").AndWhere("WorkOrderID", workOrderId).AndWhere("Duration", 10, Cp.GreaterEqual);
+            var calls = new sms_CallInfoListService().GetField<int>(query.AndWhere("", "Mobile in (" + string.Join(",", numbers.Select((n, i) => "@n" + i)) + ")",
+                (Func<WhereData, string>)(w => { var sql = (string)w.Value; for (var i = 0; i < numbers.Count; i++) sql = sql.Replace("@n" + i, w.Param(numbers[i])); return sql; })));
+            if (calls > 0)
+                return true;
+            return type == "1" && GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("WorkOrderID", workOrderId).AndWhere("isbind", 1)) > 0;
+        }
+
+        /// <summary>Marks the order's bindings unbound.</summary>
+        public void GetVirtualMobileUnBind(string workOrderId)
+        {
+            Update(ParamUpdate.Instance().Column("isbind", 0).AndWhere("WorkOrderID", workOrderId));
+        }
+
     }
 }

@@ -6,12 +6,95 @@ using Newtonsoft.Json.Linq;
 
 namespace Bralera.Models
 {
+    /// <summary>An item a technician fills in on a work order (table sms_WorkOrderInfo).</summary>
+    public class sms_WorkOrderInfo
+    {
+        public int ID { get; set; }
+        public string WorkOrderID { get; set; }
+        public string RowId { get; set; }
+        public string TypeCode { get; set; }
+        public string Title { get; set; }
+        public string Content { get; set; }
+        public string Pic { get; set; }
+        public int? Num { get; set; }
+        public int? MaxNum { get; set; }
+        public string SerialNum { get; set; }
+    }
+
     /// <summary>
     /// The items a technician fills in on a work order (table sms_WorkOrderInfo): per device (RowId)
     /// one row per item, TypeCode a sys_code code, with the content, picture and number entered.
     /// </summary>
-    public class sms_WorkOrderInfoService : ServiceBase
+    public class sms_WorkOrderInfoService : ServiceBase<sms_WorkOrderInfo>
     {
+        public static sms_WorkOrderInfoService GetInstance()
+        {
+            return new sms_WorkOrderInfoService();
+        }
+
+        /// <summary>The order's items as filled in: {ID, TypeCode, Title, Content, Pic, Num}.</summary>
+        public List<dynamic> GetWorkOrderInfoContent(string workOrderId, string rowId)
+        {
+            var query = ParamQuery.Instance().Select("ID,RowId,TypeCode,Title,Content,Pic,Num,MaxNum").AndWhere("WorkOrderID", workOrderId).OrderBy("ID");
+            if (!string.IsNullOrEmpty(rowId))
+                query.AndWhere("RowId", rowId);
+            return GetDynamicList(query);
+        }
+
+        /// <summary>
+        /// The technician submits the items of a work order: msg is an array of {ID, Content, Pic,
+        /// Num}, each an item of this order; the remark goes to the order's history. All or
+        /// nothing. "" when saved, else why not. (getRealFee, type: how the fees are read; the
+        /// items carry none.)
+        /// </summary>
+        public string SubWorkInfoMsgMicro(string workOrderId, string workerCode, object msg, string remark, string getRealFee, int type)
+        {
+            var order = new sms_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderId));
+            if (order == null)
+                return "工单信息异常";
+            if (sms_WorkOrderService.FinishedStatuses.Contains(order.Status))
+                return "工单已完工，请勿重复提交";
+            var items = msg as JArray;
+            if (items == null || items.Count == 0)
+                return "工单信息不可为空";
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                foreach (var item in items)
+                {
+                    var id = item is JObject obj && int.TryParse((string)obj["ID"], out var value) ? value : 0;
+                    var rows = db.Sql("update sms_WorkOrderInfo set Content=@0,Pic=@1,Num=@2,UpdatePerson=@3,UpdateDate=@4 where ID=@5 and WorkOrderID=@6",
+                        (string)item["Content"], (string)item["Pic"], (int?)item["Num"], workerCode, DateTime.Now, id, workOrderId).Execute();
+                    if (rows == 0)
+                    {
+                        db.Rollback();
+                        return "工单信息有误，请刷新后重试";
+                    }
+                }
+                db.Commit();
+            }
+            if (!string.IsNullOrEmpty(remark))
+                new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, remark, order.Status, workerCode, "", "SubmitInfo");
+            return "";
+        }
+
+        /// <summary>As SubWorkInfoMsgMicro.</summary>
+        public string SubWorkInfoMsgMicroTest(string workOrderId, string workerCode, object msg, string remark, string getRealFee)
+        {
+            return SubWorkInfoMsgMicro(workOrderId, workerCode, msg, remark, getRealFee, 0);
+        }
+
+        /// <summary>Each material the technician means to use with the stock he holds (sms_WorkerStock) and whether it is enough.</summary>
+        public List<object> CheckWorkerMaterialStock(string workerCode, List<OrderListVM> orders)
+        {
+            var result = new List<object>();
+            foreach (var line in (orders ?? new List<OrderListVM>()).Where(o => o.list != null).SelectMany(o => o.list))
+            {
+                var stock = GetField<int?>(ParamQuery.Instance().Select("sum(Num)").From("sms_WorkerStock").AndWhere("WorkerCode", workerCode).AndWhere("MaterialCode", line.MaterialCode)) ?? 0;
+                result.Add(new { line.MaterialCode, line.FactoryCode, line.Num, Stock = stock, Enough = stock >= line.Num });
+            }
+            return result;
+        }
+
         /// <summary>The order's items grouped by device: [{RowId, Items: [{ID, TypeCode, TypeName, Title, Content, Pic, Num, MaxNum}]}].</summary>
         public List<object> GetWorkOrderInfo(string workOrderId)
         {

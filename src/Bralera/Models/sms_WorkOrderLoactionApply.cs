@@ -29,5 +29,22 @@ namespace Bralera.Models
 
     public class sms_WorkOrderLoactionApplyService : ServiceBase<sms_WorkOrderLoactionApply>
     {
+        /// <summary>"1" when the check-in lies within the allowed distance of the address, else "0".</summary>
+        public string GetLocationResult(decimal defaultDistance, decimal locationDistance, string workOrderId)
+        {
+            return locationDistance <= defaultDistance ? "1" : "0";
+        }
+
+        /// <summary>Saves the check-in of the order (replacing an earlier one of the worker); 1 when saved.</summary>
+        public int Edit(sms_WorkOrderLoactionApply model)
+        {
+            Delete(ParamDelete.Instance().AndWhere("WorkOrderID", model.WorkOrderID).AndWhere("WorkerCode", model.WorkerCode));
+            var insert = ParamInsert.Instance();
+            foreach (var prop in typeof(sms_WorkOrderLoactionApply).GetProperties())
+                if (prop.Name != "ID" && prop.GetValue(model) != null)
+                    insert.Column(prop.Name, prop.GetValue(model));
+            return Insert(insert) > 0 ? 1 : 0;
+        }
+
     }
 }

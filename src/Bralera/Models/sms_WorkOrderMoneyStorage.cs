@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using Bralera.Core;
 using Newtonsoft.Json.Linq;
@@ -20,6 +21,17 @@ namespace Bralera.Models
 
     public class sms_WorkOrderMoneyStorageService : ServiceBase<sms_WorkOrderMoneyStorage>
     {
+        /// <summary>The prepaid (stored) money used on the order.</summary>
+        public List<sms_WorkOrderMoneyStorage> GetWorkOrderMoneyStorage(string workOrderId)
+        {
+            return GetModelList(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderId));
+        }
+
+        public decimal GetWorkOrderMoneyStorageTotalMoney(string workOrderId)
+        {
+            return GetField<decimal?>(ParamQuery.Instance().Select("sum(PrestoreAmount)").AndWhere("WorkOrderID", workOrderId)) ?? 0;
+        }
+
         /// <summary>
         /// Attaches the plans in moneyStorage (items {"StorageNo": …} or plain storage numbers) to
         /// the work order; a plan already on it is replaced. All or nothing: 0 when the work order

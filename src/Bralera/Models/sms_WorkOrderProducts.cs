@@ -35,5 +35,17 @@ namespace Bralera.Models
 
     public class sms_WorkOrderProductsService : ServiceBase<sms_WorkOrderProducts>
     {
+        /// <summary>Saves a product line of an order made from a partner's document; the rows written.</summary>
+        public int AddProductByOLFactory(sms_WorkOrderProducts product)
+        {
+            if (string.IsNullOrEmpty(product.RowId))
+                product.RowId = System.Guid.NewGuid().ToString();
+            var insert = ParamInsert.Instance();
+            foreach (var prop in typeof(sms_WorkOrderProducts).GetProperties())
+                if (prop.GetValue(product) != null)
+                    insert.Column(prop.Name, prop.GetValue(product));
+            return Insert(insert);
+        }
+
     }
 }

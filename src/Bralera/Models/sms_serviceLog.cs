@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Bralera.Core;
 
@@ -6,6 +7,28 @@ namespace Bralera.Models
     /// <summary>The history of every work order (table sms_serviceLog).</summary>
     public class sms_serviceLogService : ServiceBase
     {
+        /// <summary>One page of the technician's history lines (keyword on the order or remark, between the dates).</summary>
+        public List<dynamic> GetServiceLog(string workerCode, string keyword, DateTime? startDate, DateTime? endDate, int pageSize, int pageNum)
+        {
+            var query = ParamQuery.Instance().AndWhere("OperaterCode", workerCode).OrderBy("OperateDate desc").Paging(pageNum, pageSize);
+            if (!string.IsNullOrEmpty(keyword))
+                query.AndWhere("", "(WorkOrderID like @k or Remark like @k)", (Func<WhereData, string>)(w => ((string)w.Value).Replace("@k", w.Param("%" + keyword + "%"))));
+            if (startDate.HasValue)
+                query.AndWhere("OperateDate", startDate.Value, Cp.GreaterEqual);
+            if (endDate.HasValue)
+                query.AndWhere("OperateDate", endDate.Value.Date.AddDays(1), Cp.Less);
+            return GetDynamicList(query);
+        }
+
+        /// <summary>Takes a suspended (614) order up again: back to booked (613) with a history line; the rows changed.</summary>
+        public int RecoveryPendingApply(sms_WorkOrder order, SecureWorker user)
+        {
+            var rows = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("Status", "613").AndWhere("WorkOrderID", order.WorkOrderID).AndWhere("Status", "614"));
+            if (rows > 0)
+                new gc_WorkOrderService().InsertWorkOrderLog(order.WorkOrderID, user.WorkerName + "恢复挂起工单", "613", user.WorkerCode, user.OrganizeCode, "Recovery");
+            return rows;
+        }
+
         /// <summary>The history of the work order, newest first, with the text of each status.</summary>
         public List<object> GetWorkOrderService(string workOrderId)
         {

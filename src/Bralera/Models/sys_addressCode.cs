@@ -16,6 +16,12 @@ namespace Bralera.Models
     /// <summary>Province, city and district codes (table sys_addressCode).</summary>
     public class sys_addressCodeService : ServiceBase<sys_addressCode>
     {
+        /// <summary>The name of an area code; "" when unknown.</summary>
+        public string GetZoneText(string id)
+        {
+            return GetField<string>(ParamQuery.Instance().Select("name").AndWhere("id", id ?? "")) ?? "";
+        }
+
         /// <summary>
         /// The codes of an address given by names (keys province, city, district, Zone), each level
         /// looked up under the one above (pid, 0 at the top) by its full name or, failing that, by

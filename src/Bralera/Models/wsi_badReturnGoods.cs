@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -18,5 +20,26 @@ namespace Bralera.Models
 
     public class wsi_badReturnGoodsService : ServiceBase<wsi_badReturnGoods>
     {
+        /// <summary>The ERP rejects a return notice: its parts go back into the technician's stock (sms_WorkerStock); the lines booked, 0 when it failed.</summary>
+        public int BackReturn(List<sms_WorkOrderMaterials> materials, string billNo, string workerCode)
+        {
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                try
+                {
+                    foreach (var m in materials)
+                        db.Sql("insert into sms_WorkerStock (WorkerCode,MaterialCode,Num,SerialNum,BillNo,CreateDate) values (@0,@1,@2,@3,@4,@5)",
+                            workerCode, m.GoodNo, m.Num, m.SerialNum, billNo, DateTime.Now).Execute();
+                    db.Commit();
+                    return materials.Count;
+                }
+                catch
+                {
+                    db.Rollback();
+                    return 0;
+                }
+            }
+        }
+
     }
 }

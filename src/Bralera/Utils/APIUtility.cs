@@ -17,6 +17,20 @@ namespace Bralera.Utils
             Write(context, HttpStatusCode.OK, Answer("1", msg, Data(data)));
         }
 
+        /// <summary>As AjaxSuccess, with a second data part (data2).</summary>
+        public static void AjaxSuccessTwo(object data, object data2, string msg, HttpContext context)
+        {
+            var answer = Answer("1", msg, Data(data));
+            answer["data2"] = Data(data2);
+            Write(context, HttpStatusCode.OK, answer);
+        }
+
+        /// <summary>The WeChat Pay client of the site's merchant account.</summary>
+        public static WXAPI GetWXInstance()
+        {
+            return WXFactory.GetInstance();
+        }
+
         /// <summary>data is a plain string value.</summary>
         public static void AjaxSuccessMsg(string data, string msg, HttpContext context)
         {

@@ -8,6 +8,27 @@ namespace Bralera.Utils
     /// <summary>Small helpers the handlers share.</summary>
     public static class ApiUtils
     {
+        private static readonly Random random = new Random();
+
+        /// <summary>An id from the time: yyyyMMddHHmmssfff.</summary>
+        public static string GenerateId(DateTime time)
+        {
+            return time.ToString("yyyyMMddHHmmssfff");
+        }
+
+        /// <summary>length random digits.</summary>
+        public static string GetRandom(int length)
+        {
+            lock (random)
+                return new string(Enumerable.Range(0, length).Select(i => (char)('0' + random.Next(10))).ToArray());
+        }
+
+        /// <summary>Text made safe to stand inside a JSON string (quotes, backslashes, line breaks escaped).</summary>
+        public static string StringToJson(string text)
+        {
+            return (text ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
+        }
+
         public static string GetGUID()
         {
             return Guid.NewGuid().ToString();

@@ -9,5 +9,11 @@ namespace Bralera.Core.Core
         public const string RECEIVING_SERVICE_STATUS = "613";
         /// <summary>Completed by the technician.</summary>
         public const string COMPLETE_SERVICE_STATUS = "617";
+        /// <summary>The technician asked to send the order back.</summary>
+        public const string BACKING_SERVICE_STATUS = "788";
+        /// <summary>Return visit: not yet called.</summary>
+        public const string UNCALL_WORKREWIVE = "0";
+        /// <summary>Return visit: maintenance plan to carry out.</summary>
+        public const string EXECUTE_MAINTAINPLAN_STATAUS = "2";
     }
 }

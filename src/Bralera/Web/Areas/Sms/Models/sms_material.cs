@@ -25,6 +25,20 @@ namespace Bralera.Web.Areas.Sms.Models
     /// <summary>Materials: products, devices and parts (table sms_material).</summary>
     public class sms_materialService : ServiceBase<sms_material>
     {
+        /// <summary>One page ({rows, total}) of the enabled sales materials of an equipment type, brand, keyword (code, name, model).</summary>
+        public object GetSalesOrderMaterialPage(string organizeCode, string industryType, string equipmentType, string usedBrand, string keyword, int pageSize, int pageIndex)
+        {
+            var query = ParamQuery.Instance().Select("MaterialCode,MaterialName,Model,Unit,SalePrice,UsedBrand,UsedType,EquipmentType,Pic,Specifications")
+                .AndWhere("IsEnable", 1).AndWhere("Deleted", 0).OrderBy("MaterialCode").Paging(pageIndex, pageSize);
+            if (!string.IsNullOrEmpty(equipmentType))
+                query.AndWhere("EquipmentType", equipmentType);
+            if (!string.IsNullOrEmpty(usedBrand))
+                query.AndWhere("UsedBrand", usedBrand);
+            if (!string.IsNullOrEmpty(keyword))
+                query.AndWhere("", "(MaterialCode like @k or MaterialName like @k or Model like @k)", (System.Func<WhereData, string>)(w => ((string)w.Value).Replace("@k", w.Param("%" + keyword + "%"))));
+            return GetDynamicListWithPaging(query);
+        }
+
         /// <summary>Sets the type (UsedType) of the brand's materials by model: types maps a model to
         /// its type code. The materials changed.</summary>
         public int UpdateDeviceType(Dictionary<string, string> types, string brand)

@@ -1,0 +1,9 @@
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>Rows of table gc_Retailsales.</summary>
+    public class gc_RetailsalesService : ServiceBase
+    {
+    }
+}

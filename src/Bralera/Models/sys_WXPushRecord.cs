@@ -1,0 +1,28 @@
+using System;
+using Bralera.Core;
+
+namespace Bralera.Models
+{
+    /// <summary>WeChat messages to push to consumers (table sys_WXPushRecord); a sender outside this program sends them.</summary>
+    public class sys_WXPushRecordService : ServiceBase
+    {
+        private void Push(string workOrderId, string type)
+        {
+            var consumerId = new sms_WorkOrderService().GetField<string>(ParamQuery.Instance().Select("ConsumerID").AndWhere("WorkOrderID", workOrderId));
+            Insert(ParamInsert.Instance().Column("BusinessNo", workOrderId).Column("ConsumerID", consumerId).Column("PushType", type)
+                .Column("IsSend", 0).Column("CreateDate", DateTime.Now));
+        }
+
+        /// <summary>Asks the order's consumer (official account) to rate the finished order.</summary>
+        public void WXPushEvaluation(string workOrderId)
+        {
+            Push(workOrderId, "Evaluation");
+        }
+
+        /// <summary>As WXPushEvaluation, through the mall's mini program.</summary>
+        public void MallWXPushEvaluation(string workOrderId)
+        {
+            Push(workOrderId, "MallEvaluation");
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the WeChat Pay API (unified order of a merchant account): places nothing on the
+// network; each order is recorded in Orders and stays unpaid.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Bralera.Utils
+{
+    public class WXAPI
+    {
+        /// <summary>The orders placed: merchant id, out_trade_no, total_fee (fen), trade type.</summary>
+        public static readonly List<Hashtable> Orders = new List<Hashtable>();
+
+        /// <summary>
+        /// A unified order; answers what WeChat Pay returns for it: for NATIVE a code_url to show
+        /// as a QR code, with the appid, nonce and prepay id.
+        /// </summary>
+        public Hashtable GetWXPayPackage_General(string appId, string key, string body, string outTradeNo, string attach, int totalFee,
+            string ip, string notifyUrl, string openId, string tradeType, string charset)
+        {
+            var order = new Hashtable
+            {
+                ["appid"] = appId ?? "",
+                ["out_trade_no"] = outTradeNo ?? "",
+                ["total_fee"] = totalFee.ToString(),
+                ["trade_type"] = tradeType ?? "",
+                ["body"] = body ?? "",
+                ["attach"] = attach ?? "",
+                ["notify_url"] = notifyUrl ?? ""
+            };
+            lock (Orders)
+                Orders.Add(order);
+            var prepayId = "wx" + System.Guid.NewGuid().ToString("N");
+            return new Hashtable
+            {
+                ["appid"] = appId ?? "",
+                ["nonce_str"] = System.Guid.NewGuid().ToString("N").Substring(0, 16),
+                ["prepay_id"] = prepayId,
+                ["code_url"] = "weixin://wxpay/bizpayurl?pr=" + prepayId.Substring(2, 12)
+            };
+        }
+    }
+}
