@@ -133,7 +133,27 @@ CREATE TABLE sms_WorkOrderProducts (
   Name       VARCHAR(200),
   Brand      VARCHAR(50),
   UsedType   VARCHAR(50),
-  ProductPic VARCHAR(500)
+  ProductPic VARCHAR(500),
+  RowId             VARCHAR(50),
+  BrandName         VARCHAR(100),
+  UsedTypeName      VARCHAR(100),
+  EquipmentType     VARCHAR(50),
+  SaleType          VARCHAR(50),
+  MaterialType      VARCHAR(50),
+  Unit              VARCHAR(20),
+  Num               DECIMAL(18,2),
+  UnitPrice         DECIMAL(18,2),
+  Money             DECIMAL(18,2),
+  LimitedTime       INT,
+  FactoryCode       VARCHAR(50),
+  IsInstall         INT,
+  FEntryID          INT,
+  SerialNum         VARCHAR(100),
+  DeviceNo          VARCHAR(50),
+  WarrantyDate      DATETIME,
+  IsDeleted         INT NOT NULL DEFAULT 0,
+  CreateDate        DATETIME,
+  CreatePerson      VARCHAR(50)
 );
 
 CREATE TABLE sys_menu (
@@ -161,7 +181,60 @@ CREATE TABLE sms_WorkOrder (
   DeviceNo          VARCHAR(50),
   AppointmentDate   DATETIME,
   DistributeDate    DATETIME,
-  FinishDate        DATETIME
+  FinishDate        DATETIME,
+  PrepareWorkerID   VARCHAR(50),
+  DispatchWorkerID  VARCHAR(50),
+  WorkerAppointDate DATETIME,
+  WorkerTimeSlot    VARCHAR(50),
+  WorkerConfirmTime DATETIME,
+  AppointedTime     DATETIME,
+  ExpectDate        DATETIME,
+  ExpectTimeSlot    VARCHAR(50),
+  Priority          INT,
+  Feedback          VARCHAR(1000),
+  Remark            VARCHAR(1000),
+  DtStatus          VARCHAR(20),
+  FactoryWO         VARCHAR(100),
+  FactoryOrderType  VARCHAR(50),
+  FactoryID         VARCHAR(50),
+  GetUserFee        DECIMAL(18,2),
+  IsPay             TINYINT(1),
+  PayOrderNum       VARCHAR(100),
+  PayDate           DATETIME,
+  PayMoeny          DECIMAL(18,2),
+  WorkOrderLimitedTime INT,
+  UsedTime          INT,
+  RespondentsMobile VARCHAR(30),
+  DistributionStatus INT,
+  DistributionType  INT,
+  IsReject          TINYINT(1),
+  UserRate          VARCHAR(20),
+  UserSign          VARCHAR(500),
+  UserFeeJson       TEXT,
+  InetgralNumber    VARCHAR(20),
+  ConvertMoney      DECIMAL(18,2),
+  IsInPool          TINYINT(1),
+  Lng               VARCHAR(30),
+  Lat               VARCHAR(30),
+  FailurePhenomenon VARCHAR(50),
+  ServiceCategory   VARCHAR(50),
+  SaleType          VARCHAR(50),
+  SaleWorkerCode    VARCHAR(50),
+  Seller            VARCHAR(50),
+  InformationSources VARCHAR(50),
+  ProductNo         VARCHAR(50),
+  BuyDate           DATETIME,
+  SteadCollectMoney DECIMAL(18,2),
+  FinanceDate       DATETIME,
+  ApproveState      VARCHAR(20),
+  ApproveDate       DATETIME,
+  IsDistribution_CSM TINYINT(1),
+  DeviceCode        VARCHAR(50),
+  VIPGoodsMoney     DECIMAL(18,2),
+  CreatePerson      VARCHAR(50),
+  CreateDate        DATETIME,
+  UpdatePerson      VARCHAR(50),
+  UpdateDate        DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -173,7 +246,25 @@ CREATE TABLE sms_WorkOrderMaterials (
   Unit      VARCHAR(20),
   Num       INT,
   UnitPrice DECIMAL(18,2),
-  Money     DECIMAL(18,2)
+  Money     DECIMAL(18,2),
+  RowId             VARCHAR(50),
+  SourceGoodNo      VARCHAR(50),
+  Brand             VARCHAR(50),
+  EquipmentType     VARCHAR(50),
+  UsedType          VARCHAR(50),
+  Specifications    VARCHAR(200),
+  MaterialGroup     VARCHAR(20),
+  ManagementStyle   VARCHAR(20),
+  SerialNum         VARCHAR(100),
+  CardNumber        VARCHAR(100),
+  FactoryCode       VARCHAR(50),
+  IsInContract      VARCHAR(20),
+  UsedSource        INT,
+  Seq               INT,
+  ProductGoodsRowId VARCHAR(50),
+  WorkProductsRowID VARCHAR(50),
+  CreateDate        DATETIME,
+  CreatePerson      VARCHAR(50)
 );
 
 CREATE TABLE sms_MoneyStorage (
@@ -491,9 +582,7 @@ CREATE TABLE sms_Announcement (
 );
 
 CREATE VIEW view_WorkOrder AS
-SELECT A.WorkOrderID, A.ConsumerID, B.Name, B.Mobile, A.WorkerID, A.Status, A.ServiceType, A.RepairType,
-       A.ReceivePoint, A.ServicePoint, A.IsInContract, C.Province, C.City, C.Town, C.Zone, C.DetailAddress,
-       A.AppointmentDate, A.DistributeDate
+SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
 FROM sms_WorkOrder A
 LEFT JOIN sms_Consumer B ON B.ConsumerID = A.ConsumerID
 LEFT JOIN sms_ConsumerAddress C ON C.ID = A.ConsumerAddressId;

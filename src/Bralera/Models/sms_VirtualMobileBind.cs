@@ -28,8 +28,8 @@ namespace Bralera.Models
             var numbers = new[] { number1, number2, number3 }.Where(n => !string.IsNullOrEmpty(n)).ToList();
             if (numbers.Count == 0)
                 return false;
-            var query = ParamQuery.Instance().Select("count(*)").From("sms_CallInfoList").AndWhere("WorkOrderID", workOrderId).AndWhere("Duration", 10, Cp.GreaterEqual);
-            var calls = new sms_CallInfoListService().GetField<int>(query.AndWhere("", "Mobile in (" + string.Join(",", numbers.Select((n, i) => "@n" + i)) + ")",
+            var query = ParamQuery.Instance().Select("count(*)").From("sms_CallInfoList").AndWhere("Duration", 10, Cp.GreaterEqual);
+            var calls = new sms_CallInfoListService().GetField<int>(query.AndWhere("", "Destination in (" + string.Join(",", numbers.Select((n, i) => "@n" + i)) + ")",
                 (Func<WhereData, string>)(w => { var sql = (string)w.Value; for (var i = 0; i < numbers.Count; i++) sql = sql.Replace("@n" + i, w.Param(numbers[i])); return sql; })));
             if (calls > 0)
                 return true;

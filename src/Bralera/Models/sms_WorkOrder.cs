@@ -278,11 +278,11 @@ namespace Bralera.Models
             return Update(ParamUpdate.Instance().Column("Feedback", remark).AndWhere("WorkOrderID", workOrderId));
         }
 
-        /// <summary>Records a call the technician made to the customer (table sms_CallInfoList); the rows written.</summary>
+        /// <summary>Records a call the technician made to the customer (table sms_CallInfoList: UserField = the order); the rows written.</summary>
         public int RecordCallTel(string workOrderId, string tel, string workerCode)
         {
-            return new sms_CallInfoListService().Insert(ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("Mobile", tel)
-                .Column("WorkerCode", workerCode).Column("CreateDate", DateTime.Now));
+            return new sms_CallInfoListService().Insert(ParamInsert.Instance().Column("UserField", workOrderId).Column("Destination", tel)
+                .Column("CallerID", workerCode).Column("StartTime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")).Column("CallType", "App"));
         }
 
         /// <summary>The leader dispatches the order to a worker: worker, status 731, dispatch date, history; the rows changed.</summary>
