@@ -66,7 +66,8 @@ CREATE TABLE sys_code (
   Seq         INT,
   Description VARCHAR(500),
   PicUrl      VARCHAR(500),
-  IsDefault   TINYINT(1)
+  IsDefault   TINYINT(1),
+  value       VARCHAR(100)
 );
 
 CREATE TABLE sys_addressCode (

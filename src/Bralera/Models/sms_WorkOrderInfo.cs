@@ -54,24 +54,9 @@ namespace Bralera.Models
                 return "工单信息异常";
             if (sms_WorkOrderService.FinishedStatuses.Contains(order.Status))
                 return "工单已完工，请勿重复提交";
-            var items = msg as JArray;
-            if (items == null || items.Count == 0)
-                return "工单信息不可为空";
-            using (var db = Db.Context().UseTransaction(true))
-            {
-                foreach (var item in items)
-                {
-                    var id = item is JObject obj && int.TryParse((string)obj["ID"], out var value) ? value : 0;
-                    var rows = db.Sql("update sms_WorkOrderInfo set Content=@0,Pic=@1,Num=@2,UpdatePerson=@3,UpdateDate=@4 where ID=@5 and WorkOrderID=@6",
-                        (string)item["Content"], (string)item["Pic"], (int?)item["Num"], workerCode, DateTime.Now, id, workOrderId).Execute();
-                    if (rows == 0)
-                    {
-                        db.Rollback();
-                        return "工单信息有误，请刷新后重试";
-                    }
-                }
-                db.Commit();
-            }
+            var error = SaveItems(workOrderId, workerCode, msg);
+            if (error.Length > 0)
+                return error;
             if (!string.IsNullOrEmpty(remark))
                 new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, remark, order.Status, workerCode, "", "SubmitInfo");
             return "";
@@ -106,18 +91,9 @@ namespace Bralera.Models
             return items.GroupBy(i => (string)i.RowId).Select(g => (object)new { RowId = g.Key, Items = g.ToList() }).ToList();
         }
 
-        /// <summary>
-        /// The technician submits the items of an alarm order: msg is an array of {ID, Content, Pic,
-        /// Num}, each an item of this order; the remark goes to the order's history. All or nothing.
-        /// "" when saved, else why not.
-        /// </summary>
-        public string SubWorkInfoMsgMicro_Task(string workOrderId, string workerCode, object msg, string remark)
+        /// <summary>Saves the submitted items (array of {ID, Content, Pic, Num}, each an item of the order), all or nothing; "" or why not.</summary>
+        private static string SaveItems(string workOrderId, string workerCode, object msg)
         {
-            var task = new sms_AlarmTaskService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderId));
-            if (task == null)
-                return "工单信息异常";
-            if (sms_WorkOrderService.FinishedStatuses.Contains(task.Status))
-                return "工单已完工，请勿重复提交";
             var items = msg as JArray;
             if (items == null || items.Count == 0)
                 return "工单信息不可为空";
@@ -136,6 +112,24 @@ namespace Bralera.Models
                 }
                 db.Commit();
             }
+            return "";
+        }
+
+        /// <summary>
+        /// The technician submits the items of an alarm order: msg is an array of {ID, Content, Pic,
+        /// Num}, each an item of this order; the remark goes to the order's history. All or nothing.
+        /// "" when saved, else why not.
+        /// </summary>
+        public string SubWorkInfoMsgMicro_Task(string workOrderId, string workerCode, object msg, string remark)
+        {
+            var task = new sms_AlarmTaskService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderId));
+            if (task == null)
+                return "工单信息异常";
+            if (sms_WorkOrderService.FinishedStatuses.Contains(task.Status))
+                return "工单已完工，请勿重复提交";
+            var error = SaveItems(workOrderId, workerCode, msg);
+            if (error.Length > 0)
+                return error;
             if (!string.IsNullOrEmpty(remark))
                 new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, remark, task.Status, workerCode, "", "SubmitInfo");
             return "";

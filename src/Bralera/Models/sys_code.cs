@@ -93,13 +93,10 @@ namespace Bralera.Models
             return ValueText(OfType(codeType).AndWhere("", "isnull(Description,'')<>'PeiJian'", Cp.SQL));
         }
 
-        /// <summary>The codes of the type, read afresh; organize narrows to the organization's own (Organize) when given.</summary>
+        /// <summary>The codes of the type, read afresh (organize: the caller's organization; the codes are shared).</summary>
         public List<object> GetCodeTextListByTypeNoCache(string codeType, string organize)
         {
-            var query = OfType(codeType);
-            if (!string.IsNullOrEmpty(organize))
-                query.AndWhere("", "(Organize is null or Organize='' or Organize=@o)", (Func<WhereData, string>)(w => ((string)w.Value).Replace("@o", w.Param(organize))));
-            return ValueText(query);
+            return ValueText(OfType(codeType));
         }
 
         /// <summary>Every code with its text.</summary>
