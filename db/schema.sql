@@ -223,7 +223,9 @@ CREATE TABLE sms_WorkOrderProducts (
   IsInstall     TINYINT(1),
   IsInContract  TINYINT(1),
   IsFactory     TINYINT(1),
-  ServiceTimes  INT
+  ServiceTimes  INT,
+  FEntryID          INT,
+  WarrantyDate      DATETIME
 );
 
 CREATE TABLE sys_menu (
@@ -305,7 +307,31 @@ CREATE TABLE sms_WorkOrder (
   RespondentsMobile VARCHAR(50),
   EvaluateTime    DATETIME,
   GetUserFee   DECIMAL(18,2),
-  IsReject     TINYINT(1)
+  IsReject     TINYINT(1),
+  PrepareWorkerID   VARCHAR(50),
+  AppointedTime     DATETIME,
+  DtStatus          VARCHAR(20),
+  IsPay             TINYINT(1),
+  PayOrderNum       VARCHAR(100),
+  PayDate           DATETIME,
+  PayMoeny          DECIMAL(18,2),
+  UsedTime          INT,
+  UserRate          VARCHAR(20),
+  UserSign          VARCHAR(500),
+  UserFeeJson       TEXT,
+  InetgralNumber    VARCHAR(20),
+  ConvertMoney      DECIMAL(18,2),
+  IsInPool          TINYINT(1),
+  Lng               VARCHAR(30),
+  Lat               VARCHAR(30),
+  FailurePhenomenon VARCHAR(50),
+  SaleWorkerCode    VARCHAR(50),
+  SteadCollectMoney DECIMAL(18,2),
+  FinanceDate       DATETIME,
+  ApproveState      VARCHAR(20),
+  ApproveDate       DATETIME,
+  DeviceCode        VARCHAR(50),
+  VIPGoodsMoney     DECIMAL(18,2)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -330,7 +356,12 @@ CREATE TABLE sms_WorkOrderMaterials (
   CardNumber        VARCHAR(50),
   UsedSource        INT,
   CreatePerson      VARCHAR(50),
-  CreateDate        DATETIME
+  CreateDate        DATETIME,
+  MaterialGroup     VARCHAR(20),
+  ManagementStyle   VARCHAR(20),
+  SerialNum         VARCHAR(100),
+  IsInContract      VARCHAR(20),
+  ProductGoodsRowId VARCHAR(50)
 );
 
 CREATE TABLE sms_MoneyStorage (
@@ -1548,7 +1579,7 @@ CREATE TABLE sms_TDSLocation (
 );
 
 CREATE VIEW view_WorkOrder AS
-SELECT A.*, B.Name, B.Mobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
+SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
 FROM sms_WorkOrder A
 LEFT JOIN sms_Consumer B ON B.ConsumerID = A.ConsumerID
 LEFT JOIN sms_ConsumerAddress C ON C.ID = A.ConsumerAddressId;

@@ -50,6 +50,8 @@ innodb_buffer_pool_size=128M
 innodb_log_file_size=48M
 innodb_use_native_aio=0
 max_connections=200
+# wide tables (sms_WorkOrder) exceed the strict inline row-size estimate
+innodb_strict_mode=0
 
 [client]
 port=$BRALERA_DB_PORT

@@ -282,8 +282,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1|0", Q<string>("select concat(sum(IsDeleted),'|',(select count(*) from sys_user where UserCode='13966660003')) from sms_WorkerOrganize where WorkerCode='13966660002'"));
             Assert.Empty(Data(TGet("api", "WorkerList")));
 
-            X("insert into sms_WorkOrder (WorkOrderID,WorkerID,ServiceType) values ('W1',@0,'601'),('W2',@0,'601')", Me);
-            Assert.Equal("2|0", (string)Data(TGet("api", "WorkerStatic"))["601"] + "|" + Data(TGet("api", "WorkerStatic"))["608"]);
+            X("insert into sms_WorkOrder (WorkOrderID,WorkerID,Status) values ('W1',@0,'731'),('W2',@0,'731')", Me);
+            Assert.Equal("2|0", (string)Data(TGet("api", "WorkerStatic"))["731"] + "|" + Data(TGet("api", "WorkerStatic"))["608"]);
             X("insert into sms_worker (WorkerCode,WorkerName,TuiMobile,AuditState) values ('13966660004','推荐',@0,'passed')", Me);
             Assert.Equal("已审核", (string)Data(TPost("api", "GetWorkerTuiList")).Single()["AuditStateName"]);
         }

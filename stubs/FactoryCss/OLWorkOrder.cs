@@ -1,4 +1,5 @@
-// Stand-in for the partner factory's CSS (the "Hongyuan" order system that pushes work orders to
+// Stand-in for the partner factory's CSS (also its on-site check-in push: PostPunchCard records each
+// check-in in PunchCards and answers state 1, or 0 and why) (the "Hongyuan" order system that pushes work orders to
 // OLFactoryOrderHandler): answers its order queries from the orders it holds, records every call;
 // and for the WeChat shop's API it posts to (UserHandler.ashx?api=CustomerIntegral&Mobile=…: the
 // shop's points of a mobile): records every post in Posts, answers from ShopPoints (a test fills it).
@@ -41,6 +42,26 @@ namespace Bralera.Models
                 return "";
             ShopPoints.TryGetValue(query["Mobile"] ?? "", out var points);
             return "{\"JiFen\":" + points + "}";
+        }
+
+        public static readonly List<string[]> PunchCards = new List<string[]>();
+
+        /// <summary>location "lng,lat", the factory's order number, the worker, a remark, the token.</summary>
+        public dynamic PostPunchCard(string location, string factoryOrderNo, string workerName, string remark, string token)
+        {
+            var expando = new System.Dynamic.ExpandoObject();
+            var result = (IDictionary<string, object>)expando;
+            if (string.IsNullOrEmpty(factoryOrderNo) || string.IsNullOrEmpty(token))
+            {
+                result["state"] = 0;
+                result["content"] = "工单号或令牌为空";
+                return expando;
+            }
+            lock (PunchCards)
+                PunchCards.Add(new[] { location, factoryOrderNo, workerName, remark });
+            result["state"] = 1;
+            result["content"] = "打卡成功";
+            return expando;
         }
     }
 }

@@ -97,5 +97,11 @@ namespace Bralera.Utils
                 return known ? Answer(0, "success") : Answer(404, "number not bound");
             }
         }
+
+        /// <summary>A GET of a picture; recorded like PostData.</summary>
+        public static string GetDataPic(string data, string url)
+        {
+            return PostData(data, url);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Bralera.Data;
 
 namespace Bralera.Core
 {
@@ -12,6 +13,10 @@ namespace Bralera.Core
         {
             using (var md5 = MD5.Create())
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? "")).Select(b => b.ToString("X2")));
+        }
+        public static string StoreKeyWithType(IDbContext db, string prefix, string format, int length, string table, string column)
+        {
+            return new ServiceBase().StoreKeyWithType(db, prefix, format, length, table, column);
         }
     }
 }

@@ -34,5 +34,10 @@ namespace Bralera.Core
         public string VirtualMobileKeySecret { get; set; }
         /// <summary>The AlibabaCloud number pool (pool key).</summary>
         public string MobileGroupKey { get; set; }
+        public string XinHaiXuSet { get; set; }
+        public string ThirdWxPay { get; set; }
+        public string OffLinePay { get; set; }
+        public string MaintainDictionary { get; set; }
+        public string IsCompanySite { get; set; }
     }
 }

@@ -156,5 +156,16 @@ namespace Bralera.Data
             }
             connection.Dispose();
         }
+
+        /// <summary>An insert of the model's properties (columns chosen by AutoMap).</summary>
+        public InsertBuilder Insert(string table, object model)
+        {
+            return new InsertBuilder(this, table, model);
+        }
+
+        public SelectBuilder Select<T>(string fields)
+        {
+            return new SelectBuilder(this, fields);
+        }
     }
 }

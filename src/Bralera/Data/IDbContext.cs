@@ -15,5 +15,7 @@ namespace Bralera.Data
         int Execute(string sql, IList<object> parameters, string prefix = "@p");
         List<Dictionary<string, object>> Query(string sql, IList<object> parameters, string prefix = "@p");
         object Scalar(string sql, IList<object> parameters, string prefix = "@p");
+        InsertBuilder Insert(string table, object model);
+        SelectBuilder Select<T>(string fields);
     }
 }

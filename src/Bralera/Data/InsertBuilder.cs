@@ -19,6 +19,18 @@ namespace Bralera.Data
             this.model = model;
         }
 
+        /// <summary>Every property of the model that is set (not null) becomes a column; ID is left to the database.</summary>
+        public InsertBuilder AutoMap()
+        {
+            foreach (var prop in model.GetType().GetProperties())
+            {
+                var value = prop.GetValue(model);
+                if (value != null && prop.Name != "ID" && prop.GetIndexParameters().Length == 0)
+                    Column(prop.Name, value);
+            }
+            return this;
+        }
+
         public InsertBuilder Column(string name, object value, DataTypes type = DataTypes.Object)
         {
             columns.Add(name);

@@ -1,6 +1,7 @@
 using System;
 using Bralera.Core;
 using Bralera.Web.Areas.Sms.Models;
+using System.Collections.Generic;
 
 namespace Bralera.Models
 {
@@ -12,6 +13,8 @@ namespace Bralera.Models
         public string PayType { get; set; }
         public decimal? PayMoeny { get; set; }
         public bool? IsPay { get; set; }
+        public string WorkOrderID { get; set; }
+        public decimal? TotalMoney { get; set; }
     }
 
     public class psi_salesOrderService : ServiceBase<psi_salesOrder>
@@ -55,6 +58,15 @@ namespace Bralera.Models
         {
             return GetField<int>(ParamQuery.Instance().Select("count(*)")
                 .AndWhere("WorkOrderID", workOrderID).AndWhere("IsPay", 1)) > 0;
+        }
+        /// <summary>Books the ERP's refunds on the sales orders (RefundMoney); the orders changed.</summary>
+        public int Refund(List<psi_SalesRefundKingdee> refunds)
+        {
+            var rows = 0;
+            using (var db = Db.Context())
+                foreach (var refund in refunds)
+                    rows += db.Sql("update psi_salesOrder set RefundMoney=isnull(RefundMoney,0)+@1 where BillNo=@0", refund.BillNo, refund.RefundMoney).Execute();
+            return rows;
         }
     }
 }

@@ -11,6 +11,8 @@ namespace Bralera.Models
         public int ID { get; set; }
         public string CashCouponID { get; set; }
         public string DealCode { get; set; }
+        public string CashCouponMoney { get; set; }
+        public string UseToMoney { get; set; }
     }
 
     public class sms_ClientCashCouponListService : ServiceBase<sms_ClientCashCouponList>

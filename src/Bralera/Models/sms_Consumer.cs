@@ -45,7 +45,11 @@ namespace Bralera.Models
         {
             public const string Deleted = "Deleted";
             public const string OpenID = "OpenID";
-        }
+            public const string ConsumerID = "ConsumerID";
+    }
+        public string Phone { get; set; }
+        public string SpareMobile { get; set; }
+        public string RVPerson { get; set; }
     }
 
     public class sms_ConsumerService : ServiceBase<sms_Consumer>
@@ -170,6 +174,32 @@ namespace Bralera.Models
             var answer = MiniProgram.SendSubscribeMessage(ZConfig.GetConfigString("MallWxAppID"), ZConfig.GetConfigString("MallWxAppSecret"),
                 (string)order.MicroOpenID, ZConfig.GetConfigString("ShopPayTemplateID"), data);
             return (int)JObject.Parse(answer)["errcode"] == 0 ? 1 : 0;
+        }
+        private static ParamInsert InsertOf(object model, params string[] skip)
+        {
+            var insert = ParamInsert.Instance();
+            foreach (var prop in model.GetType().GetProperties())
+                if (Array.IndexOf(skip, prop.Name) < 0 && prop.GetValue(model) != null)
+                    insert.Column(prop.Name, prop.GetValue(model));
+            return insert;
+        }
+
+        /// <summary>
+        /// "1" when the consumer's cash coupon (code: its DealCode) may be used on the order: it
+        /// exists, is his, is unused and not expired; else why not.
+        /// </summary>
+        public string GetCashcouponInfo(string consumerId, string workOrderId, string code)
+        {
+            var coupon = new sms_ClientCashCouponListService().GetDynamic(ParamQuery.Instance().AndWhere("DealCode", code ?? ""));
+            if (coupon == null)
+                return "代金券不存在";
+            if (!string.IsNullOrEmpty((string)coupon.ConsumerID) && (string)coupon.ConsumerID != consumerId)
+                return "代金券不属于该用户";
+            if (Convert.ToInt32(coupon.IsUsed ?? 0) == 1)
+                return "代金券已使用";
+            if (coupon.EndDate != null && Convert.ToDateTime(coupon.EndDate) < DateTime.Now)
+                return "代金券已过期";
+            return "1";
         }
     }
 }

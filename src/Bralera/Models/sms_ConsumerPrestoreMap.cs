@@ -1,6 +1,7 @@
 using System;
 using Bralera.Core;
 using Bralera.Data;
+using System.Collections.Generic;
 
 namespace Bralera.Models
 {
@@ -52,6 +53,15 @@ namespace Bralera.Models
                     db.Dispose();
             }
         }
+        /// <summary>Takes the ERP's refunds of prepaid money off the consumers' balances (AmountLess); the balances changed.</summary>
+        public int Refund(List<psi_SalesRefundKingdee> refunds)
+        {
+            var rows = 0;
+            using (var db = Db.Context())
+                foreach (var refund in refunds)
+                    rows += db.Sql("update sms_ConsumerPrestoreMap set AmountLess=isnull(AmountLess,0)-@1 where ConsumerID=@0", refund.ConsumerID, refund.RefundMoney).Execute();
+            return rows;
+        }
     }
     /// <summary>A consumer's pre-deposit balance (table sms_ConsumerPrestoreMap).</summary>
     public class sms_ConsumerPrestoreMap
@@ -60,6 +70,8 @@ namespace Bralera.Models
         public static class _
         {
             public const string ConsumerID = "ConsumerID";
-        }
+    }
+        public string ConsumerID { get; set; }
+        public decimal? AmountLess { get; set; }
     }
 }

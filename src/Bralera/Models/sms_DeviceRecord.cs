@@ -30,5 +30,10 @@ namespace Bralera.Models
         public string Model { get; set; }
         public DateTime? BuyDate { get; set; }
         public DateTime? LastSecurityTime { get; set; }
+        public int? ConsumerAddressId { get; set; }
+        public string Brand { get; set; }
+        public string SerialNum { get; set; }
+        public string PurchasingChannel { get; set; }
+        public DateTime? InstallDate { get; set; }
     }
 }

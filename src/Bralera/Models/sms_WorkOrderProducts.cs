@@ -22,7 +22,7 @@ namespace Bralera.Models
         public string MaterialType { get; set; }
         public string SaleType { get; set; }
         public string Unit { get; set; }
-        public int Num { get; set; }
+        public decimal? Num { get; set; }
         public decimal? UnitPrice { get; set; }
         public decimal? Money { get; set; }
         public int? LimitedTime { get; set; }
@@ -33,6 +33,7 @@ namespace Bralera.Models
         public int IsDeleted { get; set; }
         public string CreatePerson { get; set; }
         public DateTime? CreateDate { get; set; }
+        public int? FEntryID { get; set; }
     }
 
     public class sms_WorkOrderProductsService : ServiceBase<sms_WorkOrderProducts>

@@ -22,6 +22,7 @@ namespace Bralera.Models
         {
             public const string WorkerCode = "WorkerCode";
             public const string WorkerPoints = "WorkerPoints";
+            public const string OrganizeName = "OrganizeName";
     }
         public string Mobile { get; set; }
         public string AuditState { get; set; }

@@ -6,6 +6,8 @@ namespace Bralera.Models
     public class sys_SingleSource
     {
         public string Code { get; set; }
+        public string Brand { get; set; }
+        public string SaleID { get; set; }
     }
 
     public class sys_SingleSourceService : ServiceBase<sys_SingleSource>

@@ -78,5 +78,10 @@ namespace Bralera.Models
             name = name.Trim();
             return db.Sql("select id from sys_addressCode where pid=@0 and (name=@1 or name like @2) order by case when name=@1 then 0 else 1 end, id", parent, name, name + "%").QuerySingle<string>();
         }
+        /// <summary>The name of an area code; "" when unknown.</summary>
+        public string GetZoneText(string id)
+        {
+            return GetField<string>(ParamQuery.Instance().Select("name").AndWhere("id", id ?? "")) ?? "";
+        }
     }
 }

@@ -20,7 +20,10 @@ namespace Bralera.Models
         {
             public const string CodeType = "CodeType";
             public const string IsEnable = "IsEnable";
-        }
+            public const string value = "value";
+    }
+        public string Description { get; set; }
+        public string PicUrl { get; set; }
     }
 
     public class sys_codeService : ServiceBase<sys_code>
@@ -170,6 +173,57 @@ namespace Bralera.Models
             if (withAll)
                 list.Insert(0, new { value = "", text = "全部" });
             return list;
+        }
+        private List<dynamic> ValueText(ParamQuery query)
+        {
+            return GetDynamicList(query.AndWhere("IsEnable", 1).OrderBy("Seq,Code"));
+        }
+
+        private static ParamQuery OfType(string codeType, string fields = "Code as value,Text as text")
+        {
+            return ParamQuery.Instance().Select(fields).AndWhere("CodeType", codeType);
+        }
+
+        /// <summary>The fee codes of the type: {value, text, money} (the amount kept in the code's value).</summary>
+        public List<dynamic> GetValueTextListByTypeFee(string codeType)
+        {
+            return ValueText(OfType(codeType, "Code as value,Text as text,value as money"));
+        }
+
+        /// <summary>The codes of the type as {value: the code's value, text}; parentCode narrows to its children.</summary>
+        public List<dynamic> GetValueValueTextListByType(string codeType, string parentCode = "")
+        {
+            var query = OfType(codeType, "value as value,Text as text");
+            if (!string.IsNullOrEmpty(parentCode))
+                query.AndWhere("ParentCode", parentCode);
+            return ValueText(query);
+        }
+
+        /// <summary>The top codes of the type (no parent) as {value, text}.</summary>
+        public List<object> GetParentValueTextListByType(string codeType)
+        {
+            return ValueText(OfType(codeType).AndWhere("", "(ParentCode is null or ParentCode='')", Cp.SQL));
+        }
+
+        /// <summary>The service types (top codes of the type) as {value, text}.</summary>
+        public List<object> GetServiceType(string codeType)
+        {
+            return GetParentValueTextListByType(codeType);
+        }
+
+        /// <summary>The brands of the type, parts brands (PeiJian) left out.</summary>
+        public List<object> GetValueTextListByTypeNoPeiJianBrand(string codeType)
+        {
+            return ValueText(OfType(codeType).AndWhere("", "isnull(Description,'')<>'PeiJian'", Cp.SQL));
+        }
+
+        /// <summary>Every code with its text.</summary>
+        public Dictionary<string, string> GetTextbyCode()
+        {
+            var texts = new Dictionary<string, string>();
+            foreach (var row in GetDynamicList(ParamQuery.Instance().Select("Code,Text")))
+                texts[(string)row.Code] = (string)row.Text;
+            return texts;
         }
     }
 }

@@ -17,6 +17,7 @@ namespace Bralera.Models
         public bool? IsServicePoint { get; set; }
         public string ManageBrandName { get; set; }
         public string Department { get; set; }
+        public bool? IsShareMaterial { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>

@@ -3,8 +3,8 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
-    /// <summary>A technician's return of materials to the warehouse (table wsi_badReturn, lines in wsi_badReturnGoods).</summary>
-    public class wsi_badReturnService : ServiceBase
+
+    public class wsi_badReturnService : ServiceBase<wsi_badReturn>
     {
         /// <summary>One page (.rows, .total) of the technician's returns, newest first; from/to the dates and bill numbers containing key when given.</summary>
         public dynamic GetWorkerBackApply(string workerCode, DateTime? startDate, DateTime? endDate, int pageSize, int pageNum, string key)
@@ -13,5 +13,14 @@ namespace Bralera.Models
                 .From("wsi_badReturn A").AndWhere("A.WorkerID", workerCode);
             return new wsi_salesOutService().DatedPage(query, "A.", startDate, endDate, key, pageSize, pageNum);
         }
+    }
+    /// <summary>A return (of bad parts) notice (table wsi_badReturn).</summary>
+    public class wsi_badReturn
+    {
+        public string BillNo { get; set; }
+        public string TicketNo { get; set; }
+        public string AuditState { get; set; }
+        public string WorkerID { get; set; }
+        public string Remark { get; set; }
     }
 }

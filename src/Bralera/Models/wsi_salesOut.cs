@@ -84,5 +84,12 @@ namespace Bralera.Models
         public decimal? TotalMoney { get; set; }
         public DateTime? CreateDate { get; set; }
         public DateTime? CheckedDate { get; set; }
+        public DateTime? BillDate { get; set; }
+        public string NetPointCode { get; set; }
+        public string AuditState { get; set; }
+        public string CreatePerson { get; set; }
+        public string Remark { get; set; }
+        public int? Fid { get; set; }
+        public string FOrderNo { get; set; }
     }
 }

@@ -18,5 +18,17 @@ namespace Bralera.Utils
         }
         /// <summary>The service shop (H5) where a technician's recommendation link leads.</summary>
         public static string ServiceShopUrl => ZConfig.GetConfigString("ServiceShopUrl");
+        private static string Setting(string key)
+        {
+            return ConfigurationManager.AppSettings[key] ?? "";
+        }
+
+        public string OrganizeCode { get; private set; }
+
+        /// <summary>The settings as seen by an organization (its code).</summary>
+        public static AppSettingConfigGet GetInstance(dynamic organizeCode)
+        {
+            return new AppSettingConfigGet { OrganizeCode = (string)organizeCode };
+        }
     }
 }

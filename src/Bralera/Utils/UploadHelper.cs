@@ -104,5 +104,16 @@ namespace Bralera.Utils
         {
             return SaveImage(image, "/UploadImg/MicroSoftQR/" + organizeCode + "/" + workerCode + ".jpg");
         }
+        private static readonly string[] ImageTypes = { "image/jpeg", "image/jpg", "image/pjpeg", "image/png", "image/x-png", "image/gif", "image/bmp" };
+
+        private static string Save(HttpPostedFile file, string folder, string name)
+        {
+            var relative = "Upload/" + folder + "/" + DateTime.Now.ToString("yyyyMMdd") + "/";
+            var root = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/") : AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.Combine(root, relative);
+            Directory.CreateDirectory(dir);
+            file.SaveAs(Path.Combine(dir, name));
+            return relative + name;
+        }
     }
 }

@@ -13,5 +13,11 @@ namespace Bralera.Core.Core
         public const string COMPLETE_SERVICE_STATUS = "617";
         /// <summary>The audit state of an account that may sign in (as sms_MoneyStorageService.Audited).</summary>
         public const string AUDIT_PASSED = "已审核";
+        /// <summary>The technician asked to send the order back.</summary>
+        public const string BACKING_SERVICE_STATUS = "788";
+        /// <summary>Return visit: not yet called.</summary>
+        public const string UNCALL_WORKREWIVE = "0";
+        /// <summary>Return visit: maintenance plan to carry out.</summary>
+        public const string EXECUTE_MAINTAINPLAN_STATAUS = "2";
     }
 }

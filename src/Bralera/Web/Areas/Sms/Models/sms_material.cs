@@ -35,6 +35,7 @@ namespace Bralera.Web.Areas.Sms.Models
         public bool? IsMallUsed { get; set; }
         public bool? Deleted { get; set; }
         public DateTime? UpdateDate { get; set; }
+        public string ManagementStyle { get; set; }
     }
 
     public class sms_materialService : ServiceBase<sms_material>
@@ -382,6 +383,19 @@ namespace Bralera.Web.Areas.Sms.Models
             if (!string.IsNullOrEmpty(key))
                 query.AndWhere("", "%" + key + "%", w => "(B.MaterialName like " + w.Param() + " or B.FactoryCode like " + w.Param() + ")");
             return GetDynamicListWithPaging(query.Paging(pageNum, pageSize).OrderBy("A.MaterialCode asc"));
+        }
+        /// <summary>One page ({rows, total}) of the enabled sales materials of an equipment type, brand, keyword (code, name, model).</summary>
+        public object GetSalesOrderMaterialPage(string organizeCode, string industryType, string equipmentType, string usedBrand, string keyword, int pageSize, int pageIndex)
+        {
+            var query = ParamQuery.Instance().Select("MaterialCode,MaterialName,Model,Unit,SalePrice,UsedBrand,UsedType,EquipmentType,Pic,Specifications")
+                .AndWhere("IsEnable", 1).AndWhere("Deleted", 0).OrderBy("MaterialCode").Paging(pageIndex, pageSize);
+            if (!string.IsNullOrEmpty(equipmentType))
+                query.AndWhere("EquipmentType", equipmentType);
+            if (!string.IsNullOrEmpty(usedBrand))
+                query.AndWhere("UsedBrand", usedBrand);
+            if (!string.IsNullOrEmpty(keyword))
+                query.AndWhere("", "(MaterialCode like @k or MaterialName like @k or Model like @k)", (System.Func<WhereData, string>)(w => ((string)w.Value).Replace("@k", w.Param("%" + keyword + "%"))));
+            return GetDynamicListWithPaging(query);
         }
     }
 }

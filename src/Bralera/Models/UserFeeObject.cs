@@ -1,0 +1,11 @@
+namespace Bralera.Models
+{
+    /// <summary>A material line of OrderListVM: the material, its price and the number to use.</summary>
+    public class UserFeeObject
+    {
+        public string MaterialCode { get; set; }
+        public string FactoryCode { get; set; }
+        public decimal? SalePrice { get; set; }
+        public int Num { get; set; }
+    }
+}
