@@ -622,7 +622,21 @@ CREATE TABLE sms_DeviceRecord (
   UpdateDate        DATETIME,
   SerialNum         VARCHAR(100),
   BuyDate          DATETIME,
-  LastSecurityTime DATETIME
+  LastSecurityTime DATETIME,
+  NetDeviceID        VARCHAR(50),
+  DeviceNickName     VARCHAR(100),
+  BillingMode        VARCHAR(20),
+  DeviceNum          VARCHAR(20),
+  InstallAddr        VARCHAR(500),
+  Province           VARCHAR(20),
+  City               VARCHAR(20),
+  Town               VARCHAR(20),
+  PurchasingChannel  VARCHAR(50),
+  ServiceBeginTime   DATETIME,
+  ServiceEndTime     DATETIME,
+  UsedFlow           VARCHAR(50),
+  RemainFlow         VARCHAR(50),
+  DevicePositionCode VARCHAR(50)
 );
 
 CREATE TABLE sms_maintainLog (
@@ -662,7 +676,8 @@ CREATE TABLE sms_ReviewLog (
   ReviewPerson   VARCHAR(50),
   ReviewData     DATETIME,
   WakeUpDate     DATETIME,
-  CreateDate     DATETIME
+  CreateDate     DATETIME,
+  OrderNumber    VARCHAR(50)
 );
 
 CREATE TABLE gc_InterestedFollow (
@@ -1363,7 +1378,9 @@ CREATE TABLE sys_faultReason (
 
 CREATE TABLE sms_SecurityCard (
   CardNumber VARCHAR(50) NOT NULL PRIMARY KEY,
-  ProductID  VARCHAR(50)
+  ProductID  VARCHAR(50),
+  DeviceNo   VARCHAR(50),
+  ActiveDate DATETIME
 );
 
 CREATE TABLE sms_SellProducts (
@@ -1575,3 +1592,32 @@ CREATE VIEW view_warehouseStock AS
   SELECT s.WorkerCode, s.MaterialCode, s.Num, s.NormalNum, s.RecoveryNum, s.UnitPrice, m.MaterialName, m.Unit
   FROM wsi_warehouseStock s LEFT JOIN sms_material m ON m.MaterialCode = s.MaterialCode;
 
+CREATE TABLE sms_DeviceIOTBoard (
+  DeviceID       VARCHAR(50) NOT NULL PRIMARY KEY,
+  DeviceStatus   VARCHAR(10),
+  ActivateStatus VARCHAR(10),
+  ActivateDate   DATETIME,
+  DeviceNickName VARCHAR(100),
+  DeviceMode     VARCHAR(20),
+  NetPoint       VARCHAR(50),
+  DeviceNo       VARCHAR(50),
+  MaterialCode   VARCHAR(50),
+  ConsumerID     VARCHAR(50)
+);
+
+CREATE TABLE sms_ZLFilesEdit (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  MaterialCode   VARCHAR(50),
+  FileName       VARCHAR(200),
+  FileUrl        VARCHAR(500),
+  ForeignFileUrl VARCHAR(500)
+);
+
+CREATE TABLE sys_WXPushRecord (
+  Id           INT AUTO_INCREMENT PRIMARY KEY,
+  RequestId    VARCHAR(50),
+  DeviceNo     VARCHAR(50),
+  IsResponse   TINYINT(1) NOT NULL DEFAULT 0,
+  ResponseTime DATETIME,
+  CreateDate   DATETIME
+);

@@ -18,7 +18,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string moblie = context.Request["Moblie"];
             sys_userService userService = new sys_userService();
 
-            sys_user user = userService.GetModel(ParamQuery.Instance().Select("UserCode").AndWhere("UserCode", moblie).AndWhere("IsEnable", 1), true);
+            sys_user user = userService.GetModel(ParamQuery.Instance().Select("UserCode").AndWhere("UserCode", moblie).AndWhere("IsEnable", 1), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);

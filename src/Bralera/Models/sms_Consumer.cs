@@ -92,11 +92,61 @@ namespace Bralera.Models
         public int InsertInfo(sms_ConsumerAddress address)
         {
             using (var db = Db.Context())
+                return InsertInfo(db, address);
+        }
+
+        /// <summary>As InsertInfo(address), on the given context (a context of its own when null).</summary>
+        public int InsertInfo(IDbContext db, sms_ConsumerAddress address)
+        {
+            if (db == null)
+                return InsertInfo(address);
+            if (db.Insert("sms_ConsumerAddress", address).AutoMap("ID").Execute() <= 0)
+                return 0;
+            return RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+        }
+
+        /// <summary>The most consumers one WeChat account (openid) may be bound to.</summary>
+        public const int MaxWeiXinConsumers = 5;
+
+        /// <summary>
+        /// Binds the WeChat account (openid, unionId) to the consumer with this mobile; a mobile no
+        /// consumer has yet is registered as a new consumer named name. 1 when bound, 0 when it was
+        /// bound already, -1 when the account is bound to MaxWeiXinConsumers other consumers, -2 when
+        /// the database refused.
+        /// </summary>
+        public int UpdateConsumerWeiXin(string mobile, string openid, string name, string unionId)
+        {
+            try
             {
-                if (db.Insert("sms_ConsumerAddress", address).AutoMap("ID").Execute() <= 0)
-                    return 0;
-                return RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+                using (var db = Db.Context())
+                {
+                    if (db.Sql("select count(*) from sms_Consumer where OpenID=@0 and Mobile<>@1 and Deleted=0", openid ?? "", mobile ?? "").QuerySingle<int>() >= MaxWeiXinConsumers)
+                        return -1;
+                    var consumer = db.Sql("select ConsumerID,OpenID from sms_Consumer where Mobile=@0 and Deleted=0", mobile ?? "").QuerySingle();
+                    var now = DateTime.Now;
+                    if (consumer == null)
+                    {
+                        var consumerID = StoreKeyWithType("KH", "yymmdd", 5, "sms_Consumer", "ConsumerID");
+                        return db.Sql("insert into sms_Consumer (ConsumerID,Name,Mobile,OpenID,Unionid,IsWeiXinUser,WeiXinBindMobile,BindCreateDate,Deleted,CreateDate) values (@0,@1,@2,@3,@4,1,@2,@5,0,@5)",
+                            consumerID, name, mobile, openid, unionId, now).Execute() > 0 ? 1 : 0;
+                    }
+                    if ((string)consumer.OpenID == openid)
+                        return 0;
+                    return db.Sql("update sms_Consumer set OpenID=@0,Unionid=@1,IsWeiXinUser=1,WeiXinBindMobile=@2,BindCreateDate=@3 where Mobile=@2 and Deleted=0",
+                        openid, unionId, mobile, now).Execute() > 0 ? 1 : 0;
+                }
             }
+            catch (System.Data.Common.DbException)
+            {
+                return -2;
+            }
+        }
+
+        /// <summary>Unbinds the WeChat account openid from the consumers with this mobile. Rows changed.</summary>
+        public int RemoveConsumerWeiXin(string mobile, string openid, string name)
+        {
+            return Update(ParamUpdate.Instance().Column("OpenID", null).Column("Unionid", null).Column("IsWeiXinUser", 0)
+                .AndWhere("Mobile", mobile ?? "").AndWhere("OpenID", openid ?? "").AndWhere("Deleted", 0));
         }
         /// <summary>The key other systems send with points changes (sys_config IntegralKey); null when not set.</summary>
         public string GetIntegralKey()

@@ -37,6 +37,7 @@ namespace Bralera.Models
         public string Community { get; set; }
         public string CommunityName { get; set; }
         public string DetailAddress { get; set; }
+        public string Address { get; set; }
         public bool IsActived { get; set; }
         public int Deleted { get; set; }
         public string CreatePerson { get; set; }

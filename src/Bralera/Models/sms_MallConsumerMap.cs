@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using Bralera.Core;
 
@@ -10,6 +11,22 @@ namespace Bralera.Models
         public static sms_MallConsumerMapService GetInstance()
         {
             return new sms_MallConsumerMapService();
+        }
+
+        /// <summary>The devices in use of the consumers with this mobile and of those mapped to it from the malls.</summary>
+        public List<dynamic> GetDeviceListByMobile(string mobile)
+        {
+            return sms_DeviceRecordService.WithPic(GetDynamicList(sms_DeviceRecordService.Devices().AndWhere("isnull(A.DeviceStatus,0)", 0).AndWhere("", mobile ?? "",
+                w => { var p = w.Param(); return "A.ConsumerID in (select ConsumerID from sms_Consumer where Mobile=" + p + " and Deleted=0 union select ConsumerID from sms_MallConsumerMap where Mobile=" + p + ")"; })
+                .OrderBy("A.CreateDate desc")));
+        }
+
+        /// <summary>The maintenance log of the device (DeviceNo proId), latest first.</summary>
+        public List<dynamic> GetMaintainLog(string proId)
+        {
+            return new sms_maintainLogService().GetDynamicList(ParamQuery.Instance()
+                .Select("ID,DeviceNo,Type,Tags,Content,MaintainRemark,NextMaintainTime,PreparationTime,ReviewStatus,ReviewResult,ReviewDate")
+                .AndWhere("DeviceNo", proId ?? "").OrderBy("ID desc"));
         }
 
         /// <summary>

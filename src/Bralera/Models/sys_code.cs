@@ -171,5 +171,60 @@ namespace Bralera.Models
                 list.Insert(0, new { value = "", text = "全部" });
             return list;
         }
-    }
+    
+        /// <summary>The enabled codes of a list as {value, text}, less those of parts (配件, e.g. the parts brand).</summary>
+        public List<object> GetValueTextListByTypeNoPeiJianBrand(string codeType)
+        {
+            return GetDynamicList(Codes(codeType).AndWhere("isnull(Text,'')", "%配件%", w => w.Column + " not like " + w.Param())).Cast<object>().ToList();
+        }
+
+        /// <summary>The enabled codes of a list as {value = Value, text = Text}.</summary>
+        public List<object> GetValueValueTextListByType(string codeType)
+        {
+            return GetValueTextListByTypegendan(codeType, false);
+        }
+
+        /// <summary>The enabled codes under parentCode as {value, text}.</summary>
+        public List<object> GetValueTextListByParentCodeAndCode(string parentCode)
+        {
+            return GetDynamicList(Codes(null).AndWhere("ParentCode", parentCode)).Cast<object>().ToList();
+        }
+
+        /// <summary>The options of an MUI picker: the enabled codes of a list under parentCode, as {value, text}.</summary>
+        public List<object> GetMuiPickerCode(string codeType, string parentCode)
+        {
+            return GetValueTextListByTypeMicro(codeType, parentCode);
+        }
+
+        /// <summary>
+        /// The brands (the organize's and the shared ones) with the categories of their devices on
+        /// offer (sms_material, EquipmentType 618): [{value, text, children: [{value, text}]}].
+        /// </summary>
+        public List<object> GetBrandCategory(string organize)
+        {
+            var pairs = GetDynamicList(ParamQuery.Instance().Select("distinct B.Code as BrandCode,B.Text as BrandName,T.Code as TypeCode,T.Text as TypeName,B.Seq")
+                .From("sms_material M inner join sys_code B on B.Code=M.UsedBrand inner join sys_code T on T.Code=M.UsedType")
+                .AndWhere("M.Deleted", 0).AndWhere("M.IsEnable", 1).AndWhere("M.EquipmentType", "618").AndWhere("B.IsEnable", 1).AndWhere("T.IsEnable", 1)
+                .AndWhere("", organize ?? "", w => "(isnull(B.OrganizeCode,'')='' or B.OrganizeCode=" + w.Param() + ")")
+                .OrderBy("B.Seq,B.Code,T.Code"));
+            return pairs.GroupBy(p => (string)p.BrandCode).Select(g => (object)new
+            {
+                value = g.Key,
+                text = (string)g.First().BrandName,
+                children = g.Select(p => new { value = (string)p.TypeCode, text = (string)p.TypeName }).ToList()
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The enabled codes of the list type as {value, text}; with a brand, only the codes its
+        /// devices on offer use (e.g. the categories of the brand), the brand list itself stays whole.
+        /// </summary>
+        public List<object> GetBrandOrCategory(string type, string brand)
+        {
+            var query = Codes(type ?? "");
+            if (!string.IsNullOrEmpty(brand) && !string.Equals(type, "UsedBrand", StringComparison.OrdinalIgnoreCase))
+                query.AndWhere("Code", brand, w => w.Column + " in (select UsedType from sms_material where Deleted=0 and UsedBrand=" + w.Param() + ")");
+            return GetDynamicList(query).Cast<object>().ToList();
+        }
+}
 }

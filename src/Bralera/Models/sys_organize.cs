@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -51,6 +52,43 @@ namespace Bralera.Models
             var query = ParamQuery.Instance().Select("OrganizeCode as value,OrganizeName as text,NetPointType").OrderBy("OrganizeCode asc");
             if (!string.IsNullOrEmpty(attribute))
                 query.AndWhere("NetPointType", attribute);
+            return GetDynamicList(query);
+        }
+
+        /// <summary>
+        /// The organizes a consumer's IoT device can be activated under, for the app appid: the
+        /// organize of the app (sys_OrganizeAppSettings) and all below it, each with its OrganizeID
+        /// and ParentCode (a tree grid's rows). None for an unknown app.
+        /// </summary>
+        public List<dynamic> GetOrganizeForTreeGridForNetAactive(string appid)
+        {
+            var rows = new List<dynamic>();
+            var root = new sys_OrganizeAppSettingsService().GetField<string>(ParamQuery.Instance().Select("Organize").AndWhere("MerchantNo", appid ?? ""));
+            if (string.IsNullOrEmpty(root))
+                return rows;
+            var all = GetDynamicList(ParamQuery.Instance().Select("OrganizeID,OrganizeCode,OrganizeName,ParentCode,PointAddress,PointServiceTel").OrderBy("OrganizeCode"));
+            var level = all.Where(o => (string)o.OrganizeCode == root).ToList();
+            while (level.Count > 0)
+            {
+                rows.AddRange(level);
+                var codes = new HashSet<string>(level.Select(o => (string)o.OrganizeCode));
+                level = all.Where(o => codes.Contains((string)o.ParentCode) && !rows.Contains(o)).ToList();
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// The service points that manage the brand (ManageBrandName) in the location (their managed
+        /// areas or address), each when given.
+        /// </summary>
+        public List<dynamic> GetListByBrandAndLocation(string brand, string location)
+        {
+            var query = ParamQuery.Instance().Select("OrganizeID,OrganizeCode,OrganizeName,PointShortName,PointAddress,PointServiceTel,PointManageMan,ManageBrandName")
+                .AndWhere("", "", w => "(IsServicePoint=1 or NetPointType in ('02','03'))").OrderBy("OrganizeCode");
+            if (!string.IsNullOrEmpty(brand))
+                query.AndWhere("ManageBrandName", brand, Cp.Like);
+            if (!string.IsNullOrEmpty(location))
+                query.AndWhere("", "%" + location + "%", w => { var p = w.Param(); return "(ManageAreaName like " + p + " or PointAddress like " + p + ")"; });
             return GetDynamicList(query);
         }
 

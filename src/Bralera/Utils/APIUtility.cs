@@ -14,6 +14,13 @@ namespace Bralera.Utils
     /// </summary>
     public static class APIUtility
     {
+        /// <summary>Parent codes (sys_code.ParentCode) of the standard code lists.</summary>
+        public enum ParseStandardCode
+        {
+            /// <summary>The service states of a device.</summary>
+            服务状态 = 1800
+        }
+
         /// <summary>data is JSON text (as SerializeObject gives); text that is no JSON goes as a string.</summary>
         public static void AjaxSuccess(object data, string msg, HttpContext context)
         {

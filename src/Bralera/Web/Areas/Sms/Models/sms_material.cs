@@ -161,6 +161,14 @@ namespace Bralera.Web.Areas.Sms.Models
                 w => "A.MaterialCode in (select BillNo from sms_PackageGoods where GoodNo=" + w.Param() + ")"));
         }
 
+        /// <summary>The goods of the product's BOM (its filters) with their life (LimitedTime, days), in BOM order.</summary>
+        public List<dynamic> GetProductFilterBomList(string materialCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("A.MaterialCode,A.MaterialName,A.Model,A.LimitedTime,G.Num")
+                .From("sms_productGoods G inner join sms_material A on A.MaterialCode=G.GoodNo")
+                .AndWhere("G.BillNo", materialCode ?? "").AndWhere("G.deleted", 0).OrderBy("G.Seq,A.MaterialCode"));
+        }
+
         /// <summary>All devices offered: code, name and model.</summary>
         public List<dynamic> GetAllProductForIndexList()
         {
