@@ -41,10 +41,10 @@ namespace Bralera.Models
         /// <summary>The rows with the product picture as a full address (ProductImg, the "/Upload" prefix left out).</summary>
         internal static List<dynamic> WithPic(List<dynamic> rows)
         {
-            foreach (var row in rows)
+            foreach (IDictionary<string, object> row in rows)
             {
-                if (!string.IsNullOrEmpty((string)row.Pic))
-                    row.Pic = ZConfig.GetOtherConfigString("ProductImg") + ((string)row.Pic).Replace("/Upload", "");
+                if (row.TryGetValue("Pic", out var pic) && pic is string path && path.Length > 0)
+                    row["Pic"] = ZConfig.GetOtherConfigString("ProductImg") + path.Replace("/Upload", "");
             }
             return rows;
         }
