@@ -30,6 +30,7 @@ namespace Bralera.Models
         {
             public const string ID = "ID";
         }
+        public string Address { get; set; }
     }
 
     /// <summary>The addresses of consumers (table sms_ConsumerAddress); deleted marks removed ones.</summary>

@@ -24,5 +24,10 @@ namespace Bralera.Models
         {
             Push(workOrderId, "MallEvaluation");
         }
+        /// <summary>Marks the pushed message with this RequestId as answered (IsResponse, ResponseTime). Rows changed.</summary>
+        public int ResponseRecord(string requestId)
+        {
+            return Update(ParamUpdate.Instance().Column("IsResponse", 1).Column("ResponseTime", DateTime.Now).AndWhere("RequestId", requestId));
+        }
     }
 }
