@@ -373,7 +373,8 @@ CREATE TABLE psi_salesOrder (
   TaoBaoTradeNo   VARCHAR(100),
   TuiJianWorkerID VARCHAR(50),
   IsPointStock    VARCHAR(10),
-  Remark          VARCHAR(500)
+  Remark          VARCHAR(500),
+  OrderDate       DATETIME
 );
 
 CREATE TABLE psi_salesOrderGoods (
@@ -770,7 +771,9 @@ CREATE TABLE sms_ConsumerPrestoreMap (
   TotalMoney DECIMAL(18,2),
   UsedMoney  DECIMAL(18,2),
   AmountLess DECIMAL(18,2),
-  UpdateDate DATETIME
+  UpdateDate DATETIME,
+  InterestsAmount     DECIMAL(18,2) NOT NULL DEFAULT 0,
+  AllowWithdrawalDate DATETIME
 );
 
 CREATE TABLE sms_WXRepair (
@@ -1208,7 +1211,8 @@ CREATE TABLE sys_OrganizeAppSettings (
   MerchantSecretKey VARCHAR(100),
   Organize          VARCHAR(50),
   ID                INT,
-  OrganizeCode      VARCHAR(50)
+  OrganizeCode      VARCHAR(50),
+  Type              VARCHAR(10)
 );
 
 CREATE TABLE sms_ClientCashCouponList (
@@ -1311,7 +1315,45 @@ CREATE TABLE Client (
 CREATE TABLE psi_retailsales (
   BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
   ConsumerID VARCHAR(50),
-  PayMoeny   DECIMAL(18,2)
+  PayMoeny   DECIMAL(18,2),
+  Organize        VARCHAR(50),
+  BillDate        DATETIME,
+  PayType         VARCHAR(50),
+  TotalMoney      DECIMAL(18,2),
+  PayStatus       VARCHAR(20),
+  DeviceNo        VARCHAR(50),
+  OrderPeopleName VARCHAR(100),
+  TaoBaoTradeNo   VARCHAR(100),
+  TuiJianWorkerID VARCHAR(50),
+  IsPointStock    VARCHAR(10),
+  CreatePerson    VARCHAR(50),
+  CreateDate      DATETIME
+);
+
+CREATE TABLE psi_retailsalesGoods (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo     VARCHAR(50),
+  GoodNo     VARCHAR(50),
+  Num        INT,
+  SalesPrice DECIMAL(18,2),
+  Money      DECIMAL(18,2)
+);
+
+CREATE TABLE sms_ConsumerPointWarehouse (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  billno      VARCHAR(100),
+  GoodNo      VARCHAR(50),
+  UnitPrice   DECIMAL(18,2),
+  Num         INT,
+  status      VARCHAR(20),
+  InstallDate DATETIME
+);
+
+CREATE TABLE sms_GiveGoods (
+  ID     INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo VARCHAR(50),
+  GoodNo VARCHAR(50),
+  Num    INT
 );
 
 CREATE TABLE sms_MallConsumerMap (

@@ -39,6 +39,8 @@ namespace Bralera.Models
         public int ConsumerIntegral { get; set; }
         public string WeiXinBindMobile { get; set; }
         public string MicroOpenID { get; set; }
+        public string Organize { get; set; }
+        public string OrganizeName { get; set; }
 
         /// <summary>Column names.</summary>
         public static class _

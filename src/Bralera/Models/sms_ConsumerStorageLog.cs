@@ -41,6 +41,12 @@ namespace Bralera.Models
                 .OrderBy("A.CreateDate desc,A.ID desc")).Cast<object>().ToList();
         }
 
+        /// <summary>The withdrawals of the consumers with this mobile, newest first.</summary>
+        public List<object> GetWithdrawalStorageList(string mobile)
+        {
+            return GetConsumerStorageLogByMobile(mobile).Where(r => (string)((dynamic)r).platform == sms_ConsumerPrestoreMapService.Withdrawal).ToList();
+        }
+
         /// <summary>
         /// A technician's recharge, paid to him: the plan (on sale now) credits trueMoney (or the
         /// plan's amount when 0) plus the plan's interest to the consumer's balance, on a paid

@@ -63,11 +63,12 @@ namespace Bralera.Models
         /// <summary>
         /// The stored-value balance (AmountLess, with ConsumerID and Mobile) of the consumer with
         /// this mobile, summed over his organizes or only the given organize's; null when he has none.
+        /// InterestsAmount is the interest kept apart, AllowWithdrawalDate when it may be withdrawn.
         /// </summary>
         public dynamic GetAmountLess(string mobile, string organize)
         {
             var query = ParamQuery.Instance()
-                .Select("B.ConsumerID,B.Mobile,sum(A.AmountLess) as AmountLess")
+                .Select("B.ConsumerID,B.Mobile,sum(A.AmountLess) as AmountLess,sum(A.InterestsAmount) as InterestsAmount,max(A.AllowWithdrawalDate) as AllowWithdrawalDate")
                 .From("sms_ConsumerPrestoreMap A inner join sms_Consumer B on B.ConsumerID=A.ConsumerID")
                 .AndWhere("B.Mobile", mobile ?? "")
                 .GroupBy("B.ConsumerID,B.Mobile");

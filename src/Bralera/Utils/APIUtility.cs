@@ -87,6 +87,18 @@ namespace Bralera.Utils
             return new WXAppAPI(ZConfig.GetConfigString("WxMallAppID"), ZConfig.GetConfigString("WxMallAppSecret"));
         }
 
+        /// <summary>The mall's mini program of a merchant (appId with its secret).</summary>
+        public static WXAppAPI GetWXMallAppInstance(string appId, string secret)
+        {
+            return new WXAppAPI(appId, secret);
+        }
+
+        /// <summary>The mini program of an IoT merchant (appId with its secret).</summary>
+        public static WXAppAPI GetIOTAppInstance(string appId, string secret)
+        {
+            return new WXAppAPI(appId, secret);
+        }
+
         private static JObject Answer(string code, string msg, JToken data)
         {
             return new JObject { ["status"] = code, ["msg"] = msg, ["data"] = data };

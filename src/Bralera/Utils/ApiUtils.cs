@@ -95,6 +95,12 @@ namespace Bralera.Utils
             return new string(bytes.Select(b => chars[b % (letters ? chars.Length : 10)]).ToArray());
         }
 
+        /// <summary>A random code of length digits (e.g. to make an order number unique per payment).</summary>
+        public static string RandomNumber(int length)
+        {
+            return Str_char(length, false);
+        }
+
         /// <summary>"a,b" as the SQL list 'a','b' (for Cp.In), quotes doubled.</summary>
         public static string StringToDeleteSQLNoBrace(string list)
         {

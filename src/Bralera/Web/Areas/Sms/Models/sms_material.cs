@@ -146,12 +146,18 @@ namespace Bralera.Web.Areas.Sms.Models
         /// <summary>The packages of a brand and use type (each when empty), with their goods.</summary>
         public List<object> GetPackageList(string brand, string usedType)
         {
+            return Packages(PackageQuery(brand, usedType));
+        }
+
+        /// <summary>The packages of a brand and use type (each when empty).</summary>
+        private static ParamQuery PackageQuery(string brand, string usedType)
+        {
             var query = PackageQuery();
             if (!string.IsNullOrEmpty(brand))
                 query.AndWhere("A.UsedBrand", brand);
             if (!string.IsNullOrEmpty(usedType))
                 query.AndWhere("A.UsedType", usedType);
-            return Packages(query);
+            return query;
         }
 
         /// <summary>The packages that go with a main product (sms_PackageGoods), with their goods.</summary>
@@ -159,6 +165,24 @@ namespace Bralera.Web.Areas.Sms.Models
         {
             return Packages(PackageQuery().AndWhere("", goodNo ?? "",
                 w => "A.MaterialCode in (select BillNo from sms_PackageGoods where GoodNo=" + w.Param() + ")"));
+        }
+
+        /// <summary>
+        /// The packages a buyer may choose, with their goods: of a brand and use type (each when
+        /// empty); those that go with the product productCode when given, else with the devices of
+        /// the consumer with the mobile buyMobile when given; the organize's and the shared ones.
+        /// </summary>
+        public List<object> GetPackageList(string brand, string usedType, string productCode, string buyMobile, string organize)
+        {
+            var query = PackageQuery(brand, usedType);
+            if (!string.IsNullOrEmpty(productCode))
+                query.AndWhere("", productCode, w => "A.MaterialCode in (select BillNo from sms_PackageGoods where GoodNo=" + w.Param() + ")");
+            else if (!string.IsNullOrEmpty(buyMobile))
+                query.AndWhere("", buyMobile, w => "A.MaterialCode in (select P.BillNo from sms_PackageGoods P inner join sms_DeviceRecord D on D.ProductCode=P.GoodNo"
+                    + " inner join sms_Consumer C on C.ConsumerID=D.ConsumerID where C.Deleted=0 and C.Mobile=" + w.Param() + ")");
+            if (!string.IsNullOrEmpty(organize))
+                query.AndWhere("", organize, w => "(isnull(A.Organize,'')='' or A.Organize=" + w.Param() + ")");
+            return Packages(query);
         }
 
         /// <summary>All devices offered: code, name and model.</summary>
