@@ -167,7 +167,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("该购买套餐失败，请联系管理员!", (string)Get("SubmitMicroTaoCanInfo", "Mobile=" + Mobile + "&productCode=M-NONE")["msg"]);
             Assert.Equal("微信报单编码不能为空！", (string)Get("SubmitWXRepairOrder", "openid=o1")["msg"]);
             Assert.Equal("appsecret未设置", (string)Get("PayMicroTaoCanInfoYouSa", "APPID=unknown")["msg"]);
-            Assert.Equal("费用金额有问题", (string)Get("SubmitMicroStoragePay", "orderNum=TC-NONE")["msg"]);
+            foreach (var pay in new[] { "SubmitMicroStoragePay", "PayMicroTaoCanInfo", "PayMicroTaoCanInfoYouSa&APPID=wxshop1", "PayMicroUserWorkSheet", "PayUserWorkSheet" })
+                Assert.Equal("费用金额有问题", (string)Get(pay, "orderNum=NONE")["msg"]); // unknown order or report
+            Assert.Equal("0", (string)Get("PayLeftMoneyWorkSheet", "orderNum=NONE")["data"]);
             Assert.Equal("电话不可为空！", (string)Get("GetWithdrawalStorageList")["msg"]);
             Assert.Equal(" No sign For Connection ", (string)Harness.Get(new SellTaoCanHandler(), "api=GetTaoCanTypeList").Json["msg"]);
             Assert.Equal(0, Harness.Scalar<int>("select count(*) from psi_salesOrder") + Harness.Scalar<int>("select count(*) from sms_ConsumerStorageLog"));

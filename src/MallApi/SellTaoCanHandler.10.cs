@@ -65,7 +65,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string openid = context.Request["openid"];
 
             sms_WXRepair model = new sms_WXRepairService().GetModel(
-                ParamQuery.Instance().Select("*").AndWhere("RepairOrder", flightOrderSN));
+                ParamQuery.Instance().Select("*").AndWhere("RepairOrder", flightOrderSN)) ?? new sms_WXRepair();
             if (model.IsPay.GetValueOrDefault(false))
             {
                 APIUtility.AjaxFail("1", "该报单已经支付，请误重新支付", HttpStatusCode.NotImplemented, context);
@@ -109,7 +109,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string openid = context.Request["openid"];
 
             sms_WXRepair model = new sms_WXRepairService().GetModel(
-                ParamQuery.Instance().Select("*").AndWhere("RepairOrder", flightOrderSN));
+                ParamQuery.Instance().Select("*").AndWhere("RepairOrder", flightOrderSN)) ?? new sms_WXRepair();
             if (model.IsPay.GetValueOrDefault(false))
             {
                 APIUtility.AjaxFail("1", "该报单已经支付，请误重新支付", HttpStatusCode.NotImplemented, context);
@@ -159,7 +159,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
             psi_salesOrder model = new psi_salesOrderService().GetModel(
                 ParamQuery.Instance().Select("*")
-                .AndWhere("BillNo", flightOrderSN));
+                .AndWhere("BillNo", flightOrderSN)) ?? new psi_salesOrder();
             psi_salesOrderGoods model2 = new psi_salesOrderGoodsService().GetModel(
                ParamQuery.Instance().Select("GoodName")
                .AndWhere("BillNo", flightOrderSN));

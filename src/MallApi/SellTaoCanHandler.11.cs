@@ -61,7 +61,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     spbill_create_ip = "127.0.0.1";
                 var billno = context.Request["orderNum"];
                 var openId = context.Request["openid"];
-                Bralera.Models.psi_retailsales retailsales = new psi_retailsalesService().GetModel(ParamQuery.Instance().Select("*").AndWhere("BillNo", billno), true);
+                Bralera.Models.psi_retailsales retailsales = new psi_retailsalesService().GetModel(ParamQuery.Instance().Select("*").AndWhere("BillNo", billno), true) ?? new Bralera.Models.psi_retailsales();
                 string subject = "";
                 Bralera.Models.psi_retailsalesGoods goods = new psi_retailsalesGoodsService().GetModel(ParamQuery.Instance().Select("GoodNo").AndWhere("BillNo", billno), true);
                 // When the order has no goods line or no goods number, the payment subject stays

@@ -231,7 +231,7 @@ public partial class SellTaoCanHandler : MallBaseHandler
 
         var repairUpload = new sms_WXRepairService()
             .GetModel(ParamQuery.Instance().Select()
-                .AndWhere("RepairOrder", RepairOrder), true);
+                .AndWhere("RepairOrder", RepairOrder), true) ?? new sms_WXRepair();
         if (repairUpload.IsPay == true)
         {
             AjaxFail("1", "该报单已经支付，请误重新支付", System.Net.HttpStatusCode.NotImplemented, context);
