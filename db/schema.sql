@@ -74,7 +74,8 @@ CREATE TABLE sms_worker (
   Remark          VARCHAR(1000),
   TuiMobile       VARCHAR(20),
   RoleName        VARCHAR(50),
-  CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP
+  CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP,
+  HealthPic       VARCHAR(500)
 );
 
 CREATE TABLE sys_user (
@@ -155,7 +156,13 @@ CREATE TABLE sys_organize (
   PicUrl         VARCHAR(500),
   OfficeAddressPic VARCHAR(500),
   AuditState     VARCHAR(20),
-  ManageAreaName VARCHAR(1000)
+  ManageAreaName VARCHAR(1000),
+  ManageServiceCategoryName VARCHAR(1000),
+  lat            VARCHAR(30),
+  lng            VARCHAR(30),
+  Remark         VARCHAR(1000),
+  FRAccountPic   VARCHAR(500),
+  IsPhotoPosition VARCHAR(10)
 );
 
 CREATE TABLE sms_serviceLog (
@@ -305,7 +312,15 @@ CREATE TABLE sms_WorkOrder (
   RespondentsMobile VARCHAR(50),
   EvaluateTime    DATETIME,
   GetUserFee   DECIMAL(18,2),
-  IsReject     TINYINT(1)
+  IsReject     TINYINT(1),
+  UserFeeJson       TEXT,
+  FailurePhenomenon VARCHAR(20),
+  FailureCause      VARCHAR(20),
+  MaintenanceMeasures VARCHAR(20),
+  FactoryKindName   TEXT,
+  Respondents       TEXT,
+  EvaluationCheck   VARCHAR(20),
+  HasConfirmFee     VARCHAR(10)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -330,7 +345,8 @@ CREATE TABLE sms_WorkOrderMaterials (
   CardNumber        VARCHAR(50),
   UsedSource        INT,
   CreatePerson      VARCHAR(50),
-  CreateDate        DATETIME
+  CreateDate        DATETIME,
+  IsInContract      VARCHAR(50)
 );
 
 CREATE TABLE sms_MoneyStorage (
@@ -535,7 +551,8 @@ CREATE TABLE sms_Consumer (
   Fax              VARCHAR(50),
   ZoneCode         VARCHAR(20),
   PhoneTag         VARCHAR(50),
-  SpareMobileTag   VARCHAR(50)
+  SpareMobileTag   VARCHAR(50),
+  Address          VARCHAR(500)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -805,7 +822,31 @@ CREATE TABLE sms_WXRepair (
   Description       VARCHAR(2000),
   Status            VARCHAR(20),
   ServicePoint      VARCHAR(50),
-  RecommendOrganize VARCHAR(50)
+  RecommendOrganize VARCHAR(50),
+  ID                 INT NOT NULL AUTO_INCREMENT UNIQUE,
+  DeviceNo           VARCHAR(50),
+  SecurityProductNO  VARCHAR(100),
+  FilterDetailed     VARCHAR(500),
+  ContactMobile      VARCHAR(20),
+  DeviceName         VARCHAR(100),
+  LocationValue      VARCHAR(200),
+  IsActiveWorker     VARCHAR(10),
+  InstallAddress     VARCHAR(500),
+  InstallServiceType VARCHAR(50),
+  BarCode            VARCHAR(100),
+  BuyDate            DATETIME,
+  SaleManMobile      VARCHAR(20),
+  SaleManName        VARCHAR(50),
+  MaintainId         VARCHAR(50),
+  Source             VARCHAR(50),
+  WorkOrderId        VARCHAR(50),
+  ConsumerID         VARCHAR(50),
+  IndustryCode       VARCHAR(50),
+  IndustryName       VARCHAR(100),
+  CouponCode         VARCHAR(50),
+  couponPrice        DECIMAL(18,2),
+  IsUrgent           TINYINT(1),
+  UrgentDate         DATETIME
 );
 
 CREATE TABLE sms_productGoods (
@@ -1337,7 +1378,11 @@ CREATE TABLE sms_ServiceStandard (
   Content        TEXT,
   Fee            VARCHAR(50),
   StartDate      DATETIME,
-  EndDate        DATETIME
+  EndDate        DATETIME,
+  FirstCategory  VARCHAR(50),
+  SecondCategory VARCHAR(50),
+  UnitPrice      DECIMAL(18,2),
+  Unit           VARCHAR(20)
 );
 
 CREATE TABLE sms_TroubleList (
@@ -1545,6 +1590,134 @@ CREATE TABLE sms_TDSLocation (
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
   UpdateDate    DATETIME
+);
+
+CREATE TABLE sms_WXRepairGoods (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WXRepairID   INT,
+  Organize     VARCHAR(50),
+  RowId        VARCHAR(50),
+  GoodNo       VARCHAR(50),
+  BillNo       VARCHAR(50),
+  productName  VARCHAR(200),
+  serviceName  VARCHAR(200),
+  serviceVal   VARCHAR(200),
+  ServiceTime  VARCHAR(50),
+  quantity     INT,
+  InstallNum   INT,
+  DeviceNo     VARCHAR(50),
+  Remark       VARCHAR(500),
+  envImages    TEXT,
+  images       TEXT,
+  videos       TEXT,
+  CreateDate   DATETIME,
+  CreatePerson VARCHAR(50),
+  UpdatePerson VARCHAR(50)
+);
+
+CREATE TABLE sms_ReplacementWarranty (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  WorkorderID   VARCHAR(50),
+  Type          VARCHAR(10),
+  Name          VARCHAR(100),
+  Category      VARCHAR(100),
+  Brand         VARCHAR(100),
+  BarCode       VARCHAR(100),
+  ContactMobile VARCHAR(20),
+  Mobile        VARCHAR(20),
+  DeviceNo      VARCHAR(50),
+  ServiceStatus VARCHAR(10),
+  CreateDate    DATETIME
+);
+
+CREATE TABLE sms_WXInvoice (
+  ID                 INT AUTO_INCREMENT PRIMARY KEY,
+  WorkorderID        VARCHAR(50),
+  BillingWorkorderID VARCHAR(50),
+  BillingObj         VARCHAR(50),
+  BillingType        VARCHAR(50),
+  BillingHead        VARCHAR(200),
+  BillingCode        VARCHAR(50),
+  Email              VARCHAR(100),
+  Mobile             VARCHAR(20),
+  InvoiceMoney       VARCHAR(20),
+  ServiceStatus      VARCHAR(10),
+  CreateDate         DATETIME
+);
+
+CREATE TABLE sms_CashCoupon (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  CouponName  VARCHAR(100),
+  CouponCode  VARCHAR(50),
+  CouponMoney DECIMAL(18,2),
+  UseToMoney  DECIMAL(18,2),
+  Months      INT,
+  Organize    VARCHAR(50),
+  DeleteFlag  TINYINT(1) NOT NULL DEFAULT 0,
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sms_ConsumerDemand (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  Name          VARCHAR(100),
+  Mobile        VARCHAR(20),
+  Area          VARCHAR(200),
+  DetailAddress VARCHAR(500),
+  Province      VARCHAR(20),
+  ProvinceName  VARCHAR(50),
+  City          VARCHAR(20),
+  CityName      VARCHAR(50),
+  Town          VARCHAR(20),
+  TownName      VARCHAR(50),
+  Zone          VARCHAR(20),
+  ZoneName      VARCHAR(50),
+  Organize      VARCHAR(50),
+  Demand        VARCHAR(1000),
+  CreateDate    DATETIME
+);
+
+CREATE TABLE sms_WorkReview (
+  WorkReviewID VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  ReviewState  VARCHAR(20),
+  IsAppAnswer  TINYINT(1),
+  Satisfaction VARCHAR(50),
+  Remark       VARCHAR(1000)
+);
+
+CREATE TABLE sys_WXPushLog (
+  PushLogID      VARCHAR(50) NOT NULL PRIMARY KEY,
+  DeclarationNum INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE sys_WXPushRecord (
+  Id              INT AUTO_INCREMENT PRIMARY KEY,
+  PushLogID       VARCHAR(50),
+  DeviceNo        VARCHAR(50),
+  type            VARCHAR(10),
+  IsDeclaration   TINYINT(1),
+  DeclarationTime DATETIME,
+  CreateDate      DATETIME
+);
+
+CREATE TABLE sys_WebMessageSetting (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  ServiceName VARCHAR(100),
+  UserCode    VARCHAR(50),
+  OrderType   VARCHAR(50)
+);
+
+CREATE TABLE sms_ServiceStandardOtherFee (
+  ID                 INT AUTO_INCREMENT PRIMARY KEY,
+  ServiceStandardID  INT,
+  OtherFeeName       VARCHAR(100),
+  OtherFee           DECIMAL(18,2)
+);
+
+CREATE TABLE sys_OrganizeServiceCategoryMap (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  OrganizeCode VARCHAR(50),
+  UsedBrand    VARCHAR(50)
 );
 
 CREATE VIEW view_WorkOrder AS

@@ -191,7 +191,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         }
                         //验证此设备是否已预约
                         ParamQuery pq = ParamQuery.Instance().Select("ID,Type,RepairOrder").From("sms_WXRepair").AndWhere("deviceNo", DeviceNo).AndWhere("Type", TypeCode).AndWhere("ServiceStatus", "0");
-                        var model = WXRepairService.GetModel(pq, true);
+                        var model = WXRepairService.GetModel(pq, true) ?? new sms_WXRepair();
                         if (model.ID == 0 && !WorkOrderService.CheckWorkOrderRrepeat(TypeCode, DeviceNo))
                         {
                             string RepairOrder = WXRepairService.GetModelKey(Bralera.Core.Enum.KeyType.Prefix, "RepairOrder", "WX");
@@ -305,7 +305,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             }
                             string RepairOrder = WXRepairService.GetModelKey(Bralera.Core.Enum.KeyType.Prefix, "RepairOrder", "WX");
 
-                            result = WXRepairService.RepairInsert(Mobile, DeviceNo, Address, ServiceTime, Type, TypeCode, Remark, RepairOrder, FilterDetailed, ContactMobile, Model, Brand, DeviceName, consumerName, LocationValue, isActiveWorker, installAddress, installServiceType, barCode, BuyDate, pUrls, "", "", maintainId, pushLogId, totalPrice, SecurityProductNO, ConsumerID, "", "", "");
+                            result = WXRepairService.RepairInsert(Mobile, DeviceNo, Address, ServiceTime, Type, TypeCode, Remark, RepairOrder, FilterDetailed, ContactMobile, Model, Brand, DeviceName, consumerName, LocationValue, isActiveWorker, installAddress, installServiceType, barCode, BuyDate, pUrls, "", "", maintainId, pushLogId, totalPrice, "", SecurityProductNO, "", "", ConsumerID);
                             if (result > 0)
                             {
                                 Bralera.Models.sms_WXRepair WXRepairModel = WXRepairService.GetModel(ParamQuery.Instance().AndWhere("RepairOrder", RepairOrder), true);

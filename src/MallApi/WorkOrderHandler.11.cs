@@ -141,6 +141,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     if (isfull == true)
                     {
                         APIUtility.AjaxFail("0", "优惠券不满足满减!", HttpStatusCode.NotAcceptable, context);
+                        return;
                     }
                     CashCouponMoney = couponModel.CashCouponMoney;
                 }

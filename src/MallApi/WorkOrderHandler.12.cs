@@ -312,6 +312,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (string.IsNullOrWhiteSpace(mobile))
                 {
                     APIUtility.AjaxFail("0", "请先登录后领取", HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
 
                 var services = new sms_ConsumerService();

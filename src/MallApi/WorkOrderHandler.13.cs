@@ -24,6 +24,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (string.IsNullOrWhiteSpace(mobile))
                 {
                     APIUtility.AjaxFail("0", "请先登录后领取", HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
 
                 var organizeCodeStr = context.Request["organizeCode"] ?? "";
@@ -37,12 +38,14 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (string.IsNullOrWhiteSpace(couponId))
                 {
                     APIUtility.AjaxFail("0", "请选择要领取得优惠券", HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
 
                 var couponIds = couponId.Split(',');
                 if (organizeCodes.Length != couponIds.Length)
                 {
                     APIUtility.AjaxFail("0", "参数错误", HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
                 #endregion
 

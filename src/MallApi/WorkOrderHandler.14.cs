@@ -18,6 +18,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (string.IsNullOrWhiteSpace(mobile))
                 {
                     APIUtility.AjaxFail("0", "请先登录后报单", System.Net.HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
                 var conID = string.Empty;
                 var totalPrice = context.Request["totalPrice"] ?? "0";

@@ -36,7 +36,7 @@ namespace Bralera.Web.WebAPI.MallApi
       .AndWhere("Code", "1277", Cp.NotEqual)
     .OrderBy(" code asc "));
             var consumerInfo = new sms_ConsumerService().GetModel(ParamQuery.Instance().
-                Select("ConsumerID").AndWhere("", string.Format(" (Mobile like '%{0}%' or Tel like '%{0}%' or Phone='{0}' or SpareMobile like '%{0}%')", safeMobile), Cp.SQL), true);
+                Select("ConsumerID").AndWhere("", string.Format(" (Mobile like '%{0}%' or Tel like '%{0}%' or Phone='{0}' or SpareMobile like '%{0}%')", safeMobile), Cp.SQL), true) ?? new sms_Consumer();
             if(string.IsNullOrEmpty(consumerInfo.ConsumerID))
             {
                 context.Response.Write("{\"data\":" + 0 + ",\"info\":\"" + "ok" + "\",\"status\":0,\"ExtraData\":[]}");

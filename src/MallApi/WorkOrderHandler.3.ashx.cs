@@ -172,7 +172,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_SendMsgService service = new sms_SendMsgService();
 
             sms_SendMsg data = service.GetModel(ParamQuery.Instance().AndWhere("Moblie", mobile).AndWhere("Code", keyvalue)
-                                                .AndWhere("TimeToken", createtime), true);
+                                                .AndWhere("TimeToken", createtime), true) ?? new sms_SendMsg();
             if (!string.IsNullOrEmpty(data.GUID))
             {
                 APIUtility.AjaxSuccess("0", "验证成功", context);

@@ -145,7 +145,7 @@ namespace Bralera.Web.WebAPI.MallApi
             HttpRequest Request = context.Request;
             string WorkOrderID = context.Request["WorkOrderID"];
             var workReview = new sms_WorkReviewService();
-            var targetModel = workReview.GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true);
+            var targetModel = workReview.GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true) ?? new sms_WorkReview();
             if (targetModel.WorkReviewID == null || targetModel.ReviewState == Core.Core.CommonString.COMMPLETE_WORKREWIVE)
             {
                 APIUtility.AjaxFail("0", "问卷信息异常!", HttpStatusCode.NotAcceptable, context);
@@ -169,8 +169,8 @@ namespace Bralera.Web.WebAPI.MallApi
 
             string remark = context.Request["Remark"];
             int flag = workReview.Update(ParamUpdate.Instance()
-               .AndWhere("Satisfaction", satisfactionValue)
-               .AndWhere("Remark", remark)
+               .Column("Satisfaction", satisfactionValue)
+               .Column("Remark", remark)
                .AndWhere("WorkOrderID", WorkOrderID)
               );
             if (flag > 0)

@@ -113,10 +113,20 @@ namespace Bralera.Core
         /// <summary>
         /// A new key for column field of the service's table (KeyType.Number): prefix, today's date
         /// in format (as StoreKeyWithType), then one past the highest number that follows them,
-        /// at least length digits.
+        /// at least length digits. Without a format the other key types imply theirs (KeyFormats);
+        /// KeyType.Guid gives prefix and a new GUID.
         /// </summary>
         public string GetModelKey(KeyType type, string field, string prefix, string format = "", int length = 1)
         {
+            if (type == KeyType.Guid)
+                return (prefix ?? "") + Guid.NewGuid().ToString("N");
+            if (!System.Text.RegularExpressions.Regex.IsMatch(field ?? "", "^[A-Za-z_][A-Za-z0-9_]*$"))
+                throw new ArgumentException("Invalid key column.", nameof(field));
+            if (string.IsNullOrEmpty(format) && KeyFormats.TryGetValue(type, out var kind))
+            {
+                format = kind.Item1;
+                length = Math.Max(length, kind.Item2);
+            }
             var stem = Stem(prefix, format);
             List<Dictionary<string, object>> rows;
             using (var db = Db.Context())
@@ -129,6 +139,14 @@ namespace Bralera.Core
             }
             return stem + (max + 1).ToString().PadLeft(length, '0');
         }
+
+        /// <summary>The date format and the least digits of the key types that imply them.</summary>
+        private static readonly Dictionary<KeyType, Tuple<string, int>> KeyFormats = new Dictionary<KeyType, Tuple<string, int>>
+        {
+            [KeyType.KeyString] = Tuple.Create("yymmdd", 5),
+            [KeyType.OrderKey] = Tuple.Create("yyyymmdd", 4),
+            [KeyType.NumberMonth] = Tuple.Create("yyyymm", 4)
+        };
 
         private static string Stem(string prefix, string format)
         {
@@ -153,6 +171,16 @@ namespace Bralera.Core
         public List<T> GetModelList(ParamQuery query)
         {
             return Rows(query).Select(RowMapper.ToModel<T>).ToList();
+        }
+
+        /// <summary>Saves the model (the properties that hold a value); the new row's identity (ID).</summary>
+        public int Add(T model)
+        {
+            using (var db = Db.Context())
+            {
+                db.Insert(TableName, model).AutoMap().Execute();
+                return RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+            }
         }
     }
 }

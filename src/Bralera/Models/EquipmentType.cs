@@ -4,6 +4,8 @@ namespace Bralera.Models
     public enum EquipmentType
     {
         /// <summary>Commercial machines.</summary>
-        商用 = 618
+        商用 = 618,
+        /// <summary>Whole machines (as against filters and parts).</summary>
+        整机 = 619
     }
 }

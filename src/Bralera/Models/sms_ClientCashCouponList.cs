@@ -1,3 +1,4 @@
+using System;
 using Bralera.Core;
 
 namespace Bralera.Models
@@ -11,6 +12,12 @@ namespace Bralera.Models
         public int ID { get; set; }
         public string CashCouponID { get; set; }
         public string DealCode { get; set; }
+        public string CashCouponName { get; set; }
+        public string CouponCode { get; set; }
+        public decimal? CashCouponMoney { get; set; }
+        public decimal? UseToMoney { get; set; }
+        public int? State { get; set; }
+        public DateTime? EndDate { get; set; }
     }
 
     public class sms_ClientCashCouponListService : ServiceBase<sms_ClientCashCouponList>

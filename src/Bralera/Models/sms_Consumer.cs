@@ -39,6 +39,9 @@ namespace Bralera.Models
         public int ConsumerIntegral { get; set; }
         public string WeiXinBindMobile { get; set; }
         public string MicroOpenID { get; set; }
+        public string Address { get; set; }
+        public int? IsWeiXinUser { get; set; }
+        public string Organize { get; set; }
 
         /// <summary>Column names.</summary>
         public static class _
@@ -128,7 +131,7 @@ namespace Bralera.Models
                 .Column("CreateDate", DateTime.Now));
         }
 
-        private static decimal? Amount(string text)
+        internal static decimal? Amount(string text)
         {
             return decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : (decimal?)null;
         }
@@ -148,6 +151,30 @@ namespace Bralera.Models
                 return db.Sql("select ID,CouponCode,DealCode,CashCouponName,CashCouponMoney,UseToMoney,State,EndDate from sms_ClientCashCouponList"
                     + " where State='0' and EndDate>@0 and (ClientMobile=@1 or (@2<>'' and ConsumerID=@2)) order by EndDate",
                     DateTime.Now, mobile, consumerID ?? "").QueryMany<dynamic>();
+        }
+
+        /// <summary>
+        /// The coupons the mall hands out (not deleted), with how many of each the mobile holds
+        /// (HasGet), the newest first.
+        /// </summary>
+        public List<dynamic> GetCashCouponNewList(string mobile)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select A.ID,A.CouponName,A.CouponCode,A.CouponMoney,A.UseToMoney,A.Months,A.Organize,"
+                    + "(select count(*) from sms_ClientCashCouponList B where B.CashCouponID=A.ID and B.ClientMobile=@0) as HasGet"
+                    + " from sms_CashCoupon A where A.DeleteFlag=0 order by A.ID desc", mobile ?? "").QueryMany<dynamic>();
+        }
+
+        /// <summary>
+        /// The consumer's coupons not yet expired, used or not: those given to his mobile and
+        /// those of his ConsumerID when one is known; the soonest to expire first.
+        /// </summary>
+        public List<sms_ClientCashCouponList> GetCashCouponInList(string mobile, string consumerID)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select ID,CashCouponID,CashCouponName,CouponCode,DealCode,CashCouponMoney,UseToMoney,State,EndDate from sms_ClientCashCouponList"
+                    + " where EndDate>@0 and (ClientMobile=@1 or (@2<>'' and ConsumerID=@2)) order by EndDate",
+                    DateTime.Now, mobile, consumerID ?? "").QueryMany<sms_ClientCashCouponList>();
         }
 
         /// <summary>

@@ -16,6 +16,8 @@ namespace Bralera.Models
         public bool? IsPay { get; set; }
         public string PayType { get; set; }
         public DateTime? PayDate { get; set; }
+        public int ID { get; set; }
+        public string SecurityProductNO { get; set; }
     }
 
     public class sms_WXRepairService : ServiceBase<sms_WXRepair>
@@ -25,6 +27,67 @@ namespace Bralera.Models
         {
             return GetField<int>(ParamQuery.Instance().Select("count(*)")
                 .AndWhere("Mobile", mobile).AndWhere("Model", model).AndWhere("ServiceStatus", "0")) == 0;
+        }
+
+        /// <summary>
+        /// Adds a waiting booking (ServiceStatus "0") under the number repairOrder: typeName/type
+        /// the service's text and code, source where it came from (a WeChat push log, "sales"),
+        /// area the region picked, totalPrice the amount quoted (none when no number). Rows written.
+        /// </summary>
+        public int RepairInsert(string mobile, string deviceNo, string address, string serviceTime, string typeName, string type, string remark,
+            string repairOrder, string filterDetailed, string contactMobile, string model, string brand, string deviceName, string consumerName,
+            string locationValue, string isActiveWorker, string installAddress, string installServiceType, string barCode, string buyDate,
+            string pUrls, string saleManMobile, string saleManName, string maintainId, string source, string totalPrice, string area,
+            string securityProductNO, string workOrderId, string organize, string consumerID)
+        {
+            return Insert(ParamInsert.Instance()
+                .Column("RepairOrder", repairOrder).Column("Mobile", mobile).Column("DeviceNo", deviceNo).Column("Address", address)
+                .Column("ServiceTime", serviceTime).Column("TypeName", typeName).Column("Type", type).Column("Remark", remark)
+                .Column("FilterDetailed", filterDetailed).Column("ContactMobile", contactMobile).Column("Model", model).Column("Brand", brand)
+                .Column("DeviceName", deviceName).Column("ConsumerName", consumerName).Column("LocationValue", locationValue)
+                .Column("IsActiveWorker", isActiveWorker).Column("InstallAddress", installAddress).Column("InstallServiceType", installServiceType)
+                .Column("BarCode", barCode).Column("BuyDate", string.IsNullOrEmpty(buyDate) ? null : buyDate).Column("Pic", pUrls)
+                .Column("SaleManMobile", saleManMobile).Column("SaleManName", saleManName).Column("MaintainId", maintainId).Column("Source", source)
+                .Column("totalPrice", sms_ConsumerService.Amount(totalPrice)).Column("Area", area).Column("SecurityProductNO", securityProductNO)
+                .Column("WorkOrderId", workOrderId).Column("Organize", organize).Column("ConsumerID", consumerID)
+                .Column("ServiceStatus", "0").Column("CreateDate", DateTime.Now));
+        }
+
+        /// <summary>
+        /// Adds a consumer's waiting service order made in the mall (ServiceStatus "0"), paid less
+        /// the coupon (couponCode, worth couponPrice); its new ID.
+        /// </summary>
+        public int RepairOrder(string mobile, string consumerName, string consumerID, string industryName, string industryCode, string area,
+            string address, string repairOrder, string serviceTime, string type, string typeName, string remark, string pUrls,
+            string totalPrice, string organize, string couponCode, decimal couponPrice)
+        {
+            using (var db = Db.Context())
+            {
+                db.Insert(TableName).Column("RepairOrder", repairOrder).Column("Mobile", mobile).Column("ConsumerName", consumerName)
+                    .Column("ConsumerID", consumerID).Column("IndustryName", industryName).Column("IndustryCode", industryCode).Column("Area", area)
+                    .Column("Address", address).Column("ServiceTime", serviceTime).Column("Type", type).Column("TypeName", typeName)
+                    .Column("Remark", remark).Column("Pic", pUrls).Column("totalPrice", sms_ConsumerService.Amount(totalPrice)).Column("Organize", organize)
+                    .Column("CouponCode", couponCode).Column("couponPrice", couponPrice).Column("ServiceStatus", "0").Column("CreateDate", DateTime.Now)
+                    .Execute();
+                return Data.RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+            }
+        }
+
+        /// <summary>The bookings of the mobile (those of the organize when given), newest first.</summary>
+        public List<dynamic> GetRepair(string mobile, string organize)
+        {
+            var query = ParamQuery.Instance()
+                .Select("ID,RepairOrder,Mobile,ConsumerName,DeviceNo,Address,ServiceTime,Type,TypeName,Brand,Model,Remark,Pic,totalPrice,couponPrice,IsPay,ServiceStatus,CreateDate")
+                .AndWhere("Mobile", mobile).OrderBy("CreateDate desc,ID desc");
+            if (!string.IsNullOrEmpty(organize))
+                query.AndWhere("Organize", organize);
+            return GetDynamicList(query);
+        }
+
+        /// <summary>The consumer urges his booking: it is marked urgent (now); the rows changed.</summary>
+        public int UrgentOrder(string repairOrder)
+        {
+            return Update(ParamUpdate.Instance().Column("IsUrgent", 1).Column("UrgentDate", DateTime.Now).AndWhere("RepairOrder", repairOrder));
         }
 
         /// <summary>Adds a waiting booking under the number repairOrder; the rows written.</summary>

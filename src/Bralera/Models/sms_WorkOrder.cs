@@ -94,6 +94,40 @@ namespace Bralera.Models
             using (var db = Db.Context())
                 return db.Insert(TableName, order).AutoMap().Execute();
         }
+        /// <summary>Whether the device has a work order of this service type still open (neither finished nor withdrawn).</summary>
+        public bool CheckWorkOrderRrepeat(string serviceType, string deviceNo)
+        {
+            var closed = string.Join(",", FinishedStatuses.Concat(new[] { ((int)WorkOrder_StatusEnum.repair).ToString() }).Select(c => "'" + c + "'"));
+            return GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("DeviceNo", deviceNo).AndWhere("ServiceType", serviceType)
+                .AndWhere("Status", closed, w => "(" + w.Column + " is null or " + w.Column + " not in (" + w.Value + "))")) > 0;
+        }
+
+        /// <summary>
+        /// What the consumer pays for the work order: the total (GetUserFee), the items of it
+        /// (Fees, from UserFeeJson) and whether he confirmed them; null for an unknown order.
+        /// </summary>
+        public object GetUserFeeClear(string workOrderId)
+        {
+            var order = GetDynamic(ParamQuery.Instance().Select("WorkOrderID,GetUserFee,UserFeeJson,HasConfirmFee").AndWhere("WorkOrderID", workOrderId));
+            if (order == null)
+                return null;
+            string json = order.UserFeeJson;
+            return new
+            {
+                order.WorkOrderID,
+                GetUserFee = order.GetUserFee ?? 0m,
+                order.HasConfirmFee,
+                Fees = string.IsNullOrEmpty(json) ? new List<UserFeeObject>() : Utils.JsonHelper.ToObject<List<UserFeeObject>>(json)
+            };
+        }
+
+        /// <summary>The statuses a work order can have (sys_code WorkOrderStatus, enabled), in their order.</summary>
+        public List<dynamic> GetWorkOrderStatus()
+        {
+            return new sys_codeService().GetDynamicList(ParamQuery.Instance().Select("Code,Text")
+                .AndWhere("CodeType", "WorkOrderStatus").AndWhere("IsEnable", 1).OrderBy("Seq,Code"));
+        }
+
         /// <summary>The technician's work orders counted by service type (key ServiceType); only those created from startDate / up to endDate when given.</summary>
         public Dictionary<string, int> GetWorkTypeCount(string workerCode, string startDate, string endDate)
         {

@@ -11,8 +11,27 @@ namespace Bralera.Models
     /// The items a technician fills in on a work order (table sms_WorkOrderInfo): per device (RowId)
     /// one row per item, TypeCode a sys_code code, with the content, picture and number entered.
     /// </summary>
+    public class sms_WorkOrderInfo
+    {
+        public int ID { get; set; }
+        public string WorkOrderID { get; set; }
+        public string TypeCode { get; set; }
+        public string Title { get; set; }
+        public string Content { get; set; }
+        public string Pic { get; set; }
+    }
+
     public class sms_WorkOrderInfoService : ServiceBase
     {
+        /// <summary>Keeps the consumer's signature picture (url) on the work order (item "usersign", in place of an earlier one); the rows written.</summary>
+        public int UpdateSignWorkerInfo(string url, string workOrderId)
+        {
+            var rows = Update(ParamUpdate.Instance().Column("Pic", url).Column("UpdateDate", DateTime.Now)
+                .AndWhere("WorkOrderID", workOrderId).AndWhere("TypeCode", "usersign"));
+            return rows > 0 ? rows : Insert(ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("TypeCode", "usersign")
+                .Column("Title", "用户签名").Column("Pic", url).Column("UpdateDate", DateTime.Now));
+        }
+
         /// <summary>The order's items grouped by device: [{RowId, Items: [{ID, TypeCode, TypeName, Title, Content, Pic, Num, MaxNum}]}].</summary>
         public List<object> GetWorkOrderInfo(string workOrderId)
         {

@@ -10,6 +10,18 @@ namespace Bralera.Models
     /// SourceGoodNo the package a line comes from, CardNumber the consumer package sales order of
     /// a line used without charge); sms_WorkOrderMaterialsTemp holds the lines staged before submit.
     /// </summary>
+    public class sms_WorkOrderMaterials
+    {
+        public string BillNo { get; set; }
+        public string Name { get; set; }
+        public int? Num { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public decimal? Money { get; set; }
+        public int? UsedSource { get; set; }
+        public string EquipmentType { get; set; }
+        public string IsInContract { get; set; }
+    }
+
     public class sms_WorkOrderMaterialsService : ServiceBase
     {
         /// <summary>

@@ -14,6 +14,12 @@ namespace Bralera.Models
             return ParamQuery.Instance().Select("ProductCode,ProductName,Model,Unit,Price,IsService").AndWhere("IsEnable", 1).AndWhere("Deleted", 0);
         }
 
+        /// <summary>The maintenance (保养) service items offered, with their prices.</summary>
+        public List<dynamic> GetMaintainFees()
+        {
+            return GetDynamicList(Offered().AndWhere("IsService", 1).AndWhere("ProductName", "保养", Cp.Like).OrderBy("Seq,ProductCode"));
+        }
+
         /// <summary>All service items offered.</summary>
         public List<dynamic> GetAllServiceForIndexList()
         {

@@ -28,6 +28,8 @@ namespace Bralera.Models
         public decimal? WorkerPoints { get; set; }
         public string WXNumber { get; set; }
         public bool? IsStationLeader { get; set; }
+        public string Pic { get; set; }
+        public string HealthPic { get; set; }
     }
 
     public class sms_workerService : ServiceBase<sms_worker>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Bralera.Core;
 
@@ -19,6 +20,20 @@ namespace Bralera.Models
 
     public class sys_WebMessageService : ServiceBase<sys_WebMessage>
     {
+        /// <summary>
+        /// The users who take the messages of a service (sys_WebMessageSetting ServiceName) about
+        /// orders of this type (or of every type); with a town, only those whose organize serves it
+        /// (sys_userProvinceMap).
+        /// </summary>
+        public List<string> GetTargetUser(string serviceName, string town, string orderType)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select distinct S.UserCode from sys_WebMessageSetting S left join sys_user U on U.UserCode=S.UserCode"
+                    + " where S.ServiceName=@0 and (isnull(S.OrderType,'')='' or S.OrderType=@2)"
+                    + " and (@1='' or U.OrganizeCode in (select UserCode from sys_userProvinceMap where ProvinceID=@1)) order by S.UserCode",
+                    serviceName, town ?? "", orderType ?? "").QueryMany<string>();
+        }
+
         /// <summary>Sends the message to each user in its ConsumerID (comma separated): a row each; the rows written.</summary>
         public int SendMsg(sys_WebMessage msg)
         {

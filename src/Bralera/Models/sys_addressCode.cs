@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Linq;
 using Bralera.Core;
 using Bralera.Data;
 
@@ -69,6 +70,32 @@ namespace Bralera.Models
                 parent = ids[i];
             }
             return new Address { Province = ids[0], City = ids[1], Town = ids[2] };
+        }
+
+        /// <summary>
+        /// Provinces with their cities and districts as the mui picker takes them: [{value, text,
+        /// children: [{value, text, children: [{value, text}]}]}], by code.
+        /// </summary>
+        public List<object> GetMuiPickerAddress()
+        {
+            return Picker(null);
+        }
+
+        /// <summary>As GetMuiPickerAddress, for the province of Fujian alone.</summary>
+        public List<object> GetMuiPickerAddressToFujian()
+        {
+            return Picker("福建");
+        }
+
+        private List<object> Picker(string province)
+        {
+            var children = GetModelList(ParamQuery.Instance().Select("id,name,pid").OrderBy("id")).ToLookup(a => a.pid ?? "");
+            List<object> Level(string pid, int depth) => children[pid]
+                .Where(a => depth > 0 || province == null || (a.name ?? "").StartsWith(province))
+                .Select(a => depth == 2 ? (object)new { value = a.id, text = a.name }
+                    : new { value = a.id, text = a.name, children = Level(a.id, depth + 1) })
+                .ToList();
+            return Level("0", 0);
         }
 
         private static string Find(IDbContext db, string parent, Dictionary<string, string> names, string key)

@@ -45,6 +45,18 @@ namespace Bralera.Models
             return null;
         }
 
+        /// <summary>
+        /// The organize that serves an area (sys_userProvinceMap), the most precise level of the
+        /// address codes given that one serves: .UserCode; null when none does.
+        /// </summary>
+        public dynamic GetOrganizeCodeByAddress(string province, string city, string town, string zone)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select top 1 UserCode from sys_userProvinceMap where ProvinceID in (@0,@1,@2,@3)"
+                    + " order by case ProvinceID when @3 then 0 when @2 then 1 when @1 then 2 else 3 end,ID",
+                    province ?? "", city ?? "", town ?? "", string.IsNullOrEmpty(zone) ? "-" : zone).QuerySingle();
+        }
+
         /// <summary>The organizes of an attribute (NetPointType; all when none) as value/text options.</summary>
         public List<object> GetInstitutionalAttributesSelect(string attribute)
         {

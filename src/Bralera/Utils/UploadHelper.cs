@@ -19,6 +19,14 @@ namespace Bralera.Utils
             return ZConfig.GetOtherConfigString("ImagePath") + relative;
         }
 
+        /// <summary>Saves a mini-program code made for a consumer (his mobile or ConsumerID); its URL (ImagePath + /Upload/MicroCode/User/&lt;name&gt;.png).</summary>
+        public static string MicroUserMobileImage(string name, Image img)
+        {
+            var relative = "/Upload/MicroCode/User/" + Safe(name) + ".png";
+            img.Save(FullPath(relative), ImageFormat.Png);
+            return ZConfig.GetOtherConfigString("ImagePath") + relative;
+        }
+
         /// <summary>
         /// Saves the index-th photo of a work order, with the address and time written on it when
         /// watermark is set; its path under the web root, "" for an empty file.
@@ -62,12 +70,12 @@ namespace Bralera.Utils
         }
 
         /// <summary>A name part that cannot leave its folder.</summary>
-        private static string Safe(string part)
+        internal static string Safe(string part)
         {
             return Regex.Replace(part ?? "", "[^0-9A-Za-z_-]", "_");
         }
 
-        private static string FullPath(string relative)
+        internal static string FullPath(string relative)
         {
             var path = HostingEnvironment.IsHosted
                 ? HostingEnvironment.MapPath("~" + relative)

@@ -13,5 +13,7 @@ namespace Bralera.Core.Core
         public const string COMPLETE_SERVICE_STATUS = "617";
         /// <summary>The audit state of an account that may sign in (as sms_MoneyStorageService.Audited).</summary>
         public const string AUDIT_PASSED = "已审核";
+        /// <summary>The review state (sms_WorkReview.ReviewState) of a questionnaire already answered.</summary>
+        public const string COMMPLETE_WORKREWIVE = "620";
     }
 }

@@ -4,6 +4,16 @@ namespace Bralera.Core.Enum
     public enum KeyType
     {
         /// <summary>Prefix, date, then a running number.</summary>
-        Number
+        Number,
+        /// <summary>Prefix, then a running number.</summary>
+        Prefix,
+        /// <summary>Prefix, today as yymmdd, then a running number of at least 5 digits.</summary>
+        KeyString,
+        /// <summary>Prefix, today as yyyymmdd, then a running number of at least 4 digits.</summary>
+        OrderKey,
+        /// <summary>Prefix, this month as yyyymm, then a running number of at least 4 digits.</summary>
+        NumberMonth,
+        /// <summary>Prefix and a new GUID (32 hex digits).</summary>
+        Guid
     }
 }
