@@ -308,7 +308,7 @@ CREATE TABLE sms_WorkOrder (
   WorkerConfirmTime DATETIME,
   PaddingDuration DATETIME,
   WakeUpDate      DATETIME,
-  HasWXReview     TINYINT(1),
+  HasWXReview     TINYINT(1) DEFAULT 0,
   RespondentsMobile VARCHAR(50),
   EvaluateTime    DATETIME,
   GetUserFee   DECIMAL(18,2),
@@ -552,7 +552,8 @@ CREATE TABLE sms_Consumer (
   ZoneCode         VARCHAR(20),
   PhoneTag         VARCHAR(50),
   SpareMobileTag   VARCHAR(50),
-  Address          VARCHAR(500)
+  Address          VARCHAR(500),
+  StoreQrCode      VARCHAR(500)
 );
 
 CREATE TABLE sms_ConsumerAddress (

@@ -22,11 +22,11 @@ namespace Bralera.Models
 
     public class sms_WXRepairService : ServiceBase<sms_WXRepair>
     {
-        /// <summary>True when the mobile has no booking for this model still waiting, so a new one may be made.</summary>
+        /// <summary>True when the mobile (the consumer's or the contact's) has no booking for this model still waiting, so a new one may be made.</summary>
         public bool RepairCheck(string mobile, string model)
         {
             return GetField<int>(ParamQuery.Instance().Select("count(*)")
-                .AndWhere("Mobile", mobile).AndWhere("Model", model).AndWhere("ServiceStatus", "0")) == 0;
+                .AndWhere("Mobile", mobile, w => "(Mobile=" + w.Param() + " or ContactMobile=" + w.Param() + ")").AndWhere("Model", model).AndWhere("ServiceStatus", "0")) == 0;
         }
 
         /// <summary>
