@@ -54,6 +54,7 @@ namespace Bralera.Models
                 return 0;
             }
         }
+
         /// <summary>
         /// Files a mall after-sales request as ApplyWorkOrderTmall does, with the seller, the
         /// factory's order number and the goods bought (materialJson, kept as the order's remark);
