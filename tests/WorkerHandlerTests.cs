@@ -329,7 +329,7 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(TPost("api", "DeleteWorkerMemo", "MemoID", memo));
             Assert.Empty(Data(TPost("api", "GetWorkerMemoList"))["List"]);
 
-            X("insert into sms_WXRepair (RepairOrder,RepairID,ConsumerName,Organize,ServicePoint,RecommendOrganize,Status) values ('R1','R1','甲','P1','P1','',1),('R2','R2','乙','P9','P9','P1',1)");
+            X("insert into sms_WXRepair (RepairOrder,RepairID,ConsumerName,Organize,ServicePoint,RecommendOrganize,ServiceStatus) values ('R1','R1','甲','P1','P1','',1),('R2','R2','乙','P9','P9','P1',1)");
             Assert.Equal("R1|1", Data(TGet("api", "GetUserRepairList"))["list"][0]["RepairOrder"] + "|" + Data(TGet("api", "GetUserRepairList"))["totalCount"]);
             Assert.Equal("R2", (string)Data(TGet("api", "GetForeignUserRepairList", "keywords", "乙"))["list"].Single()["RepairID"]);
 

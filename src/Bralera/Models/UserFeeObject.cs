@@ -1,3 +1,5 @@
+
+
 namespace Bralera.Models
 {
     /// <summary>A material line of OrderListVM: the material, its price and the number to use.</summary>
@@ -7,5 +9,7 @@ namespace Bralera.Models
         public string FactoryCode { get; set; }
         public decimal? SalePrice { get; set; }
         public int Num { get; set; }
+        public string FeeItemName { get; set; }
+        public string FeeNum { get; set; }
     }
 }

@@ -52,6 +52,8 @@ namespace Bralera.Models
         public string Phone { get; set; }
         public string SpareMobile { get; set; }
         public string RVPerson { get; set; }
+        public string Address { get; set; }
+        public int? IsWeiXinUser { get; set; }
     }
 
     public class sms_ConsumerService : ServiceBase<sms_Consumer>
@@ -184,7 +186,7 @@ namespace Bralera.Models
                 .Column("CreateDate", DateTime.Now));
         }
 
-        private static decimal? Amount(string text)
+        internal static decimal? Amount(string text)
         {
             return decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : (decimal?)null;
         }
@@ -252,6 +254,30 @@ namespace Bralera.Models
             if (coupon.EndDate != null && Convert.ToDateTime(coupon.EndDate) < DateTime.Now)
                 return "代金券已过期";
             return "1";
+        }
+
+        /// <summary>
+        /// The coupons the mall hands out (not deleted), with how many of each the mobile holds
+        /// (HasGet), the newest first.
+        /// </summary>
+        public List<dynamic> GetCashCouponNewList(string mobile)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select A.ID,A.CouponName,A.CouponCode,A.CouponMoney,A.UseToMoney,A.Months,A.Organize,"
+                    + "(select count(*) from sms_ClientCashCouponList B where B.CashCouponID=A.ID and B.ClientMobile=@0) as HasGet"
+                    + " from sms_CashCoupon A where A.DeleteFlag=0 order by A.ID desc", mobile ?? "").QueryMany<dynamic>();
+        }
+
+        /// <summary>
+        /// The consumer's coupons not yet expired, used or not: those given to his mobile and
+        /// those of his ConsumerID when one is known; the soonest to expire first.
+        /// </summary>
+        public List<sms_ClientCashCouponList> GetCashCouponInList(string mobile, string consumerID)
+        {
+            using (var db = Db.Context())
+                return db.Sql("select ID,CashCouponID,CashCouponName,CouponCode,DealCode,CashCouponMoney,UseToMoney,State,EndDate from sms_ClientCashCouponList"
+                    + " where EndDate>@0 and (ClientMobile=@1 or (@2<>'' and ConsumerID=@2)) order by EndDate",
+                    DateTime.Now, mobile, consumerID ?? "").QueryMany<sms_ClientCashCouponList>();
         }
     }
 }

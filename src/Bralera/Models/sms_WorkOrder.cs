@@ -518,5 +518,38 @@ namespace Bralera.Models
             Insert(InsertOf(order));
             return order;
         }
+        /// <summary>Whether the device has a work order of this service type still open (neither finished nor withdrawn).</summary>
+        public bool CheckWorkOrderRrepeat(string serviceType, string deviceNo)
+        {
+            var closed = string.Join(",", FinishedStatuses.Concat(new[] { ((int)WorkOrder_StatusEnum.repair).ToString() }).Select(c => "'" + c + "'"));
+            return GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("DeviceNo", deviceNo).AndWhere("ServiceType", serviceType)
+                .AndWhere("Status", closed, w => "(" + w.Column + " is null or " + w.Column + " not in (" + w.Value + "))")) > 0;
+        }
+
+        /// <summary>
+        /// What the consumer pays for the work order: the total (GetUserFee), the items of it
+        /// (Fees, from UserFeeJson) and whether he confirmed them; null for an unknown order.
+        /// </summary>
+        public object GetUserFeeClear(string workOrderId)
+        {
+            var order = GetDynamic(ParamQuery.Instance().Select("WorkOrderID,GetUserFee,UserFeeJson,HasConfirmFee").AndWhere("WorkOrderID", workOrderId));
+            if (order == null)
+                return null;
+            string json = order.UserFeeJson;
+            return new
+            {
+                order.WorkOrderID,
+                GetUserFee = order.GetUserFee ?? 0m,
+                order.HasConfirmFee,
+                Fees = string.IsNullOrEmpty(json) ? new List<UserFeeObject>() : Utils.JsonHelper.ToObject<List<UserFeeObject>>(json)
+            };
+        }
+
+        /// <summary>The statuses a work order can have (sys_code WorkOrderStatus, enabled), in their order.</summary>
+        public List<dynamic> GetWorkOrderStatus()
+        {
+            return new sys_codeService().GetDynamicList(ParamQuery.Instance().Select("Code,Text")
+                .AndWhere("CodeType", "WorkOrderStatus").AndWhere("IsEnable", 1).OrderBy("Seq,Code"));
+        }
     }
 }

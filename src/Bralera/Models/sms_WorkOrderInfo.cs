@@ -177,5 +177,13 @@ namespace Bralera.Models
             service.InsertWorkOrderLog(workOrderId, "师傅提交工单" + (string.IsNullOrEmpty(remark) ? "" : ":" + remark), status, workerCode, order.ServicePoint, "");
             return "";
         }
+        /// <summary>Keeps the consumer's signature picture (url) on the work order (item "usersign", in place of an earlier one); the rows written.</summary>
+        public int UpdateSignWorkerInfo(string url, string workOrderId)
+        {
+            var rows = Update(ParamUpdate.Instance().Column("Pic", url).Column("UpdateDate", DateTime.Now)
+                .AndWhere("WorkOrderID", workOrderId).AndWhere("TypeCode", "usersign"));
+            return rows > 0 ? rows : Insert(ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("TypeCode", "usersign")
+                .Column("Title", "用户签名").Column("Pic", url).Column("UpdateDate", DateTime.Now));
+        }
     }
 }

@@ -11,6 +11,8 @@ namespace Bralera.Models
         public string WorkOrderID { get; set; }
         public string ReviewState { get; set; }
         public bool? IsAppAnswer { get; set; }
+        public string Satisfaction { get; set; }
+        public string Remark { get; set; }
     }
 
     public class sms_WorkReviewService : ServiceBase<sms_WorkReview>
@@ -33,6 +35,5 @@ namespace Bralera.Models
             }
             return count;
         }
-
     }
 }

@@ -3,8 +3,8 @@ using Bralera.Core;
 
 namespace Bralera.Models
 {
-    /// <summary>WeChat messages to push to consumers (table sys_WXPushRecord); a sender outside this program sends them.</summary>
-    public class sys_WXPushRecordService : ServiceBase
+
+    public class sys_WXPushRecordService : ServiceBase<sys_WXPushRecord>
     {
         private void Push(string workOrderId, string type)
         {
@@ -29,5 +29,19 @@ namespace Bralera.Models
         {
             return Update(ParamUpdate.Instance().Column("IsResponse", 1).Column("ResponseTime", DateTime.Now).AndWhere("RequestId", requestId));
         }
+    }
+    /// <summary>
+    /// A WeChat reminder pushed about a device (table sys_WXPushRecord; PushLogID the push it was
+    /// part of, type its kind), and whether the consumer then made a booking (IsDeclaration).
+    /// </summary>
+    public class sys_WXPushRecord
+    {
+        public int Id { get; set; }
+        public string PushLogID { get; set; }
+        public string DeviceNo { get; set; }
+        public string type { get; set; }
+        public bool? IsDeclaration { get; set; }
+        public DateTime? DeclarationTime { get; set; }
+        public DateTime? CreateDate { get; set; }
     }
 }

@@ -19,5 +19,7 @@ namespace Bralera.Core.Core
         public const string UNCALL_WORKREWIVE = "0";
         /// <summary>Return visit: maintenance plan to carry out.</summary>
         public const string EXECUTE_MAINTAINPLAN_STATAUS = "2";
+        /// <summary>The review state (sms_WorkReview.ReviewState) of a questionnaire already answered.</summary>
+        public const string COMMPLETE_WORKREWIVE = "620";
     }
 }
