@@ -74,7 +74,8 @@ CREATE TABLE sms_worker (
   Remark          VARCHAR(1000),
   TuiMobile       VARCHAR(20),
   RoleName        VARCHAR(50),
-  CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP
+  CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP,
+  Zone            VARCHAR(20)
 );
 
 CREATE TABLE sys_user (
@@ -166,7 +167,9 @@ CREATE TABLE sms_serviceLog (
   OperaterCode    VARCHAR(50),
   OperateOrgnaize VARCHAR(50),
   OperateType     VARCHAR(50),
-  OperateDate     DATETIME
+  OperateDate     DATETIME,
+  picUrl          TEXT,
+  videoUrl        TEXT
 );
 
 CREATE TABLE sms_ServiceManual (
@@ -331,7 +334,11 @@ CREATE TABLE sms_WorkOrder (
   ApproveState      VARCHAR(20),
   ApproveDate       DATETIME,
   DeviceCode        VARCHAR(50),
-  VIPGoodsMoney     DECIMAL(18,2)
+  VIPGoodsMoney     DECIMAL(18,2),
+  PendingType       VARCHAR(50),
+  PendingDate       DATETIME,
+  PendingApplyDate  DATETIME,
+  PendingApplyRemark VARCHAR(500)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -653,7 +660,8 @@ CREATE TABLE sms_DeviceRecord (
   UpdateDate        DATETIME,
   SerialNum         VARCHAR(100),
   BuyDate          DATETIME,
-  LastSecurityTime DATETIME
+  LastSecurityTime DATETIME,
+  WarrantyDate     DATETIME
 );
 
 CREATE TABLE sms_maintainLog (
@@ -836,7 +844,23 @@ CREATE TABLE sms_WXRepair (
   Description       VARCHAR(2000),
   Status            VARCHAR(20),
   ServicePoint      VARCHAR(50),
-  RecommendOrganize VARCHAR(50)
+  RecommendOrganize VARCHAR(50),
+  ID                INT AUTO_INCREMENT UNIQUE,
+  Province          VARCHAR(50),
+  ProvinceName      VARCHAR(50),
+  City              VARCHAR(50),
+  CityName          VARCHAR(50),
+  Town              VARCHAR(50),
+  TownName          VARCHAR(50),
+  Zone              VARCHAR(50),
+  ZoneName          VARCHAR(50),
+  SaleManMobile     VARCHAR(50),
+  SaleManName       VARCHAR(50),
+  BillNo            VARCHAR(50),
+  IsFinance         TINYINT(1),
+  FinanceDate       DATETIME,
+  FinanceRemark     VARCHAR(500),
+  FinancePerson     VARCHAR(50)
 );
 
 CREATE TABLE sms_productGoods (
@@ -1109,7 +1133,8 @@ CREATE TABLE sms_PendingApply (
   WorkerCode  VARCHAR(50),
   Reason      VARCHAR(200),
   Remark      VARCHAR(500),
-  ApplyDate   DATETIME
+  ApplyDate   DATETIME,
+  ApproveState VARCHAR(20)
 );
 
 CREATE TABLE sms_Questionnaire (
@@ -1127,7 +1152,9 @@ CREATE TABLE sms_Questionnaire (
 
 CREATE TABLE sys_SingleSource (
   Code VARCHAR(50) NOT NULL PRIMARY KEY,
-  Name VARCHAR(200)
+  Name VARCHAR(200),
+  SelfCode VARCHAR(50),
+  NickName VARCHAR(200)
 );
 
 CREATE TABLE sys_ServiceTypeSettleCondition (
@@ -1389,7 +1416,13 @@ CREATE TABLE sys_faultReason (
   brand       VARCHAR(50),
   ServiceType VARCHAR(50),
   IsDefault   TINYINT(1),
-  Seq         INT
+  Seq         INT,
+  CodeTypeCode VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  IsEnable    TINYINT(1),
+  ItemCode    VARCHAR(50),
+  RepairType  VARCHAR(50),
+  UsedType    VARCHAR(50)
 );
 
 CREATE TABLE sms_SecurityCard (
@@ -1423,7 +1456,17 @@ CREATE TABLE sms_WorkerSettlementStandard (
   WorkOrderID    VARCHAR(50),
   WorkerID       VARCHAR(50),
   ParentOrganize VARCHAR(50),
-  TotalMoney     DECIMAL(18,2)
+  TotalMoney     DECIMAL(18,2),
+  ProjectAmount  DECIMAL(18,2),
+  DoorSubsidies  DECIMAL(18,2),
+  WithholdingPayment DECIMAL(18,2),
+  MileageAllowance DECIMAL(18,2),
+  MaterialFee    DECIMAL(18,2),
+  AccessoriesSettlement DECIMAL(18,2),
+  MaintenanceFee DECIMAL(18,2),
+  DeviceFee      DECIMAL(18,2),
+  PackageFee     DECIMAL(18,2),
+  DoorFee        DECIMAL(18,2)
 );
 
 CREATE TABLE psi_StockCheck (
@@ -1576,6 +1619,180 @@ CREATE TABLE sms_TDSLocation (
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
   UpdateDate    DATETIME
+);
+
+CREATE TABLE sms_WorkOrderLoactionApply (
+  ID               INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID      VARCHAR(50),
+  WorkerCode       VARCHAR(50),
+  Lat              VARCHAR(30),
+  Lng              VARCHAR(30),
+  LatTo            VARCHAR(30),
+  LngTo            VARCHAR(30),
+  Address          VARCHAR(500),
+  AddressBid       VARCHAR(500),
+  Remark           VARCHAR(500),
+  Pic              VARCHAR(1000),
+  ApproveState     VARCHAR(20),
+  DefaultDistance  DECIMAL(18,2),
+  LocationDistance DECIMAL(18,2),
+  LocationResult   VARCHAR(10),
+  CreateDate       DATETIME,
+  CreatePerson     VARCHAR(50),
+  UpdateDate       DATETIME,
+  UpdatePerson     VARCHAR(50)
+);
+
+CREATE TABLE sms_consumerMaterial (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID   VARCHAR(50),
+  MaterialCode VARCHAR(50),
+  SerialNum    VARCHAR(100),
+  Num          INT,
+  BeginDate    DATETIME,
+  EndDate      DATETIME,
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_ProductSerialCode (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  SerialNum    VARCHAR(100),
+  WorkOrderID  VARCHAR(50),
+  RowId        VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sys_userUniversalMap (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode     VARCHAR(50),
+  OrganizeCode VARCHAR(50)
+);
+
+CREATE TABLE sms_ClientSettle (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  SettleJson   TEXT,
+  UpdatePerson VARCHAR(50),
+  UpdateDate   DATETIME
+);
+
+CREATE TABLE sms_RemoteFeeApply (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  WorkerCode   VARCHAR(50),
+  OrganizeCode VARCHAR(50),
+  Fee          DECIMAL(18,2),
+  Distance     DECIMAL(18,2),
+  Remark       VARCHAR(500),
+  ApproveState VARCHAR(20),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sys_ServiceTypeIndustryType (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  RepairTypeCode VARCHAR(50),
+  IndustryType   VARCHAR(50)
+);
+
+CREATE TABLE sms_WorkOrderFactoryFeedBack (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  GDContent   VARCHAR(2000),
+  GDMan       VARCHAR(50),
+  GDTime      DATETIME,
+  OperateTime DATETIME,
+  DtStatus    VARCHAR(20)
+);
+
+CREATE TABLE sms_WorkOrderFinishCode (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  FinishCode  VARCHAR(20),
+  Status      VARCHAR(20)
+);
+
+CREATE TABLE sms_WorkReview (
+  WorkReviewID VARCHAR(50) NOT NULL PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  ReviewState  VARCHAR(20),
+  IsAppAnswer  TINYINT(1),
+  Remark       VARCHAR(500),
+  ReviewDate   DATETIME
+);
+
+CREATE TABLE sms_QuestionReview (
+  QuestionNo   VARCHAR(50) NOT NULL PRIMARY KEY,
+  QuestionType VARCHAR(50),
+  Title        VARCHAR(500),
+  Remark       VARCHAR(500),
+  Options      VARCHAR(2000)
+);
+
+CREATE TABLE sms_QuestionAnswer (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkReviewID VARCHAR(50),
+  QuestionNo   VARCHAR(50),
+  Answer       VARCHAR(2000),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_QuestionOptionMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  QuestionNo VARCHAR(50),
+  OptionID   VARCHAR(50),
+  OptionText VARCHAR(500),
+  score      INT,
+  Sort       INT
+);
+
+CREATE TABLE sms_SaleOrder (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  Fid         INT,
+  FBillno     VARCHAR(50),
+  FCustId     VARCHAR(50),
+  WorkOrderID VARCHAR(50),
+  FNote       VARCHAR(1000),
+  OrderJson   TEXT,
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sms_WorkOrderInvoice (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  InvoiceType VARCHAR(50),
+  IsOpened    TINYINT(1),
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sys_WXPushRecord (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  BusinessNo VARCHAR(50),
+  ConsumerID VARCHAR(50),
+  PushType   VARCHAR(50),
+  IsSend     TINYINT(1),
+  CreateDate DATETIME
+);
+
+CREATE TABLE sms_WorkOrderWorkTime (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  Status      VARCHAR(20),
+  Minutes     INT,
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sys_SaleAndSettleCompany (
+  ID                INT AUTO_INCREMENT PRIMARY KEY,
+  SaleID            VARCHAR(50),
+  Brand             VARCHAR(100),
+  RepairType        VARCHAR(50),
+  isInContract      TINYINT(1),
+  SaleTypeValue     VARCHAR(50),
+  SettleCompanyID   VARCHAR(50),
+  SettleCompanyName VARCHAR(200),
+  IsDefaultValue    TINYINT(1),
+  IsSettleZero      TINYINT(1)
 );
 
 CREATE VIEW view_WorkOrder AS

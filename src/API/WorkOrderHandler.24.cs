@@ -233,7 +233,7 @@ namespace Bralera.Web.WebAPI.API
                 APIUtility.AjaxFail("0", "开票信息已存在！", HttpStatusCode.NotAcceptable, context);
                 return;
             }
-            sys_code sys_code = new sys_codeService().GetModel(ParamQuery.Instance().AndWhere("CodeType", "LnvoiceType").AndWhere("Code", InvoiceType), true);
+            sys_code sys_code = new sys_codeService().GetModel(ParamQuery.Instance().AndWhere("CodeType", "LnvoiceType").AndWhere("Code", InvoiceType), true) ?? new sys_code();
             if (sys_code.Code == null)
             {
                 APIUtility.AjaxFail("0", "发票类型异常！", HttpStatusCode.NotAcceptable, context);

@@ -61,9 +61,8 @@ namespace Bralera.Web.WebAPI.API
                 sms_WorkOrderProductsService sms_WorkOrderProductsService = new sms_WorkOrderProductsService();
                 dynamic data = context.Request["data"].ToString();
                 SetProductCode model = JsonConvert.DeserializeObject<SetProductCode>(data);
-                var Products = sms_WorkOrderProductsService.GetModel(ParamQuery.Instance().Select("RowId,BillNo").AndWhere("FEntryID", model.FEntryID));
-                // GetModel is expected to return an empty model rather than null when no product
-                // matches FEntryID, so an empty RowId means the entry is unknown.
+                var Products = sms_WorkOrderProductsService.GetModel(ParamQuery.Instance().Select("RowId,BillNo").AndWhere("FEntryID", model.FEntryID)) ?? new sms_WorkOrderProducts();
+                // An empty RowId means the entry is unknown.
                 if (string.IsNullOrEmpty(Products.RowId))
                 {
                     APIUtility.OLAjaxReturnInfo("", "无法找到FEntryID对应的设备信息", HttpStatusCode.NotImplemented, context, "0");
@@ -71,7 +70,7 @@ namespace Bralera.Web.WebAPI.API
                 }
                 // The serial code is stored on the info row with TypeCode 727 for this device;
                 // without that row there is nowhere to keep it.
-                var Info = sms_WorkOrderInfoService.GetModel(ParamQuery.Instance().Select("ID").AndWhere("RowId",Products.RowId).AndWhere("TypeCode", "727"));
+                var Info = sms_WorkOrderInfoService.GetModel(ParamQuery.Instance().Select("ID").AndWhere("RowId",Products.RowId).AndWhere("TypeCode", "727")) ?? new sms_WorkOrderInfo();
                 if (Info.ID == 0)
                 {
                     APIUtility.OLAjaxReturnInfo("", "该设备不存在机身码填选项", HttpStatusCode.NotImplemented, context, "0");
@@ -80,7 +79,7 @@ namespace Bralera.Web.WebAPI.API
 
 
 
-                var Info2 = sms_WorkOrderInfoService.GetModel(ParamQuery.Instance().Select("Num").AndWhere("RowId", Products.RowId).AndWhere("TypeCode", "1096"));
+                var Info2 = sms_WorkOrderInfoService.GetModel(ParamQuery.Instance().Select("Num").AndWhere("RowId", Products.RowId).AndWhere("TypeCode", "1096")) ?? new sms_WorkOrderInfo();
                 // The required length is read from the row with TypeCode 1096 for the same device;
                 // if that row is missing, Num is compared as returned by GetModel, so any code
                 // whose length differs is refused.

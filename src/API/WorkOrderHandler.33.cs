@@ -229,10 +229,10 @@ namespace Bralera.Web.WebAPI.API
             string Level = context.Request["Level"];
             List<object> list = new List<object> { };
             sms_WorkOrder workorder = new sms_WorkOrderService().GetModel(ParamQuery.Instance()
-                .Select("ProductNo").AndWhere("WorkOrderID", WorkOrderID));
+                .Select("ProductNo").AndWhere("WorkOrderID", WorkOrderID)) ?? new sms_WorkOrder();
             sms_material materail = new sms_materialService().GetModel(ParamQuery.Instance()
                 .Select("UsedBrand,UsedType").AndWhere("FactoryCode2", workorder.ProductNo)
-                .AndWhere("IsEnable", 1).AndWhere("Deleted", 0));
+                .AndWhere("IsEnable", 1).AndWhere("Deleted", 0)) ?? new sms_material();
             switch (Level)
             {
                 case "1":

@@ -122,7 +122,7 @@ namespace Bralera.Web.WebAPI.API
             string workOrderID = context.Request["WorkOrderID"];
             string finishCode = context.Request["FinishCode"];
 
-            var model = new sms_WorkOrderFinishCodeService().GetModel(ParamQuery.Instance().AndWhere(sms_WorkOrderFinishCode._.WorkOrderID, workOrderID));
+            var model = new sms_WorkOrderFinishCodeService().GetModel(ParamQuery.Instance().AndWhere(sms_WorkOrderFinishCode._.WorkOrderID, workOrderID)) ?? new sms_WorkOrderFinishCode();
 
 
             if (model.FinishCode != null && model.FinishCode == finishCode && !string.IsNullOrEmpty(model.Status) && model.Status == "1")

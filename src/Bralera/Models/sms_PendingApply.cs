@@ -30,22 +30,41 @@ namespace Bralera.Models
                 return 1;
             }
         }
-        private int Create(string workOrderId, string workerCode, string reason, string remark, string type)
+        /// <summary>
+        /// Keeps the application and puts the order in the status it waits in (status, with the
+        /// order's pending fields when suspended); -1 when the order is in that status (or sent
+        /// back) already, else the rows written.
+        /// </summary>
+        private int Create(string workOrderId, string workerCode, string reason, string remark, string type, string status)
         {
-            return Insert(ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("WorkerCode", workerCode).Column("PendingReason", reason)
-                .Column("Remark", remark).Column("ApplyType", type).Column("ApproveState", "0").Column("CreateDate", DateTime.Now));
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var current = db.Sql("select Status from sms_WorkOrder where WorkOrderID=@0", workOrderId).QuerySingle<string>();
+                if (current == status || current == "789")
+                    return -1;
+                var now = DateTime.Now;
+                var rows = db.Sql("insert into sms_PendingApply (WorkOrderID,ApplyType,WorkerCode,Reason,Remark,ApproveState,ApplyDate) values (@0,@1,@2,@3,@4,@5,@6)",
+                    workOrderId, type, workerCode, reason, remark, "0", now).Execute();
+                if (type == "Pending")
+                    db.Sql("update sms_WorkOrder set Status=@0,PendingType=@1,PendingDate=@2,PendingApplyDate=@2,PendingApplyRemark=@3 where WorkOrderID=@4",
+                        status, reason, now, remark, workOrderId).Execute();
+                else
+                    db.Sql("update sms_WorkOrder set Status=@0 where WorkOrderID=@1", status, workOrderId).Execute();
+                db.Commit();
+                return rows;
+            }
         }
 
         /// <summary>An application to suspend the order; the rows written.</summary>
         public int CreateApply(string workOrderId, string workerCode, string reason, string remark)
         {
-            return Create(workOrderId, workerCode, reason, remark, "Pending");
+            return Create(workOrderId, workerCode, reason, remark, "Pending", "614");
         }
 
         /// <summary>An application to send the order back; the rows written.</summary>
         public int CreateBack(string workOrderId, string workerCode, string reason, string remark)
         {
-            return Create(workOrderId, workerCode, reason, remark, "Back");
+            return Create(workOrderId, workerCode, reason, remark, "Back", Bralera.Core.Core.CommonString.BACKING_SERVICE_STATUS);
         }
     }
 }
