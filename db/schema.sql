@@ -746,7 +746,8 @@ CREATE TABLE sms_WorkOrderInfo (
   Num          INT,
   MaxNum       INT,
   UpdatePerson VARCHAR(50),
-  UpdateDate   DATETIME
+  UpdateDate   DATETIME,
+  SerialNum    VARCHAR(100)
 );
 
 CREATE TABLE sms_Announcement (

@@ -67,7 +67,7 @@ namespace Bralera.Web.WebAPI.API
             // applied to that one order.
             string saleOrdeNum = j[0].FBillNo;
             sms_WorkOrderService woService = new sms_WorkOrderService();
-            var workOrder = woService.GetModel(ParamQuery.Instance().Select("WorkOrderID").AndWhere("SaleOrderNum",saleOrdeNum));
+            var workOrder = woService.GetModel(ParamQuery.Instance().Select("WorkOrderID").AndWhere("SaleOrderNum",saleOrdeNum)) ?? new sms_WorkOrder();
             var workOrderID = workOrder.WorkOrderID;
             // The log is written before the existence check, so a notice for an unknown sale order
             // is still recorded, with an empty work order ID.
