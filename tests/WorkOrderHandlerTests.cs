@@ -168,5 +168,24 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("您已参与答题,谢谢合作！", (string)Harness.Post(new WorkOrderHandler(), "", submit).Json["msg"]);
             Assert.Equal("非法工单信息", (string)Harness.Get(new WorkOrderHandler(), "api=GetWorkOrderReviceInfo&WorkOrderID=X1").Json["msg"]);
         }
+
+        [Fact]
+        public void SendBackReDispatchAndRemoteFeeRules()
+        {
+            Harness.Clear("sms_PendingApply", "sms_RemoteFeeApply", "sms_WorkOrderWorkTime");
+            Order("WS1", "731", "W100");
+            Order("WS2", "617", "W100");
+            Order("WS3", "731", "W200");
+            Assert.Equal("操作成功！", (string)Post("api=ReturnWorkOrder&WorkOrderID=WS1&Reason=R2&Remark=far").Json["msg"]);
+            Assert.Equal("788", Harness.Scalar<string>("select Status from sms_WorkOrder where WorkOrderID='WS1'"));
+            Assert.Equal("Back", Harness.Scalar<string>("select ApplyType from sms_PendingApply where WorkOrderID='WS1'"));
+            Assert.Equal("该工单已经退回!", (string)Post("api=ReturnWorkOrder&WorkOrderID=WS1&Reason=R2").Json["msg"]);
+            Assert.Equal("该工单状态为已完工或已关单或质控审核或财务审核，暂无法退回", (string)Post("api=ReturnWorkOrder&WorkOrderID=WS2").Json["msg"]);
+            Assert.Equal("该工单已经分配给其他师傅，无法进行退回", (string)Post("api=ReturnWorkOrder&WorkOrderID=WS3").Json["msg"]);
+            Assert.Equal("工单信息异常", (string)Post("api=ReturnWorkOrder&WorkOrderID=WX").Json["msg"]);
+            Assert.Equal("操作成功！", (string)Post("api=ApplyRemoteFee&WorkOrderID=WS3&Fee=30&Distance=12").Json["msg"]);
+            Assert.Equal(30m, Harness.Scalar<decimal>("select Fee from sms_RemoteFeeApply where WorkOrderID='WS3'"));
+            Assert.Equal("已申请远程费,不可重复申请!", (string)Post("api=ApplyRemoteFee&WorkOrderID=WS3&Fee=30").Json["msg"]);
+        }
     }
 }

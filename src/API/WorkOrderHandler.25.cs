@@ -31,7 +31,7 @@ namespace Bralera.Web.WebAPI.API
                 }
 
                 sms_WorkOrderService service = new sms_WorkOrderService();
-                sms_WorkOrder model = service.GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", id));
+                sms_WorkOrder model = service.GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", id)) ?? new sms_WorkOrder();
                 int code = -1;
                 if (model.WorkOrderID == null)
                 {

@@ -1,14 +1,14 @@
 namespace Bralera.Utils
 {
-    /// <summary>Work-order statuses (sys_code codes) the technicians' app tests for.</summary>
-    public enum thirdyclstatus
+    /// <summary>Work-order statuses (sys_code codes) the technicians' app tests for; ToString() gives the code.</summary>
+    public static class thirdyclstatus
     {
-        已转销单 = 785,
-        已关单 = 616,
-        已完工 = 617,
-        质控审核 = 786,
-        已申请退回 = 788,
-        客户取消 = 789,
-        财务审核 = 790
+        public const int 已转销单 = 785;
+        public const int 已关单 = 616;
+        public const int 已完工 = 617;
+        public const int 质控审核 = 786;
+        public const int 已申请退回 = 788;
+        public const int 客户取消 = 789;
+        public const int 财务审核 = 790;
     }
 }
