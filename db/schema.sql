@@ -75,7 +75,8 @@ CREATE TABLE sms_worker (
   TuiMobile       VARCHAR(20),
   RoleName        VARCHAR(50),
   CreateDate      DATETIME DEFAULT CURRENT_TIMESTAMP,
-  HealthPic       VARCHAR(500)
+  HealthPic       VARCHAR(500),
+  Zone            VARCHAR(20)
 );
 
 CREATE TABLE sys_user (
@@ -173,7 +174,9 @@ CREATE TABLE sms_serviceLog (
   OperaterCode    VARCHAR(50),
   OperateOrgnaize VARCHAR(50),
   OperateType     VARCHAR(50),
-  OperateDate     DATETIME
+  OperateDate     DATETIME,
+  picUrl          TEXT,
+  videoUrl        TEXT
 );
 
 CREATE TABLE sms_ServiceManual (
@@ -344,7 +347,11 @@ CREATE TABLE sms_WorkOrder (
   FactoryKindName   TEXT,
   Respondents       TEXT,
   EvaluationCheck   VARCHAR(20),
-  HasConfirmFee     VARCHAR(10)
+  HasConfirmFee     VARCHAR(10),
+  PendingType       VARCHAR(50),
+  PendingDate       DATETIME,
+  PendingApplyDate  DATETIME,
+  PendingApplyRemark VARCHAR(500)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -683,7 +690,8 @@ CREATE TABLE sms_DeviceRecord (
   ServiceEndTime     DATETIME,
   UsedFlow           VARCHAR(50),
   RemainFlow         VARCHAR(50),
-  DevicePositionCode VARCHAR(50)
+  DevicePositionCode VARCHAR(50),
+  WarrantyDate     DATETIME
 );
 
 CREATE TABLE sms_maintainLog (
@@ -769,7 +777,8 @@ CREATE TABLE sms_WorkOrderInfo (
   Num          INT,
   MaxNum       INT,
   UpdatePerson VARCHAR(50),
-  UpdateDate   DATETIME
+  UpdateDate   DATETIME,
+  SerialNum    VARCHAR(100)
 );
 
 CREATE TABLE sms_Announcement (
@@ -892,7 +901,20 @@ CREATE TABLE sms_WXRepair (
   CouponCode         VARCHAR(50),
   couponPrice        DECIMAL(18,2),
   IsUrgent           TINYINT(1),
-  UrgentDate         DATETIME
+  UrgentDate         DATETIME,
+  Province          VARCHAR(50),
+  ProvinceName      VARCHAR(50),
+  City              VARCHAR(50),
+  CityName          VARCHAR(50),
+  Town              VARCHAR(50),
+  TownName          VARCHAR(50),
+  Zone              VARCHAR(50),
+  ZoneName          VARCHAR(50),
+  BillNo            VARCHAR(50),
+  IsFinance         TINYINT(1),
+  FinanceDate       DATETIME,
+  FinanceRemark     VARCHAR(500),
+  FinancePerson     VARCHAR(50)
 );
 
 CREATE TABLE sms_productGoods (
@@ -1165,7 +1187,8 @@ CREATE TABLE sms_PendingApply (
   WorkerCode  VARCHAR(50),
   Reason      VARCHAR(200),
   Remark      VARCHAR(500),
-  ApplyDate   DATETIME
+  ApplyDate   DATETIME,
+  ApproveState VARCHAR(20)
 );
 
 CREATE TABLE sms_Questionnaire (
@@ -1183,7 +1206,9 @@ CREATE TABLE sms_Questionnaire (
 
 CREATE TABLE sys_SingleSource (
   Code VARCHAR(50) NOT NULL PRIMARY KEY,
-  Name VARCHAR(200)
+  Name VARCHAR(200),
+  SelfCode VARCHAR(50),
+  NickName VARCHAR(200)
 );
 
 CREATE TABLE sys_ServiceTypeSettleCondition (
@@ -1488,7 +1513,13 @@ CREATE TABLE sys_faultReason (
   brand       VARCHAR(50),
   ServiceType VARCHAR(50),
   IsDefault   TINYINT(1),
-  Seq         INT
+  Seq         INT,
+  CodeTypeCode VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  IsEnable    TINYINT(1),
+  ItemCode    VARCHAR(50),
+  RepairType  VARCHAR(50),
+  UsedType    VARCHAR(50)
 );
 
 CREATE TABLE sms_SecurityCard (
@@ -1524,7 +1555,17 @@ CREATE TABLE sms_WorkerSettlementStandard (
   WorkOrderID    VARCHAR(50),
   WorkerID       VARCHAR(50),
   ParentOrganize VARCHAR(50),
-  TotalMoney     DECIMAL(18,2)
+  TotalMoney     DECIMAL(18,2),
+  ProjectAmount  DECIMAL(18,2),
+  DoorSubsidies  DECIMAL(18,2),
+  WithholdingPayment DECIMAL(18,2),
+  MileageAllowance DECIMAL(18,2),
+  MaterialFee    DECIMAL(18,2),
+  AccessoriesSettlement DECIMAL(18,2),
+  MaintenanceFee DECIMAL(18,2),
+  DeviceFee      DECIMAL(18,2),
+  PackageFee     DECIMAL(18,2),
+  DoorFee        DECIMAL(18,2)
 );
 
 CREATE TABLE psi_StockCheck (
@@ -1769,7 +1810,8 @@ CREATE TABLE sms_WorkReview (
   ReviewState  VARCHAR(20),
   IsAppAnswer  TINYINT(1),
   Satisfaction VARCHAR(50),
-  Remark       VARCHAR(1000)
+  Remark       VARCHAR(1000),
+  ReviewDate   DATETIME
 );
 
 CREATE TABLE sys_WXPushLog (
@@ -1795,6 +1837,162 @@ CREATE TABLE sys_OrganizeServiceCategoryMap (
   ID           INT AUTO_INCREMENT PRIMARY KEY,
   OrganizeCode VARCHAR(50),
   UsedBrand    VARCHAR(50)
+);
+
+CREATE TABLE sms_WorkOrderLoactionApply (
+  ID               INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID      VARCHAR(50),
+  WorkerCode       VARCHAR(50),
+  Lat              VARCHAR(30),
+  Lng              VARCHAR(30),
+  LatTo            VARCHAR(30),
+  LngTo            VARCHAR(30),
+  Address          VARCHAR(500),
+  AddressBid       VARCHAR(500),
+  Remark           VARCHAR(500),
+  Pic              VARCHAR(1000),
+  ApproveState     VARCHAR(20),
+  DefaultDistance  DECIMAL(18,2),
+  LocationDistance DECIMAL(18,2),
+  LocationResult   VARCHAR(10),
+  CreateDate       DATETIME,
+  CreatePerson     VARCHAR(50),
+  UpdateDate       DATETIME,
+  UpdatePerson     VARCHAR(50)
+);
+
+CREATE TABLE sms_consumerMaterial (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID   VARCHAR(50),
+  MaterialCode VARCHAR(50),
+  SerialNum    VARCHAR(100),
+  Num          INT,
+  BeginDate    DATETIME,
+  EndDate      DATETIME,
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_ProductSerialCode (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  SerialNum    VARCHAR(100),
+  WorkOrderID  VARCHAR(50),
+  RowId        VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sys_userUniversalMap (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode     VARCHAR(50),
+  OrganizeCode VARCHAR(50)
+);
+
+CREATE TABLE sms_ClientSettle (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  SettleJson   TEXT,
+  UpdatePerson VARCHAR(50),
+  UpdateDate   DATETIME
+);
+
+CREATE TABLE sms_RemoteFeeApply (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  WorkerCode   VARCHAR(50),
+  OrganizeCode VARCHAR(50),
+  Fee          DECIMAL(18,2),
+  Distance     DECIMAL(18,2),
+  Remark       VARCHAR(500),
+  ApproveState VARCHAR(20),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sys_ServiceTypeIndustryType (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  RepairTypeCode VARCHAR(50),
+  IndustryType   VARCHAR(50)
+);
+
+CREATE TABLE sms_WorkOrderFactoryFeedBack (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  GDContent   VARCHAR(2000),
+  GDMan       VARCHAR(50),
+  GDTime      DATETIME,
+  OperateTime DATETIME,
+  DtStatus    VARCHAR(20)
+);
+
+CREATE TABLE sms_WorkOrderFinishCode (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  FinishCode  VARCHAR(20),
+  Status      VARCHAR(20)
+);
+
+CREATE TABLE sms_QuestionReview (
+  QuestionNo   VARCHAR(50) NOT NULL PRIMARY KEY,
+  QuestionType VARCHAR(50),
+  Title        VARCHAR(500),
+  Remark       VARCHAR(500),
+  Options      VARCHAR(2000)
+);
+
+CREATE TABLE sms_QuestionAnswer (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkReviewID VARCHAR(50),
+  QuestionNo   VARCHAR(50),
+  Answer       VARCHAR(2000),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_QuestionOptionMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  QuestionNo VARCHAR(50),
+  OptionID   VARCHAR(50),
+  OptionText VARCHAR(500),
+  score      INT,
+  Sort       INT
+);
+
+CREATE TABLE sms_SaleOrder (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  Fid         INT,
+  FBillno     VARCHAR(50),
+  FCustId     VARCHAR(50),
+  WorkOrderID VARCHAR(50),
+  FNote       VARCHAR(1000),
+  OrderJson   TEXT,
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sms_WorkOrderInvoice (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  InvoiceType VARCHAR(50),
+  IsOpened    TINYINT(1),
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sms_WorkOrderWorkTime (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  Status      VARCHAR(20),
+  Minutes     INT,
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sys_SaleAndSettleCompany (
+  ID                INT AUTO_INCREMENT PRIMARY KEY,
+  SaleID            VARCHAR(50),
+  Brand             VARCHAR(100),
+  RepairType        VARCHAR(50),
+  isInContract      TINYINT(1),
+  SaleTypeValue     VARCHAR(50),
+  SettleCompanyID   VARCHAR(50),
+  SettleCompanyName VARCHAR(200),
+  IsDefaultValue    TINYINT(1),
+  IsSettleZero      TINYINT(1)
 );
 
 CREATE VIEW view_WorkOrder AS
@@ -1856,6 +2054,10 @@ CREATE TABLE sys_WXPushRecord (
   PushLogID       VARCHAR(50),
   type            VARCHAR(10),
   IsDeclaration   TINYINT(1),
-  DeclarationTime DATETIME
+  DeclarationTime DATETIME,
+  BusinessNo VARCHAR(50),
+  ConsumerID VARCHAR(50),
+  PushType   VARCHAR(50),
+  IsSend     TINYINT(1)
 );
 
