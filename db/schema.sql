@@ -91,7 +91,8 @@ CREATE TABLE sys_user (
   Password     VARCHAR(100),
   OrganizeName VARCHAR(100),
   CreatePerson VARCHAR(50),
-  CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP
+  CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP,
+  Email        VARCHAR(100)
 );
 
 CREATE TABLE sys_code (
@@ -597,7 +598,12 @@ CREATE TABLE sms_material (
   IsMallUsed     TINYINT(1),
   UpdateDate     DATETIME,
   FactoryCode2  VARCHAR(50),
-  InternalCode  VARCHAR(50)
+  InternalCode  VARCHAR(50),
+  InstructionsPic MEDIUMTEXT,
+  Remark        VARCHAR(1000),
+  ReplaceCode   VARCHAR(50),
+  MinWaterYield INT,
+  MaxWaterYield INT
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -814,14 +820,34 @@ CREATE TABLE sms_productGoods (
   GoodNo  VARCHAR(50),
   Num     INT,
   Seq     INT,
-  deleted TINYINT(1)
+  deleted TINYINT(1),
+  RowId   VARCHAR(50),
+  Money   DECIMAL(18,2),
+  EquipmentType VARCHAR(50),
+  Remark  VARCHAR(500),
+  MaterialGroup VARCHAR(50),
+  Specifications VARCHAR(200),
+  SerialNum VARCHAR(100),
+  ManagementStyle VARCHAR(50),
+  Model   VARCHAR(100),
+  MaxNum  INT
 );
 
 CREATE TABLE sms_PackageGoods (
   ID            INT AUTO_INCREMENT PRIMARY KEY,
   BillNo        VARCHAR(50),
   GoodNo        VARCHAR(50),
-  EquipmentType VARCHAR(50)
+  EquipmentType VARCHAR(50),
+  RowId         VARCHAR(50),
+  UnitPrice     DECIMAL(18,2),
+  Num           INT,
+  Remark        VARCHAR(500),
+  MaterialGroup VARCHAR(50),
+  Specifications VARCHAR(200),
+  SerialNum     VARCHAR(100),
+  ManagementStyle VARCHAR(50),
+  Model         VARCHAR(100),
+  Seq           INT
 );
 
 CREATE TABLE sms_SecurityProduct (
@@ -1545,6 +1571,113 @@ CREATE TABLE sms_TDSLocation (
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
   UpdateDate    DATETIME
+);
+
+CREATE TABLE sms_UniversalProduct (
+  RowId  VARCHAR(50) NOT NULL PRIMARY KEY,
+  BillNo VARCHAR(50)
+);
+
+CREATE TABLE sys_WaterSolution (
+  EmployeesID       INT AUTO_INCREMENT PRIMARY KEY,
+  WaterSolutionID   VARCHAR(50) NOT NULL UNIQUE,
+  WaterSolutionName VARCHAR(200),
+  SolutionLog       VARCHAR(1000),
+  Company           VARCHAR(200),
+  WaterParentType   VARCHAR(50),
+  WaterParentTypeName VARCHAR(100),
+  UsedType          VARCHAR(50),
+  UsedTypeName      VARCHAR(100),
+  DealCraft         VARCHAR(50),
+  DealCraftName     VARCHAR(100),
+  ProvideWaterType  VARCHAR(50),
+  ProvideWaterTypeName VARCHAR(100),
+  Province          VARCHAR(20),
+  ProvinceName      VARCHAR(50),
+  City              VARCHAR(20),
+  CityName          VARCHAR(50),
+  WaterPurifyingPlant     VARCHAR(500),
+  WaterPurifyingPlantName VARCHAR(500),
+  WaterPurifyingPlantNum  VARCHAR(200),
+  WaterPurifyingPlantNumText VARCHAR(50),
+  ROA               VARCHAR(500),
+  ROAName           VARCHAR(500),
+  ROAWater          VARCHAR(200),
+  ROAWaterText      VARCHAR(50),
+  SoftWaterDevice   VARCHAR(500),
+  SoftWaterDeviceName VARCHAR(500),
+  SoftWater         VARCHAR(200),
+  SoftWaterText     VARCHAR(50),
+  CupNumber         VARCHAR(50),
+  CupNumberText     VARCHAR(100),
+  Solution          MEDIUMTEXT,
+  IsQianDaoGX       TINYINT(1),
+  IsZiWaiXian       TINYINT(1),
+  IsGXJ             TINYINT(1),
+  CSIsQianDaoGX     TINYINT(1),
+  CSIsZiWaiXian     TINYINT(1),
+  CSIsGXJ           TINYINT(1),
+  SolutionType      VARCHAR(50),
+  SolutionTypeName  VARCHAR(100),
+  TelPhone          VARCHAR(50),
+  CreateDate        DATETIME DEFAULT CURRENT_TIMESTAMP,
+  UpdateDate        DATETIME
+);
+
+CREATE TABLE sys_WaterSolutionEmail (
+  RowId           VARCHAR(50) NOT NULL PRIMARY KEY,
+  WaterSolutionID VARCHAR(50),
+  Email           VARCHAR(100),
+  FilePath        VARCHAR(500)
+);
+
+CREATE TABLE sys_SolutionMaterial (
+  SolutionMaterialID VARCHAR(50) NOT NULL PRIMARY KEY,
+  WaterSolutionID VARCHAR(50),
+  MaterialCode    VARCHAR(50),
+  MaterialName    VARCHAR(200),
+  Remark          VARCHAR(1000),
+  BillModel       VARCHAR(100),
+  BillNo          VARCHAR(50),
+  EquipmentType   VARCHAR(50),
+  InstructionsPic MEDIUMTEXT,
+  Introduce       MEDIUMTEXT,
+  LimitTime       VARCHAR(20),
+  Pic             VARCHAR(500),
+  SalePrice       DECIMAL(18,2),
+  Price           DECIMAL(18,2),
+  Unit            VARCHAR(20),
+  MaterialType    VARCHAR(50),
+  Model           VARCHAR(100),
+  UsedType        VARCHAR(50),
+  Num             INT
+);
+
+CREATE TABLE sys_WaterDispenserProgram (
+  EmployeesID      INT AUTO_INCREMENT PRIMARY KEY,
+  WaterParentType  VARCHAR(50),
+  UsedType         VARCHAR(50),
+  DealCraft        VARCHAR(50),
+  ProvideWaterType VARCHAR(50),
+  ProvideWaterTypeName VARCHAR(100),
+  PicLog           VARCHAR(1000),
+  AuditState       VARCHAR(20)
+);
+
+CREATE TABLE sys_WaterDispenserProgramDetail (
+  ID              INT AUTO_INCREMENT PRIMARY KEY,
+  EmployeesID     INT,
+  Device          VARCHAR(50),
+  DeviceName      VARCHAR(100),
+  WaterDevice     VARCHAR(50),
+  WaterDeviceName VARCHAR(100),
+  SellNumber      INT,
+  WaterSellNumber INT,
+  SoftWaterNumber INT,
+  IsQianDaoGX     TINYINT(1),
+  IsZiWaiXian     TINYINT(1),
+  WaterSolutions  VARCHAR(50),
+  WaterSolutionsName VARCHAR(200)
 );
 
 CREATE VIEW view_WorkOrder AS

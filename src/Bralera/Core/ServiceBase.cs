@@ -130,6 +130,21 @@ namespace Bralera.Core
             return stem + (max + 1).ToString().PadLeft(length, '0');
         }
 
+        /// <summary>
+        /// A new key for column of the service's table; rule "maxplus": the highest numeric key plus step.
+        /// </summary>
+        public string GetNewKey(string column, string rule, int step = 1)
+        {
+            var keys = GetDynamicList(ParamQuery.Instance().Select(column + " as k"));
+            long max = 0;
+            foreach (var row in keys)
+            {
+                if (long.TryParse(Convert.ToString(row.k), out long value) && value > max)
+                    max = value;
+            }
+            return (max + Math.Max(step, 1)).ToString();
+        }
+
         private static string Stem(string prefix, string format)
         {
             var now = DateTime.Now;

@@ -71,6 +71,12 @@ namespace Bralera.Models
             return new Address { Province = ids[0], City = ids[1], Town = ids[2] };
         }
 
+        /// <summary>The name of an address code; "" when the code is unknown.</summary>
+        public string GetZoneText(string code)
+        {
+            return GetField<string>(ParamQuery.Instance().Select("name").AndWhere("id", code ?? "")) ?? "";
+        }
+
         private static string Find(IDbContext db, string parent, Dictionary<string, string> names, string key)
         {
             if (!names.TryGetValue(key, out var name) || string.IsNullOrWhiteSpace(name))

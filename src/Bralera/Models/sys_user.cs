@@ -16,6 +16,9 @@ namespace Bralera.Models
         public string UserName { get; set; }
         public string UserId { get; set; }
         public string MicroOpenID { get; set; }
+        public string Email { get; set; }
+        /// <summary>The mail account's authorization code (used to send mail as Email).</summary>
+        public string Description { get; set; }
     }
 
     public class sys_userService : ServiceBase<sys_user>
