@@ -121,7 +121,10 @@ CREATE TABLE sms_materialType (
   MaterialType     VARCHAR(50) NOT NULL PRIMARY KEY,
   MaterialTypeName VARCHAR(100),
   GCType           TINYINT(1),
-  PicUrl           VARCHAR(200)
+  PicUrl           VARCHAR(200),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  Remark       VARCHAR(500)
 );
 
 CREATE TABLE sys_organize (
@@ -603,7 +606,10 @@ CREATE TABLE sms_material (
   Remark        VARCHAR(1000),
   ReplaceCode   VARCHAR(50),
   MinWaterYield INT,
-  MaxWaterYield INT
+  MaxWaterYield INT,
+  ManagementStyle VARCHAR(50),
+  PromotionPrice DECIMAL(18,2),
+  Percentage    DECIMAL(18,2)
 );
 
 CREATE TABLE sms_DeviceRecord (
@@ -628,7 +634,12 @@ CREATE TABLE sms_DeviceRecord (
   UpdateDate        DATETIME,
   SerialNum         VARCHAR(100),
   BuyDate          DATETIME,
-  LastSecurityTime DATETIME
+  LastSecurityTime DATETIME,
+  InstallAddr VARCHAR(500),
+  Remark      VARCHAR(500),
+  Province    VARCHAR(20),
+  City        VARCHAR(20),
+  Town        VARCHAR(20)
 );
 
 CREATE TABLE sms_maintainLog (
@@ -713,7 +724,12 @@ CREATE TABLE sms_WorkOrderInfo (
   Num          INT,
   MaxNum       INT,
   UpdatePerson VARCHAR(50),
-  UpdateDate   DATETIME
+  UpdateDate   DATETIME,
+  TypeName     VARCHAR(100),
+  IsEnable     TINYINT(1),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  Remark       VARCHAR(500)
 );
 
 CREATE TABLE sms_Announcement (
@@ -875,7 +891,15 @@ CREATE TABLE sms_product (
   IsService   TINYINT(1),
   IsEnable    TINYINT(1),
   Deleted     TINYINT(1),
-  Seq         INT
+  Seq         INT,
+  ProductType VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate  DATETIME,
+  Remark      VARCHAR(500),
+  CostPrice   DECIMAL(18,2),
+  SalePrice   DECIMAL(18,2),
+  PromotionPrice DECIMAL(18,2),
+  Percentage  DECIMAL(18,2)
 );
 
 CREATE TABLE sms_WorkOrderProduct (
@@ -1218,7 +1242,8 @@ CREATE TABLE sys_WebMessage (
   CreateDate  DATETIME,
   HasCheck    TINYINT(1) NOT NULL DEFAULT 0,
   ConsumerID  VARCHAR(50),
-  UpdateDate  DATETIME
+  UpdateDate  DATETIME,
+  CreatePerson VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerRecommend (
@@ -1678,6 +1703,24 @@ CREATE TABLE sys_WaterDispenserProgramDetail (
   IsZiWaiXian     TINYINT(1),
   WaterSolutions  VARCHAR(50),
   WaterSolutionsName VARCHAR(200)
+);
+
+CREATE TABLE sms_ContactPerson (
+  ContactID    VARCHAR(50) NOT NULL PRIMARY KEY,
+  ConsumerID   VARCHAR(50),
+  Name         VARCHAR(100),
+  Sex          VARCHAR(10),
+  Mobile       VARCHAR(30),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME,
+  Remark       VARCHAR(500)
+);
+
+CREATE TABLE sms_productType (
+  ProductType     VARCHAR(50) NOT NULL PRIMARY KEY,
+  ProductTypeName VARCHAR(100),
+  CreatePerson    VARCHAR(50),
+  CreateDate      DATETIME
 );
 
 CREATE VIEW view_WorkOrder AS

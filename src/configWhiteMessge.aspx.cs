@@ -17,7 +17,7 @@ namespace Bralera.Web.WebAPI
         protected void Button1_Click(object sender, EventArgs e)
         {
             string whiteSheetStr = this.MessageWhiteSheet.Text;
-            SiteSettings settings = new SiteSettings();
+            SiteSettings settings = SettingsManager.GetMasterSettings(false);
             settings.MessageWhiteSheet = whiteSheetStr;
             SettingsManager.Save(settings);
             Response.Write("<script>alert('修改成功')</script>");

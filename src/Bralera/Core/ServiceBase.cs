@@ -117,6 +117,8 @@ namespace Bralera.Core
         /// </summary>
         public string GetModelKey(KeyType type, string field, string prefix, string format = "", int length = 1)
         {
+            if (type == KeyType.Time)
+                prefix += DateTime.Now.ToString("yyyyMMddHHmmss");
             var stem = Stem(prefix, format);
             List<Dictionary<string, object>> rows;
             using (var db = Db.Context())

@@ -30,5 +30,17 @@ namespace Bralera.Core
             using (var stream = File.OpenRead(FilePath))
                 return cached = (SiteSettings)Serializer.Deserialize(stream);
         }
+
+        /// <summary>Writes the settings to the file (all of them: start from GetMasterSettings) and keeps them as the cached copy.</summary>
+        public static void Save(SiteSettings settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            var temp = FilePath + ".tmp";
+            using (var stream = File.Create(temp))
+                Serializer.Serialize(stream, settings);
+            File.Copy(temp, FilePath, true);
+            File.Delete(temp);
+            cached = settings;
+        }
     }
 }

@@ -9,6 +9,12 @@ namespace Bralera.Models
     /// </summary>
     public class sms_productService : ServiceBase
     {
+        /// <summary>A new product code of a product type: the type and a 4-digit sequence.</summary>
+        public string GetNewProductCode(string productType)
+        {
+            return StoreKeyWithType(productType, "", 4, "sms_product", "ProductCode");
+        }
+
         private static ParamQuery Offered()
         {
             return ParamQuery.Instance().Select("ProductCode,ProductName,Model,Unit,Price,IsService").AndWhere("IsEnable", 1).AndWhere("Deleted", 0);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Bralera.Core;
+using Bralera.Core.Enum;
 
 namespace Bralera.Models
 {
@@ -34,6 +35,25 @@ namespace Bralera.Models
                     .Column("HasCheck", msg.HasCheck)
                     .Column("ConsumerID", to));
             return rows;
+        }
+
+        /// <summary>
+        /// An agent message to the organize toOrganize: its type (a code of the list
+        /// AgentMessageType), title, the mini-program page it opens (url), who sent it and the
+        /// bill or organize it is about. The rows written.
+        /// </summary>
+        public int SendMsg(string toOrganize, AgentMessageType type, string title, string url, string sender, string about)
+        {
+            return Insert(ParamInsert.Instance()
+                .Column("WorkOrderID", about)
+                .Column("Title", title)
+                .Column("Content", title)
+                .Column("OrderType", ((int)type).ToString())
+                .Column("Url", url)
+                .Column("CreateDate", DateTime.Now)
+                .Column("HasCheck", false)
+                .Column("ConsumerID", toOrganize)
+                .Column("CreatePerson", sender));
         }
     }
 }

@@ -17,6 +17,9 @@ namespace Bralera.Models
         public bool? IsServicePoint { get; set; }
         public string ManageBrandName { get; set; }
         public string Department { get; set; }
+        /// <summary>The level of an agent organize ("01" the highest); UperOrganize the organize that recruited it.</summary>
+        public string OrganizeLevel { get; set; }
+        public string UperOrganize { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>

@@ -227,6 +227,26 @@ namespace Bralera.Utils
             }
         }
 
+        /// <summary>The picture at url (e.g. a WeChat head image) scaled to width × height and cut to a circle.</summary>
+        public static Image CircleImage(string url, int width, int height)
+        {
+            using (var client = new System.Net.WebClient())
+            using (var stream = new System.IO.MemoryStream(client.DownloadData(url)))
+            using (var source = Image.FromStream(stream))
+            {
+                var circle = new Bitmap(width, height);
+                using (var g = Graphics.FromImage(circle))
+                using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+                {
+                    path.AddEllipse(0, 0, width, height);
+                    g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                    g.SetClip(path);
+                    g.DrawImage(source, 0, 0, width, height);
+                }
+                return circle;
+            }
+        }
+
         /// <summary>The image file scaled to width × height.</summary>
         public static Image ReduceImage(string path, int width, int height)
         {

@@ -4,6 +4,8 @@ namespace Bralera.Core.Enum
     public enum KeyType
     {
         /// <summary>Prefix, date, then a running number.</summary>
-        Number
+        Number,
+        /// <summary>Prefix, the current time to the second (yyyyMMddHHmmss), then a running number.</summary>
+        Time
     }
 }

@@ -49,6 +49,12 @@ namespace Bralera.Web.Areas.Sms.Models
             return rows;
         }
 
+        /// <summary>A new material code of a material type: the type and a 4-digit sequence.</summary>
+        public string GetNewMaterialCode(string materialType)
+        {
+            return StoreKeyWithType(materialType, "", 4, "sms_material", "MaterialCode");
+        }
+
         /// <summary>Equipment types: devices, packages.</summary>
         public const string Device = "618";
         public const string Package = "732";
