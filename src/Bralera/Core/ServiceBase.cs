@@ -120,6 +120,8 @@ namespace Bralera.Core
         {
             if (type == KeyType.Guid)
                 return (prefix ?? "") + Guid.NewGuid().ToString("N");
+            if (type == KeyType.Time)
+                prefix += DateTime.Now.ToString("yyyyMMddHHmmss");
             if (!System.Text.RegularExpressions.Regex.IsMatch(field ?? "", "^[A-Za-z_][A-Za-z0-9_]*$"))
                 throw new ArgumentException("Invalid key column.", nameof(field));
             if (string.IsNullOrEmpty(format) && KeyFormats.TryGetValue(type, out var kind))
@@ -153,6 +155,21 @@ namespace Bralera.Core
             var now = DateTime.Now;
             return (prefix ?? "") + (format ?? "").Replace("yyyy", now.ToString("yyyy")).Replace("yy", now.ToString("yy"))
                 .Replace("mm", now.ToString("MM")).Replace("dd", now.ToString("dd"));
+        }
+
+        /// <summary>
+        /// A new key for column of the service's table; rule "maxplus": the highest numeric key plus step.
+        /// </summary>
+        public string GetNewKey(string column, string rule, int step = 1)
+        {
+            var keys = GetDynamicList(ParamQuery.Instance().Select(column + " as k"));
+            long max = 0;
+            foreach (var row in keys)
+            {
+                if (long.TryParse(Convert.ToString(row.k), out long value) && value > max)
+                    max = value;
+            }
+            return (max + Math.Max(step, 1)).ToString();
         }
     }
 

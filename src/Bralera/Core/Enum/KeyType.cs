@@ -14,6 +14,8 @@ namespace Bralera.Core.Enum
         /// <summary>Prefix, this month as yyyymm, then a running number of at least 4 digits.</summary>
         NumberMonth,
         /// <summary>Prefix and a new GUID (32 hex digits).</summary>
-        Guid
+        Guid,
+        /// <summary>Prefix, the current time to the second (yyyyMMddHHmmss), then a running number.</summary>
+        Time
     }
 }
