@@ -133,6 +133,11 @@ namespace Bralera.Web.WebAPI.API
               .Column("errorlevel", level));
         }
 
+        public static void logDB(string targetpage, string errorMsg, string stackTrace)
+        {
+            logDB(targetpage, errorMsg, stackTrace, "Info");
+        }
+
         protected string getReqJson(HttpContext context)
         {
             var reqParams = context.Request.QueryString;

@@ -25,7 +25,7 @@ namespace Bralera.Web.WebAPI.MallApi
             list.Add(model2);
             int issub = 0;
             string workCode = user.WorkerCode;
-            string orgcode = new sys_userService().GetUserOrgnaize(workCode, out issub);
+            string orgcode = new sys_userService().GetUserOrgnaize(workCode, ref issub);
             List<object> codeList = new sys_codeService().GetValueTextListByTypeNoCache("NetPointLevel", orgcode);
             foreach (dynamic code in codeList)
             {
@@ -166,7 +166,7 @@ namespace Bralera.Web.WebAPI.MallApi
         {
             sys_codeService ss= new sys_codeService();
             int issub = 0;
-            string orgcode = new sys_userService().GetUserOrgnaize(user.WorkerCode, out issub);
+            string orgcode = new sys_userService().GetUserOrgnaize(user.WorkerCode, ref issub);
             List<object> structureInfo = new sys_codeService().GetValueTextListByTypeNoCache("PayType", orgcode);
             if (structureInfo.Count == 0)
             {

@@ -130,6 +130,12 @@ namespace Bralera.Core
             return stem + (max + 1).ToString().PadLeft(length, '0');
         }
 
+        /// <summary>As above; KeyType.MONTH puts year and month (yyyymm) after the prefix. db is the caller's unit of work, if any.</summary>
+        public string GetModelKey(KeyType type, string field, string prefix, string format, int length, IDbContext db)
+        {
+            return GetModelKey(type, field, prefix, type == KeyType.MONTH && string.IsNullOrEmpty(format) ? "yyyymm" : format, length);
+        }
+
         private static string Stem(string prefix, string format)
         {
             var now = DateTime.Now;

@@ -37,9 +37,20 @@ namespace Bralera.Models
         public string Community { get; set; }
         public string CommunityName { get; set; }
         public string DetailAddress { get; set; }
+        public string Address { get; set; }
         public bool IsActived { get; set; }
         public int Deleted { get; set; }
         public string CreatePerson { get; set; }
         public DateTime? CreateDate { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string Organize = "Organize";
+            public const string BusinessMan = "BusinessMan";
+            public const string IsTransfer = "IsTransfer";
+            public const string TransferState = "TransferState";
+            public const string TransferOldState = "TransferOldState";
+        }
     }
 }

@@ -30,5 +30,6 @@ namespace Bralera.Models
         public string Model { get; set; }
         public DateTime? BuyDate { get; set; }
         public DateTime? LastSecurityTime { get; set; }
+        public string BillingMode { get; set; }
     }
 }

@@ -10,6 +10,8 @@ namespace Bralera.Models
         public string WorkerCode { get; set; }
         /// <summary>1 app start, 2 work-order address, 3 sign-in, 4 shopping cart.</summary>
         public string Type { get; set; }
+        public string WorkerType { get; set; }
+        public string WorkerTypeName { get; set; }
         public string Lng { get; set; }
         public string Lat { get; set; }
         public decimal? Speed { get; set; }

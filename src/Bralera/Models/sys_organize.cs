@@ -17,6 +17,20 @@ namespace Bralera.Models
         public bool? IsServicePoint { get; set; }
         public string ManageBrandName { get; set; }
         public string Department { get; set; }
+        public int? OrganizeID { get; set; }
+        /// <summary>The agent level of a dealer (sms_AgentStandard.OrganizeLevel).</summary>
+        public string OrganizeLevel { get; set; }
+        public string UperOrganize { get; set; }
+        public string PointManageMan { get; set; }
+        public string PointManageTel { get; set; }
+        public string PointServiceTel { get; set; }
+        public string MicroOpenID { get; set; }
+
+        /// <summary>Column names.</summary>
+        public static class _
+        {
+            public const string OrganizeCode = "OrganizeCode";
+        }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>

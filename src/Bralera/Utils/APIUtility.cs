@@ -133,6 +133,12 @@ namespace Bralera.Utils
             return new WXAppAPI(appId, secret);
         }
 
+        /// <summary>The agents' own mini program (appSettings).</summary>
+        public static WXAppAPI GetAgentAppInstance()
+        {
+            return new WXAppAPI(AppSettingConfigGet.WxAgentAppId, AppSettingConfigGet.WxAgentAppSecret);
+        }
+
         /// <summary>Writes the success answer and returns the JSON written.</summary>
         public static string AjaxSuccessReturn(object data, string msg, HttpContext context)
         {

@@ -101,6 +101,12 @@ namespace Bralera.Utils
             return string.Join(",", (list ?? "").Split(',').Select(v => "'" + v.Replace("'", "''") + "'"));
         }
 
+        /// <summary>"a,b" as the SQL list ('a','b') (for "x in" + it), quotes doubled.</summary>
+        public static string StringToDeleteSQL(string list)
+        {
+            return "(" + StringToDeleteSQLNoBrace(list) + ")";
+        }
+
         /// <summary>The openid WeChat gives for a mini-program login code (null when it refuses the code), and its session key.</summary>
         public static string GetOpenIdInWxAppByCode(string code, out string sessionKey)
         {
@@ -232,6 +238,48 @@ namespace Bralera.Utils
         {
             using (var source = Image.FromFile(path))
                 return new Bitmap(source, width, height);
+        }
+
+        /// <summary>
+        /// The picture at url (a web address or a local file) cut to a circle of width x height;
+        /// a plain grey circle when it cannot be read.
+        /// </summary>
+        public static Image CircleImage(string url, int width, int height)
+        {
+            Image source = null;
+            try
+            {
+                if (url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+                    using (var client = new System.Net.WebClient())
+                    using (var stream = new System.IO.MemoryStream(client.DownloadData(url)))
+                        source = Image.FromStream(stream);
+                else if (System.IO.File.Exists(url))
+                    source = Image.FromFile(url);
+            }
+            catch (Exception e) when (e is System.Net.WebException || e is ArgumentException || e is OutOfMemoryException)
+            {
+                source = null;
+            }
+            var circle = new Bitmap(width, height);
+            using (var g = Graphics.FromImage(circle))
+            using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+            {
+                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                path.AddEllipse(0, 0, width, height);
+                g.SetClip(path);
+                if (source != null)
+                    g.DrawImage(source, 0, 0, width, height);
+                else
+                    g.Clear(Color.LightGray);
+            }
+            source?.Dispose();
+            return circle;
+        }
+
+        /// <summary>WeChat's whole answer to an agents' mini-program code (openid, session_key, unionid, or errcode and errmsg); error gets errmsg.</summary>
+        public static dynamic GetMoreOpenIdAgentWxAppByCode(string code, ref string error)
+        {
+            return GetMoreOpenIdInMallWxAppByCode(code, ref error, AppSettingConfigGet.WxAgentAppId, AppSettingConfigGet.WxAgentAppSecret);
         }
     }
 }

@@ -11,6 +11,10 @@ namespace Bralera.Utils
         /// <summary>The merchant's signing key.</summary>
         public static string WxSupplyKey => ConfigurationManager.AppSettings["WxSupplyKey"] ?? "";
 
+        /// <summary>The agents' mini program (appSettings AgentWxAppID/AgentWxAppSecret).</summary>
+        public static string WxAgentAppId => ConfigurationManager.AppSettings["AgentWxAppID"] ?? "";
+        public static string WxAgentAppSecret => ConfigurationManager.AppSettings["AgentWxAppSecret"] ?? "";
+
         /// <summary>The address WeChat Pay notifies of a payment.</summary>
         public static string GetCallBackUrl()
         {

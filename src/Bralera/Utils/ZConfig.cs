@@ -21,6 +21,12 @@ namespace Bralera.Utils
             return ConfigurationManager.AppSettings[key] ?? "";
         }
 
+        /// <summary>The address of path on the image host (appSettings ImagePath).</summary>
+        public static string GetMapPath(string path)
+        {
+            return GetOtherConfigString("ImagePath") + path;
+        }
+
         /// <summary>Sets (or adds) an appSettings key in the application's config file (web.config when hosted).</summary>
         public static void SetConfig(string key, string value)
         {

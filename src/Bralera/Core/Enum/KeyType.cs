@@ -4,6 +4,8 @@ namespace Bralera.Core.Enum
     public enum KeyType
     {
         /// <summary>Prefix, date, then a running number.</summary>
-        Number
+        Number,
+        /// <summary>Prefix, year and month (yyyyMM), then a running number.</summary>
+        MONTH
     }
 }
