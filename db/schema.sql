@@ -120,7 +120,8 @@ CREATE TABLE sms_materialType (
   MaterialType     VARCHAR(50) NOT NULL PRIMARY KEY,
   MaterialTypeName VARCHAR(100),
   GCType           TINYINT(1),
-  PicUrl           VARCHAR(200)
+  PicUrl           VARCHAR(200),
+  ParentCode       VARCHAR(50)
 );
 
 CREATE TABLE sys_organize (
@@ -155,7 +156,28 @@ CREATE TABLE sys_organize (
   PicUrl         VARCHAR(500),
   OfficeAddressPic VARCHAR(500),
   AuditState     VARCHAR(20),
-  ManageAreaName VARCHAR(1000)
+  ManageAreaName VARCHAR(1000),
+  AuditDate      DATETIME,
+  CreateDate     DATETIME,
+  OrganizeLevelName VARCHAR(50),
+  Type           VARCHAR(20),
+  State          VARCHAR(20),
+  Remark         VARCHAR(500),
+  FrontOrganize  VARCHAR(50),
+  TakeGoodsAddress VARCHAR(500),
+  TakeGoodsPerson  VARCHAR(50),
+  TakeGoodsPhone   VARCHAR(20),
+  BankUserName   VARCHAR(50),
+  FRAccount      VARCHAR(50),
+  FRBank         VARCHAR(100),
+  FRAccountPic   VARCHAR(500),
+  FRIDCardPic    VARCHAR(500),
+  AlipayAppAccount VARCHAR(100),
+  AlipayAppPerson  VARCHAR(50),
+  BusinessLicenseCard VARCHAR(100),
+  CertificationPeopleName VARCHAR(50),
+  CertificationPeopleCard VARCHAR(50),
+  WXPic          VARCHAR(500)
 );
 
 CREATE TABLE sms_serviceLog (
@@ -535,7 +557,9 @@ CREATE TABLE sms_Consumer (
   Fax              VARCHAR(50),
   ZoneCode         VARCHAR(20),
   PhoneTag         VARCHAR(50),
-  SpareMobileTag   VARCHAR(50)
+  SpareMobileTag   VARCHAR(50),
+  Tags             VARCHAR(500),
+  RVPerson         VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -563,7 +587,13 @@ CREATE TABLE sms_ConsumerAddress (
   Mobile        VARCHAR(20),
   Area          VARCHAR(50),
   IsActived     TINYINT(1),
-  CreatePerson  VARCHAR(50)
+  CreatePerson  VARCHAR(50),
+  Organize         VARCHAR(50),
+  BusinessMan      VARCHAR(50),
+  BusinessManName  VARCHAR(50),
+  TransferState    VARCHAR(20),
+  TransferOldState VARCHAR(200),
+  IsTransfer       TINYINT(1)
 );
 
 CREATE TABLE sms_material (
@@ -648,7 +678,12 @@ CREATE TABLE sms_maintainLog (
   SmsSendDate      DATETIME,
   SmsSendNumber    INT,
   OperateOrgnaize  VARCHAR(50),
-  OperateDate      DATETIME
+  OperateDate      DATETIME,
+  ConsumerAddressID INT,
+  IndustryType     VARCHAR(50),
+  CreatePerson     VARCHAR(50),
+  CreatePersonName VARCHAR(50),
+  CreateDate       DATETIME
 );
 
 CREATE TABLE sms_ReviewLog (
@@ -671,7 +706,16 @@ CREATE TABLE gc_InterestedFollow (
   FollowContent  VARCHAR(500),
   NextFollowDate DATETIME,
   CreatePerson   VARCHAR(50),
-  CreateDate     DATETIME
+  CreateDate     DATETIME,
+  ConsumerAddressID    INT,
+  InterestedConsumerID VARCHAR(50),
+  TargetOrganize  VARCHAR(50),
+  OperateOrgnaize VARCHAR(50),
+  OperaterCode    VARCHAR(50),
+  Remark          VARCHAR(500),
+  OperateDate     DATETIME,
+  NextRemark      VARCHAR(500),
+  InterestedDegree VARCHAR(50)
 );
 
 CREATE TABLE sms_AlarmTask (
@@ -1311,7 +1355,23 @@ CREATE TABLE Client (
 CREATE TABLE psi_retailsales (
   BillNo     VARCHAR(50) NOT NULL PRIMARY KEY,
   ConsumerID VARCHAR(50),
-  PayMoeny   DECIMAL(18,2)
+  PayMoeny   DECIMAL(18,2),
+  ConsumerAddressId INT,
+  WarehouseType VARCHAR(20),
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  FrontOrganize VARCHAR(50),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  PayStatus     VARCHAR(20),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME
 );
 
 CREATE TABLE sms_MallConsumerMap (
@@ -1545,6 +1605,455 @@ CREATE TABLE sms_TDSLocation (
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
   UpdateDate    DATETIME
+);
+
+-- Dealers' stock bills (AgentHandler); goods lines in the *Goods tables, stock in wsi_warehouseStock.
+CREATE TABLE psi_AgentShoppingCart (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  Mobile        VARCHAR(50),
+  type          VARCHAR(20),
+  WarehouseType VARCHAR(20),
+  GroupName     VARCHAR(50),
+  GoodNo        VARCHAR(50),
+  Num           DECIMAL(18,2),
+  CreateDate    DATETIME
+);
+
+CREATE TABLE psi_transfersapply (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  ApplyType     VARCHAR(20),
+  WarehouseType VARCHAR(20),
+  OutWarehouse  VARCHAR(50),
+  FrontOrganize VARCHAR(50),
+  TransfersapplyPerson VARCHAR(50),
+  MobilePerson  VARCHAR(50),
+  Mobile        VARCHAR(20),
+  DetailAddress VARCHAR(500),
+  PayPicUrl     VARCHAR(500),
+  PayType       VARCHAR(50)
+);
+
+CREATE TABLE psi_transfersapplyGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_transferOut (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  SourceBillNo     VARCHAR(50),
+  ReceiveWarehouse VARCHAR(50),
+  LogisticsCompany VARCHAR(100),
+  LogisticsBillNo  VARCHAR(100)
+);
+
+CREATE TABLE psi_transferOutGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_transfer (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  SourceBillNo  VARCHAR(50),
+  OutWarehouse  VARCHAR(50),
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  TotalMoney    DECIMAL(18,2),
+  ApproveState  VARCHAR(20),
+  ApproveReason VARCHAR(500),
+  ApprovePerson VARCHAR(50),
+  ApproveDate   DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME
+);
+
+CREATE TABLE psi_transferGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_pickup (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  MobilePerson  VARCHAR(50),
+  Mobile        VARCHAR(20),
+  DetailAddress VARCHAR(500)
+);
+
+CREATE TABLE psi_pickupGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_recycling (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  WarehouseType    VARCHAR(20),
+  ReceiveWarehouse VARCHAR(50)
+);
+
+CREATE TABLE psi_recyclingGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_retailsalesGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_salesOutbound (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  LogisticsCompany VARCHAR(100),
+  LogisticsBillNo  VARCHAR(100)
+);
+
+CREATE TABLE psi_salesOutGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE psi_warehousing (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  Warehouse     VARCHAR(50),
+  Organize      VARCHAR(50),
+  OrganizeName  VARCHAR(100),
+  Remark        VARCHAR(500),
+  TotalMoney    DECIMAL(18,2),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  BillDate      DATETIME,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  OutBillNo        VARCHAR(50),
+  LogisticsCompany VARCHAR(100),
+  LogisticsBillNo  VARCHAR(100)
+);
+
+CREATE TABLE psi_warehousingGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE sms_AgentStandard (
+  GUID              VARCHAR(50) NOT NULL PRIMARY KEY,
+  OrganizeCode      VARCHAR(50),
+  OrganizeLevel     VARCHAR(20),
+  OrganizeLevelName VARCHAR(50),
+  BuyingPrice       DECIMAL(18,2),
+  ConfirmPrice      DECIMAL(18,2),
+  RecommendPrize    DECIMAL(18,2),
+  OrderNum          INT
+);
+
+CREATE TABLE sms_AgentAccount (
+  OrganizeCode        VARCHAR(50) NOT NULL PRIMARY KEY,
+  CanDrawMoneySum     DECIMAL(18,2),
+  PrepareDrawMoneySum DECIMAL(18,2),
+  AlreadyDrawMoneySum DECIMAL(18,2)
+);
+
+CREATE TABLE sms_AgentCommission (
+  RowId              VARCHAR(50) NOT NULL PRIMARY KEY,
+  BillNO             VARCHAR(50),
+  OrganizeCode       VARCHAR(50),
+  CommissionType     VARCHAR(20),
+  SaleOrderBillNo    VARCHAR(50),
+  OrderType          VARCHAR(20),
+  CommissionFee      DECIMAL(18,2),
+  IsAudi             TINYINT(1),
+  AuditState         VARCHAR(20),
+  WithDrawMoneyState VARCHAR(20),
+  WithDrawRowID      VARCHAR(50),
+  Remark             VARCHAR(500),
+  CreateDate         DATETIME
+);
+
+CREATE TABLE sms_AgentWithDraw (
+  RowId            VARCHAR(50) NOT NULL PRIMARY KEY,
+  BillNO           VARCHAR(50),
+  OrganizeCode     VARCHAR(50),
+  PayMoney         DECIMAL(18,2),
+  InvoiceClass     VARCHAR(50),
+  BankAccount      VARCHAR(50),
+  BankUserName     VARCHAR(50),
+  AliPayName       VARCHAR(50),
+  AuditState       VARCHAR(20),
+  PayState         VARCHAR(20),
+  PayTime          DATETIME,
+  PayPic           VARCHAR(500),
+  Remark           VARCHAR(500),
+  WithDrawRowPayID VARCHAR(50),
+  IsDelete         TINYINT(1) DEFAULT 0,
+  CreatePerson     VARCHAR(50),
+  CreateDate       DATETIME
+);
+
+CREATE TABLE sms_AgentWithDrawPay (
+  RowId        VARCHAR(50) NOT NULL PRIMARY KEY,
+  OrganizeCode VARCHAR(50),
+  OrganizeName VARCHAR(100),
+  PayMoney     DECIMAL(18,2),
+  PayPic       VARCHAR(500),
+  PayTime      DATETIME,
+  Remark       VARCHAR(500),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_NoticeType (
+  NoticeType VARCHAR(50) NOT NULL PRIMARY KEY,
+  NoticeName VARCHAR(100),
+  ParentCode VARCHAR(50)
+);
+
+CREATE TABLE sms_Announcemententry (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  AnnouncementID VARCHAR(50),
+  UserCode       VARCHAR(50),
+  FContent       VARCHAR(1000),
+  IsUseful       VARCHAR(10),
+  CreateDate     DATETIME
+);
+
+CREATE TABLE sys_Community (
+  ID            INT AUTO_INCREMENT PRIMARY KEY,
+  CommunityCode VARCHAR(50),
+  CommunityName VARCHAR(100),
+  Town          VARCHAR(20)
+);
+
+CREATE TABLE gc_Retailsales (
+  BillNo        VARCHAR(50) NOT NULL PRIMARY KEY,
+  ConsumerID    VARCHAR(50),
+  ConsumerAddressId INT,
+  ContractMoney DECIMAL(18,2),
+  AddOtherMoney DECIMAL(18,2),
+  PayMoney      DECIMAL(18,2),
+  NotPayMoney   DECIMAL(18,2),
+  PayProgess    VARCHAR(20),
+  ContractPic   VARCHAR(1000),
+  CasePic       VARCHAR(1000),
+  Remark        VARCHAR(500),
+  Organize      VARCHAR(50),
+  DoPerson      VARCHAR(50),
+  AuditState    VARCHAR(20),
+  AuditReason   VARCHAR(500),
+  AuditPerson   VARCHAR(50),
+  AuditDate     DATETIME,
+  paystatus     VARCHAR(20),
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
+CREATE TABLE gc_RetailsalesGoods (
+  ID      INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo  VARCHAR(50),
+  GoodNo  VARCHAR(50),
+  Num     DECIMAL(18,2),
+  Price   DECIMAL(18,2),
+  Money   DECIMAL(18,2)
+);
+
+CREATE TABLE gc_RetailsalesPayLog (
+  PayLogBillNo  VARCHAR(50) NOT NULL PRIMARY KEY,
+  BillNo        VARCHAR(50),
+  ConsumerAddressId INT,
+  ConsumerID    VARCHAR(50),
+  PayAccount    VARCHAR(100),
+  PayName       VARCHAR(100),
+  PayPic        VARCHAR(1000),
+  PayDate       DATETIME,
+  PayType       VARCHAR(50),
+  BankAccount   VARCHAR(100),
+  PayMoney      DECIMAL(18,2),
+  PayPerson     VARCHAR(50),
+  PayRemark     VARCHAR(500),
+  IsRefund      TINYINT(1),
+  RefundRemark  VARCHAR(500),
+  Source        VARCHAR(50),
+  State         INT,
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
+CREATE TABLE gc_RetailsalesFilesEdit (
+  id            INT AUTO_INCREMENT PRIMARY KEY,
+  ConsumerID    VARCHAR(50),
+  ConsumerAddressId INT,
+  WorkOrderID   VARCHAR(50),
+  FileName      VARCHAR(200),
+  FileType      VARCHAR(50),
+  FileSource    VARCHAR(50),
+  FileUrl       VARCHAR(1000),
+  PicUrl        VARCHAR(1000),
+  Deleted       TINYINT(1) NOT NULL DEFAULT 0,
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
+CREATE TABLE sms_InterestedConsumer (
+  ConsumerID    VARCHAR(50) NOT NULL PRIMARY KEY,
+  Name          VARCHAR(100),
+  Mobile        VARCHAR(30),
+  Tel           VARCHAR(30),
+  Remark        VARCHAR(500),
+  Tags          VARCHAR(500),
+  Designer      VARCHAR(50),
+  InterestedDegree         VARCHAR(50),
+  InterestedCategoriesCode VARCHAR(200),
+  InterestedCategoriesText VARCHAR(500),
+  InterestedUsedCode VARCHAR(200),
+  InterestedUsedText VARCHAR(500),
+  InterestedModel    VARCHAR(200),
+  KHConsumerID  VARCHAR(50),
+  Organize      VARCHAR(50),
+  CreatePerson  VARCHAR(50),
+  CreateDate    DATETIME,
+  UpdatePerson  VARCHAR(50),
+  UpdateDate    DATETIME
+);
+
+CREATE TABLE Sms_MessageToUser (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  MessageType VARCHAR(50),
+  OpenID      VARCHAR(100),
+  WorkOrderID VARCHAR(50),
+  Remark      VARCHAR(500),
+  IsAddWork   TINYINT(1),
+  CreateDate  DATETIME
+);
+
+CREATE TABLE sys_userUniversalMap (
+  ID       INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode VARCHAR(50),
+  Type     VARCHAR(50),
+  Code     VARCHAR(50)
+);
+
+CREATE TABLE sys_userOrganizeMapLook (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  UserCode     VARCHAR(50),
+  OrganizeCode VARCHAR(50)
+);
+
+CREATE TABLE sms_ServicePointWorkOrderSettlement (
+  ID              INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID     VARCHAR(50),
+  MaintenanceFee  DECIMAL(18,2),
+  MileageFee      DECIMAL(18,2),
+  TotalMoney      DECIMAL(18,2)
+);
+
+CREATE TABLE sms_WorkReview (
+  ID          INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID VARCHAR(50),
+  FinanceDate DATETIME
+);
+
+CREATE TABLE sys_rolePermissionMap (
+  ID             INT AUTO_INCREMENT PRIMARY KEY,
+  RoleCode       VARCHAR(50),
+  PermissionCode VARCHAR(50)
 );
 
 CREATE VIEW view_WorkOrder AS

@@ -76,7 +76,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
                         new sys_userService().Update(ParamUpdate.Instance().Column(sys_user._.MicroOpenID, openid).AndWhere(sys_user._.UserCode, mobile));
 
-                        this.GetDataForLoginAgent(usermodel, "", context);
+                        GetDataForLoginAgent(usermodel, "", context);
 
                     }
                     else

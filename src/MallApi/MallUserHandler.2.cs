@@ -16,7 +16,7 @@ namespace Bralera.Web.WebAPI.MallApi
         /// <summary>
         /// 发送验证码
         /// </summary>
-        protected void SendVerifyCode(HttpContext context)
+        public void SendVerifyCode(HttpContext context)
         {
             string Mobile = context.Request["mobile"];
             Bralera.Models.sms_SendMsgService cbll = new sms_SendMsgService();

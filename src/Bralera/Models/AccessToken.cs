@@ -82,5 +82,25 @@ namespace Bralera.Models
             using (var db = Db.Context())
                 Columns(db.Insert("sys_LoginLog"), token, (q, c, v) => q.Column(c, v)).Column("LoginTime", DateTime.Now).Execute();
         }
+
+        /// <summary>Signs the agent (a sys_user row: UserCode, UserId, UserName) in as TokenLogin does, for 30 days. The rows written.</summary>
+        public int TokenLoginAgent(dynamic user, string version)
+        {
+            string code = user.UserCode;
+            string no = user.UserId;
+            var token = GetToken(code, no);
+            var isNew = token.WorkerCode == null;
+            var request = HttpContext.Current?.Request;
+            token.token = Guid.NewGuid().ToString("N");
+            token.WorkerCode = code;
+            token.WorkerNo = no;
+            token.WorkerName = user.UserName;
+            token.createTime = DateTime.Now;
+            token.endTime = DateTime.Now.AddDays(30);
+            token.ipaddress = request == null ? "" : ApiUtils.GetIPAdress(request);
+            token.WorkerAgent = request?.UserAgent;
+            token.version = version;
+            return isNew ? InsertModel(token) : UpdateModel(token);
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Bralera.Models
 {
     /// <summary>
     /// The goods lines of the dealers' stock bills (psi_xxxGoods: BillNo, GoodNo, Num, Price,
-    /// Money) and the stock they move (wsi_warehouseStock: WarehouseCode, MaterialCode, Num).
+    /// Money) and the stock they move (wsi_warehouseStock: WarehouseCode, MaterialCode, StockNum).
     /// </summary>
     public static class PsiStock
     {
@@ -63,8 +63,8 @@ namespace Bralera.Models
 
         private static void Add(IDbContext db, string warehouse, string goodNo, decimal num)
         {
-            if (db.Sql("update wsi_warehouseStock set Num=isnull(Num,0)+@0 where WarehouseCode=@1 and MaterialCode=@2", num, warehouse, goodNo).Execute() == 0)
-                db.Sql("insert into wsi_warehouseStock (WarehouseCode,MaterialCode,Num) values (@0,@1,@2)", warehouse, goodNo, num).Execute();
+            if (db.Sql("update wsi_warehouseStock set StockNum=isnull(StockNum,0)+@0 where WarehouseCode=@1 and MaterialCode=@2", num, warehouse, goodNo).Execute() == 0)
+                db.Sql("insert into wsi_warehouseStock (WarehouseCode,MaterialCode,StockNum) values (@0,@1,@2)", warehouse, goodNo, num).Execute();
         }
     }
 }

@@ -259,5 +259,44 @@ namespace Bralera.Models
             return Rows("select H.name as Province,count(*) as Num from sms_DeviceRecord R left join sms_Consumer B on R.ConsumerID=B.ConsumerID"
                 + " left join sys_addressCode H on B.Province=H.id where 1=1{0} group by H.name order by count(*) desc", type, "R.CreateDate");
         }
+
+        /// <summary>The organize's figure of the SQL ({0} a condition on the organize column @0): in all, this month and today.</summary>
+        private static object OrganizeFigures(string sql, string dateColumn, sys_user user)
+        {
+            using (var db = Db.Context())
+            {
+                int Count(string period) => db.Sql(sql + period, user?.OrganizeCode ?? "").QuerySingle<int>();
+                return new
+                {
+                    Total = Count(""),
+                    Month = Count(" and datediff(month," + dateColumn + ",getdate())=0"),
+                    Today = Count(" and datediff(day," + dateColumn + ",getdate())=0")
+                };
+            }
+        }
+
+        /// <summary>The work orders of the user's organize (served by it or for its consumers).</summary>
+        public object GetOrderStatisticalReport(sys_user user)
+        {
+            return OrganizeFigures("select count(*) from sms_WorkOrder A left join sms_Consumer B on B.ConsumerID=A.ConsumerID where (A.ServicePoint=@0 or B.Organize=@0)", "A.CreateDate", user);
+        }
+
+        /// <summary>The sales orders of the user's organize.</summary>
+        public object GetSalesStatisticalReport(sys_user user)
+        {
+            return OrganizeFigures("select count(*) from gc_Retailsales A where A.Organize=@0 and A.Deleted=0", "A.CreateDate", user);
+        }
+
+        /// <summary>The consumers of the user's organize.</summary>
+        public object GetConsumerStatisticalReport(sys_user user)
+        {
+            return OrganizeFigures("select count(*) from sms_Consumer A where A.Organize=@0 and A.Deleted=0", "A.CreateDate", user);
+        }
+
+        /// <summary>The devices of the user's organize's consumers.</summary>
+        public object GetDeviceStatisticalReport(sys_user user)
+        {
+            return OrganizeFigures("select count(*) from sms_DeviceRecord A left join sms_Consumer B on B.ConsumerID=A.ConsumerID where (A.Organize=@0 or B.Organize=@0)", "A.CreateDate", user);
+        }
     }
 }

@@ -171,5 +171,95 @@ namespace Bralera.Models
                 (string)order.MicroOpenID, ZConfig.GetConfigString("ShopPayTemplateID"), data);
             return (int)JObject.Parse(answer)["errcode"] == 0 ? 1 : 0;
         }
+
+        /// <summary>Saves an address of a consumer on the caller's context (one of its own when null); its new ID.</summary>
+        public int InsertInfo(IDbContext db, sms_ConsumerAddress address)
+        {
+            if (db == null)
+                return InsertInfo(address);
+            if (db.Insert("sms_ConsumerAddress", address).AutoMap("ID").Execute() <= 0)
+                return 0;
+            return RowMapper.ConvertTo<int>(db.Scalar("select SCOPE_IDENTITY()", null));
+        }
+
+        /// <summary>A seller adds a consumer who bought (TransferState 1574); "" when added, else why not.</summary>
+        public string CreateCustomerBySeller(string json, string organizeCode, string userCode)
+        {
+            return AddBySeller(json, organizeCode, userCode, "1574");
+        }
+
+        /// <summary>A seller adds a consumer who paid a deposit (TransferState 1577); "" when added, else why not.</summary>
+        public string CreateDepositCustomerBySeller(string json, string organizeCode, string userCode)
+        {
+            return AddBySeller(json, organizeCode, userCode, "1577");
+        }
+
+        /// <summary>A seller adds an interested consumer (TransferState 1576, also in sms_InterestedConsumer); "" when added, else why not.</summary>
+        public string AddInterestedCustomer(string json, string organizeCode, string userCode)
+        {
+            return AddBySeller(json, organizeCode, userCode, "1576");
+        }
+
+        /// <summary>As AddInterestedCustomer, the first time the seller meets him (from the first visit page).</summary>
+        public string AddInterestedCustomerFirst(string json, string organizeCode, string userCode)
+        {
+            return AddBySeller(json, organizeCode, userCode, "1576");
+        }
+
+        /// <summary>
+        /// The consumer of the body (Name, Mobile, Tel, Remark, InterestedDegree, InterestedCategoriesCode
+        /// and Text, Tags, Designer, UserAttribute; address: Province, City, Town (codes) and their names,
+        /// CommunityName, Address, DetailAddress) with his address of the seller in state; a consumer of
+        /// the organize with the same mobile is refused.
+        /// </summary>
+        private string AddBySeller(string json, string organizeCode, string userCode, string state)
+        {
+            var body = JObject.Parse(json);
+            string Text(string name) => (string)body[name] ?? "";
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                if (db.Sql("select count(*) from sms_Consumer where Mobile=@0 and Organize=@1 and Deleted=0", Text("Mobile"), organizeCode).QuerySingle<int>() > 0)
+                    return "该手机号的客户已存在!";
+                var consumerId = StoreKeyWithType("KH", "yymmdd", 5, "sms_Consumer", "ConsumerID");
+                var sellerName = db.Sql("select UserName from sys_user where UserCode=@0", userCode).QuerySingle<string>();
+                db.Sql("insert into sms_Consumer (ConsumerID,Name,Mobile,Tel,Remark,Type,UserAttribute,InterestedDegree,InterestedCategoriesCode,InterestedCategoriesText,Tags,Designer,Source,Organize,DoPerson,Deleted,CreatePerson,CreateDate) "
+                    + "values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,@10,@11,@12,@13,@14,0,@14,@15)",
+                    consumerId, Text("Name"), Text("Mobile"), Text("Tel"), Text("Remark"), state, Text("UserAttribute"), Text("InterestedDegree"),
+                    Text("InterestedCategoriesCode"), Text("InterestedCategoriesText"), Text("Tags"), Text("Designer"), Text("Source"), organizeCode, userCode, DateTime.Now).Execute();
+                db.Sql("insert into sms_ConsumerAddress (ConsumerID,Province,ProvinceName,City,CityName,Town,TownName,CommunityName,Address,DetailAddress,Organize,BusinessMan,BusinessManName,TransferState,TransferOldState,IsTransfer,deleted,CreateDate) "
+                    + "values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,@10,@11,@12,@13,@13,0,0,@14)",
+                    consumerId, Text("Province"), Text("ProvinceName"), Text("City"), Text("CityName"), Text("Town"), Text("TownName"), Text("CommunityName"),
+                    Text("Address"), Text("DetailAddress"), organizeCode, userCode, sellerName, state, DateTime.Now).Execute();
+                if (state == "1576")
+                    db.Sql("insert into sms_InterestedConsumer (ConsumerID,Name,Mobile,Tel,Remark,Tags,Designer,InterestedDegree,InterestedCategoriesCode,InterestedCategoriesText,Organize,CreatePerson,CreateDate) "
+                        + "values (@0,@1,@2,@3,@4,@5,@6,@7,@8,@9,@10,@11,@12)",
+                        consumerId, Text("Name"), Text("Mobile"), Text("Tel"), Text("Remark"), Text("Tags"), Text("Designer"), Text("InterestedDegree"),
+                        Text("InterestedCategoriesCode"), Text("InterestedCategoriesText"), organizeCode, userCode, DateTime.Now).Execute();
+                db.Commit();
+            }
+            return "";
+        }
+
+        /// <summary>A seller changes a consumer of the organize (body ConsumerID and fields as AddBySeller; TransferState moves him on). 1 when changed.</summary>
+        public int EditCustomerBySeller(string json, string organizeCode, string userCode)
+        {
+            var body = JObject.Parse(json);
+            string Text(string name) => (string)body[name] ?? "";
+            using (var db = Db.Context().UseTransaction(true))
+            {
+                var rows = db.Sql("update sms_Consumer set Name=@0,Mobile=@1,Tel=@2,Remark=@3,InterestedDegree=@4,InterestedCategoriesCode=@5,InterestedCategoriesText=@6,Tags=@7,Designer=@8,UpdatePerson=@9,UpdateDate=@10 "
+                    + "where ConsumerID=@11 and Organize=@12 and Deleted=0",
+                    Text("Name"), Text("Mobile"), Text("Tel"), Text("Remark"), Text("InterestedDegree"), Text("InterestedCategoriesCode"), Text("InterestedCategoriesText"),
+                    Text("Tags"), Text("Designer"), userCode, DateTime.Now, Text("ConsumerID"), organizeCode).Execute();
+                if (rows == 0)
+                    return 0;
+                var state = Text("TransferState");
+                if (state.Length > 0)
+                    db.Sql("update sms_ConsumerAddress set TransferOldState=concat(isnull(TransferOldState,''),',',@0),TransferState=@0,IsTransfer=1 where ConsumerID=@1 and isnull(TransferState,'')<>@0",
+                        state, Text("ConsumerID")).Execute();
+                db.Commit();
+                return rows;
+            }
+        }
     }
 }

@@ -52,5 +52,19 @@ namespace Bralera.Models
                 return 0;
             }
         }
+
+        /// <summary>A work order with its consumer, address, products and service log; null when unknown.</summary>
+        public object GetWorkOrderDetailByMobile(string workOrderId)
+        {
+            var order = GetDynamic(ParamQuery.Instance()
+                .Select("A.WorkOrderID as ServiceNumber,A.CreateDate as CreateTime,A.ServiceType,C.Text as ServiceTypeName,A.Status,D.Text as StatusName,A.WorkerID,A.FinishDate,B.Name,B.Mobile,H.DetailAddress")
+                .From("sms_WorkOrder A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress H on H.ID=A.ConsumerAddressID "
+                    + "left join sys_code C on C.Code=A.ServiceType left join sys_code D on D.Code=A.Status")
+                .AndWhere("A.WorkOrderID", workOrderId ?? ""));
+            if (order == null)
+                return null;
+            var products = new sms_WorkOrderProductsService().GetDynamicList(ParamQuery.Instance().Select("GoodNo,BrandName,Model,UsedTypeName,Name,ProductPic").AndWhere("BillNo", workOrderId));
+            return new { order, products, logs = new sms_serviceLogService().GetWorkOrderService(workOrderId) };
+        }
     }
 }

@@ -108,5 +108,53 @@ namespace Bralera.Models
                 query.AndWhere("WorkerCode", workerCode);
             return Page(query, keywords, status, pageIndex, pageSize, ref totalCount, ref pageCount, ref currIndex);
         }
+
+        /// <summary>
+        /// A page of the bookings of the user's organize (one booking when repairOrder is given),
+        /// keywords in mobile or name, status; totalCount, pageCount and currIndex as in
+        /// GetUserWXReportServiceList; totalMoney gets the sum of their prices.
+        /// </summary>
+        public List<object> GetWXReportServiceList(string repairOrder, string keywords, string organizeCode, int pageIndex, int pageSize, sys_user user,
+            ref int totalCount, ref int pageCount, ref int currIndex, ref int totalMoney, string status)
+        {
+            var query = ParamQuery.Instance()
+                .Select("RepairOrder,ConsumerName,WorkerCode,Mobile,Address,Area,Brand,Model,ServiceTime,Remark,Type,TypeName,Pic,ServiceStatus,totalPrice,CreateDate")
+                .AndWhere("Organize", user?.OrganizeCode ?? organizeCode ?? "");
+            if (!string.IsNullOrEmpty(repairOrder))
+                query.AndWhere("RepairOrder", repairOrder);
+            var list = Page(query, keywords, null, pageIndex, pageSize, ref totalCount, ref pageCount, ref currIndex);
+            totalMoney = Convert.ToInt32(list.Sum(r => Convert.ToDecimal((object)((dynamic)r).totalPrice ?? 0m)));
+            return list;
+        }
+
+        /// <summary>
+        /// Books a service (sms_WXRepair, status 0) for a consumer: what, where, device, model, the
+        /// seller and installer, pictures; isAddWork tells whether it is tied to a work order. 1 when written.
+        /// </summary>
+        public int RepairInsert(string mobile, string deviceNo, string address, string brand, string typeName, string type, string remark, string repairOrder,
+            string consumerId, string contactMobile, string model, string organize, string serviceTime, string consumerName, string workerCode, string vUrls,
+            string installAddress, string p18, string p19, string buyDate, string pUrls, string saleManMobile, string saleManName, string maintainId,
+            string p25, string p26, string area, dynamic materials, string workOrderId, out bool isAddWork, string p31, string billNo, string installMan)
+        {
+            isAddWork = !string.IsNullOrEmpty(workOrderId);
+            return Insert(ParamInsert.Instance()
+                .Column("RepairOrder", repairOrder)
+                .Column("ConsumerName", consumerName)
+                .Column("WorkerCode", string.IsNullOrEmpty(installMan) ? workerCode : installMan)
+                .Column("Mobile", string.IsNullOrEmpty(contactMobile) ? mobile : contactMobile)
+                .Column("Address", string.IsNullOrEmpty(installAddress) ? address : installAddress)
+                .Column("Area", area)
+                .Column("Brand", brand)
+                .Column("Model", model)
+                .Column("Organize", organize)
+                .Column("ServiceTime", serviceTime)
+                .Column("Remark", remark)
+                .Column("Type", type)
+                .Column("TypeName", typeName)
+                .Column("Pic", pUrls)
+                .Column("Video", vUrls)
+                .Column("ServiceStatus", "0")
+                .Column("CreateDate", DateTime.Now));
+        }
     }
 }

@@ -107,5 +107,49 @@ namespace Bralera.Models
                 counts[(string)row.ServiceType ?? ""] = System.Convert.ToInt32(row.Num);
             return counts;
         }
+
+        private static ParamQuery Settled(string servicePoint, string serviceType, string startDate, string endDate, string select)
+        {
+            var query = ParamQuery.Instance().Select(select)
+                .From("sms_WorkOrder A left join sys_code C on A.ServiceType=C.Code left join sms_ServicePointWorkOrderSettlement E on E.WorkOrderID=A.WorkOrderID "
+                    + "left join sms_WorkReview wr on A.WorkOrderID=wr.WorkOrderID")
+                .AndWhere("A.Status", "790").AndWhere("A.ServicePoint", servicePoint ?? "");
+            if (!string.IsNullOrEmpty(serviceType))
+                query.AndWhere("A.ServiceType", serviceType);
+            if (string.IsNullOrEmpty(startDate) && string.IsNullOrEmpty(endDate))
+                query.AndWhere("", "datediff(MONTH,wr.FinanceDate,GETDATE())=0", Cp.SQL);
+            if (!string.IsNullOrEmpty(startDate))
+                query.AndWhere("wr.FinanceDate", startDate, Cp.GreaterEqual);
+            if (!string.IsNullOrEmpty(endDate))
+                query.AndWhere("wr.FinanceDate", Convert.ToDateTime(endDate).AddDays(1), Cp.LessEqual);
+            return query;
+        }
+
+        /// <summary>The service point's finished (790) work orders settled in the period (this month when no dates), per service type: count and money.</summary>
+        public List<FinanceGroup> GetAgentFinanceGroupList(string serviceType, string startDate, string endDate, string servicePoint)
+        {
+            return GetDynamicList(Settled(servicePoint, serviceType, startDate, endDate,
+                    "A.ServiceType,C.Text as ServiceTypeName,count(distinct A.WorkOrderID) as count,isnull(sum(E.TotalMoney),0) as money")
+                .GroupBy("A.ServiceType,C.Text"))
+                .Select(r => new FinanceGroup { ServiceType = r.ServiceType, ServiceTypeName = r.ServiceTypeName, count = Convert.ToInt32((object)r.count), money = Convert.ToDecimal((object)r.money) })
+                .ToList();
+        }
+
+        /// <summary>A page of the service point's finished (790) work orders not settled yet (no finance date), in the period when given.</summary>
+        public dynamic GetAgentPendingSettlement(string servicePoint, string serviceType, string startDate, string endDate, int pageSize, int pageNum)
+        {
+            var query = ParamQuery.Instance()
+                .Select("A.WorkOrderID,A.ServiceType,C.Text as ServiceTypeName,A.FinishDate,D.Name,D.Mobile,H.DetailAddress")
+                .From("sms_WorkOrder A left join sys_code C on A.ServiceType=C.Code left join sms_Consumer D on A.ConsumerID=D.ConsumerID "
+                    + "left join sms_ConsumerAddress H on A.ConsumerAddressID=H.ID left join sms_WorkReview wr on A.WorkOrderID=wr.WorkOrderID")
+                .AndWhere("A.Status", "790").AndWhere("A.ServicePoint", servicePoint ?? "").AndWhere("wr.FinanceDate", null, Cp.Equal);
+            if (!string.IsNullOrEmpty(serviceType))
+                query.AndWhere("A.ServiceType", serviceType);
+            if (!string.IsNullOrEmpty(startDate))
+                query.AndWhere("A.FinishDate", startDate, Cp.GreaterEqual);
+            if (!string.IsNullOrEmpty(endDate))
+                query.AndWhere("A.FinishDate", Convert.ToDateTime(endDate).AddDays(1), Cp.Less);
+            return GetDynamicListWithPaging(query.OrderBy("A.FinishDate desc").Paging(pageNum, pageSize));
+        }
     }
 }

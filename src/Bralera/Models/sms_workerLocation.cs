@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using Bralera.Core;
 
@@ -69,6 +70,15 @@ namespace Bralera.Models
                 WorkerCode = workerCode, Lat = lat, Lng = lng, Speed = speedValue, Accuracy = accuracyValue,
                 CreatePerson = workerCode, CreateDate = DateTime.Now, RecordDate = DateTime.Now
             });
+        }
+
+        /// <summary>The worker's reported places between start and end (dates; today when empty), in time order.</summary>
+        public List<dynamic> GetLocation(string workerCode, string start, string end)
+        {
+            var from = string.IsNullOrEmpty(start) ? DateTime.Now.Date : Convert.ToDateTime(start);
+            var to = string.IsNullOrEmpty(end) ? from.Date.AddDays(1) : Convert.ToDateTime(end);
+            return GetDynamicList(ParamQuery.Instance().Select("ID,WorkerCode,Type,Lng,Lat,ProvinceName,CityName,TownName,DetailAddress,ResidenceTime,IsResidence,CreateDate")
+                .AndWhere("WorkerCode", workerCode ?? "").AndWhere("CreateDate", from, Cp.GreaterEqual).AndWhere("CreateDate", to, Cp.LessEqual).OrderBy("CreateDate,ID"));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Bralera.Core;
+using Bralera.Core.Enum;
 
 namespace Bralera.Models
 {
@@ -34,6 +35,20 @@ namespace Bralera.Models
                     .Column("HasCheck", msg.HasCheck)
                     .Column("ConsumerID", to));
             return rows;
+        }
+
+        /// <summary>A message of type to the organize (its ConsumerID) with the mini-program page url; sender and his organize are kept in WorkOrderID. Rows written.</summary>
+        public int SendMsg(string organizeCode, AgentMessageType type, string title, string url, string sender, string senderOrganize)
+        {
+            return Insert(ParamInsert.Instance()
+                .Column("Title", title)
+                .Column("Content", title)
+                .Column("OrderType", ((int)type).ToString())
+                .Column("Url", url)
+                .Column("WorkOrderID", sender)
+                .Column("CreateDate", DateTime.Now)
+                .Column("HasCheck", false)
+                .Column("ConsumerID", organizeCode));
         }
     }
 }

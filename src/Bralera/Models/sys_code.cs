@@ -171,5 +171,46 @@ namespace Bralera.Models
                 list.Insert(0, new { value = "", text = "全部" });
             return list;
         }
+
+        /// <summary>The enabled codes of a type for an organize (its own and the shared ones) as {value (Value), text, Seq}, in Seq order, read anew.</summary>
+        public List<dynamic> GetValueTextListByTypeNoCache(string codeType, string organize)
+        {
+            return GetDynamicList(OfOrganize(ParamQuery.Instance().Select("Value as value,Text as text,Seq")
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1), organize).OrderBy("Seq asc"));
+        }
+
+        /// <summary>The enabled codes of a type with a text as {value, text}, in Seq order.</summary>
+        public List<object> GetValueTextListByTypeNoNull(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
+                .AndWhere("Text", null, Cp.NotFitNULL).OrderBy("Seq asc")).Cast<object>().ToList();
+        }
+
+        /// <summary>The enabled top-level codes of a type (no ParentCode) as {value, text}, in Seq order.</summary>
+        public List<object> GetParentValueTextListByType(string codeType)
+        {
+            return GetParentValueTextListByTypeNoNull(codeType).Cast<object>().ToList();
+        }
+
+        /// <summary>The enabled brands (a type's codes) but the parts' brands (Value "PeiJian") as {value, text}.</summary>
+        public List<object> GetValueTextListByTypeNoPeiJianBrand(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
+                .AndWhere("Value", "PeiJian", w => "isnull(Value,'')<>" + w.Param()).OrderBy("Seq asc")).Cast<object>().ToList();
+        }
+
+        /// <summary>The enabled children of a code as {value, text}, in Seq order.</summary>
+        public List<object> GetValueTextListByParentCodeAndCode(string parentCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("ParentCode", parentCode).AndWhere("IsEnable", 1)
+                .OrderBy("Seq asc")).Cast<object>().ToList();
+        }
+
+        /// <summary>The company's pay accounts of a type: {value (the account, Value), text (its name), description (bank)}.</summary>
+        public List<object> GetPayAccountListByType(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code,Value as value,Text as text,Description as description").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
+                .OrderBy("Seq asc")).Cast<object>().ToList();
+        }
     }
 }

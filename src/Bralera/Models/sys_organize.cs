@@ -1,3 +1,5 @@
+using System.Linq;
+using System;
 using System.Collections.Generic;
 using Bralera.Core;
 
@@ -31,6 +33,7 @@ namespace Bralera.Models
         {
             public const string OrganizeCode = "OrganizeCode";
         }
+        public DateTime? CreateDate { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>
@@ -71,6 +74,63 @@ namespace Bralera.Models
         private static bool IsPoint(sys_organize organize)
         {
             return organize.IsServicePoint == true || organize.NetPointType == "02" || organize.NetPointType == "03";
+        }
+
+        /// <summary>The organizes the user may look at on the map (sys_userOrganizeMapLook) with their place.</summary>
+        public List<object> GetUserOrganizeMapLookInMap(string userCode)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("A.OrganizeCode,B.OrganizeName,B.PointAddress,B.PointManageMan,B.PointManageTel")
+                .From("sys_userOrganizeMapLook A inner join sys_organize B on B.OrganizeCode=A.OrganizeCode").AndWhere("A.UserCode", userCode)
+                .OrderBy("A.OrganizeCode")).Cast<object>().ToList();
+        }
+
+        /// <summary>The users of the viewer's map organizes who reported a place (sms_workerLocation) on the day.</summary>
+        public List<object> GetUserOnLine(string userCode, DateTime date)
+        {
+            return Located(userCode, date, true);
+        }
+
+        /// <summary>The users of the viewer's map organizes who reported no place on the day.</summary>
+        public List<object> GetUserOffLine(string userCode, DateTime date)
+        {
+            return Located(userCode, date, false);
+        }
+
+        private List<object> Located(string userCode, DateTime date, bool online)
+        {
+            var query = ParamQuery.Instance().Select("U.UserCode,U.UserName,U.OrganizeCode,B.OrganizeName")
+                .From("sys_user U inner join sys_userOrganizeMapLook A on A.OrganizeCode=U.OrganizeCode left join sys_organize B on B.OrganizeCode=U.OrganizeCode")
+                .AndWhere("A.UserCode", userCode)
+                .AndWhere("", date.Date, w => (online ? "" : "not ") + "exists (select 1 from sms_workerLocation L where L.WorkerCode=U.UserCode and L.CreateDate>="
+                    + w.Param() + " and L.CreateDate<" + w.Param(date.Date.AddDays(1)) + ")")
+                .OrderBy("U.UserCode");
+            return GetDynamicList(query).Cast<object>().ToList();
+        }
+
+        /// <summary>
+        /// A page of the work orders of the organize (its service point's, or of its consumers):
+        /// service type, days back (dateOffset), keywords (consumer name, mobile or order), status;
+        /// only the user's own customers when he sees only his own.
+        /// </summary>
+        public dynamic GetWorkOrderListByMobile(int pageSize, int pageNum, string organizeCode, string serviceTel, string serviceType, string dateOffset, string keywords,
+            string type, string status, string isBack, string industryType, sys_user user)
+        {
+            var query = ParamQuery.Instance()
+                .Select("A.WorkOrderID as ServiceNumber,A.CreateDate as CreateTime,A.ServiceType,C.Text as ServiceTypeName,A.Status,D.Text as StatusName,B.Name,B.Mobile,H.DetailAddress")
+                .From("sms_WorkOrder A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress H on H.ID=A.ConsumerAddressID "
+                    + "left join sys_code C on C.Code=A.ServiceType left join sys_code D on D.Code=A.Status")
+                .AndWhere("", organizeCode ?? "", w => "(A.ServicePoint=" + w.Param() + " or B.Organize=" + w.Param() + ")");
+            if (!string.IsNullOrEmpty(serviceType))
+                query.AndWhere("A.ServiceType", serviceType);
+            if (!string.IsNullOrEmpty(status))
+                query.AndWhere("A.Status", status);
+            if (int.TryParse(dateOffset, out var days) && days > 0)
+                query.AndWhere("A.CreateDate", DateTime.Now.Date.AddDays(-days), Cp.GreaterEqual);
+            if (!string.IsNullOrEmpty(keywords))
+                query.AndWhere("", "%" + keywords + "%", w => "(B.Name like " + w.Param() + " or B.Mobile like " + w.Param() + " or A.WorkOrderID like " + w.Param() + ")");
+            if (user != null && user.IsSelfView.GetValueOrDefault())
+                query.AndWhere("H.BusinessMan", user.UserCode);
+            return GetDynamicListWithPaging(query.OrderBy("A.CreateDate desc").Paging(pageNum, pageSize));
         }
     }
 }

@@ -125,6 +125,169 @@ namespace Bralera.Web.Areas.Sms.Models
             return page;
         }
 
+        /// <summary>The packages of a brand for a device's billing mode and product (goods of that product when given); the last two are not used.</summary>
+        public List<object> GetPackageList(string brand, string billingMode, string productCode, string usedType, string keyWords)
+        {
+            var query = PackageQuery();
+            if (!string.IsNullOrEmpty(brand))
+                query.AndWhere("A.UsedBrand", brand);
+            if (!string.IsNullOrEmpty(billingMode))
+                query.AndWhere("A.SaleType", billingMode);
+            if (!string.IsNullOrEmpty(productCode))
+                query.AndWhere("", productCode, w => "A.MaterialCode in (select BillNo from sms_PackageGoods where GoodNo=" + w.Param() + ")");
+            return Packages(query);
+        }
+
+        /// <summary>Offered materials with the stock (StockNum) of warehouse as S.</summary>
+        private static ParamQuery Stocked(string warehouse, string type, string usedBrand, string name)
+        {
+            var query = ParamQuery.Instance().Select(Fields + ",S.StockNum")
+                .From("wsi_warehouseStock S inner join sms_material A on A.MaterialCode=S.MaterialCode")
+                .AndWhere("S.WarehouseCode", warehouse ?? "").AndWhere("A.Deleted", 0).AndWhere("A.IsEnable", 1);
+            if (!string.IsNullOrEmpty(type))
+                query.AndWhere("A.EquipmentType", type);
+            if (!string.IsNullOrEmpty(usedBrand))
+                query.AndWhere("A.UsedBrand", usedBrand);
+            return Search(query, name, "A.MaterialName", "A.Model", "A.MaterialCode");
+        }
+
+        /// <summary>A page of the dealer's stock (equipment type, brand, name search; type of material when given).</summary>
+        public dynamic GetAgentWarehouseStock(sys_user user, sys_warehouse warehouse, string type, string usedBrand, string name, string warehouseType, string materialGroup, int pageIndex, int pageSize)
+        {
+            var query = Stocked(warehouse.WarehouseCode, type, usedBrand, name);
+            if (!string.IsNullOrEmpty(materialGroup))
+                query.AndWhere("A.MaterialType", materialGroup);
+            return Page(query, pageIndex, pageSize, null, null);
+        }
+
+        /// <summary>A page of what the warehouse above has in stock to apply for, at the materials' sale price.</summary>
+        public dynamic GetMaterial(sys_user user, sys_warehouse warehouse, string type, string usedBrand, string name, int pageNum, int pageSize)
+        {
+            return Page(Stocked(warehouse.WarehouseCode, type, usedBrand, name).AndWhere("S.StockNum", 0, Cp.Greater), pageNum, pageSize, null, null);
+        }
+
+        /// <summary>As GetMaterial, without the level price.</summary>
+        public dynamic GetMaterialNoLevelPrice(sys_user user, sys_warehouse warehouse, string type, string usedBrand, string name, int pageNum, int pageSize)
+        {
+            return Page(Stocked(warehouse.WarehouseCode, type, usedBrand, name), pageNum, pageSize, null, null);
+        }
+
+        /// <summary>A page of the upper warehouse's stock a level (standard) may apply for.</summary>
+        public dynamic GetMaterialStone(sys_warehouse warehouse, string standard, string usedBrand, string name, int pageNum, int pageSize)
+        {
+            return Page(Stocked(warehouse.WarehouseCode, null, usedBrand, name), pageNum, pageSize, null, null);
+        }
+
+        /// <summary>A page of the materials of an equipment type in the warehouse (package code, keyword search); total gets the count.</summary>
+        public dynamic GetAllMaterialForIndexListByWarehouse(string type, sys_user user, sys_warehouse warehouse, string code, string keyWords, int pageSize, int pageNum, ref int total)
+        {
+            var query = Stocked(warehouse?.WarehouseCode, type, null, keyWords);
+            if (!string.IsNullOrEmpty(code))
+                query.AndWhere("", code, InPackage);
+            var page = Page(query, pageNum, pageSize, null, null);
+            total = page.total;
+            return page.rows;
+        }
+
+        /// <summary>A page of the materials for a sales order (industry, equipment type, brand, keyword).</summary>
+        public dynamic GetSalesOrderMaterialPage(string industryType, string equipmentType, string usedBrand, string key, int pageSize, int pageNum)
+        {
+            var query = Search(Offered(), key, "A.MaterialName", "A.Model", "A.MaterialCode");
+            if (!string.IsNullOrEmpty(industryType))
+                query.AndWhere("A.MaterialType", industryType);
+            if (!string.IsNullOrEmpty(equipmentType))
+                query.AndWhere("A.EquipmentType", equipmentType);
+            if (!string.IsNullOrEmpty(usedBrand))
+                query.AndWhere("A.UsedBrand", usedBrand);
+            return Page(query, pageNum, pageSize, null, null);
+        }
+
+        /// <summary>A page of stock bills (table as A) matched by column = warehouse, with the name search, bill type (AuditState) and dates.</summary>
+        private dynamic Bills(string table, string column, string warehouse, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            var query = ParamQuery.Instance().Select("A.*").From(table + " A").AndWhere("A." + column, warehouse ?? "");
+            if (!string.IsNullOrEmpty(name))
+                query.AndWhere("", name, AnyLike("A.BillNo", "A.OrganizeName"));
+            if (!string.IsNullOrEmpty(billType))
+                query.AndWhere("A.AuditState", billType);
+            if (!string.IsNullOrEmpty(startDate))
+                query.AndWhere("A.CreateDate", startDate, Cp.GreaterEqual);
+            if (!string.IsNullOrEmpty(endDate))
+                query.AndWhere("A.CreateDate", Convert.ToDateTime(endDate).AddDays(1), Cp.Less);
+            return GetDynamicListWithPaging(query.OrderBy("A.CreateDate desc").Paging(pageIndex, pageSize));
+        }
+
+        /// <summary>The dealer's own stock applications.</summary>
+        public dynamic GetAgentAllTransfers(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_transfersapply", "Warehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>The stock applications of the dealers under him (to his warehouse).</summary>
+        public dynamic GetAgentBranchTransfers(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_transfersapply", "OutWarehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>The dealer's pickups.</summary>
+        public dynamic GetAgentPickupBills(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_pickup", "Warehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>The dealer's retail sales.</summary>
+        public dynamic GetAgentRetailsalesBills(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_retailsales", "Warehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>The dealer's returns to the warehouse above.</summary>
+        public dynamic GetAgentReturnedBills(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_recycling", "Warehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>The returns of the dealers under him (to his warehouse).</summary>
+        public dynamic GetAgentBranchReturnedBills(sys_warehouse warehouse, sys_user user, string name, string billType, string startDate, string endDate, int pageIndex, int pageSize)
+        {
+            return Bills("psi_recycling", "ReceiveWarehouse", warehouse.WarehouseCode, name, billType, startDate, endDate, pageIndex, pageSize);
+        }
+
+        /// <summary>A stock bill of table (its goods in table + "Goods") with its lines and their materials; null when unknown.</summary>
+        private object Detail(string table, string billNo)
+        {
+            var bill = GetDynamic(ParamQuery.Instance().Select("A.*").From(table + " A").AndWhere("A.BillNo", billNo ?? ""));
+            if (bill == null)
+                return null;
+            var goods = GetDynamicList(ParamQuery.Instance().Select("G.GoodNo,G.Num,G.Price,G.Money,B.MaterialName,B.Model,B.Pic,B.Unit")
+                .From(table + "Goods G left join sms_material B on B.MaterialCode=G.GoodNo").AndWhere("G.BillNo", billNo).OrderBy("G.GoodNo"));
+            return new { bill, goods };
+        }
+
+        /// <summary>A stock application with its goods.</summary>
+        public object GetAgentTransfersDetail(sys_warehouse warehouse, string billNo)
+        {
+            return Detail("psi_transfersapply", billNo);
+        }
+
+        /// <summary>A retail sale with its goods.</summary>
+        public object GetAgentRetailsalesDetail(sys_warehouse warehouse, string billNo)
+        {
+            return Detail("psi_retailsales", billNo);
+        }
+
+        /// <summary>A pickup with its goods.</summary>
+        public object GetAgentPickupDetail(sys_warehouse warehouse, string billNo)
+        {
+            return Detail("psi_pickup", billNo);
+        }
+
+        /// <summary>A return with its goods.</summary>
+        public object GetAgentReturnsDetail(sys_warehouse warehouse, string billNo)
+        {
+            return Detail("psi_recycling", billNo);
+        }
+
         /// <summary>Each package of the query with its goods (name and pieces).</summary>
         private List<object> Packages(ParamQuery query)
         {
