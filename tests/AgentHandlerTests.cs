@@ -55,6 +55,7 @@ namespace Bralera.Web.WebAPI.Tests
         {
             var empty = Post("SubmitTransfersapply", new { Moblie = Dealer, warehouseType = "1", materials = new object[0] });
             Assert.Equal("提交物料信息异常!", (string)empty.Json["msg"]);
+            Assert.Equal("账号不存在，请联系管理员!", (string)Post("SubmitTransfersapply", new { Moblie = "nobody", materials = new object[0] }).Json["msg"]);
             var bill = Ok(Post("SubmitTransfersapply", new { Moblie = Dealer, warehouseType = "1", materials = new[] { new { GoodNo = "M1", Num = "1" } } }));
             var token = Harness.SignIn(Hq, "HQ");
             Ok(Get("api=StockCheckInAudit&ispass=1&billno=" + bill + "&token=" + token));

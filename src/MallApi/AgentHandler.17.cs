@@ -24,7 +24,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select(@" C.*").From(@"sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B 
 on A.WarehouseCode=B.WarehouseCode INNER JOIN sys_warehouse C on 
 A.WarehouseCode=C.WarehouseCode")
-                .AndWhere("B.OrganizeCode",upOrganizeCode),true);
+                .AndWhere("B.OrganizeCode",upOrganizeCode),true) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(upwarehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "上级申领仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);

@@ -128,7 +128,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select("C.*")
                 .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode\r\n" +
                 "inner join sys_warehouse C on C.WarehouseCode=A.ParentCode ")
-                .AndWhere("B.OrganizeCode", memberUser.OrganizeCode), true);
+                .AndWhere("B.OrganizeCode", memberUser.OrganizeCode), true) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(org.WarehouseCode))
             {
                 Bralera.Utils.APIUtility.AjaxFail("0", "上级经销商仓库不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);

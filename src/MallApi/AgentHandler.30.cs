@@ -124,7 +124,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user sys_userModel = sys_userService.GetModel(ParamQuery.Instance()
                  .Select("UserCode,OrganizeCode")
                  .AndWhere("UserCode", UserCode)
-                 .AndWhere("IsEnable", "1"), true);
+                 .AndWhere("IsEnable", "1"), true) ?? new sys_user();
             // Stops with a 405 failure when no enabled user matches the token's worker code,
             // before any device query runs.
             if (string.IsNullOrEmpty(sys_userModel.UserCode))

@@ -14,7 +14,7 @@ namespace Bralera.Web.WebAPI.MallApi
         public void MyTeamList(HttpContext context, SecureWorker Secureuser)
         {
             string UserCode = Secureuser.WorkerCode;
-            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("UserCode,OrganizeCode").AndWhere("UserCode", UserCode).AndWhere("IsEnable", 1), true);
+            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("UserCode,OrganizeCode").AndWhere("UserCode", UserCode).AndWhere("IsEnable", 1), true) ?? new sys_user();
             // The lookup filters on IsEnable = 1, so a disabled account fails here just like a
             // missing one.
             if (string.IsNullOrEmpty(user.UserCode)) { APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context); return; }

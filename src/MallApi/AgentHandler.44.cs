@@ -17,7 +17,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var type = context.Request["type"];
 
             var result = new sys_userService().GetModel(ParamQuery.Instance()
-               .Select("UserCode,OrganizeCode").AndWhere("UserCode", usercode).AndWhere("IsEnable", 1));
+               .Select("UserCode,OrganizeCode").AndWhere("UserCode", usercode).AndWhere("IsEnable", 1)) ?? new sys_user();
             int t = 0;
             var result2 = new sys_userService().GetUserOrgnaize(usercode, ref t);
             if (string.IsNullOrEmpty(result.UserCode))
@@ -67,7 +67,7 @@ namespace Bralera.Web.WebAPI.MallApi
         public void GetParentWarehouseMaterial(HttpContext context) {
             string Moblie = context.Request["Moblie"];
             var result = new sys_userService().GetModel(ParamQuery.Instance()
-               .Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1));
+               .Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1)) ?? new sys_user();
             if (string.IsNullOrEmpty(result.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);
@@ -75,10 +75,10 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             sys_warehouse sys_warehouse = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("C.*").From(@"sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B 
                         on A.WarehouseCode=B.WarehouseCode INNER JOIN sys_warehouse C on 
-                        A.ParentCode=C.WarehouseCode").AndWhere("B.OrganizeCode", result.OrganizeCode));
+                        A.ParentCode=C.WarehouseCode").AndWhere("B.OrganizeCode", result.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(sys_warehouse.WarehouseCode)) {
                 sys_warehouse = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("*").From(@"sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B 
-                        on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", result.OrganizeCode));
+                        on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", result.OrganizeCode)) ?? new sys_warehouse();
                 if (string.IsNullOrEmpty(sys_warehouse.WarehouseCode))
                 {
                     APIUtility.AjaxFail("0", "上级申领仓库不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);
@@ -104,14 +104,14 @@ namespace Bralera.Web.WebAPI.MallApi
         {
             string Moblie = context.Request["Moblie"];
             var result = new sys_userService().GetModel(ParamQuery.Instance()
-               .Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1));
+               .Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1)) ?? new sys_user();
             if (string.IsNullOrEmpty(result.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);
                 return;
             }
             sys_warehouse sys_warehouse = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From(@"sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B 
-                        on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", result.OrganizeCode));
+                        on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", result.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(sys_warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "上级申领仓库不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);

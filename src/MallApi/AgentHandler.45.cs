@@ -25,7 +25,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string UserCode = data["Moblie"].ToString();
             sys_userService userServ = new sys_userService();
             sys_user user = userServ.GetModel(ParamQuery.Instance().Select("*")
-    .AndWhere("UserCode", UserCode), true);
+    .AndWhere("UserCode", UserCode), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);
@@ -34,7 +34,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouserServ = new sys_warehouseService();
             sys_warehouse warehouseModel = warehouserServ.GetModel(ParamQuery.Instance().Select("A.*")
                 .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                .AndWhere("B.OrganizeCode", user.OrganizeCode), true);
+                .AndWhere("B.OrganizeCode", user.OrganizeCode), true) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouseModel.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", System.Net.HttpStatusCode.MethodNotAllowed, context);

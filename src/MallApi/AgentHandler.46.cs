@@ -17,7 +17,7 @@ namespace Bralera.Web.WebAPI.MallApi
             JObject jo = JsonConvert.DeserializeObject<JObject>(json);
 
             var Moblie = jo["Moblie"].ToString();
-            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true);
+            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie).AndWhere("IsEnable", 1), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -42,7 +42,7 @@ namespace Bralera.Web.WebAPI.MallApi
             JObject jo = JsonConvert.DeserializeObject<JObject>(json);
 
             string Moblie = jo["Moblie"].ToString();
-            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true);
+            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -80,13 +80,13 @@ namespace Bralera.Web.WebAPI.MallApi
             JObject jo = JsonConvert.DeserializeObject<JObject>(json);
 
             string Moblie = jo["Moblie"].ToString();
-            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true);
+            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
                 return;
             }
-            var wh = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", user.OrganizeCode), true);
+            var wh = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", user.OrganizeCode), true) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(wh.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -107,7 +107,7 @@ namespace Bralera.Web.WebAPI.MallApi
         public void GetAgentShoppingCart(HttpContext context)
         {
             string Moblie = context.Request["Moblie"];
-            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true);
+            var user = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", Moblie), true) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!" + Moblie, HttpStatusCode.MethodNotAllowed, context);

@@ -39,7 +39,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_userService UService = new sys_userService();
             sys_user userInfo = UService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
             //判断账号是否存在
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
@@ -51,7 +51,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouse warehouseInfo = new sys_warehouseService().GetModel(ParamQuery.Instance()
                                                                             .Select("A.*")
                                                                             .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode));
+                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode)) ?? new sys_warehouse();
             //判断账号是否存在
             if (string.IsNullOrEmpty(warehouseInfo.WarehouseCode))
             {
@@ -108,7 +108,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_userService UService = new sys_userService();
             sys_user userInfo = UService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
             //判断账号是否存在
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
@@ -120,7 +120,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouse warehouseInfo = new sys_warehouseService().GetModel(ParamQuery.Instance()
                                                                             .Select("A.*")
                                                                             .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode));
+                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode)) ?? new sys_warehouse();
             //判断账号是否存在
             if (string.IsNullOrEmpty(warehouseInfo.WarehouseCode))
             {
@@ -190,7 +190,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_userService UService = new sys_userService();
             sys_user userInfo = UService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
             //判断账号是否存在
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
@@ -230,7 +230,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_userService UService = new sys_userService();
             sys_user userInfo = UService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
             //判断账号是否存在
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
@@ -242,7 +242,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouse warehouseInfo = new sys_warehouseService().GetModel(ParamQuery.Instance()
                                                                             .Select("A.*")
                                                                             .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode));
+                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode)) ?? new sys_warehouse();
             //判断账号是否存在
             if (string.IsNullOrEmpty(warehouseInfo.WarehouseCode))
             {
@@ -288,7 +288,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_userService UService = new sys_userService();
             sys_user userInfo = UService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
             //判断账号是否存在
             if (string.IsNullOrEmpty(userInfo.UserCode))
             {
@@ -300,7 +300,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouse warehouseInfo = new sys_warehouseService().GetModel(ParamQuery.Instance()
                                                                             .Select("A.*")
                                                                             .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode));
+                                                                            .AndWhere("B.OrganizeCode", userInfo.OrganizeCode)) ?? new sys_warehouse();
             //判断账号是否存在
             if (string.IsNullOrEmpty(warehouseInfo.WarehouseCode))
             {

@@ -22,7 +22,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string MicroOpenid = context.Request["MicroOpenid"];//微信授权
             sys_userService userService = new sys_userService();
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
-                .AndWhere("microopenid", MicroOpenid));
+                .AndWhere("microopenid", MicroOpenid)) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 return;
@@ -31,7 +31,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                                 .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                 .AndWhere("B.OrganizeCode", user.OrganizeCode)
-                );
+                ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -60,7 +60,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
                 .AndWhere("IsEnable", 1)
-                );
+                ) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -69,7 +69,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouseService = new sys_warehouseService();
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                       .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                      .AndWhere("B.OrganizeCode", user.OrganizeCode));
+                      .AndWhere("B.OrganizeCode", user.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -102,7 +102,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
                 .AndWhere("IsEnable", 1)
-                );
+                ) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -111,7 +111,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouseService = new sys_warehouseService();
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                       .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                      .AndWhere("B.OrganizeCode", user.OrganizeCode));
+                      .AndWhere("B.OrganizeCode", user.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -143,7 +143,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
                 .AndWhere("IsEnable", 1)
-                );
+                ) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -152,7 +152,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouseService = new sys_warehouseService();
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                       .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                      .AndWhere("B.OrganizeCode", user.OrganizeCode));
+                      .AndWhere("B.OrganizeCode", user.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -184,7 +184,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
                 .AndWhere("IsEnable", 1)
-                );
+                ) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -201,7 +201,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouseService = new sys_warehouseService();
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                       .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                      .AndWhere("B.OrganizeCode", user.OrganizeCode));
+                      .AndWhere("B.OrganizeCode", user.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 if (string.IsNullOrEmpty(organize.NetPointType) || string.IsNullOrEmpty(organize.NetPointType.TrimEnd()))
@@ -233,7 +233,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_user user = userService.GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", Moblie)
                 .AndWhere("IsEnable", 1)
-                );
+                ) ?? new sys_user();
             if (string.IsNullOrEmpty(user.UserCode))
             {
                 APIUtility.AjaxFail("0", "账号不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -242,7 +242,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sys_warehouseService warehouseService = new sys_warehouseService();
             sys_warehouse warehouse = warehouseService.GetModel(ParamQuery.Instance().Select("A.*")
                     .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
-                    .AndWhere("B.OrganizeCode", user.OrganizeCode));
+                    .AndWhere("B.OrganizeCode", user.OrganizeCode)) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);

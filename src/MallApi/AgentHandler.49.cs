@@ -18,7 +18,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var result = _sys_userService.GetModel(ParamQuery.Instance().Select("*")
 
                 .AndWhere("UserCode", UserCode)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
 
             if (string.IsNullOrEmpty(result.UserCode))
             {
@@ -30,7 +30,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select("A.*")
                  .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                     .AndWhere("B.OrganizeCode", result.OrganizeCode)
-                    );
+                    ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -53,7 +53,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var result = _sys_userService.GetModel(ParamQuery.Instance().Select("*")
 
                 .AndWhere("UserCode", UserCode)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
 
             if (string.IsNullOrEmpty(result.UserCode))
             {
@@ -65,7 +65,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select("A.*")
                  .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                     .AndWhere("B.OrganizeCode", result.OrganizeCode)
-                    );
+                    ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -88,7 +88,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var result = _sys_userService.GetModel(ParamQuery.Instance().Select("*")
 
                 .AndWhere("UserCode", UserCode)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
 
             if (string.IsNullOrEmpty(result.UserCode))
             {
@@ -100,7 +100,7 @@ namespace Bralera.Web.WebAPI.MallApi
              .Select("A.*")
               .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                  .AndWhere("B.OrganizeCode", result.OrganizeCode)
-                 );
+                 ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
@@ -122,7 +122,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var result = _sys_userService.GetModel(ParamQuery.Instance().Select("*")
 
                 .AndWhere("UserCode", UserCode)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
 
             if (string.IsNullOrEmpty(result.UserCode))
             {
@@ -142,7 +142,7 @@ namespace Bralera.Web.WebAPI.MallApi
              .Select("A.*")
               .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                  .AndWhere("B.OrganizeCode", result.OrganizeCode)
-                 );
+                 ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 if(string.IsNullOrEmpty(organizeModel.NetPointType) || string.IsNullOrEmpty(organizeModel.NetPointType.Trim()))
@@ -172,7 +172,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var result = _sys_userService.GetModel(ParamQuery.Instance().Select("*")
 
                 .AndWhere("UserCode", UserCode)
-                .AndWhere("IsEnable", 1));
+                .AndWhere("IsEnable", 1)) ?? new sys_user();
 
             if (string.IsNullOrEmpty(result.UserCode))
             {
@@ -184,7 +184,7 @@ namespace Bralera.Web.WebAPI.MallApi
             .Select("A.*")
              .From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ")
                 .AndWhere("B.OrganizeCode", result.OrganizeCode)
-                );
+                ) ?? new sys_warehouse();
             if (string.IsNullOrEmpty(warehouse.WarehouseCode))
             {
                 APIUtility.AjaxFail("0", "仓库不存在，请联系管理员!", HttpStatusCode.MethodNotAllowed, context);
