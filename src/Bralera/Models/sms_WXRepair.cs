@@ -137,24 +137,8 @@ namespace Bralera.Models
             string p25, string p26, string area, dynamic materials, string workOrderId, out bool isAddWork, string p31, string billNo, string installMan)
         {
             isAddWork = !string.IsNullOrEmpty(workOrderId);
-            return Insert(ParamInsert.Instance()
-                .Column("RepairOrder", repairOrder)
-                .Column("ConsumerName", consumerName)
-                .Column("WorkerCode", string.IsNullOrEmpty(installMan) ? workerCode : installMan)
-                .Column("Mobile", string.IsNullOrEmpty(contactMobile) ? mobile : contactMobile)
-                .Column("Address", string.IsNullOrEmpty(installAddress) ? address : installAddress)
-                .Column("Area", area)
-                .Column("Brand", brand)
-                .Column("Model", model)
-                .Column("Organize", organize)
-                .Column("ServiceTime", serviceTime)
-                .Column("Remark", remark)
-                .Column("Type", type)
-                .Column("TypeName", typeName)
-                .Column("Pic", pUrls)
-                .Column("Video", vUrls)
-                .Column("ServiceStatus", "0")
-                .Column("CreateDate", DateTime.Now));
+            return RepairInsertXiu(consumerName, string.IsNullOrEmpty(installMan) ? workerCode : installMan, string.IsNullOrEmpty(contactMobile) ? mobile : contactMobile,
+                string.IsNullOrEmpty(installAddress) ? address : installAddress, area, brand, model, organize, serviceTime, remark, type, typeName, pUrls, vUrls, repairOrder);
         }
     }
 }
