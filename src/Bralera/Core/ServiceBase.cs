@@ -171,6 +171,12 @@ namespace Bralera.Core
             }
             return (max + Math.Max(step, 1)).ToString();
         }
+
+        /// <summary>As above; KeyType.MONTH puts year and month (yyyymm) after the prefix. db is the caller's unit of work, if any.</summary>
+        public string GetModelKey(KeyType type, string field, string prefix, string format, int length, IDbContext db)
+        {
+            return GetModelKey(type, field, prefix, type == KeyType.MONTH && string.IsNullOrEmpty(format) ? "yyyymm" : format, length);
+        }
     }
 
     /// <summary>A service whose rows are read as the entity T.</summary>

@@ -14,7 +14,7 @@ namespace Bralera.Models
             public const string errormessage = "errormessage";
             public const string stacktrace = "stacktrace";
             public const string errorlevel = "errorlevel";
-        }
+    }
     }
 
     /// <summary>Errors the handlers log (table app_error_log).</summary>

@@ -29,7 +29,12 @@ namespace Bralera.Models
         public static class _
         {
             public const string ID = "ID";
-        }
+            public const string Organize = "Organize";
+            public const string BusinessMan = "BusinessMan";
+            public const string IsTransfer = "IsTransfer";
+            public const string TransferState = "TransferState";
+            public const string TransferOldState = "TransferOldState";
+    }
         public string Address { get; set; }
     }
 

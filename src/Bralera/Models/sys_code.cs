@@ -259,5 +259,41 @@ namespace Bralera.Models
                 query.AndWhere("Code", brand, w => w.Column + " in (select UsedType from sms_material where Deleted=0 and UsedBrand=" + w.Param() + ")");
             return GetDynamicList(query).Cast<object>().ToList();
         }
+
+        /// <summary>
+        /// A new key for column of sys_code; rule "maxplus": the highest numeric key plus step.
+        /// </summary>
+        public string GetNewKey(string column, string rule, int step)
+        {
+            var keys = GetDynamicList(ParamQuery.Instance().Select(column + " as k"));
+            long max = 0;
+            foreach (var row in keys)
+            {
+                if (long.TryParse(Convert.ToString(row.k), out long value) && value > max)
+                    max = value;
+            }
+            return (max + Math.Max(step, 1)).ToString();
+        }
+
+        /// <summary>The enabled codes of a type for an organize (its own and the shared ones) as {value (Value), text, Seq}, in Seq order, read anew.</summary>
+        public List<dynamic> GetValueTextListByTypeNoCache(string codeType, string organize)
+        {
+            return GetDynamicList(OfOrganize(ParamQuery.Instance().Select("Value as value,Text as text,Seq")
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1), organize).OrderBy("Seq asc"));
+        }
+
+        /// <summary>The enabled codes of a type with a text as {value, text}, in Seq order.</summary>
+        public List<object> GetValueTextListByTypeNoNull(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
+                .AndWhere("Text", null, Cp.NotFitNULL).OrderBy("Seq asc")).Cast<object>().ToList();
+        }
+
+        /// <summary>The company's pay accounts of a type: {value (the account, Value), text (its name), description (bank)}.</summary>
+        public List<object> GetPayAccountListByType(string codeType)
+        {
+            return GetDynamicList(ParamQuery.Instance().Select("Code,Value as value,Text as text,Description as description").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
+                .OrderBy("Seq asc")).Cast<object>().ToList();
+        }
     }
 }

@@ -16,6 +16,8 @@ namespace Bralera.Core.Enum
         /// <summary>Prefix and a new GUID (32 hex digits).</summary>
         Guid,
         /// <summary>Prefix, the current time to the second (yyyyMMddHHmmss), then a running number.</summary>
-        Time
+        Time,
+        /// <summary>Prefix, year and month (yyyyMM), then a running number.</summary>
+        MONTH
     }
 }
