@@ -7,6 +7,7 @@ using System.Text;
 using Bralera.Messages;
 using Bralera.Models;
 using Bralera.WeChat.MP.app;
+using Stubs.WeChat;
 using Bralera.Web.WebAPI.API;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -100,11 +101,11 @@ namespace Bralera.Web.WebAPI.Tests
         {
             var token = Harness.SignIn("W300", "ORG1");
             Harness.Clear("sms_WorkerWXFormInfo");
-            WXAppAPI.IssueCode("c1", "open1", "union1", "sk1");
-            Assert.Equal("open1", (string)Post("api=PostCode", "code=c1").Json["data"]);
-            Assert.Null((string)Post("api=PostCode", "code=c1").Json["data"]);
-            WXAppAPI.IssueCode("c2", "open2", "union2", "sk2");
-            Assert.Equal("union2", (string)Post("api=PostModelCode", "code=c2").Json["data"]["openId"]);
+            var app = System.Configuration.ConfigurationManager.AppSettings["WxMiniAppID"];
+            var c1 = MiniProgram.Login(app, "open1", "union1");
+            Assert.Equal("open1", (string)Post("api=PostCode", "code=" + c1).Json["data"]);
+            Assert.Null((string)Post("api=PostCode", "code=" + c1).Json["data"]);
+            Assert.Equal("union2", (string)Post("api=PostModelCode", "code=" + MiniProgram.Login(app, "open2", "union2")).Json["data"]["openId"]);
             Assert.Equal("code 不能为空!", Msg(Post("api=PostModelCode", "")));
 
             using (var aes = Aes.Create())

@@ -1,5 +1,5 @@
-// Stand-in for the WeChat mini-program server API client: login codes (jscode2session) a test
-// issues, mini-program code images, and its WeChat Pay part (see WeChatPay.cs). Records every call.
+// Stand-in for the WeChat mini-program server API client: login codes (jscode2session, answered by
+// MiniProgram.cs), mini-program code images, and its WeChat Pay part (see WeChatPay.cs). Records every call.
 using System.Collections;
 using Stubs.WeChat;
 using System.Collections.Generic;
@@ -27,36 +27,23 @@ namespace Bralera.WeChat.MP.app
         {
             return WeChatPay.UnifiedOrder(AppId, mchId, key, body, outTradeNo, totalFee, ip, notifyUrl, openId, charset);
         }
-        private static readonly Dictionary<string, Dictionary<string, string>> Codes = new Dictionary<string, Dictionary<string, string>>();
         /// <summary>"method AppId argument…" of every call.</summary>
         public static readonly List<string> Calls = new List<string>();
 
-        /// <summary>WeChat hands a user of the mini program a login code (wx.login).</summary>
-        public static void IssueCode(string code, string openId, string unionId, string sessionKey)
-        {
-            lock (Codes)
-                Codes[code] = new Dictionary<string, string> { { "openid", openId }, { "unionid", unionId }, { "session_key", sessionKey } };
-        }
-
-        /// <summary>The user's openid, unionid and session_key for a login code (usable once), or errcode and errmsg.</summary>
+        /// <summary>The user's openid, unionid and session_key for a login code (usable once), or errcode and errmsg (MiniProgram answers).</summary>
         public Dictionary<string, string> JsCode2Session(string code)
         {
-            lock (Codes)
-            {
-                Calls.Add("jscode2session " + AppId + " " + code);
-                if (string.IsNullOrEmpty(AppId) || string.IsNullOrEmpty(AppSecret))
-                    return Error("40013", "invalid appid");
-                if (code == null || !Codes.TryGetValue(code, out var session))
-                    return Error("40029", "invalid code");
-                Codes.Remove(code);
-                return new Dictionary<string, string>(session);
-            }
+            var answer = Newtonsoft.Json.Linq.JObject.Parse(MiniProgram.JsCode2Session(AppId, AppSecret, code));
+            var result = new Dictionary<string, string>();
+            foreach (var field in answer.Properties())
+                result[field.Name] = (string)field.Value;
+            return result;
         }
 
         /// <summary>The code image that opens page with scene: here the bits of "page?scene" drawn as 4-pixel modules.</summary>
         public Image GetWXACodeUnlimited(string page, string scene)
         {
-            lock (Codes)
+            lock (Calls)
                 Calls.Add("getwxacodeunlimit " + AppId + " " + page + " " + scene);
             var bytes = Encoding.UTF8.GetBytes(page + "?" + scene);
             var side = 1;
@@ -71,11 +58,6 @@ namespace Bralera.WeChat.MP.app
                         g.FillRectangle(Brushes.Black, i % side * 4, i / side * 4, 4, 4);
             }
             return image;
-        }
-
-        private static Dictionary<string, string> Error(string code, string message)
-        {
-            return new Dictionary<string, string> { { "errcode", code }, { "errmsg", message } };
         }
 
         static void Record(string call)
