@@ -2312,7 +2312,9 @@ CREATE TABLE psi_transfer (
   ApprovePerson VARCHAR(50),
   ApproveDate   DATETIME,
   CreatePerson  VARCHAR(50),
-  CreateDate    DATETIME
+  CreateDate    DATETIME,
+  WarehouseCode VARCHAR(50),
+  BillDate      DATETIME
 );
 
 CREATE TABLE psi_transferGoods (
@@ -2340,7 +2342,8 @@ CREATE TABLE psi_pickup (
   CreateDate    DATETIME,
   MobilePerson  VARCHAR(50),
   Mobile        VARCHAR(20),
-  DetailAddress VARCHAR(500)
+  DetailAddress VARCHAR(500),
+  ReceiveWarehouse VARCHAR(50)
 );
 
 CREATE TABLE psi_pickupGoods (
@@ -2422,7 +2425,8 @@ CREATE TABLE psi_warehousing (
   CreateDate    DATETIME,
   OutBillNo        VARCHAR(50),
   LogisticsCompany VARCHAR(100),
-  LogisticsBillNo  VARCHAR(100)
+  LogisticsBillNo  VARCHAR(100),
+  ComeinDate    DATETIME
 );
 
 CREATE TABLE psi_warehousingGoods (
@@ -2442,7 +2446,9 @@ CREATE TABLE sms_AgentStandard (
   BuyingPrice       DECIMAL(18,2),
   ConfirmPrice      DECIMAL(18,2),
   RecommendPrize    DECIMAL(18,2),
-  OrderNum          INT
+  OrderNum          INT,
+  PolicyTitle   VARCHAR(200),
+  PolicyContent TEXT
 );
 
 CREATE TABLE sms_AgentAccount (
@@ -2485,7 +2491,8 @@ CREATE TABLE sms_AgentWithDraw (
   WithDrawRowPayID VARCHAR(50),
   IsDelete         TINYINT(1) DEFAULT 0,
   CreatePerson     VARCHAR(50),
-  CreateDate       DATETIME
+  CreateDate       DATETIME DEFAULT CURRENT_TIMESTAMP,
+  AuditDate        DATETIME
 );
 
 CREATE TABLE sms_AgentWithDrawPay (
@@ -2545,7 +2552,10 @@ CREATE TABLE gc_Retailsales (
   CreatePerson  VARCHAR(50),
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
-  UpdateDate    DATETIME
+  UpdateDate    DATETIME,
+  Designer      VARCHAR(50),
+  KingdeeSaleManID VARCHAR(50),
+  KingdeeSaleManDepartment VARCHAR(50)
 );
 
 CREATE TABLE gc_RetailsalesGoods (
@@ -2554,7 +2564,12 @@ CREATE TABLE gc_RetailsalesGoods (
   GoodNo  VARCHAR(50),
   Num     DECIMAL(18,2),
   Price   DECIMAL(18,2),
-  Money   DECIMAL(18,2)
+  Money   DECIMAL(18,2),
+  UnitPrice  DECIMAL(18,2),
+  SalesPrice DECIMAL(18,2),
+  DealPrice  DECIMAL(18,2),
+  ReportNum  DECIMAL(18,2),
+  InstallNum DECIMAL(18,2)
 );
 
 CREATE TABLE gc_RetailsalesPayLog (
@@ -2572,14 +2587,20 @@ CREATE TABLE gc_RetailsalesPayLog (
   PayPerson     VARCHAR(50),
   PayRemark     VARCHAR(500),
   IsRefund      TINYINT(1),
-  RefundRemark  VARCHAR(500),
+  ReFoundReason VARCHAR(500),
   Source        VARCHAR(50),
   State         INT,
   Deleted       TINYINT(1) NOT NULL DEFAULT 0,
   CreatePerson  VARCHAR(50),
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
-  UpdateDate    DATETIME
+  UpdateDate    DATETIME,
+  ID            INT NOT NULL AUTO_INCREMENT UNIQUE,
+  Remark        VARCHAR(500),
+  IsDeposit     TINYINT(1),
+  StatusName    VARCHAR(50),
+  AuditReason   VARCHAR(500),
+  ReFoundDate   DATETIME
 );
 
 CREATE TABLE gc_RetailsalesFilesEdit (
@@ -2587,6 +2608,7 @@ CREATE TABLE gc_RetailsalesFilesEdit (
   ConsumerID    VARCHAR(50),
   ConsumerAddressId INT,
   WorkOrderID   VARCHAR(50),
+  BillNo        VARCHAR(50),
   FileName      VARCHAR(200),
   FileType      VARCHAR(50),
   FileSource    VARCHAR(50),

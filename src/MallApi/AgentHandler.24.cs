@@ -27,6 +27,7 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(Date))
             {
                 APIUtility.AjaxFail("0", "日期不能为空值!", HttpStatusCode.MethodNotAllowed, context);
+                return;
             }
             // Looks the caller up by worker code among enabled users only. Every figure below is
             // scoped by this user's OrganizeCode, so a disabled or unknown account falls through
@@ -173,6 +174,7 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(Date))
             {
                 APIUtility.AjaxFail("0", "日期不能为空值!", HttpStatusCode.MethodNotAllowed, context);
+                return;
             }
             sys_user suser= new sys_userService().GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1));
@@ -276,6 +278,7 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(Date))
             {
                 APIUtility.AjaxFail("0", "日期不能为空值!", HttpStatusCode.MethodNotAllowed, context);
+                return;
             }
             sys_user suser= new sys_userService().GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1));

@@ -17,6 +17,7 @@ namespace Bralera.Web.WebAPI.MallApi
             if (string.IsNullOrEmpty(date))
             {
                 APIUtility.AjaxFail("0","日期不能为空值!",context:context);
+                return;
             }
             sys_userService sys = new sys_userService();
             var User = sys.GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable",1));

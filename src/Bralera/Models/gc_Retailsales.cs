@@ -18,13 +18,13 @@ namespace Bralera.Models
             billNo = PsiStock.NewBillNo("XS", "gc_Retailsales");
             using (var db = Db.Context().UseTransaction(true))
             {
-                PsiStock.AddGoods(db, "gc_RetailsalesGoods", billNo, materials);
+                AddGoods(db, billNo, materials);
                 var contract = Money(body, "ContractMoney");
                 var other = Money(body, "AddOtherMoney");
                 db.Sql("insert into gc_Retailsales (BillNo,ConsumerID,ConsumerAddressId,ContractMoney,AddOtherMoney,PayMoney,NotPayMoney,ContractPic,Remark,Organize,DoPerson,AuditState,paystatus,Deleted,CreatePerson,CreateDate) "
-                    + "values (@0,@1,@2,@3,@4,0,@5,@6,@7,@8,@9,'wait','0',0,@9,@10)",
+                    + "values (@0,@1,@2,@3,@4,0,@5,@6,@7,@8,@9,'wait','0',0,@11,@10)",
                     billNo, (string)body["ConsumerID"], AddressId(body), contract, other, contract + other, (string)body["ContractPic"], (string)body["Remark"],
-                    user.OrganizeCode, user.UserCode, DateTime.Now).Execute();
+                    user.OrganizeCode, "0|" + user.UserCode, DateTime.Now, user.UserCode).Execute();
                 db.Commit();
             }
             return 1;
@@ -55,10 +55,28 @@ namespace Bralera.Models
                 if (materials != null && materials.Count > 0)
                 {
                     db.Sql("delete from gc_RetailsalesGoods where BillNo=@0", billNo).Execute();
-                    PsiStock.AddGoods(db, "gc_RetailsalesGoods", billNo, materials);
+                    AddGoods(db, billNo, materials);
                 }
                 db.Commit();
                 return 1;
+            }
+        }
+
+        /// <summary>
+        /// Writes the order lines (GoodNo or MaterialCode, Num, DealPrice): UnitPrice and SalesPrice
+        /// are the material's sale price, the deal price that price when none is given.
+        /// </summary>
+        private static void AddGoods(IDbContext db, string billNo, dynamic materials)
+        {
+            foreach (var item in materials)
+            {
+                string goodNo = (string)(item["GoodNo"] ?? item["MaterialCode"]);
+                decimal num = Convert.ToDecimal((string)(item["Num"] ?? item["num"]) ?? "0");
+                decimal unit = db.Sql("select SalePrice from sms_material where MaterialCode=@0", goodNo).QuerySingle<decimal?>() ?? 0;
+                var dealText = (string)item["DealPrice"];
+                decimal deal = string.IsNullOrEmpty(dealText) ? unit : Convert.ToDecimal(dealText);
+                db.Sql("insert into gc_RetailsalesGoods (BillNo,GoodNo,Num,UnitPrice,SalesPrice,DealPrice,Price,Money) values (@0,@1,@2,@3,@3,@4,@4,@5)",
+                    billNo, goodNo, num, unit, deal, num * deal).Execute();
             }
         }
 
@@ -83,6 +101,22 @@ namespace Bralera.Models
         public string BillNo { get; set; }
         public string ConsumerID { get; set; }
         public int? ConsumerAddressId { get; set; }
+        public decimal? ContractMoney { get; set; }
+        public decimal? AddOtherMoney { get; set; }
+        public decimal? PayMoney { get; set; }
+        public decimal? NotPayMoney { get; set; }
+        public string PayProgess { get; set; }
+        public string ContractPic { get; set; }
+        public string CasePic { get; set; }
+        public string Remark { get; set; }
+        public string Designer { get; set; }
+        public string AuditState { get; set; }
+        public string AuditReason { get; set; }
+        public string AuditPerson { get; set; }
+        public DateTime? AuditDate { get; set; }
+        public string KingdeeSaleManID { get; set; }
+        public string KingdeeSaleManDepartment { get; set; }
+        public DateTime? CreateDate { get; set; }
 
         /// <summary>Column names.</summary>
         public static class _

@@ -58,7 +58,7 @@ namespace Bralera.Models
                 var log = own.Sql("select PayMoney,BillNo from gc_RetailsalesPayLog where PayLogBillNo=@0 and Deleted=0 and (IsRefund is null or IsRefund=0)", payLogBillNo).QuerySingle();
                 if (log == null)
                     return 0;
-                own.Sql("update gc_RetailsalesPayLog set IsRefund=1,RefundRemark=@0,UpdatePerson=@1,UpdateDate=@2 where PayLogBillNo=@3", remark, userCode, DateTime.Now, payLogBillNo).Execute();
+                own.Sql("update gc_RetailsalesPayLog set IsRefund=1,ReFoundReason=@0,ReFoundDate=@2,UpdatePerson=@1,UpdateDate=@2 where PayLogBillNo=@3", remark, userCode, DateTime.Now, payLogBillNo).Execute();
                 if (!string.IsNullOrEmpty((string)log.BillNo))
                     Pay(own, (string)log.BillNo, -(decimal)(log.PayMoney ?? 0m));
                 own.Commit();

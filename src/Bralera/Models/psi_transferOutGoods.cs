@@ -23,7 +23,7 @@ namespace Bralera.Models
                     Convert.ToString(status["status"]), Convert.ToString(status["comment"]), workerCode, DateTime.Now, billNo).Execute();
                 PsiStock.Move(db, "psi_transferOutGoods", billNo, (string)bill.Warehouse, null);
                 var transferNo = PsiStock.NewBillNo("DB", "psi_transfer");
-                db.Sql("insert into psi_transfer (BillNo,SourceBillNo,OutWarehouse,Warehouse,Organize,TotalMoney,ApproveState,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,'wait',@6,@7)",
+                db.Sql("insert into psi_transfer (BillNo,SourceBillNo,OutWarehouse,Warehouse,WarehouseCode,Organize,TotalMoney,ApproveState,CreatePerson,CreateDate,BillDate) values (@0,@1,@2,@3,@3,@4,@5,'wait',@6,@7,@7)",
                     transferNo, billNo, (string)bill.Warehouse, (string)bill.ReceiveWarehouse, (string)bill.Organize, (decimal?)bill.TotalMoney, workerCode, DateTime.Now).Execute();
                 PsiStock.CopyGoods(db, "psi_transferOutGoods", billNo, "psi_transferGoods", transferNo);
                 db.Commit();

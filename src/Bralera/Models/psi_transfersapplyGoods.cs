@@ -127,7 +127,7 @@ namespace Bralera.Models
             using (var db = Db.Context().UseTransaction(true))
             {
                 decimal total = PsiStock.AddGoods(db, "psi_pickupGoods", billNo, materials);
-                db.Sql("insert into psi_pickup (BillNo,Warehouse,Organize,Remark,MobilePerson,Mobile,DetailAddress,TotalMoney,AuditState,BillDate,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,@7,'wait',@8,@9,@8)",
+                db.Sql("insert into psi_pickup (BillNo,Warehouse,ReceiveWarehouse,Organize,Remark,MobilePerson,Mobile,DetailAddress,TotalMoney,AuditState,BillDate,CreatePerson,CreateDate) values (@0,@1,@1,@2,@3,@4,@5,@6,@7,'wait',@8,@9,@8)",
                     billNo, warehouse.WarehouseCode, user.OrganizeCode, (string)body["remark"], (string)body["MobilePerson"], (string)body["Mobile"], (string)body["DetailAddress"],
                     total, DateTime.Now, user.UserCode).Execute();
                 db.Commit();

@@ -18,7 +18,7 @@ namespace Bralera.Models
                 if (db.Sql("select count(*) from psi_salesOutbound where BillNo=@0", outBillNo).QuerySingle<int>() == 0)
                     return 0;
                 var billNo = PsiStock.NewBillNo("RK", "psi_warehousing");
-                db.Sql("insert into psi_warehousing (BillNo,OutBillNo,Warehouse,Organize,Remark,LogisticsCompany,LogisticsBillNo,AuditState,BillDate,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,'wait',@7,@8,@7)",
+                db.Sql("insert into psi_warehousing (BillNo,OutBillNo,Warehouse,Organize,Remark,LogisticsCompany,LogisticsBillNo,AuditState,BillDate,ComeinDate,CreatePerson,CreateDate) values (@0,@1,@2,@3,@4,@5,@6,'wait',@7,@7,@8,@7)",
                     billNo, outBillNo, warehouse.WarehouseCode, user.OrganizeCode, remark, logisticsCompany, logisticsBillNo, DateTime.Now, user.UserCode).Execute();
                 PsiStock.CopyGoods(db, "psi_salesOutGoods", outBillNo, "psi_warehousingGoods", billNo);
                 db.Commit();
