@@ -24,7 +24,7 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sms_material (MaterialCode,MaterialName,MaterialType,SalePrice,Deleted,IsEnable) values ('M1','Filter','IT',10,0,1),('M2','Pump','XX',10,0,1)");
             Harness.Exec("insert into sms_Consumer (ConsumerID,Name,Mobile,Organize,CreateDate) values ('C1','Wang','13700000001','D1',now())");
             Harness.Exec("insert into sms_AgentAccount (OrganizeCode,CanDrawMoneySum,PrepareDrawMoneySum,AlreadyDrawMoneySum) values ('D1',50,0,0)");
-            Harness.Exec("insert into sms_AgentCommission (RowId,OrganizeCode,CommissionType,CommissionFee,IsAudi,CreateDate) values ('R1','D1','02',20,1,now()),('R2','D1','02',30,1,now())");
+            Harness.Exec("insert into sms_AgentCommission (RowId,OrganizeCode,CommissionType,CommissionFee,IsAudi,WithDrawMoneyState,CreateDate) values ('R1','D1','02',20,1,'0',now()),('R2','D1','02',30,1,'0',now())");
             token = Harness.SignIn(Seller, "D1");
         }
 
@@ -92,6 +92,7 @@ namespace Bralera.Web.WebAPI.Tests
         {
             var account = JObject.Parse(Harness.Http("/MallApi/AgentHandler.ashx?api=GetAgentAccount&token=" + token).Body)["data"];
             Assert.Equal("50.00", (string)account["total"]);
+            Assert.Equal("待提现", (string)Ok(Get("api=ProfitHistory&ButtonType=1"))[0]["WithDrawMoneyState"]);
             var body = new { RowIdList = new[] { new { RowId = "R1" }, new { RowId = "R2" } }, BankAccount = "6222", BankUserName = "Li", sumPrice = "50", InvoiceClass = "1" };
             Ok(Post("WithDrawMoney", body));
             Assert.Equal(50m, Money("select PrepareDrawMoneySum from sms_AgentAccount where OrganizeCode='D1'"));
@@ -101,6 +102,7 @@ namespace Bralera.Web.WebAPI.Tests
             var record = records["Item2"].Single();
             Assert.Equal("待处理", (string)record["AuditState"]);
             Assert.Equal(2, record["detaillist"].Count());
+            Assert.Equal("提现中", (string)Ok(Get("api=ProfitHistory&ButtonType=2"))[1]["WithDrawMoneyState"]);
 
             var draw = (string)record["RowId"];
             Ok(Post("WithDrawMoneyPay", new { RowIdList = new[] { new { RowId = draw, OrganizeCode = "D1" } }, PayMoney = "50", sumPrice = "50", PayTime = "2024-05-02" }));
