@@ -94,7 +94,8 @@ CREATE TABLE sys_user (
   OrganizeName VARCHAR(100),
   CreatePerson VARCHAR(50),
   CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP,
-  Email        VARCHAR(100)
+  Email        VARCHAR(100),
+  PositionCode VARCHAR(50)
 );
 
 CREATE TABLE sys_code (
@@ -146,7 +147,7 @@ CREATE TABLE sys_organize (
   PointAddress   VARCHAR(500),
   Industry       VARCHAR(200),
   IndustryName   VARCHAR(500),
-  IsPractice     VARCHAR(10),
+  IsPractice     TINYINT(1),
   ServiceMeasures VARCHAR(10),
   IsUsedMaterial TINYINT(1),
   IsValidPoint   TINYINT(1),
@@ -170,11 +171,10 @@ CREATE TABLE sys_organize (
   FRAccountPic   VARCHAR(500),
   IsPhotoPosition VARCHAR(10),
   AuditDate      DATETIME,
-  CreateDate     DATETIME,
+  CreateDate     DATETIME DEFAULT CURRENT_TIMESTAMP,
   OrganizeLevelName VARCHAR(50),
   Type           VARCHAR(20),
   State          VARCHAR(20),
-  FrontOrganize  VARCHAR(50),
   TakeGoodsAddress VARCHAR(500),
   TakeGoodsPerson  VARCHAR(50),
   TakeGoodsPhone   VARCHAR(20),
@@ -2442,7 +2442,8 @@ CREATE TABLE sms_AgentStandard (
   BuyingPrice       DECIMAL(18,2),
   ConfirmPrice      DECIMAL(18,2),
   RecommendPrize    DECIMAL(18,2),
-  OrderNum          INT
+  OrderNum          INT,
+  Remark            VARCHAR(500)
 );
 
 CREATE TABLE sms_AgentAccount (

@@ -50,7 +50,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             var w = new sys_warehouseService().GetDynamic(ParamQuery.Instance()
                                 .Select("MoneyLimited,UsedLimited")
                                 .From(" sys_warehouse a left join sys_warehouseOrganizeMap b on a.WarehouseCode = b.WarehouseCode  ")
-                                .AndWhere("OrganizeCode", organize.OrganizeCode), true);
+                                .AndWhere("b.OrganizeCode", organize.OrganizeCode), true);
                             if (w != null)
                             {
                                 //剩余额度
@@ -83,6 +83,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         sys_userService sys_UserService = new sys_userService();
 
                         sys_UserService.InsertClerk(null, mobile, name, "04010101", "clerk", "");
+                        info = info ?? new System.Dynamic.ExpandoObject();
 
                         info.UserCode = mobile;
                         info.UserId = mobile;

@@ -50,7 +50,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
                             usermodel.OrganizeName = organizemodel.OrganizeName;
 
-                            var warehouse = new sys_warehouseService().GetDynamic(ParamQuery.Instance().Select("MoneyLimited,UsedLimited").From(" sys_warehouse a left join sys_warehouseOrganizeMap b on a.WarehouseCode = b.WarehouseCode  ").AndWhere(sys_warehouseOrganizeMap._.OrganizeCode, organizemodel.OrganizeCode));
+                            var warehouse = new sys_warehouseService().GetDynamic(ParamQuery.Instance().Select("MoneyLimited,UsedLimited").From(" sys_warehouse a left join sys_warehouseOrganizeMap b on a.WarehouseCode = b.WarehouseCode  ").AndWhere("b." + sys_warehouseOrganizeMap._.OrganizeCode, organizemodel.OrganizeCode));
 
                             if (warehouse != null)
                             {

@@ -41,7 +41,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     var msmSend = new sms_SendMsgService().GetModel(Core.ParamQuery.Instance()
                         .AndWhere("Moblie", $"{mobile}")
                         .AndWhere("Code", $"{code}")
-                        .AndWhere("TimeToken", $"{typeToken}"));
+                        .AndWhere("TimeToken", $"{typeToken}")) ?? new sms_SendMsg();
                     if (!string.IsNullOrEmpty(msmSend.GUID))
                     {
                         if (!string.IsNullOrEmpty(openid) && userObj.MicroOpenID != openid)

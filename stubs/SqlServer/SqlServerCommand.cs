@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: rewrites T-SQL for MariaDB through MySqlConnector.
 // Command: rewrites CommandText from T-SQL to MariaDB SQL before each execution, runs it through
 // MySqlConnector, and logs what it could not rewrite and what MariaDB rejected.
+// A write that MariaDB refuses for '' in a bit/integer column runs once more without strict mode (SQL Server stores 0).
 // Parameters are MySqlParameters; markers @p0 and positional @0 both bind as they are.
 using System;
 using System.Data;
@@ -103,7 +104,24 @@ namespace Stubs.SqlServer
 
         public override int ExecuteNonQuery()
         {
-            return Run(() => inner.ExecuteNonQuery());
+            try
+            {
+                return Run(() => inner.ExecuteNonQuery());
+            }
+            catch (MySqlException e) when (e.Number == 1366 && e.Message.Contains("value: ''"))
+            {
+                // SQL Server stores '' in a bit or integer column as 0: run it once more without strict mode
+                string mode = (string)Session("SELECT @@SESSION.sql_mode", true);
+                Session("SET SESSION sql_mode='" + mode.Replace("STRICT_TRANS_TABLES", "") + "'");
+                try { return inner.ExecuteNonQuery(); }
+                finally { Session("SET SESSION sql_mode='" + mode + "'"); }
+            }
+        }
+
+        object Session(string sql, bool scalar = false)
+        {
+            using (var set = new MySqlCommand(sql, inner.Connection, inner.Transaction))
+                return scalar ? set.ExecuteScalar() : set.ExecuteNonQuery();
         }
 
         public override object ExecuteScalar()

@@ -35,6 +35,10 @@ namespace Bralera.Models
             public const string OrganizeCode = "OrganizeCode";
         }
         public DateTime? CreateDate { get; set; }
+        /// <summary>The organize's shipping address (GetOrganizeAddress/UpdateOrganizeAddress).</summary>
+        public string TakeGoodsPerson { get; set; }
+        public string TakeGoodsPhone { get; set; }
+        public string TakeGoodsAddress { get; set; }
     }
 
     /// <summary>Companies, branches and service points (table sys_organize).</summary>
