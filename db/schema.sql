@@ -94,7 +94,8 @@ CREATE TABLE sys_user (
   OrganizeName VARCHAR(100),
   CreatePerson VARCHAR(50),
   CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP,
-  Email        VARCHAR(100)
+  Email        VARCHAR(100),
+  PositionCode VARCHAR(50)
 );
 
 CREATE TABLE sys_code (
@@ -146,7 +147,7 @@ CREATE TABLE sys_organize (
   PointAddress   VARCHAR(500),
   Industry       VARCHAR(200),
   IndustryName   VARCHAR(500),
-  IsPractice     VARCHAR(10),
+  IsPractice     TINYINT(1),
   ServiceMeasures VARCHAR(10),
   IsUsedMaterial TINYINT(1),
   IsValidPoint   TINYINT(1),
@@ -170,11 +171,10 @@ CREATE TABLE sys_organize (
   FRAccountPic   VARCHAR(500),
   IsPhotoPosition VARCHAR(10),
   AuditDate      DATETIME,
-  CreateDate     DATETIME,
+  CreateDate     DATETIME DEFAULT CURRENT_TIMESTAMP,
   OrganizeLevelName VARCHAR(50),
   Type           VARCHAR(20),
   State          VARCHAR(20),
-  FrontOrganize  VARCHAR(50),
   TakeGoodsAddress VARCHAR(500),
   TakeGoodsPerson  VARCHAR(50),
   TakeGoodsPhone   VARCHAR(20),
@@ -2448,7 +2448,8 @@ CREATE TABLE sms_AgentStandard (
   RecommendPrize    DECIMAL(18,2),
   OrderNum          INT,
   PolicyTitle   VARCHAR(200),
-  PolicyContent TEXT
+  PolicyContent TEXT,
+  Remark            VARCHAR(500)
 );
 
 CREATE TABLE sms_AgentAccount (
@@ -2600,7 +2601,8 @@ CREATE TABLE gc_RetailsalesPayLog (
   IsDeposit     TINYINT(1),
   StatusName    VARCHAR(50),
   AuditReason   VARCHAR(500),
-  ReFoundDate   DATETIME
+  ReFoundDate   DATETIME,
+  RefundRemark  VARCHAR(500)
 );
 
 CREATE TABLE gc_RetailsalesFilesEdit (
