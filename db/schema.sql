@@ -449,7 +449,8 @@ CREATE TABLE psi_salesOrder (
   TuiJianWorkerID VARCHAR(50),
   IsPointStock    VARCHAR(10),
   Remark          VARCHAR(500),
-  OrderDate       DATETIME
+  OrderDate       DATETIME,
+  RefundMoney     DECIMAL(18,2)
 );
 
 CREATE TABLE psi_salesOrderGoods (
@@ -1190,7 +1191,10 @@ CREATE TABLE wsi_salesOut (
   Remark       VARCHAR(1000),
   CreatePerson VARCHAR(50),
   CreateDate   DATETIME,
-  CheckedDate  DATETIME
+  CheckedDate  DATETIME,
+  BillDate     DATETIME,
+  Fid          INT,
+  FOrderNo     VARCHAR(50)
 );
 
 CREATE TABLE wsi_salesOutGoods (
@@ -1199,7 +1203,14 @@ CREATE TABLE wsi_salesOutGoods (
   GoodNo VARCHAR(50),
   Num    INT,
   UnitPrice DECIMAL(18,2),
-  Money     DECIMAL(18,2)
+  Money     DECIMAL(18,2),
+  RowId           VARCHAR(50),
+  ManagementStyle VARCHAR(50),
+  MaterialGroup   VARCHAR(20),
+  Model           VARCHAR(100),
+  Specifications  VARCHAR(200),
+  Unit            VARCHAR(20),
+  FEntryID        INT
 );
 
 CREATE TABLE gc_WorkOrder (
@@ -1736,7 +1747,10 @@ CREATE TABLE wsi_badReturn (
   Remark       VARCHAR(1000),
   KingdeeNo    VARCHAR(50),
   CreatePerson VARCHAR(50),
-  CreateDate   DATETIME
+  CreateDate   DATETIME,
+  TicketNo     VARCHAR(50),
+  UpdatePerson VARCHAR(50),
+  AuditDate    DATETIME
 );
 
 CREATE TABLE wsi_badReturnGoods (
@@ -1746,7 +1760,11 @@ CREATE TABLE wsi_badReturnGoods (
   Num           DECIMAL(18,2),
   UnitPrice     DECIMAL(18,2),
   Money         DECIMAL(18,2),
-  MaterialGroup VARCHAR(20)
+  MaterialGroup VARCHAR(20),
+  RowId         VARCHAR(50),
+  Unit          VARCHAR(20),
+  ManagementStyle VARCHAR(50),
+  SerialNum     VARCHAR(100)
 );
 
 CREATE TABLE sms_WorkerContractFee (
@@ -2084,6 +2102,43 @@ CREATE TABLE sms_WorkOrderWorkTime (
   Status      VARCHAR(20),
   Minutes     INT,
   CreateDate  DATETIME
+);
+
+CREATE TABLE sms_WorkOrderField (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  FieldName    VARCHAR(50),
+  OldValue     VARCHAR(200),
+  NewValue     VARCHAR(200),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_WXBillNoMap (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo     VARCHAR(100),
+  BusinessNo VARCHAR(50),
+  WorkerCode VARCHAR(50),
+  IsPay      TINYINT(1),
+  CreateDate DATETIME
+);
+
+CREATE TABLE sms_WorkerStock (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkerCode   VARCHAR(50),
+  MaterialCode VARCHAR(50),
+  Num          DECIMAL(18,2),
+  SerialNum    VARCHAR(100),
+  BillNo       VARCHAR(50),
+  CreateDate   DATETIME
+);
+
+CREATE TABLE sms_WorkDispatch (
+  ID           INT AUTO_INCREMENT PRIMARY KEY,
+  WorkOrderID  VARCHAR(50),
+  OrganizeCode VARCHAR(50),
+  CreatePerson VARCHAR(50),
+  CreateDate   DATETIME
 );
 
 CREATE TABLE sys_SaleAndSettleCompany (

@@ -169,6 +169,161 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("非法工单信息", (string)Harness.Get(new WorkOrderHandler(), "api=GetWorkOrderReviceInfo&WorkOrderID=X1").Json["msg"]);
         }
 
+        private static string Msg(Answer a) => (string)a.Json["msg"];
+
+        [Fact]
+        public void LeaderPutsWaitingOrdersIntoThePoolAndTakesThemOut()
+        {
+            Harness.Clear("sms_WorkDispatch");
+            Order("WP1", "608", null);
+            Order("WP2", "731", "W100");
+            Assert.Equal("操作成功!", Msg(Post("api=AddToWorkOrderPool&WorkOrderID=WP1,WP2")));
+            Assert.Equal("1|0", Harness.Scalar<string>("select concat(max(case when WorkOrderID='WP1' then IsInPool end),'|',ifnull(max(case when WorkOrderID='WP2' then IsInPool end),0)) from sms_WorkOrder"));
+            Assert.Equal("WP1|ORG01|W100", Harness.Scalar<string>("select concat(WorkOrderID,'|',OrganizeCode,'|',CreatePerson) from sms_WorkDispatch"));
+            Assert.Equal("分派工单失败", Msg(Post("api=AddToWorkOrderPool&WorkOrderID=WP2")));
+            Assert.Equal("操作成功!", Msg(Post("api=CancelToWorkOrderPool&WorkOrderID=WP1")));
+            Assert.Equal(0, Harness.Scalar<int>("select count(*) from sms_WorkDispatch"));
+            Assert.Equal("分派工单失败", Msg(Post("api=CancelToWorkOrderPool&WorkOrderID=WP1")));
+            Assert.Equal("请选择工单后进行分配", Msg(Post("api=AddToWorkOrderPool")));
+        }
+
+        [Fact]
+        public void TechnicianChecksSerialsAndChangesTheRepairType()
+        {
+            Harness.Clear("wsi_goodserial", "sms_WorkOrderField", "sys_faultReason");
+            Harness.Exec("insert into wsi_goodserial (WorkerCode,MaterialCode,SerialNum) values ('W100','M1','S1'),('W200','M1','S2')");
+            Assert.Equal("操作成功！", Msg(Post("api=CheckSerialNum&MaterialCode=M1&SerialNum=S1")));
+            Assert.Equal("序列号不存在", Msg(Post("api=CheckSerialNum&MaterialCode=M1&SerialNum=S2")));
+            Order("WS1", "731", "W100");
+            Harness.Exec("insert into sms_WorkOrderMaterials (BillNo,GoodNo,Num) values ('WS1','M1',1)");
+            Assert.Equal("操作成功！", Msg(Post("api=UpdateSerialNum&MaterialCode=M1&SerialNum=S1&orderNo=WS1")));
+            Assert.Equal("S1", Harness.Scalar<string>("select SerialNum from sms_WorkOrderMaterials where BillNo='WS1'"));
+            Assert.Equal("参数错误", Msg(Post("api=UpdateSerialNum&MaterialCode=M1&SerialNum=S1")));
+
+            Harness.Exec("update sms_WorkOrder set RepairType='1805',ServiceType='117' where WorkOrderID='WS1'");
+            Harness.Exec("insert into sms_WorkOrderProducts (BillNo,Brand) values ('WS1','B1')");
+            Harness.Exec("insert into sys_faultReason (Code,brand,RepairType) values ('F9','B1','1932')");
+            Assert.Equal("操作成功！", Msg(Get("api=RepairTypeChange&WorkOrderID=WS1&RepairType=1932&ServiceType=117")));
+            Assert.Equal("1932|F9", Harness.Scalar<string>("select concat(RepairType,'|',FailurePhenomenon) from sms_WorkOrder where WorkOrderID='WS1'"));
+            Assert.Equal("RepairType|1805|1932", Harness.Scalar<string>("select concat(FieldName,'|',OldValue,'|',NewValue) from sms_WorkOrderField where WorkOrderID='WS1'"));
+            Assert.Equal("操作失败,请清除缓存后重新操作！", Msg(Get("api=RepairTypeChange&WorkOrderID=WS1&RepairType=1932&ServiceType=117")));
+        }
+
+        [Fact]
+        public void TechnicianUploadsPhotosAndVideosToTheStartedProgram()
+        {
+            Order("WS1", "731", "W100");
+            Answer Upload(string api, string name)
+            {
+                var form = new System.Net.Http.MultipartFormDataContent();
+                var file = new System.Net.Http.ByteArrayContent(new byte[] { 1, 2, 3 });
+                file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+                form.Add(file, "file", name);
+                return Harness.Http("/API/WorkOrderHandler.ashx?api=" + api + "&token=" + token, form);
+            }
+            Assert.Contains("/Upload/WorkOrder/W100/WS1_0_", (string)Upload("SubImage&WorkOrderID=WS1", "a.jpg").Json["data"]);
+            Assert.Contains("/Upload/Video/W100/WS1_0_", (string)Upload("SubVideo&WorkOrderID=WS1", "a.mp4").Json["data"]);
+            Assert.Equal("工单编码为空!", Msg(Upload("SubImage", "a.jpg")));
+            Assert.Equal("上传视频为空!", Msg(Harness.Http("/API/WorkOrderHandler.ashx?api=SubVideo&WorkOrderID=WS1&token=" + token, new System.Net.Http.StringContent(""))));
+        }
+
+        [Fact]
+        public void TechnicianSettlesWithCouponsInvoiceAndPayment()
+        {
+            Harness.Clear("sms_WorkOrderInvoice", "sms_ClientCashCouponList", "sms_WXBillNoMap", "psi_salesOrder", "sys_organize");
+            Order("WS1", "731", "W100");
+            Harness.Exec("insert into sms_ConsumerAddress (ID,ConsumerID,Mobile) values (5,'C1','13800000001')");
+            Harness.Exec("update sms_WorkOrder set GetUserFee=12.5,ConsumerAddressId=5 where WorkOrderID='WS1'");
+            var pay = Harness.Http("/API/WorkOrderHandler.ashx?api=XYD_QRCodePay&WorkOrderID=WS1&token=" + token, new System.Net.Http.StringContent(""));
+            Assert.Equal("0|12.5", (string)pay.Json["data"]["status"] + "|" + (string)pay.Json["data"]["PayMoney"]);
+            Assert.StartsWith("WS", Harness.Scalar<string>("select PayOrderNum from sms_WorkOrder where WorkOrderID='WS1'"));
+            Assert.Equal("WS1|0", Harness.Scalar<string>("select concat(BusinessNo,'|',IsPay) from sms_WXBillNoMap where BillNo like 'SYRIZO_%'"));
+            Assert.Equal("无法找到工单信息", Msg(Harness.Http("/API/WorkOrderHandler.ashx?api=XYD_QRCodePay&token=" + token, new System.Net.Http.StringContent(""))));
+
+            Harness.Exec("insert into sms_WorkOrderMaterials (BillNo,GoodNo,Num,UnitPrice,MaterialGroup) values ('WS1','M1',2,3,'577'),('WS1','S1',1,4,'578')");
+            Assert.Equal(10m, (decimal)Get("api=GetSettlementsDetail&WorkOrderID=WS1").Json["data"]["TotalMoney"]);
+            Assert.Equal("工单信息异常", Msg(Get("api=GetSettlementsDetail&WorkOrderID=WX")));
+
+            Harness.Exec("insert into sys_code (Code,Text,CodeType,IsEnable,value) values ('I1','Paper','LnvoiceType',1,'1'),('D1','90%','Discount',1,'0.9')");
+            Assert.Equal("操作成功！", Msg(Post("api=SubmitInvoice&WorkOrderID=WS1&InvoiceType=I1")));
+            Assert.Equal("I1", Harness.Scalar<string>("select InvoiceType from sms_WorkOrderInvoice where WorkOrderID='WS1'"));
+            Assert.Equal("开票信息已存在！", Msg(Post("api=SubmitInvoice&WorkOrderID=WS1&InvoiceType=I1")));
+            Assert.Equal("发票类型异常！", Msg(Post("api=SubmitInvoice&WorkOrderID=WS2&InvoiceType=I9")));
+            Assert.Equal("0.9", (string)Get("api=GetDiscount").Json["data"][0]["value"]);
+
+            Harness.Exec("insert into sms_ClientCashCouponList (DealCode,ConsumerID,State,CashCouponMoney,UseToMoney,EndDate) values ('K1','C1','0',20,100,@0),('K2','C1','2',20,100,@0)", DateTime.Now.AddDays(1));
+            Assert.Equal(20m, (decimal)Post("api=CashCouponMoney&CashCouponCode=K1&ConsumerID=C1&WorkOrderID=WS1").Json["data"]["CashCouponMoney"]);
+            Assert.Equal("代金券已使用", Msg(Post("api=CashCouponMoney&CashCouponCode=K2&ConsumerID=C1&WorkOrderID=WS1")));
+            Assert.Equal("核销参数不可为空！", Msg(Post("api=CashCouponMoney&CashCouponCode=K1")));
+
+            Order("123", "731", "W100");
+            Harness.Exec("insert into sys_organize (OrganizeCode,ParentCode,IsServicePoint) values ('ORG01','0',0)");
+            Harness.Exec("insert into psi_salesOrder (BillNo,WorkOrderID,TotalMoney) values ('SO1','123',9.9)");
+            var native = Harness.Http("/API/WorkOrderHandler.ashx?api=payNowPC&WorkOrderID=123&token=" + token).Json;
+            Assert.Equal("1", (string)native["status"]);
+            Assert.StartsWith("weixin://", (string)native["code_url"]);
+            Assert.Equal("订单信息获取失败", (string)Harness.Http("/API/WorkOrderHandler.ashx?api=payNowPC&WorkOrderID=124&token=" + token).Json["msg"]);
+        }
+
+        private static Answer Kingdee(string api, string data) =>
+            Harness.Post(new WorkOrderHandler(), "", "api=" + api + "&data=" + Uri.EscapeDataString(data));
+
+        [Fact]
+        public void KingdeePushesASaleOrderThatBecomesAWorkOrder()
+        {
+            Harness.Clear("sms_SaleOrder", "sys_SingleSource", "sms_material", "sys_addressCode");
+            Harness.Exec("insert into sys_SingleSource (Code,Name) values ('D1','Dealer')");
+            Harness.Exec("insert into sms_material (MaterialCode,MaterialName,UsedBrand,UsedType,Deleted,IsInstall) values ('M1','Purifier','BR','UT',0,0)");
+            Harness.Exec("insert into sys_code (Code,Text) values ('BR','Brand'),('UT','Kitchen')");
+            Harness.Exec("insert into sys_addressCode (id,name,pid) values ('11','Bei','0'),('1101','Jing','11'),('110101','Dong','1101')");
+            var order = "{\"Fid\":1,\"FBillno\":\"XS1\",\"FCustId\":\"D1\",\"FISINVOICEARLIER1\":true,\"F_wzrj_Address\":\"Road 1\",\"F_wzrj_CustName\":\"Wang\",\"F_wzrj_TelNo\":\"13900000009\","
+                + "\"FSalerId\":{\"Number\":\"W100\"},\"F_wzrj_Assistant\":{\"Number\":\"001\"},\"F_wzrj_Assistant2\":{\"Number\":\"11\"},\"F_wzrj_Assistant3\":{\"Number\":\"1101\"},\"F_wzrj_Assistant4\":{\"Number\":\"110101\"},"
+                + "\"ProductsEntity\":[{\"FEntryID\":7,\"FMATERIALID\":\"M1\",\"FQty\":2,\"F_wzrj_IMEI\":\"\"}]}";
+            Assert.Equal("succeed", (string)Kingdee("CreateWorkOrder", order).Json["message"]);
+            var id = Harness.Scalar<string>("select WorkOrderID from sms_SaleOrder where FBillno='XS1'");
+            Assert.Equal("1277|608|D1|Tester|Wang|BeiJingDongRoad 1", Harness.Scalar<string>("select concat(A.ServiceType,'|',A.Status,'|',A.Seller,'|',A.SaleWorkerCode,'|',B.Name,'|',B.DetailAddress) from sms_WorkOrder A join sms_Consumer B on A.ConsumerID=B.ConsumerID where A.WorkOrderID=@0", id));
+            Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_WorkOrderProducts where BillNo=@0 and GoodNo='M1' and FEntryID=7", id));
+            Assert.Equal("销售订单重复！4s已存在工单！", (string)Kingdee("CreateWorkOrder", order).Json["message"]);
+            Assert.Equal("销售单单位不能为空", (string)Kingdee("CreateWorkOrder", order.Replace("\"D1\"", "\"D9\"")).Json["message"]);
+            Assert.Equal("设备信息错误，物料编码【M2】", (string)Kingdee("CreateWorkOrder", order.Replace("\"Fid\":1", "\"Fid\":2").Replace("M1", "M2")).Json["message"]);
+        }
+
+        private static string Message(Answer a) => (string)a.Json["message"];
+
+        [Fact]
+        public void KingdeeIssuesReturnsRefundsAndDeletes()
+        {
+            Harness.Clear("wsi_salesOut", "wsi_salesOutGoods", "sms_material", "wsi_badReturn", "wsi_badReturnGoods", "sms_WorkerStock", "psi_salesOrder", "sms_ConsumerPrestoreMap");
+            Harness.Exec("insert into sms_material (MaterialCode,SalePrice,Deleted,EquipmentType) values ('P1',5,0,'577')");
+            var issue = "{\"Fid\":3,\"FOrderNo\":\"LL1\",\"Money\":10,\"F_calbevo_BaseProperty\":{\"Number\":\"W100\"},\"ProductsEntity\":[{\"FEntryID\":1,\"FMATERIALID\":\"P1\",\"FQty\":2}]}";
+            Assert.Equal("succeed", Message(Kingdee("CreateSalesOutOrder", issue)));
+            Assert.Equal("W100|ORG01|728|10.00|10.00", Harness.Scalar<string>("select concat(A.WorkerID,'|',A.NetPointCode,'|',A.Status,'|',A.TotalMoney,'|',B.Money) from wsi_salesOut A join wsi_salesOutGoods B on A.BillNo=B.BillNo where A.FOrderNo='LL1'"));
+            Assert.Equal("未找到该师傅信息", Message(Kingdee("CreateSalesOutOrder", issue.Replace("W100", "W9"))));
+            Assert.Equal("设备信息错误，物料编码【P9】", Message(Kingdee("CreateSalesOutOrder", issue.Replace("P1", "P9"))));
+            Kingdee("DeleteOrder", "{\"OrderType\":\"SO\",\"OperateType\":\"Delete\",\"Ids\":[\"3\"]}");
+            Assert.Equal("Deleted", Harness.Scalar<string>("select AuditState from wsi_salesOut where Fid=3"));
+            Assert.Equal("操作类型错误", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SO\",\"OperateType\":\"delete\",\"Ids\":[\"3\"]}")));
+
+            Harness.Exec("insert into wsi_badReturn (BillNo,WorkerID,AuditState) values ('TH1','W100','passed')");
+            Harness.Exec("insert into wsi_badReturnGoods (BillNo,RowId,GoodNo,Num,MaterialGroup) values ('TH1','R1','P1',2,'577')");
+            Assert.Equal("succeed", Message(Kingdee("CheckReturnOrderNum", "[{\"F_RowId\":\"R1\",\"FBaseSumRetQty\":1},{\"F_RowId\":\"R9\",\"FBaseSumRetQty\":1}]")));
+            Assert.Equal("字段【F_RowId】必填", Message(Kingdee("CheckReturnOrderNum", "[{}]")));
+            Assert.Equal("succeed", Message(Kingdee("BackReturnOrder", "{\"BillNo\":\"TH1\",\"Operator\":\"K\",\"Remark\":\"bad\"}")));
+            Assert.Equal("|仓库驳回：bad|W100:P1:1.00", Harness.Scalar<string>("select concat(A.AuditState,'|',A.Remark,'|',S.WorkerCode,':',S.MaterialCode,':',S.Num) from wsi_badReturn A join sms_WorkerStock S on S.BillNo=A.BillNo"));
+            Assert.Equal("4s不存在此退货单", Message(Kingdee("BackReturnOrder", "{\"BillNo\":\"TH9\"}")));
+
+            Harness.Exec("insert into psi_salesOrder (BillNo,TotalMoney) values ('SO1',10)");
+            Harness.Exec("insert into sms_ConsumerPrestoreMap (ConsumerID,AmountLess) values ('C1',50)");
+            Assert.Equal("succeed", Message(Kingdee("Refund", "[{\"BillNo\":\"SO1\",\"RefundMoney\":4}]")));
+            Assert.Equal("succeed", Message(Kingdee("StorageRefund", "[{\"ConsumerID\":\"C1\",\"RefundMoney\":20}]")));
+            Assert.Equal("4.00|30.00", Harness.Scalar<string>("select concat(RefundMoney,'|',(select AmountLess from sms_ConsumerPrestoreMap)) from psi_salesOrder"));
+            Assert.Equal("生成退款,操作失败!", Message(Kingdee("Refund", "[{\"BillNo\":\"SO9\",\"RefundMoney\":4}]")));
+            Assert.Equal("没有检测到数据", Message(Kingdee("StorageRefund", "[]")));
+
+            Harness.Post(new WorkOrderHandler(), "", "api=SubImageToLocal&picurls=" + Uri.EscapeDataString("http://127.0.0.1/a.jpg|http://127.0.0.1/b.jpg"));
+            Assert.Contains(Bralera.Utils.WebRequestHelper.Calls, c => c.Url == "http://127.0.0.1/b.jpg");
+        }
+
         [Fact]
         public void SendBackReDispatchAndRemoteFeeRules()
         {

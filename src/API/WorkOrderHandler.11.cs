@@ -53,7 +53,7 @@ namespace Bralera.Web.WebAPI.API
                     APIUtility.OLAjaxReturnInfo(thedataKingdee.FOrderNo, "succeed", 0, context, "CreateSalesOutOrder");
                     return;
                 }
-                workerModel = workerServer.GetModel(ParamQuery.Instance().AndWhere("WorkerCode", thedataKingdee.F_calbevo_BaseProperty.Number), true);
+                workerModel = workerServer.GetModel(ParamQuery.Instance().AndWhere("WorkerCode", thedataKingdee.F_calbevo_BaseProperty.Number), true) ?? new sms_worker();
                 // GetModel is expected to return an empty model rather than null when no worker
                 // matches, so an empty WorkerCode means the technician code was not found.
                 if (string.IsNullOrEmpty(workerModel.WorkerCode))
@@ -159,7 +159,7 @@ namespace Bralera.Web.WebAPI.API
                 }
                 wsi_badReturnService returnServer = new wsi_badReturnService();
                 wsi_badReturnGoodsService returnGoodsServer = new wsi_badReturnGoodsService();
-                wsi_badReturn returnModel = returnServer.GetModel(ParamQuery.Instance().Select("BillNo,AuditState,WorkerID,TicketNo").AndWhere("BillNo", BillNo), true);
+                wsi_badReturn returnModel = returnServer.GetModel(ParamQuery.Instance().Select("BillNo,AuditState,WorkerID,TicketNo").AndWhere("BillNo", BillNo), true) ?? new wsi_badReturn();
                 // Notices that carry a TicketNo are refused here. Only notices without one can be
                 // rejected through this call.
                 if (!string.IsNullOrEmpty(returnModel.TicketNo))
@@ -258,7 +258,7 @@ namespace Bralera.Web.WebAPI.API
                         APIUtility.OLAjaxReturnInfo("", "字段【F_RowId】必填", HttpStatusCode.NotImplemented, context);
                         return;
                     }
-                    returnGoodsModel = returnGoodsServer.GetModel(ParamQuery.Instance().AndWhere("RowId", model.F_RowId), true);
+                    returnGoodsModel = returnGoodsServer.GetModel(ParamQuery.Instance().AndWhere("RowId", model.F_RowId), true) ?? new wsi_badReturnGoods();
                     // A RowId that matches no stored row is skipped without error, so the call
                     // still answers succeed.
                     if (!string.IsNullOrEmpty(returnGoodsModel.RowId))

@@ -21,7 +21,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 WorkOrderID = Convert.ToInt32(request["WorkOrderID"]);
             }
-            var salesOrder = new psi_salesOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true);
+            var salesOrder = new psi_salesOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true) ?? new psi_salesOrder();
             if (salesOrder.BillNo != null)
             {
                 var workorder = new sms_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true);

@@ -22,7 +22,7 @@ namespace Bralera.Web.WebAPI.API
                 APIUtility.AjaxFail("0", "工单号不可为空！", HttpStatusCode.NotAcceptable, context);
             else
             {
-                var WorkOrder = new view_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true);
+                var WorkOrder = new view_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true) ?? new view_WorkOrder();
                 var wo = new sms_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID), true);
                 if (WorkOrder.WorkOrderID == null)
                     APIUtility.AjaxFail("0", "工单信息异常", HttpStatusCode.NotAcceptable, context);

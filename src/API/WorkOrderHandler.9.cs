@@ -42,7 +42,7 @@ namespace Bralera.Web.WebAPI.API
                     return;
                 }
                 var SourceModel = new sys_SingleSourceService().GetModel(ParamQuery.Instance().Select("Code")
-                    .AndWhere("Code", salemodel.FCustId),true);
+                    .AndWhere("Code", salemodel.FCustId),true) ?? new sys_SingleSource();
                 if (string.IsNullOrEmpty(SourceModel.Code))
                 {
                     APIUtility.OLAjaxReturnInfo("", "销售单单位不能为空", HttpStatusCode.NotImplemented, context, "0");
@@ -81,7 +81,7 @@ namespace Bralera.Web.WebAPI.API
                     Order_Model = orderHelp.GetModel(ParamQuery.Instance()
                               .AndWhere("Fid", salemodel.Fid)
                               .AndWhere("FBillno", salemodel.FBillno)
-                              .OrderBy("ID desc"), true);
+                              .OrderBy("ID desc"), true) ?? new sms_SaleOrder();
                     if (!string.IsNullOrEmpty(Order_Model.WorkOrderID))
                     {
                         var SaleOrderNum = workHelp.GetDynamic(ParamQuery.Instance()
@@ -175,7 +175,7 @@ namespace Bralera.Web.WebAPI.API
                         return;
                     }
 
-                    materialModel = materialHelp.GetModel(ParamQuery.Instance().AndWhere("Deleted", 0).AndWhere("MaterialCode", item.FMATERIALID), true);
+                    materialModel = materialHelp.GetModel(ParamQuery.Instance().AndWhere("Deleted", 0).AndWhere("MaterialCode", item.FMATERIALID), true) ?? new sms_material();
                     if (string.IsNullOrEmpty(materialModel.MaterialCode))
                     {
                         APIUtility.OLAjaxReturnInfo("", "设备信息错误，物料编码【" + item.FMATERIALID + "】", HttpStatusCode.NotImplemented, context, "0");
@@ -196,19 +196,19 @@ namespace Bralera.Web.WebAPI.API
                 var addressModel = new sys_addressCode();
                 addressModel = addcodeHelp.GetModel(ParamQuery.Instance().Select("id,name")
                     .AndWhere("id", salemodel.F_wzrj_Assistant2.Number)
-                    .AndWhere("pid", 0), true);
+                    .AndWhere("pid", 0), true) ?? new sys_addressCode();
                 if (!string.IsNullOrEmpty(addressModel.id))
                 {
                     Province = addressModel.id;
                     ProvinceName = addressModel.name;
                 }
-                addressModel = addcodeHelp.GetModel(ParamQuery.Instance().Select("id,name").AndWhere("id", salemodel.F_wzrj_Assistant3.Number), true);
+                addressModel = addcodeHelp.GetModel(ParamQuery.Instance().Select("id,name").AndWhere("id", salemodel.F_wzrj_Assistant3.Number), true) ?? new sys_addressCode();
                 if (!string.IsNullOrEmpty(addressModel.id))
                 {
                     City = addressModel.id;
                     CityName = addressModel.name;
                 }
-                addressModel = addcodeHelp.GetModel(ParamQuery.Instance().Select("id,name").AndWhere("id", salemodel.F_wzrj_Assistant4.Number), true);
+                addressModel = addcodeHelp.GetModel(ParamQuery.Instance().Select("id,name").AndWhere("id", salemodel.F_wzrj_Assistant4.Number), true) ?? new sys_addressCode();
                 if (!string.IsNullOrEmpty(addressModel.id))
                 {
                     Town = addressModel.id;
@@ -229,14 +229,14 @@ namespace Bralera.Web.WebAPI.API
                     consumerModel = consumerHelp.GetModel(ParamQuery.Instance().Select("ConsumerID,Mobile,Tel")
                                 .AndWhere("Deleted", "0")
                                 .AndWhere("Mobile", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", Mobile.Replace("'", "''")), Cp.SQL)
-                                .AndWhere("Deleted", 0), true);
+                                .AndWhere("Deleted", 0), true) ?? new sms_Consumer();
                 //联系方式2 是否已经存在
                 if (string.IsNullOrEmpty(consumerModel.ConsumerID) && !string.IsNullOrEmpty(Tel))
                 {
                     consumerModel = consumerHelp.GetModel(ParamQuery.Instance().Select("ConsumerID,Mobile,Tel")
                                 .AndWhere("Deleted", "0")
                                 .AndWhere("Mobile", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", Tel.Replace("'", "''")), Cp.SQL)
-                                .AndWhere("Deleted", 0), true);
+                                .AndWhere("Deleted", 0), true) ?? new sms_Consumer();
 
                 }
 
@@ -315,7 +315,7 @@ namespace Bralera.Web.WebAPI.API
 
                     consumerAddModel = consumerAddHelp.GetModel(ParamQuery.Instance().Select("ID,ConsumerID,Mobile,Tel").AndWhere("ConsumerID", consumerModel.ConsumerID)
                         .AndWhere("DetailAddress", (ProvinceName + CityName + TownName + salemodel.F_wzrj_Address.Trim()))
-                        , true);
+                        , true) ?? new sms_ConsumerAddress();
                     if (string.IsNullOrEmpty(consumerAddModel.ConsumerID))
                     {
                         #region consumerAddress
@@ -360,7 +360,7 @@ namespace Bralera.Web.WebAPI.API
                 foreach (var item in salemodel.ProductsEntity)
                 {
                     materialModel = materialHelp.GetModel(ParamQuery.Instance().AndWhere("Deleted", 0)
-                        .AndWhere("MaterialCode", item.FMATERIALID,Cp.Like), true);
+                        .AndWhere("MaterialCode", item.FMATERIALID,Cp.Like), true) ?? new sms_material();
                     materialModel.MaterialCode = string.IsNullOrEmpty(materialModel.MaterialCode) ? "" : materialModel.MaterialCode;
                     if (materialModel.MaterialCode.Trim() != item.FMATERIALID)
                         materialModel = new sms_material();
@@ -438,13 +438,13 @@ namespace Bralera.Web.WebAPI.API
                 if (!string.IsNullOrEmpty(salemodel.FSalerId.Number.Trim()))
                 {
                     var WorkerName = workerHelp.GetModel(ParamQuery.Instance()
-                        .Select("WorkerName").AndWhere("WorkerCode", salemodel.FSalerId.Number), true).WorkerName;
+                        .Select("WorkerName").AndWhere("WorkerCode", salemodel.FSalerId.Number), true)?.WorkerName;
                     if (string.IsNullOrEmpty(WorkerName))
                     {
                         //判断用户里面是否有员工
                         WorkerName = new sys_userService().GetModel(ParamQuery.Instance()
                             .Select("UserName")
-                            .AndWhere("UserMobile", salemodel.FSalerId.Number),true).UserName;
+                            .AndWhere("UserMobile", salemodel.FSalerId.Number),true)?.UserName;
                         workmodel.SaleWorkerCode = string.IsNullOrEmpty(WorkerName) ? salemodel.FSalerId.Number : WorkerName;
                     }
                     else
@@ -509,7 +509,7 @@ namespace Bralera.Web.WebAPI.API
                     {
                         materialModel = materialHelp.GetModel(ParamQuery.Instance().AndWhere("Deleted", 0)
                               .AndWhere("MaterialCode", item.FMATERIALID, Cp.Like)
-                              .AndWhere("IsInstall", 1), true);
+                              .AndWhere("IsInstall", 1), true) ?? new sms_material();
                         materialModel.MaterialCode = string.IsNullOrEmpty(materialModel.MaterialCode) ? "" : materialModel.MaterialCode;
                         if (materialModel.MaterialCode.Trim() != item.FMATERIALID)
                             materialModel = new sms_material();

@@ -439,7 +439,7 @@ namespace Bralera.Web.WebAPI.API
                     GetPayList(user, context);
                     break;
                 case "payNowPC":
-                    payNowPC(user, context);
+                    context.Response.Write(payNowPC(user, context));
                     break;
                 case "GetWorkOrderListCondition":
                     GetWorkOrderListCondition(user, context);

@@ -155,6 +155,7 @@ namespace Bralera.Web.WebAPI.API
             if (string.IsNullOrEmpty(workOrderID))
             {
                 APIUtility.AjaxFail("0", "无法找到工单信息", HttpStatusCode.NotAcceptable, context);
+                return;
             }
             try
             {

@@ -125,6 +125,7 @@ namespace Stubs.SqlServer
             bool ddl;
             string sql = Translate(out ddl);
             inner.CommandText = sql;
+            UsDatesToDates();
             try
             {
                 var result = execute();
@@ -136,6 +137,16 @@ namespace Stubs.SqlServer
                 StandInLog.Write("MariaDB error " + e.Number + ": " + e.Message, text, sql);
                 throw;
             }
+        }
+
+        // SQL Server reads a 'M/d/yyyy[ time]' string (DateTime.ToShortDateString) as a date; MariaDB does not: pass it as a date.
+        static readonly System.Text.RegularExpressions.Regex UsDate = new System.Text.RegularExpressions.Regex(@"^\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d{2}(:\d{2})?( ?[AP]M)?)?$");
+
+        void UsDatesToDates()
+        {
+            foreach (MySqlParameter p in inner.Parameters)
+                if (p.Value is string s && UsDate.IsMatch(s) && DateTime.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d))
+                    p.Value = d;
         }
 
         string Translate(out bool ddl)

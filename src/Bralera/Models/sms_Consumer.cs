@@ -249,7 +249,7 @@ namespace Bralera.Models
                 return "代金券不存在";
             if (!string.IsNullOrEmpty((string)coupon.ConsumerID) && (string)coupon.ConsumerID != consumerId)
                 return "代金券不属于该用户";
-            if (Convert.ToInt32(coupon.IsUsed ?? 0) == 1)
+            if (Convert.ToString(coupon.State) != "0")
                 return "代金券已使用";
             if (coupon.EndDate != null && Convert.ToDateTime(coupon.EndDate) < DateTime.Now)
                 return "代金券已过期";

@@ -68,7 +68,7 @@ namespace Bralera.Models
         public bool? IsReject { get; set; }
         public decimal? SteadCollectMoney { get; set; }
         public string PayType { get; set; }
-        public int? UsedTime { get; set; }
+        public int UsedTime { get; set; }
         public string Lat { get; set; }
         public string Lng { get; set; }
         public string UpdatePerson { get; set; }

@@ -171,10 +171,11 @@ from sms_productGoods A left join sms_material B on B.MaterialCode=A.GoodNo wher
             return Total(workOrderId, "578");
         }
 
-        /// <summary>Whether the serial number may be used for the material: no other order's line holds it.</summary>
+        /// <summary>Whether the serial number exists: the technician holds it for the material (wsi_goodserial).</summary>
         public bool checkSerialNum(string materialCode, string serialNum, string workerCode)
         {
-            return GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("GoodNo", materialCode).AndWhere("SerialNum", serialNum)) == 0;
+            return new wsi_goodserialService().GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("WorkerCode", workerCode)
+                .AndWhere("MaterialCode", materialCode).AndWhere("SerialNum", serialNum)) > 0;
         }
 
         /// <summary>Sets the serial number on the order's line of the material; false when there is no such line.</summary>
