@@ -94,7 +94,9 @@ CREATE TABLE sys_user (
   OrganizeName VARCHAR(100),
   CreatePerson VARCHAR(50),
   CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP,
-  Email        VARCHAR(100)
+  Email        VARCHAR(100),
+  Lng          VARCHAR(30),
+  Lat          VARCHAR(30)
 );
 
 CREATE TABLE sys_code (
@@ -856,7 +858,8 @@ CREATE TABLE sms_Announcement (
   Lat              VARCHAR(50),
   VisitNumber      INT,
   CreatePerson     VARCHAR(50),
-  AnnouncementSubType VARCHAR(50)
+  AnnouncementSubType VARCHAR(50),
+  Organize    VARCHAR(2000)
 );
 
 CREATE TABLE sms_consumerProduct (
@@ -1393,7 +1396,9 @@ CREATE TABLE sys_WebMessage (
   HasCheck    TINYINT(1) NOT NULL DEFAULT 0,
   ConsumerID  VARCHAR(50),
   UpdateDate  DATETIME,
-  CreatePerson VARCHAR(50)
+  CreatePerson VARCHAR(50),
+  CheckDate   DATETIME,
+  CheckPerson VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerRecommend (

@@ -215,8 +215,14 @@ namespace Bralera.Models
             string p25, string p26, string area, dynamic materials, string workOrderId, out bool isAddWork, string p31, string billNo, string installMan)
         {
             isAddWork = !string.IsNullOrEmpty(workOrderId);
-            return RepairInsertXiu(consumerName, string.IsNullOrEmpty(installMan) ? workerCode : installMan, string.IsNullOrEmpty(contactMobile) ? mobile : contactMobile,
-                string.IsNullOrEmpty(installAddress) ? address : installAddress, area, brand, model, organize, serviceTime, remark, type, typeName, pUrls, vUrls, repairOrder);
+            // A booking with no organize belongs to the salesman's organize.
+            if (string.IsNullOrEmpty(organize) && !string.IsNullOrEmpty(saleManMobile))
+                organize = new sys_userService().GetField<string>(ParamQuery.Instance().Select("OrganizeCode").AndWhere("UserCode", saleManMobile));
+            var rows = RepairInsert(mobile, deviceNo, address, serviceTime, typeName, type, remark, repairOrder, "", contactMobile, model, brand, "", consumerName,
+                "", "", installAddress, "", "", buyDate, pUrls, saleManMobile, saleManName, maintainId, "", "", area, "", workOrderId, organize, consumerId);
+            Update(ParamUpdate.Instance().Column("BillNo", billNo).Column("WorkerCode", string.IsNullOrEmpty(installMan) ? workerCode : installMan)
+                .Column("Video", vUrls).AndWhere("RepairOrder", repairOrder));
+            return rows;
         }
     }
 }
