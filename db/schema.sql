@@ -377,7 +377,9 @@ CREATE TABLE sms_WorkOrder (
   PendingType       VARCHAR(50),
   PendingDate       DATETIME,
   PendingApplyDate  DATETIME,
-  PendingApplyRemark VARCHAR(500)
+  PendingApplyRemark VARCHAR(500),
+  Designer VARCHAR(50),
+  PendingWorkerID VARCHAR(50)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -617,7 +619,10 @@ CREATE TABLE sms_Consumer (
   Address          VARCHAR(500),
   StoreQrCode      VARCHAR(500),
   Tags             VARCHAR(500),
-  RVPerson         VARCHAR(50)
+  RVPerson         VARCHAR(50),
+  InterestedUsedCode VARCHAR(200),
+  InterestedUsedText VARCHAR(500),
+  InterestedModel    VARCHAR(200)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -651,7 +656,9 @@ CREATE TABLE sms_ConsumerAddress (
   BusinessManName  VARCHAR(50),
   TransferState    VARCHAR(20),
   TransferOldState VARCHAR(200),
-  IsTransfer       TINYINT(1)
+  IsTransfer       TINYINT(1),
+  InterestedConsumerID VARCHAR(50),
+  Designer         VARCHAR(50)
 );
 
 CREATE TABLE sms_material (
@@ -2550,7 +2557,8 @@ CREATE TABLE gc_Retailsales (
   CreatePerson  VARCHAR(50),
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
-  UpdateDate    DATETIME
+  UpdateDate    DATETIME,
+  TotalMoney    DECIMAL(18,2)
 );
 
 CREATE TABLE gc_RetailsalesGoods (
@@ -2623,7 +2631,8 @@ CREATE TABLE sms_InterestedConsumer (
   CreatePerson  VARCHAR(50),
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
-  UpdateDate    DATETIME
+  UpdateDate    DATETIME,
+  UserAttribute VARCHAR(50)
 );
 
 CREATE TABLE Sms_MessageToUser (

@@ -18,7 +18,7 @@ namespace Bralera.Web.WebAPI.Tests
                 "sms_Consumer", "sms_ConsumerAddress", "sms_InterestedConsumer", "app_error_log", "sms_WXRepair", "Sms_MessageToUser", "sms_WorkOrder", "sys_code",
                 "sms_Announcement", "sms_NoticeType", "sms_Announcemententry", "sms_workerLocation", "sys_userOrganizeMapLook");
             Harness.Exec("insert into sys_user (UserCode,UserId,UserName,OrganizeCode,IsEnable) values (@0,@0,'HQ man','HQ',1),(@1,@1,'Dealer','D1',1)", Hq, Dealer);
-            Harness.Exec("insert into sys_organize (OrganizeCode,OrganizeName,UperOrganize) values ('HQ','Head office',''),('D1','Dealer one','HQ')");
+            Harness.Exec("insert into sys_organize (OrganizeCode,OrganizeName,UperOrganize,IsValidPoint) values ('HQ','Head office','',1),('D1','Dealer one','HQ',1)");
             Harness.Exec("insert into sys_warehouse (WarehouseCode,WarehouseName,ParentCode) values ('WH','HQ store',null),('WD','Dealer store','WH')");
             Harness.Exec("insert into sys_warehouseOrganizeMap (WarehouseCode,OrganizeCode) values ('WH','HQ'),('WD','D1')");
             Harness.Exec("insert into sms_material (MaterialCode,MaterialName,SalePrice,Deleted,IsEnable) values ('M1','Filter',10,0,1)");
@@ -53,6 +53,21 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
+        public void DealerFillsCartFromParentStockAndApplies()
+        {
+            Assert.Equal("0", Ok(Post("SubmitAgentShoppingCart", new { Moblie = Dealer, type = "1", warehouseType = "1", materials = new[] { new { GoodNo = "M1", Num = "3" } } })));
+            var page = Get("api=GetParentWarehouseMaterial&Type=1&Moblie=" + Dealer).Json["data"];
+            Assert.Equal("M1|5|1", page["data"]["rows"].Single()["MaterialCode"] + "|" + page["data"]["rows"][0]["StockNum"] + "|" + page["ShoppingCartNum"]);
+            Assert.Equal("3.00", (string)Get("api=GetAgentShoppingCart&type=1&warehouseType=1&Moblie=" + Dealer).Json["data"].Single()["Num"]);
+            var bill = Ok(Post("SubmitTransfersapply", new { Moblie = Dealer, warehouseType = "1", materials = new[] { new { GoodNo = "M1", Num = "3" } } }));
+            Assert.Empty(Get("api=GetAgentShoppingCart&type=1&warehouseType=1&Moblie=" + Dealer).Json["data"]);
+            Assert.Equal(bill, (string)Get("api=GetAgentAllTransfers&Moblie=" + Dealer).Json["data"]["rows"].Single()["BillNo"]);
+            var detail = Get("api=GetAgentTransfersDetail&BillNo=" + bill + "&Moblie=" + Dealer).Json["data"]["Detail"];
+            Assert.Equal("30.00|wait", detail["goods"].Single()["Money"] + "|" + detail["bill"]["AuditState"]);
+            Assert.Equal("单据不存在!", (string)Get("api=GetAgentTransfersDetail&Moblie=" + Dealer).Json["msg"]);
+        }
+
+        [Fact]
         public void StockRulesRefuseEmptyListsAndRepeatedAudits()
         {
             var empty = Post("SubmitTransfersapply", new { Moblie = Dealer, warehouseType = "1", materials = new object[0] });
@@ -76,6 +91,13 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("联系人姓名不能为空!", (string)Post("CreateCustomerBySeller", new { Mobile = "1" }, token).Json["msg"]);
             Ok(Post("CreateInterestedCustomerBySeller", new { Name = "Li", Mobile = "13700000002" }, token));
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_InterestedConsumer where Mobile='13700000002' and Organize='D1'"));
+            var cid = (string)Get("api=GetAgentInterestedConsumer&token=" + token).Json["data"]["rows"].Single()["KHItem"]["ConsumerID"];
+            Assert.Equal("1", Ok(Post("CreateInterestedFollow", new { ConsumerID = cid, NowRemark = "called", NextRemark = "visit", NowFollowDate = "2024-05-01", NextFollowDate = "2024-05-08", InterestedDegree = "A" }, token)));
+            var prospect = Get("api=GetDetailInterestedConsumer&ConsumerID=" + cid + "&token=" + token).Json["data"];
+            Assert.Equal("Li|visit", prospect["Detail"]["Name"] + "|" + prospect["CustomerFollow"].Single()["NextRemark"]);
+            var customer = (string)Get("api=GetAgentConsumer&token=" + token).Json["data"]["item"].Single()["item"]["ConsumerID"];
+            Assert.Equal("Road 1", (string)Get("api=GetDetailConsumer&ConsumerID=" + customer + "&token=" + token).Json["data"]["Addresses"].Single()["DetailAddress"]);
+            Assert.Equal("意向客户编码不能为空!", (string)Get("api=GetDetailInterestedConsumer&token=" + token).Json["msg"]);
         }
 
         [Fact]

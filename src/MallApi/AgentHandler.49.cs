@@ -131,7 +131,7 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             var organizeModel= new sys_organizeService().GetModel(ParamQuery.Instance().Select("*")
                 .AndWhere("OrganizeCode", result.OrganizeCode)
-               .AndWhere("IsValidPoint",1));
+               .AndWhere("IsValidPoint",1)) ?? new sys_organize();
 
             if (string.IsNullOrEmpty(organizeModel.OrganizeCode))
             {

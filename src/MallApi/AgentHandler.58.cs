@@ -30,7 +30,7 @@ namespace Bralera.Web.WebAPI.MallApi
             sms_InterestedConsumerService sms_Interested = new sms_InterestedConsumerService();
             var Detail = sms_Interested.GetDynamic(ParamQuery.Instance().Select
                                                 (@"A.Tags, A.Name,A.Mobile,A.Tel,A.ConsumerID,A.CreateDate,A.Remark,B.UserName as DesignerName,A.InterestedCategoriesCode,A.InterestedCategoriesText,C.Text as InterestedDegreeText,A.InterestedDegree,A.Designer,A.KHConsumerID,A.InterestedUsedCode,A.InterestedUsedText,A.InterestedModel,D.Text as UserAttribute")
-                                                .From(@"[sms_InterestedConsumer] A left join sys_user B on B.UserCode=A.Designer left join sys_code C on C.Code=A.InterestedDegree")
+                                                .From(@"[sms_InterestedConsumer] A left join sys_user B on B.UserCode=A.Designer left join sys_code C on C.Code=A.InterestedDegree left join sys_code D on D.Code=A.UserAttribute")
                                                 .AndWhere("A.ConsumerID", ConsumerID), true);
             Detail.CreateDate = Detail.CreateDate.ToString("yyyy-MM-dd HH:mm:ss");
 

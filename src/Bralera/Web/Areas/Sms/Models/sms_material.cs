@@ -154,16 +154,19 @@ namespace Bralera.Web.Areas.Sms.Models
             return Page(query, pageIndex, pageSize, null, null);
         }
 
-        /// <summary>A page of what the warehouse above has in stock to apply for, at the materials' sale price.</summary>
+        /// <summary>
+        /// A page of what the warehouse above has in stock to apply for, at the materials' sale price;
+        /// type is the kind of purchase (1 promotion, 2 gift), not an equipment type, so it filters nothing.
+        /// </summary>
         public dynamic GetMaterial(sys_user user, sys_warehouse warehouse, string type, string usedBrand, string name, int pageNum, int pageSize)
         {
-            return Page(Stocked(warehouse.WarehouseCode, type, usedBrand, name).AndWhere("S.StockNum", 0, Cp.Greater), pageNum, pageSize, null, null);
+            return Page(Stocked(warehouse.WarehouseCode, null, usedBrand, name).AndWhere("S.StockNum", 0, Cp.Greater), pageNum, pageSize, null, null);
         }
 
         /// <summary>As GetMaterial, without the level price.</summary>
         public dynamic GetMaterialNoLevelPrice(sys_user user, sys_warehouse warehouse, string type, string usedBrand, string name, int pageNum, int pageSize)
         {
-            return Page(Stocked(warehouse.WarehouseCode, type, usedBrand, name), pageNum, pageSize, null, null);
+            return Page(Stocked(warehouse.WarehouseCode, null, usedBrand, name), pageNum, pageSize, null, null);
         }
 
         /// <summary>A page of the upper warehouse's stock a level (standard) may apply for.</summary>
