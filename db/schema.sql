@@ -772,7 +772,9 @@ CREATE TABLE sms_maintainLog (
   IndustryType     VARCHAR(50),
   CreatePerson     VARCHAR(50),
   CreatePersonName VARCHAR(50),
-  CreateDate       DATETIME
+  CreateDate       DATETIME,
+  MaintainCaller   VARCHAR(50),
+  WakeUpDate       DATETIME
 );
 
 CREATE TABLE sms_ReviewLog (
@@ -787,7 +789,10 @@ CREATE TABLE sms_ReviewLog (
   ReviewData     DATETIME,
   WakeUpDate     DATETIME,
   CreateDate     DATETIME,
-  OrderNumber    VARCHAR(50)
+  OrderNumber    VARCHAR(50),
+  ConsumerID     VARCHAR(50),
+  ConsumerAddressID INT,
+  IndustryType   VARCHAR(50)
 );
 
 CREATE TABLE gc_InterestedFollow (
@@ -2000,7 +2005,8 @@ CREATE TABLE sys_userUniversalMap (
   UserCode     VARCHAR(50),
   OrganizeCode VARCHAR(50),
   Type     VARCHAR(50),
-  Code     VARCHAR(50)
+  Code     VARCHAR(50),
+  Name VARCHAR(100)
 );
 
 CREATE TABLE sms_ClientSettle (
@@ -2681,6 +2687,19 @@ FROM sms_maintainLog M
 LEFT JOIN sms_DeviceRecord D ON D.DeviceNo = M.DeviceNo
 LEFT JOIN sms_Consumer C ON C.ConsumerID = M.ConsumerID
 LEFT JOIN sms_ConsumerAddress A ON A.ID = D.ConsumerAddressID
+LEFT JOIN sms_worker W ON W.WorkerCode = D.MaintainPerson
+LEFT JOIN sys_code R ON R.Code = M.ReviewResult;
+
+CREATE VIEW View_MaintainLog_Consumer AS
+SELECT M.ID, M.PlanID, M.DeviceNo, M.ConsumerID, M.ConsumerAddressID, M.IndustryType, M.Type, M.Tags, M.Content, M.MaintainRemark,
+       M.NextMaintainTime, M.PreparationTime, M.RecoveryTime, M.RefuseCount, M.ReviewStatus, M.ReviewResult, M.ReviewDate, M.ReviewPerson,
+       R.Text AS ReviewResultName, M.PushTime, M.PushNumber, M.NextPushTime, M.SmsSendDate, M.SmsSendNumber, M.OperateOrgnaize,
+       M.OperateDate, M.CreateDate, M.MaintainCaller, M.WakeUpDate, W.WorkerName, C.Name, C.Mobile, C.Tel, C.FixReturnDate,
+       C.UserAttribute, A.Organize, A.BusinessMan, A.BusinessManName, A.DetailAddress
+FROM sms_maintainLog M
+LEFT JOIN sms_Consumer C ON C.ConsumerID = M.ConsumerID
+LEFT JOIN sms_ConsumerAddress A ON A.ID = M.ConsumerAddressID
+LEFT JOIN sms_DeviceRecord D ON D.DeviceNo = M.DeviceNo
 LEFT JOIN sms_worker W ON W.WorkerCode = D.MaintainPerson
 LEFT JOIN sys_code R ON R.Code = M.ReviewResult;
 

@@ -16,7 +16,7 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Clear("sys_user", "sys_organize", "sys_warehouse", "sys_warehouseOrganizeMap", "sms_material", "wsi_warehouseStock", "psi_AgentShoppingCart",
                 "psi_transfersapply", "psi_transfersapplyGoods", "psi_transferOut", "psi_transferOutGoods", "psi_transfer", "psi_transferGoods", "sys_WebMessage",
                 "sms_Consumer", "sms_ConsumerAddress", "sms_InterestedConsumer", "app_error_log", "sms_WXRepair", "Sms_MessageToUser", "sms_WorkOrder", "sys_code",
-                "sms_Announcement", "sms_NoticeType", "sms_Announcemententry", "sms_workerLocation", "sys_userOrganizeMapLook");
+                "sms_Announcement", "sms_NoticeType", "sms_Announcemententry", "sms_workerLocation", "sys_userOrganizeMapLook", "sms_maintainLog");
             Harness.Exec("insert into sys_user (UserCode,UserId,UserName,OrganizeCode,IsEnable) values (@0,@0,'HQ man','HQ',1),(@1,@1,'Dealer','D1',1)", Hq, Dealer);
             Harness.Exec("insert into sys_organize (OrganizeCode,OrganizeName,UperOrganize,IsValidPoint) values ('HQ','Head office','',1),('D1','Dealer one','HQ',1)");
             Harness.Exec("insert into sys_warehouse (WarehouseCode,WarehouseName,ParentCode) values ('WH','HQ store',null),('WD','Dealer store','WH')");
@@ -97,6 +97,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("Li|visit", prospect["Detail"]["Name"] + "|" + prospect["CustomerFollow"].Single()["NextRemark"]);
             var customer = (string)Get("api=GetAgentConsumer&token=" + token).Json["data"]["item"].Single()["item"]["ConsumerID"];
             Assert.Equal("Road 1", (string)Get("api=GetDetailConsumer&ConsumerID=" + customer + "&token=" + token).Json["data"]["Addresses"].Single()["DetailAddress"]);
+            Assert.Equal("1", Ok(Post("AddConsumerMaintain", new { ConsumerID = customer, ConsumerAddressID = "1", Content = "filter check", NextMaintainTime = "2030-01-01" }, token)));
+            var log = Get("api=GetConsumerMaintainDetail&ID=" + Harness.Scalar<int>("select ID from sms_maintainLog where ConsumerID=@0", customer) + "&token=" + token).Json["data"]["maintainDetail"];
+            Assert.Equal("filter check|619|Road 1", log["Content"] + "|" + log["ReviewStatus"] + "|" + log["DetailAddress"]);
             Assert.Equal("意向客户编码不能为空!", (string)Get("api=GetDetailInterestedConsumer&token=" + token).Json["msg"]);
         }
 
