@@ -95,7 +95,9 @@ CREATE TABLE sys_user (
   CreatePerson VARCHAR(50),
   CreateDate   DATETIME DEFAULT CURRENT_TIMESTAMP,
   Email        VARCHAR(100),
-  PositionCode VARCHAR(50)
+  PositionCode VARCHAR(50),
+  Lng          VARCHAR(30),
+  Lat          VARCHAR(30)
 );
 
 CREATE TABLE sys_code (
@@ -375,7 +377,9 @@ CREATE TABLE sms_WorkOrder (
   PendingType       VARCHAR(50),
   PendingDate       DATETIME,
   PendingApplyDate  DATETIME,
-  PendingApplyRemark VARCHAR(500)
+  PendingApplyRemark VARCHAR(500),
+  Designer VARCHAR(50),
+  PendingWorkerID VARCHAR(50)
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -616,7 +620,10 @@ CREATE TABLE sms_Consumer (
   Address          VARCHAR(500),
   StoreQrCode      VARCHAR(500),
   Tags             VARCHAR(500),
-  RVPerson         VARCHAR(50)
+  RVPerson         VARCHAR(50),
+  InterestedUsedCode VARCHAR(200),
+  InterestedUsedText VARCHAR(500),
+  InterestedModel    VARCHAR(200)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -650,7 +657,9 @@ CREATE TABLE sms_ConsumerAddress (
   BusinessManName  VARCHAR(50),
   TransferState    VARCHAR(20),
   TransferOldState VARCHAR(200),
-  IsTransfer       TINYINT(1)
+  IsTransfer       TINYINT(1),
+  InterestedConsumerID VARCHAR(50),
+  Designer         VARCHAR(50)
 );
 
 CREATE TABLE sms_material (
@@ -764,7 +773,9 @@ CREATE TABLE sms_maintainLog (
   IndustryType     VARCHAR(50),
   CreatePerson     VARCHAR(50),
   CreatePersonName VARCHAR(50),
-  CreateDate       DATETIME
+  CreateDate       DATETIME,
+  MaintainCaller   VARCHAR(50),
+  WakeUpDate       DATETIME
 );
 
 CREATE TABLE sms_ReviewLog (
@@ -779,7 +790,10 @@ CREATE TABLE sms_ReviewLog (
   ReviewData     DATETIME,
   WakeUpDate     DATETIME,
   CreateDate     DATETIME,
-  OrderNumber    VARCHAR(50)
+  OrderNumber    VARCHAR(50),
+  ConsumerID     VARCHAR(50),
+  ConsumerAddressID INT,
+  IndustryType   VARCHAR(50)
 );
 
 CREATE TABLE gc_InterestedFollow (
@@ -857,7 +871,8 @@ CREATE TABLE sms_Announcement (
   Lat              VARCHAR(50),
   VisitNumber      INT,
   CreatePerson     VARCHAR(50),
-  AnnouncementSubType VARCHAR(50)
+  AnnouncementSubType VARCHAR(50),
+  Organize    VARCHAR(2000)
 );
 
 CREATE TABLE sms_consumerProduct (
@@ -1404,7 +1419,9 @@ CREATE TABLE sys_WebMessage (
   HasCheck    TINYINT(1) NOT NULL DEFAULT 0,
   ConsumerID  VARCHAR(50),
   UpdateDate  DATETIME,
-  CreatePerson VARCHAR(50)
+  CreatePerson VARCHAR(50),
+  CheckDate   DATETIME,
+  CheckPerson VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerRecommend (
@@ -2006,7 +2023,8 @@ CREATE TABLE sys_userUniversalMap (
   UserCode     VARCHAR(50),
   OrganizeCode VARCHAR(50),
   Type     VARCHAR(50),
-  Code     VARCHAR(50)
+  Code     VARCHAR(50),
+  Name VARCHAR(100)
 );
 
 CREATE TABLE sms_ClientSettle (
@@ -2611,7 +2629,8 @@ CREATE TABLE gc_Retailsales (
   UpdateDate    DATETIME,
   Designer      VARCHAR(50),
   KingdeeSaleManID VARCHAR(50),
-  KingdeeSaleManDepartment VARCHAR(50)
+  KingdeeSaleManDepartment VARCHAR(50),
+  TotalMoney    DECIMAL(18,2)
 );
 
 CREATE TABLE gc_RetailsalesGoods (
@@ -2697,7 +2716,8 @@ CREATE TABLE sms_InterestedConsumer (
   CreatePerson  VARCHAR(50),
   CreateDate    DATETIME,
   UpdatePerson  VARCHAR(50),
-  UpdateDate    DATETIME
+  UpdateDate    DATETIME,
+  UserAttribute VARCHAR(50)
 );
 
 CREATE TABLE Sms_MessageToUser (
@@ -2795,4 +2815,17 @@ CREATE TABLE sys_WXPushRecord (
   PushType   VARCHAR(50),
   IsSend     TINYINT(1)
 );
+
+CREATE VIEW View_MaintainLog_Consumer AS
+SELECT M.ID, M.PlanID, M.DeviceNo, M.ConsumerID, M.ConsumerAddressID, M.IndustryType, M.Type, M.Tags, M.Content, M.MaintainRemark,
+       M.NextMaintainTime, M.PreparationTime, M.RecoveryTime, M.RefuseCount, M.ReviewStatus, M.ReviewResult, M.ReviewDate, M.ReviewPerson,
+       R.Text AS ReviewResultName, M.PushTime, M.PushNumber, M.NextPushTime, M.SmsSendDate, M.SmsSendNumber, M.OperateOrgnaize,
+       M.OperateDate, M.CreateDate, M.MaintainCaller, M.WakeUpDate, W.WorkerName, C.Name, C.Mobile, C.Tel, C.FixReturnDate,
+       C.UserAttribute, A.Organize, A.BusinessMan, A.BusinessManName, A.DetailAddress
+FROM sms_maintainLog M
+LEFT JOIN sms_Consumer C ON C.ConsumerID = M.ConsumerID
+LEFT JOIN sms_ConsumerAddress A ON A.ID = M.ConsumerAddressID
+LEFT JOIN sms_DeviceRecord D ON D.DeviceNo = M.DeviceNo
+LEFT JOIN sms_worker W ON W.WorkerCode = D.MaintainPerson
+LEFT JOIN sys_code R ON R.Code = M.ReviewResult;
 
