@@ -92,16 +92,8 @@ namespace Bralera.Web.WebAPI.Tests
             Locate(token, "2", "120.10010", "30.20010");
             Harness.Exec("update sms_workerLocation set CreateDate=@0,UpdateDate=@0", DateTime.Now.AddMinutes(-2));
             Assert.Equal("0", (string)Locate(token, "2", "121.5", "31.2").Json["data"]);
-            var place = new Bralera.Messages.MapQQUtils.Place { Lng = 120.105, Lat = 30.2, Address = "Wensan Road" };
-            Bralera.Messages.MapQQUtils.Places.Add(place);
-            try
-            {
-                Locate(token, "2", "120.10500", "30.20000");
-            }
-            finally
-            {
-                Bralera.Messages.MapQQUtils.Places.Remove(place);
-            }
+            Stubs.QQMap.QQMapService.AddPlace("Wensan Road", 120.105, 30.2, "浙江省", "杭州市", "西湖区");
+            Locate(token, "2", "120.10500", "30.20000");
             Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_workerLocation where Type='2'"));
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_workerLocation where Lng='120.10500' and StrMoveTime like '2分钟%'"));
         }
