@@ -267,7 +267,15 @@ CREATE TABLE sys_menu (
   ParentCode VARCHAR(50),
   MenuName   VARCHAR(100),
   Url        VARCHAR(200),
-  IsEnable   TINYINT(1)
+  IsEnable   TINYINT(1),
+  MenuLevel  INT,
+  Sort       INT
+);
+
+CREATE TABLE sys_roleMenuMap (
+  ID       INT AUTO_INCREMENT PRIMARY KEY,
+  RoleCode VARCHAR(50),
+  MenuCode VARCHAR(50)
 );
 
 CREATE TABLE sms_WorkOrder (
@@ -375,7 +383,13 @@ CREATE TABLE sms_WorkOrder (
   PendingType       VARCHAR(50),
   PendingDate       DATETIME,
   PendingApplyDate  DATETIME,
-  PendingApplyRemark VARCHAR(500)
+  PendingApplyRemark VARCHAR(500),
+  WorkerAppointedTime DATETIME,
+  BackDateTime      DATETIME,
+  BackType          VARCHAR(50),
+  BackRemark        VARCHAR(500),
+  PendingWorkerID   VARCHAR(50),
+  AssignTime        DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -616,7 +630,8 @@ CREATE TABLE sms_Consumer (
   Address          VARCHAR(500),
   StoreQrCode      VARCHAR(500),
   Tags             VARCHAR(500),
-  RVPerson         VARCHAR(50)
+  RVPerson         VARCHAR(50),
+  TelTag           VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -733,7 +748,9 @@ CREATE TABLE sms_DeviceRecord (
   RemainFlow         VARCHAR(50),
   DevicePositionCode VARCHAR(50),
   WarrantyDate     DATETIME,
-  Remark      VARCHAR(500)
+  Remark      VARCHAR(500),
+  Lng         VARCHAR(30),
+  Lat         VARCHAR(30)
 );
 
 CREATE TABLE sms_maintainLog (
@@ -764,7 +781,8 @@ CREATE TABLE sms_maintainLog (
   IndustryType     VARCHAR(50),
   CreatePerson     VARCHAR(50),
   CreatePersonName VARCHAR(50),
-  CreateDate       DATETIME
+  CreateDate       DATETIME,
+  WorkerID         VARCHAR(50)
 );
 
 CREATE TABLE sms_ReviewLog (
@@ -2731,7 +2749,8 @@ CREATE TABLE sys_rolePermissionMap (
 );
 
 CREATE VIEW view_WorkOrder AS
-SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
+SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress,
+       DATE_ADD(A.DistributeDate, INTERVAL IFNULL(NULLIF(A.WorkOrderLimitedTime,0),48) HOUR) AS OverdueTime
 FROM sms_WorkOrder A
 LEFT JOIN sms_Consumer B ON B.ConsumerID = A.ConsumerID
 LEFT JOIN sms_ConsumerAddress C ON C.ID = A.ConsumerAddressId;

@@ -342,5 +342,105 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(30m, Harness.Scalar<decimal>("select Fee from sms_RemoteFeeApply where WorkOrderID='WS3'"));
             Assert.Equal("已申请远程费,不可重复申请!", (string)Post("api=ApplyRemoteFee&WorkOrderID=WS3&Fee=30").Json["msg"]);
         }
+
+        [Fact]
+        public void TechnicianSeesOverduePendingAndSentBackOrders()
+        {
+            Order("WS1", "731", "W100");
+            Order("WS2", "614", "W100");
+            Order("WS3", "713", "W100");
+            Harness.Exec("update sms_WorkOrder set DistributeDate=@0,AssignTime=now(),Assigner='W100',BackDateTime=now(),BackType='B1'", DateTime.Now.AddDays(-3));
+            Harness.Exec("update sms_WorkOrder set WorkOrderLimitedTime=100 where WorkOrderID='WS1'");
+            Harness.Exec("insert into sys_code (Code,Text) values ('B1','No part')");
+            Assert.Equal("WS2", (string)Get("api=GetOverTimeWork").Json["data"]["rows"].Single()["WorkOrderID"]);
+            Assert.Equal("WS2", (string)Get("api=GetPendingWork").Json["data"].Single()["jobslist"]["WorkOrderID"]);
+            Assert.Equal("WS3|No part", (string)Get("api=GetBackWork").Json["data"].Single()["order"]["WorkOrderID"] + "|" + Get("api=GetBackWork").Json["data"][0]["order"]["BackType"]);
+            Assert.Equal("No part", (string)Get("api=GetReturningData&WorkerCode=W100").Json["data"].Single()["BackTypeName"]);
+            Assert.Equal("[0,1,1,0]", Get("api=GetStaticDistributeData").Json["data"][0]["data"].ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
+        public void StatisticsMenusAndNearbyDevices()
+        {
+            Harness.Clear("sys_user", "sys_userRoleMap", "sys_roleMenuMap", "sys_menu", "sms_DeviceRecord");
+            Order("WS1", "731", "W100");
+            Harness.Exec("update sms_WorkOrder set CreateDate=now()");
+            Assert.Equal("用户信息有误!", Msg(Get("api=WorkOrderStatistics")));
+            Harness.Exec("update sms_worker set UseStatus=1");
+            Assert.Equal("1", (string)Get("api=WorkOrderStatistics").Json["data"]["dayNum"]);
+            Harness.Exec("insert into sys_userRoleMap (RoleCode,UserCode) values ('R1','W100')");
+            Harness.Exec("insert into sys_roleMenuMap (RoleCode,MenuCode) values ('R1','M1'),('R1','M2')");
+            Harness.Exec("insert into sys_menu (MenuCode,MenuName,MenuLevel,Sort) values ('M1','Orders',3,1),('M2','Top',1,2)");
+            Assert.Equal("Orders", (string)Get("api=WorkOrderStatisticsThird").Json["data"].Single()["MenuName"]);
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,ConsumerID,Lng,Lat) values ('D1','C1','121.001','31.001')");
+            Assert.Equal("D1|147", (string)Get("api=GetNearByOrderLocation&Lat=31&Lng=121&LimitDistance=1000").Json["data"][0]["device"] + "|" + Get("api=GetNearByOrderLocation&Lat=31&Lng=121").Json["data"][0]["distance"]);
+            Assert.Equal("周边不存在记录", (string)Get("api=GetNearByOrderLocation&Lat=31&Lng=122&LimitDistance=1000").Json["info"]);
+        }
+
+        [Fact]
+        public void WorkerBooksTheVisitAndGrabsAnOrder()
+        {
+            Order("WS1", "731", "W100");
+            Order("WS3", "617", "W100");
+            Order("WR1", "731", null);
+            Assert.Equal("操作成功！", Msg(Get("api=ReceiveWorkOrder&WorkOrderID=WS1&AppointDate=2030-01-02&TimeSlot=08:00-10:00&Remark=ok")));
+            Assert.Equal("613|2030-01-02|08:00-10:00", Harness.Scalar<string>("select concat(Status,'|',WorkerAppointDate,'|',WorkerTimeSlot) from sms_WorkOrder where WorkOrderID='WS1'"));
+            Assert.Equal("工单已完工，请勿重新预约", Msg(Get("api=ReceiveWorkOrder&WorkOrderID=WS3&AppointDate=2030-01-02&TimeSlot=08:00-10:00")));
+            Assert.Equal("工单信息异常", Msg(Get("api=ReceiveWorkOrder&WorkOrderID=WX&AppointDate=2030-01-02&TimeSlot=08:00-10:00")));
+            Assert.Equal("操作成功！", Msg(Get("api=RobWorkOrder&WorkOrderID=WR1")));
+            Assert.Equal("W100", Harness.Scalar<string>("select WorkerID from sms_WorkOrder where WorkOrderID='WR1'"));
+            Assert.Equal("工单已被接单", Msg(Get("api=RobWorkOrder&WorkOrderID=WR1")));
+            Assert.Equal("工单信息异常", Msg(Get("api=RobWorkOrder&WorkOrderID=WX")));
+            Assert.Equal("工单信息异常", Msg(Get("api=ConfirmWorkOrder&WorkOrderID=WX")));
+        }
+
+        [Fact]
+        public void WorkerRecordsCallsFeedbackAndANewContactNumber()
+        {
+            Harness.Clear("sms_CallInfoList");
+            Order("WS1", "713", "W100");
+            Assert.Equal("记录成功！", Msg(Get("api=CallConsumer&WorkOrderID=WS1&Tel=13800000001")));
+            Assert.Equal("13800000001|W100", Harness.Scalar<string>("select concat(Destination,'|',CallerID) from sms_CallInfoList where UserField='WS1'"));
+            Assert.Equal("操作成功！", Msg(Get("api=EditWorkOrderFeeback&WorkOrderID=WS1&FeedBack=tomorrow")));
+            Assert.Equal("tomorrow", Harness.Scalar<string>("select Feedback from sms_WorkOrder where WorkOrderID='WS1'"));
+            var edit = "api=EditConsumerMobile&consumerid=C1&workorderid=WS1&Mobile=13900000002&contactname=Wu&contactsex=M&contactproperty=home";
+            Assert.Equal("添加成功！", Msg(Get(edit)));
+            Assert.Equal("WuM|13900000002|home", Harness.Scalar<string>("select concat(Name,'|',Tel,'|',TelTag) from sms_Consumer where ConsumerID='C1'"));
+            Assert.Equal("该号码已经被使用，请联系客服进行处理！", Msg(Get(edit)));
+            Assert.Equal("手机格式有误！", Msg(Get("api=EditConsumerMobile&consumerid=C1&Mobile=12345")));
+        }
+
+        [Fact]
+        public void PendingApplyDetailAndReDispatch()
+        {
+            Order("WS1", "614", "W100");
+            Order("WS2", "731", "W100");
+            Harness.Exec("update sms_WorkOrder set PendingApplyRemark='wait' where WorkOrderID='WS1'");
+            Assert.Equal("Li|wait", (string)Get("api=GetPendingApplyDetail&orkOrderID=WS1").Json["data"]["Name"] + "|" + Get("api=GetPendingApplyDetail&orkOrderID=WS1").Json["data"]["PendingApplyRemark"]);
+            Assert.Equal("工单信息错误！", Msg(Get("api=GetPendingApplyDetail&WorkOrderID=WS1")));
+            Assert.Equal("操作成功！", Msg(Post("api=ApplyReDispatch&WorkOrderID=WS2&Remark=far")));
+            Assert.Equal("787|", Harness.Scalar<string>("select concat(Status,'|',ifnull(WorkerID,'')) from sms_WorkOrder where WorkOrderID='WS2'"));
+            Assert.Equal("工单状态异常,不可申请改派!", Msg(Post("api=ApplyReDispatch&WorkOrderID=WS2")));
+        }
+
+        [Fact]
+        public void WorkerAddsAnOrderAndReadsDevicesRequestsAndFeedback()
+        {
+            Harness.Clear("sys_user", "sms_WXRepair", "sms_material", "sms_DeviceRecord", "sms_WorkOrderFactoryFeedBack");
+            Harness.Exec("insert into sys_user (UserCode,OrganizeCode,IsEnable) values ('W100','ORG01',1)");
+            var id = (string)Post("api=AddWorkOrder&workorderjson=" + Uri.EscapeDataString("{\"ConsumerID\":\"C1\",\"ServiceType\":\"117\"}")).Json["data"];
+            Assert.Equal("C1|117|608|ORG01", Harness.Scalar<string>("select concat(ConsumerID,'|',ServiceType,'|',Status,'|',ServicePoint) from sms_WorkOrder where WorkOrderID=@0", id));
+            Harness.Exec("insert into sms_WXRepair (RepairOrder,Mobile,ConsumerName,Organize,ServiceStatus,CreateDate) values ('R1','138','Li','ORG01','0',now()),('R2','139','Li','ORG02','0',now())");
+            Assert.Equal("R1", (string)Get("api=GetWXRepairList&keywords=Li").Json["data"]["Records"].Single()["RepairOrder"]);
+            Harness.Exec("insert into sms_material (MaterialCode,Pic,Deleted) values ('M1','/Upload/m1.jpg',0)");
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,ConsumerID,ProductCode) values ('D1','C1','M1')");
+            var info = Get("api=WXMaintainInfo&DeviceNo=D1").Json["data"];
+            Assert.Equal("117|Li|https://apiworker.example/upload/m1.jpg", (string)info["DeviceRecord"]["ServiceType"] + "|" + info["Consumer"]["Name"] + "|" + info["WXRepairGoodsLis"][0]["Pic"]);
+            Assert.Equal("设备信息不存在", Msg(Get("api=WXMaintainInfo&DeviceNo=D9")));
+            Order("WS1", "731", "W100");
+            Assert.Equal("跟进明细添加成功!", Msg(Post("api=SaveFactoryFeedBack&WorkOrderID=WS1&GDContent=called&DtStatus=S1")));
+            Assert.Equal("called|S1|Tester", Harness.Scalar<string>("select concat(GDContent,'|',DtStatus,'|',GDMan) from sms_WorkOrderFactoryFeedBack where WorkOrderID='WS1'"));
+            Assert.Equal("跟进明细添加失败!", Msg(Post("api=SaveFactoryFeedBack")));
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace Bralera.Web.WebAPI.API
                 .Select("*")
                 .AndWhere("WorkerCode", user.WorkerCode)
                 .AndWhere("usestatus", 1)
-            );
+            ) ?? new sms_worker();
             // An account with no active worker record, or one whose record has no WorkerNo, falls
             // back to its system-user row. It is then treated as a station leader, so every later
             // filter uses the user's organization code instead of a worker code.
@@ -35,7 +35,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 var userModel = new sys_userService().GetModel(ParamQuery.Instance()
                 .Select("*")
-                .AndWhere("UserCode", user.WorkerCode));
+                .AndWhere("UserCode", user.WorkerCode)) ?? new sys_user();
                 workerModel.OrganizeName = userModel.OrganizeCode;
                 workerModel.WorkerCode = userModel.UserCode;
                 workerModel.WorkerNo = userModel.UserCode;

@@ -42,7 +42,7 @@ namespace Bralera.Web.WebAPI.API
                 Bralera.Models.sms_workerService workerdb = new sms_workerService();
                 sms_worker workerM = workerdb.GetModel(ParamQuery.Instance().AndWhere(sms_worker._.WorkerCode, user.WorkerCode), useCache: true);
                 Bralera.Models.view_WorkOrderService sms_WorkOrderdb = new view_WorkOrderService();
-                Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true);
+                Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true) ?? new Bralera.Models.view_WorkOrder();
                 Bralera.Models.sms_WorkOrderService db = new sms_WorkOrderService();
                 if (workOrderM.Status == "617"
                     || (workOrderM.Status == "786")
@@ -134,7 +134,7 @@ namespace Bralera.Web.WebAPI.API
             Bralera.Models.sms_workerService workerdb = new sms_workerService();
             sms_worker workerM = workerdb.GetModel(ParamQuery.Instance().AndWhere(sms_worker._.WorkerCode, user.WorkerCode), useCache: true);
             Bralera.Models.view_WorkOrderService sms_WorkOrderdb = new view_WorkOrderService();
-            Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true);
+            Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true) ?? new Bralera.Models.view_WorkOrder();
             int result = -1;
             Bralera.Models.sms_WorkOrderService db = new sms_WorkOrderService();
             if (workOrderM.WorkOrderID == null)
@@ -198,7 +198,7 @@ namespace Bralera.Web.WebAPI.API
             Bralera.Models.sms_workerService workerdb = new sms_workerService();
             sms_worker workerM = workerdb.GetModel(ParamQuery.Instance().AndWhere(sms_worker._.WorkerCode, user.WorkerCode), useCache: true);
             Bralera.Models.view_WorkOrderService sms_WorkOrderdb = new view_WorkOrderService();
-            Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true);
+            Bralera.Models.view_WorkOrder workOrderM = sms_WorkOrderdb.GetModel(ParamQuery.Instance().AndWhere(view_WorkOrder._.WorkOrderID, WorkOrderId), useCache: true) ?? new Bralera.Models.view_WorkOrder();
             int result = -1;
             Bralera.Models.sms_WorkOrderService db = new sms_WorkOrderService();
             if (workOrderM.WorkOrderID == null)
