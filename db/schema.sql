@@ -269,7 +269,9 @@ CREATE TABLE sys_menu (
   ParentCode VARCHAR(50),
   MenuName   VARCHAR(100),
   Url        VARCHAR(200),
-  IsEnable   TINYINT(1)
+  IsEnable   TINYINT(1),
+  MenuLevel  INT,
+  Sort       INT
 );
 
 CREATE TABLE sms_WorkOrder (
@@ -379,7 +381,12 @@ CREATE TABLE sms_WorkOrder (
   PendingApplyDate  DATETIME,
   PendingApplyRemark VARCHAR(500),
   Designer VARCHAR(50),
-  PendingWorkerID VARCHAR(50)
+  PendingWorkerID VARCHAR(50),
+  WorkerAppointedTime DATETIME,
+  BackDateTime      DATETIME,
+  BackType          VARCHAR(50),
+  BackRemark        VARCHAR(500),
+  AssignTime        DATETIME
 );
 
 CREATE TABLE sms_WorkOrderMaterials (
@@ -623,7 +630,8 @@ CREATE TABLE sms_Consumer (
   RVPerson         VARCHAR(50),
   InterestedUsedCode VARCHAR(200),
   InterestedUsedText VARCHAR(500),
-  InterestedModel    VARCHAR(200)
+  InterestedModel    VARCHAR(200),
+  TelTag           VARCHAR(50)
 );
 
 CREATE TABLE sms_ConsumerAddress (
@@ -742,7 +750,9 @@ CREATE TABLE sms_DeviceRecord (
   RemainFlow         VARCHAR(50),
   DevicePositionCode VARCHAR(50),
   WarrantyDate     DATETIME,
-  Remark      VARCHAR(500)
+  Remark      VARCHAR(500),
+  Lng         VARCHAR(30),
+  Lat         VARCHAR(30)
 );
 
 CREATE TABLE sms_maintainLog (
@@ -775,7 +785,8 @@ CREATE TABLE sms_maintainLog (
   CreatePersonName VARCHAR(50),
   CreateDate       DATETIME,
   MaintainCaller   VARCHAR(50),
-  WakeUpDate       DATETIME
+  WakeUpDate       DATETIME,
+  WorkerID         VARCHAR(50)
 );
 
 CREATE TABLE sms_ReviewLog (
@@ -2750,8 +2761,15 @@ CREATE TABLE sys_rolePermissionMap (
   PermissionCode VARCHAR(50)
 );
 
+CREATE TABLE sys_roleMenuMap (
+  ID       INT AUTO_INCREMENT PRIMARY KEY,
+  RoleCode VARCHAR(50),
+  MenuCode VARCHAR(50)
+);
+
 CREATE VIEW view_WorkOrder AS
-SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress
+SELECT A.*, B.Name, B.Mobile, B.Tel, B.Phone, B.SpareMobile, C.Province, C.City, C.Town, C.Zone, C.DetailAddress,
+       DATE_ADD(A.DistributeDate, INTERVAL IFNULL(NULLIF(A.WorkOrderLimitedTime,0),48) HOUR) AS OverdueTime
 FROM sms_WorkOrder A
 LEFT JOIN sms_Consumer B ON B.ConsumerID = A.ConsumerID
 LEFT JOIN sms_ConsumerAddress C ON C.ID = A.ConsumerAddressId;
