@@ -15,13 +15,25 @@ namespace Bralera.Models
 
     public class sms_InterestedConsumerService : ServiceBase<sms_InterestedConsumer>
     {
-        /// <summary>A seller changes an interested consumer of the organize (body ConsumerID, Name, Mobile, Tel, Remark, Tags, Designer, InterestedDegree, InterestedCategoriesCode/Text). 1 when changed.</summary>
+        /// <summary>
+        /// A seller changes an interested consumer of the organize (body ConsumerID, Name, Mobile, Tel, Remark, Tags, Designer, InterestedDegree,
+        /// InterestedCategoriesCode/Text). 1 when changed; -1 when he was already moved on to the customer file (IsTransfer), -2 / -3 when his
+        /// Mobile / Tel is another customer's of the organize.
+        /// </summary>
         public int EditCustomerBySeller(string json, string organizeCode, string userCode)
         {
             var body = JObject.Parse(json);
             string Text(string name) => (string)body[name] ?? "";
             using (var db = Db.Context().UseTransaction(true))
             {
+                if (db.Sql("select count(*) from sms_ConsumerAddress where ConsumerID=@0 and IsTransfer=1", Text("ConsumerID")).QuerySingle<int>() > 0)
+                    return -1;
+                bool Taken(string phone) => phone.Length > 0 && db.Sql("select count(*) from sms_Consumer where (Mobile=@0 or Tel=@0) and Organize=@1 and ConsumerID<>@2 and Deleted=0",
+                    phone, organizeCode, Text("ConsumerID")).QuerySingle<int>() > 0;
+                if (Taken(Text("Mobile")))
+                    return -2;
+                if (Taken(Text("Tel")))
+                    return -3;
                 var rows = db.Sql("update sms_InterestedConsumer set Name=@0,Mobile=@1,Tel=@2,Remark=@3,Tags=@4,Designer=@5,InterestedDegree=@6,InterestedCategoriesCode=@7,InterestedCategoriesText=@8,UpdatePerson=@9,UpdateDate=@10 "
                     + "where ConsumerID=@11 and Organize=@12",
                     Text("Name"), Text("Mobile"), Text("Tel"), Text("Remark"), Text("Tags"), Text("Designer"), Text("InterestedDegree"), Text("InterestedCategoriesCode"),

@@ -21,7 +21,7 @@ namespace Bralera.Models
         /// The codes of an address given by names (keys province, city, district, Zone), each level
         /// looked up under the one above (pid, 0 at the top) by its full name or, failing that, by
         /// the name it starts with. .Province, .City, .Town ("" where a level is not found) and
-        /// .Zone (null then); null when the province is not found. db: the caller's unit of work.
+        /// .Zone (null then), with .ProvinceName, .CityName, .TownName; null when the province is not found. db: the caller's unit of work.
         /// </summary>
         public dynamic GetAddressOnline(IDbContext db, Dictionary<string, string> names)
         {
@@ -44,6 +44,11 @@ namespace Bralera.Models
                 result.City = Find("city", province) ?? "";
                 result.Town = Find("district", (string)result.City) ?? "";
                 result.Zone = Find("Zone", (string)result.Town);
+                // the names as stored, for callers that build the full address text
+                string Name(string id) => string.IsNullOrEmpty(id) ? "" : (db ?? own).Sql("select name from sys_addressCode where id=@0", id).QuerySingle<string>();
+                result.ProvinceName = Name(province);
+                result.CityName = Name((string)result.City);
+                result.TownName = Name((string)result.Town);
                 return result;
             }
             finally
