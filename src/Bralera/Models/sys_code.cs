@@ -260,21 +260,6 @@ namespace Bralera.Models
             return GetDynamicList(query).Cast<object>().ToList();
         }
 
-        /// <summary>
-        /// A new key for column of sys_code; rule "maxplus": the highest numeric key plus step.
-        /// </summary>
-        public string GetNewKey(string column, string rule, int step)
-        {
-            var keys = GetDynamicList(ParamQuery.Instance().Select(column + " as k"));
-            long max = 0;
-            foreach (var row in keys)
-            {
-                if (long.TryParse(Convert.ToString(row.k), out long value) && value > max)
-                    max = value;
-            }
-            return (max + Math.Max(step, 1)).ToString();
-        }
-
         /// <summary>The enabled codes of a type for an organize (its own and the shared ones) as {value (Value), text, Seq}, in Seq order, read anew.</summary>
         public List<dynamic> GetValueTextListByTypeNoCache(string codeType, string organize)
         {
