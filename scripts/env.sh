@@ -18,6 +18,8 @@ BRALERA_ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 
 # statements the SQL Server stand-in (stubs/SqlServer) could not rewrite
 : "${BRALERA_SQL_LOG:=$BRALERA_RUN_DIR/sqlserver-standin.log}"
+# the entry files the stand-ins (stubs/) read: WeChat codes, IoT devices, places, ... (see README)
+: "${BRALERA_STUB_DATA:=$BRALERA_ROOT/stubs/data}"
 
 BRALERA_DB_SOCKET="$BRALERA_RUN_DIR/mysqld.sock"
 if [ ${#BRALERA_DB_SOCKET} -gt 100 ]; then   # unix socket paths are limited to 107 bytes
@@ -26,7 +28,7 @@ fi
 
 export BRALERA_ROOT BRALERA_DB_HOST BRALERA_DB_PORT BRALERA_DB_NAME BRALERA_DB_USER BRALERA_DB_PASSWORD \
        BRALERA_HTTP_PORT BRALERA_FCGI_PORT BRALERA_DATA_DIR BRALERA_RUN_DIR BRALERA_WEB_ROOT BRALERA_DB_SOCKET \
-       BRALERA_SQL_LOG
+       BRALERA_SQL_LOG BRALERA_STUB_DATA
 
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1 DOTNET_SKIP_FIRST_TIME_EXPERIENCE=1
 

@@ -1,12 +1,12 @@
 // Stands in for the IoT device cloud the networked purifiers report to, asked by service name
 // (App.Device_DeviceCmd.GetLatestData: a device's latest state; .SetPower: a power/mode command;
 // .InitDeviceYousa: activation with billing mode and filter lives). It knows only the devices in
-// Devices (none unless a test adds them); a new device waits for activation (status 6). Every call
-// is recorded in Calls. Answers are the cloud's JSON text {"ret":200,"data":{…},"msg":""}; ret 404
-// for a device it does not know, 400 for a command the device's state refuses.
+// Devices: those a test adds and those listed in stubs/data/iot-devices.txt (EntryFile); a new
+// device waits for activation (status 6). Answers are the cloud's JSON text
+// {"ret":200,"data":{…},"msg":""}; ret 404 for a device it does not know, 400 for a command the
+// device's state refuses.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Stubs.Iot
@@ -23,14 +23,19 @@ namespace Stubs.Iot
 
         public static readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
 
-        /// <summary>Every call: the service and its arguments as "name=value" pairs.</summary>
-        public static readonly List<string> Calls = new List<string>();
+        /// <summary>A line: device id, dStatus (6 waiting for activation, 0 on, 4 off), online (1/0), used and remaining flow.</summary>
+        private static readonly EntryFile<string> DeviceFile = new EntryFile<string>("iot-devices.txt", 5, f =>
+        {
+            var status = int.Parse(f[1]);
+            Devices[f[0]] = new Device { Status = status, Online = f[2] == "1", UsedFlow = f[3], RemainFlow = f[4], CommId = status == 6 ? null : Guid.NewGuid().ToString("N") };
+            return f[0];
+        }, id => Devices.Remove(id));
 
         public static string Request(string service, IDictionary<string, string> args)
         {
             lock (Devices)
             {
-                Calls.Add(service + " " + string.Join("&", args.Select(a => a.Key + "=" + a.Value)));
+                DeviceFile.Refresh();
                 args.TryGetValue("deviceId", out var id);
                 if (string.IsNullOrEmpty(id) || !Devices.TryGetValue(id, out var device))
                     return Answer(404, "设备不存在", null);

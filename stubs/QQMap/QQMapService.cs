@@ -1,9 +1,10 @@
 // Stand-in for the Tencent (QQ) map web service: address geocoding (geocoder/v1?address=) and
-// reverse geocoding (geocoder/v1?location=). It knows the places added with AddPlace (its map
-// data) and answers the service's JSON: status 0 with the result, or 347 when nothing matches.
-// Every call is recorded in Calls.
+// reverse geocoding (geocoder/v1?location=). It knows the places added with AddPlace and those
+// listed in stubs/data/places.txt (EntryFile) — its map data — and answers the service's JSON:
+// status 0 with the result, or 347 when nothing matches.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -19,8 +20,12 @@ namespace Stubs.QQMap
 
         private static readonly List<Place> Places = new List<Place>();
 
-        /// <summary>The requests asked for, as "geocoder:address" or "reverse:lat,lng".</summary>
-        public static readonly List<string> Calls = new List<string>();
+        /// <summary>A line: address, lng, lat, province, city, district.</summary>
+        private static readonly EntryFile<Place> PlaceFile = new EntryFile<Place>("places.txt", 6, f =>
+        {
+            AddPlace(f[0], double.Parse(f[1], CultureInfo.InvariantCulture), double.Parse(f[2], CultureInfo.InvariantCulture), f[3], f[4], f[5]);
+            return Places[Places.Count - 1];
+        }, p => Places.Remove(p));
 
         public static void AddPlace(string address, double lng, double lat, string province, string city, string district)
         {
@@ -34,7 +39,7 @@ namespace Stubs.QQMap
             Place place;
             lock (Places)
             {
-                Calls.Add("geocoder:" + address);
+                PlaceFile.Refresh();
                 place = Places.Where(p => !string.IsNullOrEmpty(address) && address.Contains(p.Address))
                     .OrderByDescending(p => p.Address.Length).FirstOrDefault();
             }
@@ -58,7 +63,7 @@ namespace Stubs.QQMap
             Place place;
             lock (Places)
             {
-                Calls.Add("reverse:" + lat + "," + lng);
+                PlaceFile.Refresh();
                 place = Places.Where(p => Math.Abs(p.Lat - lat) < 0.001 && Math.Abs(p.Lng - lng) < 0.001)
                     .OrderBy(p => Math.Abs(p.Lat - lat) + Math.Abs(p.Lng - lng)).FirstOrDefault();
             }

@@ -1,10 +1,8 @@
 // Stands in for the outside HTTP services the handlers post to: the privacy-number platforms (AXB
-// binding at the number pool, virtual numbers bound/unbound/dialled at AccessUrl), and the relay to
-// another copy of this API (its MicroAPI handlers at the setting
-// InternatAddress), used when the setting UseNetPort is "1". Nothing goes over the network: every
-// call is recorded in Calls, and its answer is what Remote (the other copy) gives; with no other
-// copy set, nothing comes back (an empty answer).
-using System;
+// bindings at the number pool, virtual numbers bound/unbound/dialled at AccessUrl), and the relay to
+// another copy of this API (its MicroAPI handlers at the setting InternatAddress), used when the
+// setting UseNetPort is "1". Nothing goes over the network: every call is recorded in Calls; the
+// relay answers nothing (an empty answer), there being no other copy.
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -20,9 +18,6 @@ namespace Bralera.Utils
         }
 
         public static readonly List<Call> Calls = new List<Call>();
-
-        /// <summary>The other copy of the API: (method, url, form data) to its answer.</summary>
-        public static Func<string, string, string, string> Remote;
 
         /// <summary>GET url?data; the answer's text.</summary>
         public static string GetData(string data, string url)
@@ -40,7 +35,7 @@ namespace Bralera.Utils
         {
             lock (Calls)
                 Calls.Add(new Call { Method = method, Url = url, Data = data });
-            return Remote?.Invoke(method, url, data) ?? "";
+            return "";
         }
 
         static readonly Dictionary<string, string> VirtualNumbers = new Dictionary<string, string>();
@@ -61,7 +56,11 @@ namespace Bralera.Utils
             catch (Newtonsoft.Json.JsonReaderException) { return new JObject(); }
         }
 
-        /// <summary>The AXB number pool: changes the bound number or extends a binding (signed requests).</summary>
+        /// <summary>
+        /// The AXB number pool: changes the bound number B or extends a binding (signed requests) of a
+        /// binding it holds: an AXB binding (AlibabaCloud stand-in; tel_binded must be its B) or a
+        /// number bound here by bindnum.
+        /// </summary>
         public static string PostJsonDataMobile(string data, string url)
         {
             Record(url, data);
@@ -71,9 +70,15 @@ namespace Bralera.Utils
                 if (string.IsNullOrEmpty((string)body[field]))
                     return Answer("10001", "missing parameter " + field);
             }
-            if (url.EndsWith("/update_tel_binded") && string.IsNullOrEmpty((string)body["tel_update"]))
+            var update = url.EndsWith("/update_tel_binded");
+            if (update && string.IsNullOrEmpty((string)body["tel_update"]))
                 return Answer("10001", "missing parameter tel_update");
-            return Answer("0", "success");
+            var id = (string)body["bind_id"];
+            bool known;
+            lock (VirtualNumbers)
+                known = VirtualNumbers.ContainsKey(id);
+            known = known || AlibabaCloud.SDK.Dyplsapi20170525.Client.Holds(id, update ? (string)body["tel_binded"] : null, update ? (string)body["tel_update"] : null);
+            return known ? Answer("0", "success") : Answer("10004", "binding not found");
         }
 
         /// <summary>The virtual-number platform: bindnum gives a number (did) for bind_number, unbindnum frees it, dial calls through it.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the WeChat mini-program platform: the server API (sns/jscode2session, subscribe
 // messages) and, for tests, what the WeChat client on the phone gives (wx.login codes, the
-// encrypted phone number). Codes are one-time and belong to one app; a message is recorded in
-// Messages, not sent. Answers are the platform's JSON text.
+// encrypted phone number), and the codes listed in stubs/data/wechat-codes.txt (EntryFile). Codes
+// are one-time and belong to one app; a message is recorded in Messages, not sent. Answers are the
+// platform's JSON text.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -19,9 +20,11 @@ namespace Stubs.WeChat
 
         private static readonly Dictionary<string, User> Codes = new Dictionary<string, User>();
         private static readonly Dictionary<string, User> Sessions = new Dictionary<string, User>();
-
-        /// <summary>Every server call: "jscode2session appid=… js_code=…", "subscribe/send touser=…".</summary>
-        public static readonly List<string> Calls = new List<string>();
+        private static readonly EntryFile<string> CodeFile = new EntryFile<string>("wechat-codes.txt", 4, f =>
+        {
+            Codes[f[1]] = new User { AppId = f[0], OpenId = f[2], UnionId = f[3] };
+            return f[1];
+        }, code => Codes.Remove(code));
 
         /// <summary>Subscribe messages accepted: app, openid, template and data (JSON).</summary>
         public static readonly List<string[]> Messages = new List<string[]>();
@@ -40,7 +43,7 @@ namespace Stubs.WeChat
         {
             lock (Codes)
             {
-                Calls.Add("jscode2session appid=" + appId + " js_code=" + code);
+                CodeFile.Refresh();
                 if (string.IsNullOrEmpty(appId))
                     return Error(41002, "appid missing");
                 if (string.IsNullOrEmpty(secret))
@@ -93,7 +96,6 @@ namespace Stubs.WeChat
         {
             lock (Codes)
             {
-                Calls.Add("subscribe/send touser=" + openId + " template_id=" + templateId);
                 if (string.IsNullOrEmpty(appId) || string.IsNullOrEmpty(secret))
                     return Error(41002, "appid or appsecret missing");
                 if (string.IsNullOrEmpty(openId))

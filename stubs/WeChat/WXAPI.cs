@@ -1,7 +1,6 @@
 // Stand-in for the WeChat official-account API client (its WeChat Pay part): see WeChatPay.cs.
 using System.Collections;
 using Stubs.WeChat;
-using System.Collections.Generic;
 
 namespace Bralera.Utils
 {
@@ -21,8 +20,6 @@ namespace Bralera.Utils
         {
             return WeChatPay.UnifiedOrder(AppId, mchId, key, body, outTradeNo, totalFee, ip, notifyUrl, openId, charset);
         }
-        /// <summary>The orders placed: merchant id, out_trade_no, total_fee (fen), trade type.</summary>
-        public static readonly List<Hashtable> Orders = new List<Hashtable>();
 
         /// <summary>
         /// A unified order; answers what WeChat Pay returns for it: for NATIVE a code_url to show
@@ -31,18 +28,6 @@ namespace Bralera.Utils
         public Hashtable GetWXPayPackage_General(string appId, string key, string body, string outTradeNo, string attach, int totalFee,
             string ip, string notifyUrl, string openId, string tradeType, string charset)
         {
-            var order = new Hashtable
-            {
-                ["appid"] = appId ?? "",
-                ["out_trade_no"] = outTradeNo ?? "",
-                ["total_fee"] = totalFee.ToString(),
-                ["trade_type"] = tradeType ?? "",
-                ["body"] = body ?? "",
-                ["attach"] = attach ?? "",
-                ["notify_url"] = notifyUrl ?? ""
-            };
-            lock (Orders)
-                Orders.Add(order);
             var prepayId = "wx" + System.Guid.NewGuid().ToString("N");
             return new Hashtable
             {

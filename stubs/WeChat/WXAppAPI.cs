@@ -5,9 +5,6 @@ using Stubs.WeChat;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
-using System;
-using System.Linq;
-using System.Security.Cryptography;
 
 namespace Bralera.WeChat.MP.app
 {
@@ -59,15 +56,6 @@ namespace Bralera.WeChat.MP.app
             }
             return image;
         }
-
-        static void Record(string call)
-        {
-            lock (Calls)
-                Calls.Add(call);
-        }
-
-        static string Md5(string text) =>
-            string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
 
         public Image GetWXACodeUnlimited(string scene) => GetWXACodeUnlimited("", scene);
     }

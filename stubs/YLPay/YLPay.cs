@@ -1,5 +1,5 @@
 // Stand-in for the payment aggregator's order API (Zephyr.Utils.YLPay): places nothing on the
-// network; each order is recorded in Orders and stays unpaid (Paid is set only by a test's own call).
+// network; each order is recorded in Orders and stays unpaid (no payment ever reaches it).
 using System.Collections.Generic;
 
 namespace Zephyr.Utils.YLPay
@@ -9,13 +9,10 @@ namespace Zephyr.Utils.YLPay
         /// <summary>An order placed with the aggregator.</summary>
         public class Order
         {
-            public string Channel;
             public string BusinessNo;
             public string OutTradeNo;
             public int TotalFee;
             public string Body;
-            public string ClientIp;
-            public bool Paid;
         }
 
         public static readonly List<Order> Orders = new List<Order>();
@@ -29,7 +26,7 @@ namespace Zephyr.Utils.YLPay
             if (string.IsNullOrEmpty(outTradeNo) || totalFee <= 0)
                 return new OrderResponse { status = "1", message = "invalid order: out_trade_no and total_fee are required" };
             lock (Orders)
-                Orders.Add(new Order { Channel = channel, BusinessNo = businessNo, OutTradeNo = outTradeNo, TotalFee = totalFee, Body = body, ClientIp = clientIp });
+                Orders.Add(new Order { BusinessNo = businessNo, OutTradeNo = outTradeNo, TotalFee = totalFee, Body = body });
             return new OrderResponse { status = "0", message = "SUCCESS", out_trade_no = outTradeNo, code_url = "ylpay://pay/" + outTradeNo };
         }
     }

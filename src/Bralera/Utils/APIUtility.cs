@@ -88,7 +88,6 @@ namespace Bralera.Utils
             Write(context, HttpStatusCode.OK, OLAnswer(orderNumber, message, code, action));
         }
 
-        /// <summary>The WeChat official account (its pay API), as configured.</summary>
         /// <summary>The technicians' and consumers' mini program: appId, or the configured one when empty.</summary>
         public static WXAppAPI GetWXAppInstance(string appId)
         {
