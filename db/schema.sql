@@ -594,7 +594,7 @@ CREATE TABLE sms_Consumer (
   DoPerson                 VARCHAR(60),
   Deleted                  TINYINT(1) NOT NULL DEFAULT 0,
   CreatePerson             VARCHAR(50),
-  CreateDate               DATETIME,
+  CreateDate               DATETIME DEFAULT CURRENT_TIMESTAMP,
   UpdatePerson             VARCHAR(50),
   UpdateDate               DATETIME,
   Province      VARCHAR(50),
@@ -1749,6 +1749,15 @@ CREATE TABLE sys_userServiceCategoryMap (
   ID              INT AUTO_INCREMENT PRIMARY KEY,
   UserCode        VARCHAR(50),
   ServiceCategory VARCHAR(50)
+);
+
+CREATE TABLE sys_userFactoryMap (
+  UserCode VARCHAR(50)
+);
+
+CREATE TABLE sms_UpstreamCustomer (
+  MerchantsCode VARCHAR(50),
+  MerchantsName VARCHAR(100)
 );
 
 CREATE TABLE sys_warehouseOrganizeMap (

@@ -67,6 +67,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("-1", (string)Post("RejectPayLog", new { payLogBillNo = payLog }).Json["status"]);
             Assert.Equal(50m, Money("select NotPayMoney from gc_Retailsales where BillNo=@0", bill));
             Assert.Equal("该收款单据已退款,暂不能关联销售单!", Msg(Post("RetailsalesPayLogBindBillNo", new { PayLogBillNo = payLog, BillNo = bill })));
+            Ok(Post("AddPayLog", new { ConsumerID = "C1", BillNo = "", BankAccount = "B", PayMoney = "7", PayDate = "2024-05-01", PayType = "1", PayPic = "p" }));
         }
 
         [Fact]

@@ -240,6 +240,7 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(Post("CreateCustomer", new { name = "Wu", mobile = "13700000009", detailaddress = "Road 10", address = body.address }, token));
             Ok(Post("EditCustomer", new { consumerID = id, name = "Wu2", detailaddress = "Road 9", address = body.address }, token));
             Assert.Equal("Wu2|2", Harness.Scalar<string>("select concat(Name,'|',(select count(*) from sms_ConsumerAddress where ConsumerID=@0)) from sms_Consumer where ConsumerID=@0", id));
+            Assert.Equal("Wu2", (string)Get("api=GetConsumerByCode&ConsumerID=" + id + "&token=" + token).Json["data"]["conSumerList"]["Name"]);
             Assert.Equal("客户档案信息错误!", (string)Post("EditCustomer", new { consumerID = "none", name = "x", detailaddress = "", address = body.address }, token).Json["msg"]);
             Assert.Equal("地址信息不能为空!", (string)Post("CreateCustomer", new { name = "x", mobile = "1", detailaddress = "", address = "" }, token).Json["msg"]);
 

@@ -147,9 +147,10 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sys_WXPushLog (PushLogID, DeclarationNum) values ('L1', 0)");
             Harness.Exec("insert into sys_WXPushRecord (PushLogID, DeviceNo, type) values ('L1', 'D1', '4')");
 
-            var repair = "SubmitRepair&DeviceNo=D1&Type=wx&Address=Road&pushLogId=L1&Mobile=null";
+            Harness.Exec("insert into sys_code (Code, CodeType, Text) values ('B1', 'UsedBrand', 'Bralera')");
+            var repair = "SubmitRepair&DeviceNo=D1&Type=wx&Address=Road&pushLogId=L1&Mobile=null&Brand=B1&Model=X1";
             var key = (string)Data(repair);
-            Assert.Equal("13800000001", Harness.Scalar<string>("select Mobile from sms_WXRepair where RepairOrder=@0 and Type='118' and Source='L1' and ConsumerID='C1'", key));
+            Assert.Equal("13800000001", Harness.Scalar<string>("select Mobile from sms_WXRepair where RepairOrder=@0 and Type='118' and Source='L1' and ConsumerID='C1' and Brand='Bralera' and Model='X1'", key));
             Assert.Equal("U2", Harness.Scalar<string>("select ConsumerID from sys_WebMessage"));
             Assert.Equal(1, Harness.Scalar<int>("select DeclarationNum from sys_WXPushLog"));
             Assert.True(Harness.Scalar<bool>("select IsDeclaration from sys_WXPushRecord"));

@@ -64,8 +64,9 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("update sms_worker set IsStationLeader=1 where WorkerCode='W100'");
             Harness.Exec("insert into sms_worker (WorkerCode,WorkerNo,WorkerName,OrganizeName,UseStatus) values ('W200','N200','Zhang','ORG01',1)");
             Harness.Exec("insert into sms_WorkOrder (WorkOrderID,ConsumerID,Status,ServicePoint,Priority) values ('WD1','C1','608','ORG01',0),('WD2','C1','608','ORG02',0)");
-            var rows = Get("api=GetDistributeOrder&pageSize=10&pageNum=1").Json["data"]["rows"];
-            Assert.Equal(new[] { "WD1" }, rows.Select(r => (string)r["WorkOrderID"]).ToArray());
+            Harness.Exec("update sms_WorkOrder set PrepareWorkerID='W100' where WorkOrderID='WD1'");
+            foreach (var api in new[] { "GetDistributeOrder", "GetWorkForeign", "GetWorkCompleteYuPai", "GetForeignDistributeOrder" })
+                Assert.Equal("WD1", (string)Get("api=" + api + "&pageSize=10&pageNum=1").Json["data"]["rows"].Single()["WorkOrderID"]);
             Assert.Equal("W200", (string)Get("api=GetWorkerList&WorkOrderID=WD1&ServicePoint=ORG01").Json["data"]["WorkerList"][0]["WorkerCode"]);
             Assert.Equal("分配成功！", (string)Get("api=DistributeWorker&WorkOrderID=WD1&WorkCode=W200").Json["msg"]);
             Assert.Equal("W200|731|W100", Harness.Scalar<string>("select concat(WorkerID,'|',Status,'|',DispatchWorkerID) from sms_WorkOrder where WorkOrderID='WD1'"));
@@ -93,12 +94,13 @@ namespace Bralera.Web.WebAPI.Tests
         {
             Harness.Clear("sys_WXPushRecord");
             Order("WS1", "731", "W100");
-            Harness.Exec("update sms_WorkOrder set GetUserFee=12.5 where WorkOrderID='WS1'");
+            Harness.Exec("update sms_WorkOrder set GetUserFee=12.5,IsPay=0,PayBillNo='PB1' where WorkOrderID='WS1'");
             Assert.Equal("1", (string)Get("api=GetPayList&WorkOrderID=WS1").Json["status"]);
             var pay = Harness.Http("/API/WorkOrderHandler.ashx?api=QRCodePay&WorkOrderID=WS1&token=" + token);
             Assert.Contains("WS1", Harness.Scalar<string>("select PayOrderNum from sms_WorkOrder where WorkOrderID='WS1'"));
             Assert.Equal("1", (string)pay.Json["status"]);
-            Assert.False((bool?)Get("api=GetIsPay&WorkOrderID=WS1").Json["data"]["IsPay"] ?? false);
+            var isPay = Get("api=GetIsPay&WorkOrderID=WS1").Json["data"];
+            Assert.Equal("False|PB1", isPay["IsPay"] + "|" + isPay["PayBillNo"]);
             Assert.Equal("完成工单成功！", (string)Get("api=FinishOrder&WorkOrderID=WS1&UserRate=5&UserSign=s.png&orderList=[]").Json["msg"]);
             Assert.Equal("617", Harness.Scalar<string>("select Status from sms_WorkOrder where WorkOrderID='WS1'"));
             Assert.Equal("工单号不可为空！", (string)Get("api=GetPayList").Json["msg"]);
@@ -130,6 +132,19 @@ namespace Bralera.Web.WebAPI.Tests
             var created = Post("api=CreateOrder&SerialNum=SN1&ServiceType=117").Json["data"];
             Assert.Equal("117|608|Li", Harness.Scalar<string>("select concat(ServiceType,'|',Status,'|',UserName) from gc_WorkOrder where WorkOrderID=@0", (string)created["WorkOrderID"]));
             Assert.Equal("不存在此序列码，该设备未被纳入系统内！", (string)Post("api=CreateOrder&SerialNum=SN2&ServiceType=117").Json["msg"]);
+        }
+
+        [Fact]
+        public void WorkerCreatesAnOrderByDeviceCode()
+        {
+            Harness.Clear("sms_DeviceRecord", "sms_material", "sys_user", "sms_UpstreamCustomer");
+            Harness.Exec("insert into sms_ConsumerAddress (ID,ConsumerID) values (5,'C1')");
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,SerialNum,ConsumerID,ConsumerAddressId,ProductCode) values ('DV1','SN1','C1',5,'M1')");
+            Harness.Exec("insert into sms_material (MaterialCode,MaterialName,UsedBrand) values ('M1','Purifier','B1')");
+            Harness.Exec("insert into sys_user (UserCode,UserId) values ('F1','U1')");
+            Harness.Exec("insert into sms_UpstreamCustomer (MerchantsCode,MerchantsName) values ('U1','用户自费')");
+            var id = (string)Get("api=CreateWorkOrderByCode&Code=SN1&servicetype=116").Json["data"];
+            Assert.Equal("F1|613|DV1", Harness.Scalar<string>("select concat(FactoryID,'|',Status,'|',DeviceNo) from sms_WorkOrder where WorkOrderID=@0", id));
         }
 
         [Fact]

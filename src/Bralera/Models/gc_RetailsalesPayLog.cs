@@ -17,7 +17,7 @@ namespace Bralera.Models
         public int UpdatePayLog(string billNo, string consumerAddressId, string payAccount, string payName, string payPic, DateTime? payDate, string payType,
             string bankAccount, decimal payMoney, string payPerson, string payRemark, string consumerId, bool isRefund, IDbContext db, string createPerson, string source, int state)
         {
-            var payLogBillNo = PsiStock.NewBillNo("SK", "gc_RetailsalesPayLog");
+            var payLogBillNo = StoreKeyWithType("SK", "yymmdd", 4, "gc_RetailsalesPayLog", "PayLogBillNo");
             using (var own = Db.Context().UseTransaction(true))
             {
                 own.Sql("insert into gc_RetailsalesPayLog (PayLogBillNo,BillNo,ConsumerAddressId,ConsumerID,PayAccount,PayName,PayPic,PayDate,PayType,BankAccount,PayMoney,PayPerson,PayRemark,IsRefund,Source,State,Deleted,CreatePerson,CreateDate) "

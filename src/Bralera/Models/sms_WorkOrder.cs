@@ -72,6 +72,10 @@ namespace Bralera.Models
         public string Lat { get; set; }
         public string Lng { get; set; }
         public string UpdatePerson { get; set; }
+        public bool? IsPay { get; set; }
+        public DateTime? PayDate { get; set; }
+        public decimal? PayMoeny { get; set; }
+        public string PayBillNo { get; set; }
 
         /// <summary>Column names.</summary>
         public static class _

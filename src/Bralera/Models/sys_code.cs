@@ -28,10 +28,10 @@ namespace Bralera.Models
 
     public class sys_codeService : ServiceBase<sys_code>
     {
-        /// <summary>The text of the code; "" when the code is unknown.</summary>
+        /// <summary>The text of the code; the value itself when no code matches ("" for none).</summary>
         public string GetTextByCode(string code)
         {
-            return GetField<string>(ParamQuery.Instance().Select("Text").AndWhere("Code", code)) ?? "";
+            return GetField<string>(ParamQuery.Instance().Select("Text").AndWhere("Code", code)) ?? code ?? "";
         }
 
         /// <summary>Enabled codes (Code as value, Text as text) in Seq order.</summary>

@@ -126,7 +126,7 @@ namespace Bralera.Models
         }
 
         /// <summary>Orders pre-dispatched to the technician (PrepareWorkerID), not yet taken.</summary>
-        public dynamic GetWorkCompleteListYuPai(string workerCode, string serviceType, int pageSize, int pageNum, string orderBy, dynamic condition, string keywords)
+        public dynamic GetWorkCompleteListYuPai(string workerCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
             var query = ByServiceType(Q("A.PrepareWorkerID", workerCode), serviceType).AndWhere("", "A.Status in ('608','787')", Cp.SQL);
             return Page(query, pageNum, pageSize, orderBy, condition, keywords);
@@ -148,7 +148,7 @@ namespace Bralera.Models
         }
 
         /// <summary>Orders of the service point that wait for dispatch to outside (foreign) workers (608).</summary>
-        public dynamic GetWorkForeign(string workerCode, string organizeCode, string serviceType, int pageSize, int pageNum, string orderBy, dynamic condition, string keywords)
+        public dynamic GetWorkForeign(string workerCode, string organizeCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
             var query = ByServiceType(Q("A.ServicePoint", organizeCode), serviceType).AndWhere("A.Status", "608");
             return Page(query, pageNum, pageSize, orderBy, condition, keywords);
@@ -157,7 +157,7 @@ namespace Bralera.Models
         /// <summary>As GetWorkForeign: what the station offers its outside workers to take.</summary>
         public dynamic GetForeignDistributeOrder(string workerCode, string organizeCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
-            return GetWorkForeign(workerCode, organizeCode, serviceType, pageSize, pageNum, orderBy, condition, keywords);
+            return GetWorkForeign(workerCode, organizeCode, serviceType, pageNum, pageSize, orderBy, condition, keywords);
         }
 
         /// <summary>The technician's finished orders.</summary>
