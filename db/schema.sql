@@ -205,6 +205,22 @@ CREATE TABLE sms_serviceLog (
   videoUrl        TEXT
 );
 
+CREATE TABLE sms_KingdeeLog (
+  ID         INT AUTO_INCREMENT PRIMARY KEY,
+  BillNo     VARCHAR(50),
+  Url        VARCHAR(500),
+  Request    MEDIUMTEXT,
+  Response   MEDIUMTEXT,
+  Data       MEDIUMTEXT,
+  Action     VARCHAR(100),
+  Code       VARCHAR(50),
+  Title      VARCHAR(200),
+  Message    VARCHAR(500),
+  Success    TINYINT(1),
+  Remark     VARCHAR(500),
+  CreateDate DATETIME
+);
+
 CREATE TABLE sms_ServiceManual (
   ManualCode    VARCHAR(50) NOT NULL PRIMARY KEY,
   Title         VARCHAR(200),
@@ -359,6 +375,7 @@ CREATE TABLE sms_WorkOrder (
   UserFeeJson       TEXT,
   InetgralNumber    VARCHAR(20),
   ConvertMoney      DECIMAL(18,2),
+  UsePackage        VARCHAR(10),
   IsInPool          TINYINT(1),
   Lng               VARCHAR(30),
   Lat               VARCHAR(30),

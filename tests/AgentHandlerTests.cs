@@ -15,7 +15,7 @@ namespace Bralera.Web.WebAPI.Tests
         {
             Harness.Clear("sys_user", "sys_organize", "sys_warehouse", "sys_warehouseOrganizeMap", "sms_material", "wsi_warehouseStock", "psi_AgentShoppingCart",
                 "psi_transfersapply", "psi_transfersapplyGoods", "psi_transferOut", "psi_transferOutGoods", "psi_transfer", "psi_transferGoods", "sys_WebMessage",
-                "sms_Consumer", "sms_ConsumerAddress", "sms_InterestedConsumer", "app_error_log", "sms_WXRepair", "Sms_MessageToUser", "sms_WorkOrder", "sys_code",
+                "sms_Consumer", "sms_ConsumerAddress", "sms_InterestedConsumer", "app_error_log", "sms_WXRepair", "sms_WXRepairGoods", "Sms_MessageToUser", "sms_WorkOrder", "sys_code",
                 "sms_Announcement", "sms_NoticeType", "sms_Announcemententry", "sms_workerLocation", "sys_userOrganizeMapLook", "sms_maintainLog",
                 "psi_pickup", "psi_pickupGoods", "psi_recycling", "psi_recyclingGoods", "psi_retailsales", "psi_retailsalesGoods", "sys_addressCode", "sms_DeviceRecord", "gc_InterestedFollow", "gc_RetailsalesFilesEdit",
                 "sms_TDSLocation", "sys_Community", "sms_AgentStandard", "sys_userUniversalMap", "sms_materialType");
@@ -109,19 +109,21 @@ namespace Bralera.Web.WebAPI.Tests
         public void DealerBooksServiceAndTracksWorkOrders()
         {
             var booking = new { Mobile = "13700000003", ContactMobile = "13700000004", consumerName = "Zhao", SaleManMobile = Dealer, SaleManName = "Dealer",
-                BuyDate = "2024-05-01 10:00", Type = "az", Address = "Road 3", AddressArea = "110101", Model = "RO-1,", Remark = "new house", InstallMan = "L1" };
+                BuyDate = "2024-05-01 10:00", Type = "az", Address = "Road 3", AddressArea = "110101", Model = "RO-1,", Remark = "new house", InstallMan = "L1", materials = new[] { new { GoodNo = "M1", Num = 2 } } };
             var repair = JsonOf(Ok(Post("SubmitRepairSaleMan", booking)));
             Assert.Equal("116|安装|13700000004|RO-1|D1|L1", Harness.Scalar<string>("select concat(Type,'|',TypeName,'|',ContactMobile,'|',Model,'|',Organize,'|',WorkerCode) from sms_WXRepair where RepairOrder=@0", repair));
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from Sms_MessageToUser where WorkOrderID=@0 and MessageType='120'", repair));
+            Assert.Equal("Filter|2", Harness.Scalar<string>("select concat(B.MaterialName,'|',A.InstallNum) from sms_WXRepairGoods A left join sms_material B on A.GoodNo=B.MaterialCode join sms_WXRepair R on R.ID=A.WXRepairID where R.RepairOrder=@0", repair));
             var token = Harness.SignIn(Dealer, "D1");
             var list = Get("api=GetAgentRepairList&token=" + token).Json["data"];
             Assert.Equal(repair, (string)list["list"][0]["RepairOrder"]);
 
             Harness.Exec("insert into sms_Consumer (ConsumerID,Name,Mobile,Organize) values ('C1','Zhao','13700000003','D1')");
             Harness.Exec("insert into sys_code (Code,CodeType,Text,Value) values ('116','ServiceType','安装','116'),('S1','WorkOrderStatus','Open','S1')");
-            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,ConsumerID,ServicePoint,ServiceType,Status,CreateDate) values ('W1','C1','D1','116','S1',now()),('W2','C2','D9','116','S1',now())");
-            var orders = Get("api=GetWorkOrderList&Status=S1&token=" + token).Json["data"];
+            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,ConsumerID,ServicePoint,ServiceType,Status,CreateDate,RepairType,RebackStatus,ServiceCategory) values ('W1','C1','D1','116','S1',now(),'R1','B1','I1'),('W2','C2','D9','116','S1',now(),'R1','B1','I1')");
+            var orders = Get("api=GetWorkOrderList&Status=S1&Type=R1&BackStates=B1&industryType=I1&token=" + token).Json["data"];
             Assert.Equal("W1", (string)orders["rows"].Single()["ServiceNumber"]);
+            Assert.All(new[] { "Type=R9", "BackStates=B9", "industryType=I9" }, f => Assert.Empty(Get("api=GetWorkOrderList&" + f + "&token=" + token).Json["data"]["rows"]));
             var detail = Get("api=GetWorkOrderDetail&ServiceNumber=W1&token=" + token).Json["data"];
             Assert.Equal("安装|Zhao", detail["ServiceTypeName"] + "|" + detail["Name"]);
 

@@ -230,7 +230,7 @@ namespace Bralera.Web.WebAPI.Tests
         [Fact]
         public void TechnicianSettlesWithCouponsInvoiceAndPayment()
         {
-            Harness.Clear("sms_WorkOrderInvoice", "sms_ClientCashCouponList", "sms_WXBillNoMap", "psi_salesOrder", "sys_organize");
+            Harness.Clear("sms_WorkOrderInvoice", "sms_ClientCashCouponList", "sms_WXBillNoMap", "psi_salesOrder", "sys_organize", "Sms_CashCouponRepairTypeMap");
             Order("WS1", "731", "W100");
             Harness.Exec("insert into sms_ConsumerAddress (ID,ConsumerID,Mobile) values (5,'C1','13800000001')");
             Harness.Exec("update sms_WorkOrder set GetUserFee=12.5,ConsumerAddressId=5 where WorkOrderID='WS1'");
@@ -254,7 +254,13 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sms_ClientCashCouponList (DealCode,ConsumerID,State,CashCouponMoney,UseToMoney,EndDate) values ('K1','C1','0',20,100,@0),('K2','C1','2',20,100,@0)", DateTime.Now.AddDays(1));
             Assert.Equal(20m, (decimal)Post("api=CashCouponMoney&CashCouponCode=K1&ConsumerID=C1&WorkOrderID=WS1").Json["data"]["CashCouponMoney"]);
             Assert.Equal("代金券已使用", Msg(Post("api=CashCouponMoney&CashCouponCode=K2&ConsumerID=C1&WorkOrderID=WS1")));
+            Harness.Exec("insert into sms_ClientCashCouponList (DealCode,CouponCode,State) values ('K3','RULE1','0')");
+            Harness.Exec("insert into Sms_CashCouponRepairTypeMap (RuleNo,RepairType) values ('RULE1','RT9')");
+            Assert.Equal("代金券不适用于该工单", Msg(Post("api=CashCouponMoney&CashCouponCode=K3&ConsumerID=C1&WorkOrderID=WS1")));
             Assert.Equal("核销参数不可为空！", Msg(Post("api=CashCouponMoney&CashCouponCode=K1")));
+            var k1 = Harness.Scalar<int>("select ID from sms_ClientCashCouponList where DealCode='K1'");
+            Assert.Equal("完成工单成功！", Msg(Get("api=FinishOrder&WorkOrderID=WS1&orderList=[]&UsePackage=1&CashCouponMoney=20&CashCouponID=" + k1)));
+            Assert.Equal("代金券已使用|1", Msg(Post("api=CashCouponMoney&CashCouponCode=K1&ConsumerID=C1&WorkOrderID=WS1")) + "|" + Harness.Scalar<string>("select UsePackage from sms_WorkOrder where WorkOrderID='WS1'"));
 
             Order("123", "731", "W100");
             Harness.Exec("insert into sys_organize (OrganizeCode,ParentCode,IsServicePoint) values ('ORG01','0',0)");
@@ -263,6 +269,15 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", (string)native["status"]);
             Assert.StartsWith("weixin://", (string)native["code_url"]);
             Assert.Equal("订单信息获取失败", (string)Harness.Http("/API/WorkOrderHandler.ashx?api=payNowPC&WorkOrderID=124&token=" + token).Json["msg"]);
+        }
+
+        [Fact]
+        public void TechnicianPicksSalesMaterialsOfHisOrganizeAndIndustry()
+        {
+            Harness.Clear("sms_material", "sys_organize");
+            Harness.Exec("insert into sys_organize (OrganizeCode,ParentCode) values ('ORG01','0')");
+            Harness.Exec("insert into sms_material (MaterialCode,OrganizeCode,MaterialType,IsEnable,Deleted) values ('M1','ORG01','IT',1,0),('M2','ORG02','IT',1,0),('M3','ORG01','IX',1,0)");
+            Assert.Equal("M1", (string)Get("api=GetSalesOrderMaterialPage&industryType=IT").Json["data"]["rows"].Single()["MaterialCode"]);
         }
 
         private static Answer Kingdee(string api, string data) =>
@@ -293,7 +308,7 @@ namespace Bralera.Web.WebAPI.Tests
         [Fact]
         public void KingdeeIssuesReturnsRefundsAndDeletes()
         {
-            Harness.Clear("wsi_salesOut", "wsi_salesOutGoods", "sms_material", "wsi_badReturn", "wsi_badReturnGoods", "sms_WorkerStock", "psi_salesOrder", "sms_ConsumerPrestoreMap");
+            Harness.Clear("wsi_salesOut", "wsi_salesOutGoods", "sms_material", "wsi_badReturn", "wsi_badReturnGoods", "sms_WorkerStock", "psi_salesOrder", "sms_ConsumerPrestoreMap", "sms_KingdeeLog");
             Harness.Exec("insert into sms_material (MaterialCode,SalePrice,Deleted,EquipmentType) values ('P1',5,0,'577')");
             var issue = "{\"Fid\":3,\"FOrderNo\":\"LL1\",\"Money\":10,\"F_calbevo_BaseProperty\":{\"Number\":\"W100\"},\"ProductsEntity\":[{\"FEntryID\":1,\"FMATERIALID\":\"P1\",\"FQty\":2}]}";
             Assert.Equal("succeed", Message(Kingdee("CreateSalesOutOrder", issue)));
@@ -307,6 +322,7 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into wsi_badReturn (BillNo,WorkerID,AuditState) values ('TH1','W100','passed')");
             Harness.Exec("insert into wsi_badReturnGoods (BillNo,RowId,GoodNo,Num,MaterialGroup) values ('TH1','R1','P1',2,'577')");
             Assert.Equal("succeed", Message(Kingdee("CheckReturnOrderNum", "[{\"F_RowId\":\"R1\",\"FBaseSumRetQty\":1},{\"F_RowId\":\"R9\",\"FBaseSumRetQty\":1}]")));
+            Assert.Equal("TH1|CheckReturnOrderNum|1|更新退货通知单|1|成功", Harness.Scalar<string>("select concat(BillNo,'|',Action,'|',Code,'|',Message,'|',Success,'|',Remark) from sms_KingdeeLog where Request like '%R1%'"));
             Assert.Equal("字段【F_RowId】必填", Message(Kingdee("CheckReturnOrderNum", "[{}]")));
             Assert.Equal("succeed", Message(Kingdee("BackReturnOrder", "{\"BillNo\":\"TH1\",\"Operator\":\"K\",\"Remark\":\"bad\"}")));
             Assert.Equal("|仓库驳回：bad|W100:P1:1.00", Harness.Scalar<string>("select concat(A.AuditState,'|',A.Remark,'|',S.WorkerCode,':',S.MaterialCode,':',S.Num) from wsi_badReturn A join sms_WorkerStock S on S.BillNo=A.BillNo"));

@@ -240,7 +240,9 @@ namespace Bralera.Models
 
         /// <summary>
         /// "1" when the consumer's cash coupon (code: its DealCode) may be used on the order: it
-        /// exists, is his, is unused and not expired; else why not.
+        /// exists, is his, is unused and not expired, and fits the order where its rule (RuleNo =
+        /// its CouponCode) names repair types (Sms_CashCouponRepairTypeMap) or brands of the
+        /// order's products (Sms_CashCouponBrandMap); else why not.
         /// </summary>
         public string GetCashcouponInfo(string consumerId, string workOrderId, string code)
         {
@@ -253,6 +255,12 @@ namespace Bralera.Models
                 return "代金券已使用";
             if (coupon.EndDate != null && Convert.ToDateTime(coupon.EndDate) < DateTime.Now)
                 return "代金券已过期";
+            using (var db = Db.Context())
+                if (db.Sql("select count(*) from sms_WorkOrder W where W.WorkOrderID=@0 and ((exists (select 1 from Sms_CashCouponRepairTypeMap where RuleNo=@1)"
+                    + " and not exists (select 1 from Sms_CashCouponRepairTypeMap where RuleNo=@1 and RepairType=W.RepairType)) or (exists (select 1 from Sms_CashCouponBrandMap where RuleNo=@1)"
+                    + " and not exists (select 1 from Sms_CashCouponBrandMap B join sms_WorkOrderProducts P on P.Brand=B.Brand where B.RuleNo=@1 and P.BillNo=W.WorkOrderID)))",
+                    workOrderId ?? "", (string)coupon.CouponCode ?? "").QuerySingle<int>() > 0)
+                    return "代金券不适用于该工单";
             return "1";
         }
 

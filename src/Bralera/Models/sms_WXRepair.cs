@@ -201,21 +201,32 @@ namespace Bralera.Models
 
         /// <summary>
         /// Books a service (sms_WXRepair, status 0) for a consumer: what, where, device, model, the
-        /// seller and installer, pictures; isAddWork tells whether it is tied to a work order. 1 when written.
+        /// seller and installer, pictures; materials (items {GoodNo or MaterialCode, Num}) the parts to replace,
+        /// kept as the booking's goods (sms_WXRepairGoods); isAddWork tells whether it is tied to a
+        /// work order. 1 when written.
         /// </summary>
         public int RepairInsert(string mobile, string deviceNo, string address, string brand, string typeName, string type, string remark, string repairOrder,
             string consumerId, string contactMobile, string model, string organize, string serviceTime, string consumerName, string workerCode, string vUrls,
-            string installAddress, string p18, string p19, string buyDate, string pUrls, string saleManMobile, string saleManName, string maintainId,
-            string p25, string p26, string area, dynamic materials, string workOrderId, out bool isAddWork, string p31, string billNo, string installMan)
+            string installAddress, string installServiceType, string barCode, string buyDate, string pUrls, string saleManMobile, string saleManName, string maintainId,
+            string source, string totalPrice, string area, dynamic materials, string workOrderId, out bool isAddWork, string securityProductNO, string billNo, string installMan)
         {
             isAddWork = !string.IsNullOrEmpty(workOrderId);
             // A booking with no organize belongs to the salesman's organize.
             if (string.IsNullOrEmpty(organize) && !string.IsNullOrEmpty(saleManMobile))
                 organize = new sys_userService().GetField<string>(ParamQuery.Instance().Select("OrganizeCode").AndWhere("UserCode", saleManMobile));
             var rows = RepairInsert(mobile, deviceNo, address, serviceTime, typeName, type, remark, repairOrder, "", contactMobile, model, brand, "", consumerName,
-                "", "", installAddress, "", "", buyDate, pUrls, saleManMobile, saleManName, maintainId, "", "", area, "", workOrderId, organize, consumerId);
+                "", "", installAddress, installServiceType, barCode, buyDate, pUrls, saleManMobile, saleManName, maintainId, source, totalPrice, area, securityProductNO, workOrderId, organize, consumerId);
             Update(ParamUpdate.Instance().Column("BillNo", billNo).Column("WorkerCode", string.IsNullOrEmpty(installMan) ? workerCode : installMan)
                 .Column("Video", vUrls).AndWhere("RepairOrder", repairOrder));
+            var goods = new List<sms_WXRepairGoods>();
+            foreach (var m in materials ?? new Newtonsoft.Json.Linq.JArray())
+            {
+                int num = (int?)m["Num"] ?? 1;
+                goods.Add(new sms_WXRepairGoods { RowId = Guid.NewGuid().ToString("N"), GoodNo = (string)(m["GoodNo"] ?? m["MaterialCode"]), BillNo = billNo,
+                    quantity = num, InstallNum = num, CreateDate = DateTime.Now, CreatePerson = saleManMobile });
+            }
+            if (rows > 0 && goods.Count > 0)
+                new sms_WXRepairGoodsService().InsertList(goods, GetField<int>(ParamQuery.Instance().Select("ID").AndWhere("RepairOrder", repairOrder)), organize);
             return rows;
         }
     }

@@ -161,8 +161,10 @@ namespace Bralera.Models
         /// <summary>Records a document exchanged with the Kingdee ERP (table sms_KingdeeLog).</summary>
         public void InsertKingdeeLog(string billNo, string url, string request, string response, dynamic data, string action, object code, string title, string message, bool success, string remark)
         {
-            new sms_serviceLogService().Insert(ParamInsert.Instance().Column("WorkOrderID", billNo).Column("Remark", title + ":" + Convert.ToString(data))
-                .Column("OperateType", "Kingdee" + action).Column("ServiceStatus", Convert.ToString(code)).Column("OperateDate", DateTime.Now));
+            using (var db = Db.Context())
+                db.Insert("sms_KingdeeLog").Column("BillNo", billNo).Column("Url", url).Column("Request", request).Column("Response", response)
+                    .Column("Data", Convert.ToString(data)).Column("Action", action).Column("Code", Convert.ToString(code)).Column("Title", title)
+                    .Column("Message", message).Column("Success", success).Column("Remark", remark).Column("CreateDate", DateTime.Now).Execute();
         }
 
         private Dictionary<string, int> CountByStatus(ParamQuery query)
@@ -342,6 +344,7 @@ namespace Bralera.Models
         /// <summary>
         /// The technician completes the order: rate and signature of the customer, the fees
         /// (orderList JSON), package, points and coupon used; status 617 and a line of history.
+        /// The coupon (cashCouponId: its ID, or its DealCode) is marked used (State 2).
         /// 0 when the order is not his open order.
         /// </summary>
         public int Complete(string workOrderId, string workerCode, string workerName, string userRate, string userSign, string orderList,
@@ -349,10 +352,13 @@ namespace Bralera.Models
         {
             var rows = Update(ParamUpdate.Instance().Column("Status", "617").Column("FinishDate", DateTime.Now).Column("UserRate", userRate)
                 .Column("UserSign", userSign).Column("UserFeeJson", orderList).Column("InetgralNumber", usedIntegral)
-                .Column("ConvertMoney", decimal.TryParse(cashCouponMoney, out var coupon) ? coupon : (decimal?)null)
+                .Column("ConvertMoney", decimal.TryParse(cashCouponMoney, out var coupon) ? coupon : (decimal?)null).Column("UsePackage", usePackage)
                 .AndWhere("WorkOrderID", workOrderId).AndWhere("WorkerID", workerCode).AndWhere("", "Status not in (" + FinishedIn + ")", Cp.SQL));
             if (rows > 0)
                 Log(workOrderId, workerName + "完工", "617", workerCode, "", "Complete");
+            if (rows > 0 && !string.IsNullOrEmpty(cashCouponId))
+                new sms_ClientCashCouponListService().Update(ParamUpdate.Instance().Column("State", 2).AndWhere("State", "0")
+                    .AndWhere(int.TryParse(cashCouponId, out _) ? "ID" : "DealCode", cashCouponId));
             return rows;
         }
 

@@ -163,8 +163,9 @@ namespace Bralera.Models
 
         /// <summary>
         /// A page of the work orders of the organize (its service point's, or of its consumers):
-        /// service type, days back (dateOffset), keywords (consumer name, mobile or order), status;
-        /// only the user's own customers when he sees only his own.
+        /// service type, days back (dateOffset), keywords (consumer name, mobile or order), status,
+        /// repair type (type), return status (isBack) and industry (industryType, the order's
+        /// ServiceCategory), each when given; only the user's own customers when he sees only his own.
         /// </summary>
         public dynamic GetWorkOrderListByMobile(int pageSize, int pageNum, string organizeCode, string serviceTel, string serviceType, string dateOffset, string keywords,
             string type, string status, string isBack, string industryType, sys_user user)
@@ -178,6 +179,12 @@ namespace Bralera.Models
                 query.AndWhere("A.ServiceType", serviceType);
             if (!string.IsNullOrEmpty(status))
                 query.AndWhere("A.Status", status);
+            if (!string.IsNullOrEmpty(type))
+                query.AndWhere("A.RepairType", type);
+            if (!string.IsNullOrEmpty(isBack))
+                query.AndWhere("A.RebackStatus", isBack);
+            if (!string.IsNullOrEmpty(industryType))
+                query.AndWhere("A.ServiceCategory", industryType);
             if (int.TryParse(dateOffset, out var days) && days > 0)
                 query.AndWhere("A.CreateDate", DateTime.Now.Date.AddDays(-days), Cp.GreaterEqual);
             if (!string.IsNullOrEmpty(keywords))

@@ -546,11 +546,15 @@ namespace Bralera.Web.Areas.Sms.Models
                 query.AndWhere("", "%" + key + "%", w => "(B.MaterialName like " + w.Param() + " or B.FactoryCode like " + w.Param() + ")");
             return GetDynamicListWithPaging(query.Paging(pageNum, pageSize).OrderBy("A.MaterialCode asc"));
         }
-        /// <summary>One page ({rows, total}) of the enabled sales materials of an equipment type, brand, keyword (code, name, model).</summary>
+        /// <summary>One page ({rows, total}) of the enabled sales materials of the organize (OrganizeCode), industry (MaterialType), equipment type, brand, keyword (code, name, model), each when given.</summary>
         public object GetSalesOrderMaterialPage(string organizeCode, string industryType, string equipmentType, string usedBrand, string keyword, int pageSize, int pageIndex)
         {
             var query = ParamQuery.Instance().Select("MaterialCode,MaterialName,Model,Unit,SalePrice,UsedBrand,UsedType,EquipmentType,Pic,Specifications")
                 .AndWhere("IsEnable", 1).AndWhere("Deleted", 0).OrderBy("MaterialCode").Paging(pageIndex, pageSize);
+            if (!string.IsNullOrEmpty(organizeCode))
+                query.AndWhere("OrganizeCode", organizeCode);
+            if (!string.IsNullOrEmpty(industryType))
+                query.AndWhere("MaterialType", industryType);
             if (!string.IsNullOrEmpty(equipmentType))
                 query.AndWhere("EquipmentType", equipmentType);
             if (!string.IsNullOrEmpty(usedBrand))
