@@ -98,6 +98,9 @@ namespace Bralera.Web.WebAPI.Tests
             var hq = Harness.SignIn(Hq, "HQ");
             Assert.Equal("拒绝审核成功", Msg(Post("AuditAgent", new { auditorganizecode = "HQ01", step = "1", ispass = "0" }, hq)));
             Assert.Equal("4", Harness.Scalar<string>("select AuditState from sys_organize where OrganizeCode='HQ01'"));
+            // an outlet with no warehouse yet (as SubmitOrganize leaves it) has received nothing
+            Assert.Equal(0m, (decimal)Ok(Get("api=MyTeamList&token=" + hq))["lastAdd"][0]["SumMoney"]);
+            Assert.Equal(0m, (decimal)Ok(Get("api=MyTeamListByType&type=3&token=" + hq))[0]["SumMoney"]);
             Harness.Exec("insert into sys_warehouse (WarehouseCode,ParentCode) values ('WD','WH')");
             Harness.Exec("insert into sys_warehouseOrganizeMap (WarehouseCode,OrganizeCode) values ('WD','HQ01')");
             Harness.Exec("insert into psi_transferOut (BillNo,ReceiveWarehouse,TotalMoney,AuditState) values ('T1','WD',50,'passed'),('T2','WD',9,'wait')");

@@ -91,6 +91,8 @@ namespace Bralera.Web.WebAPI.Tests
         {
             var billNo = Order();
             Harness.Exec("update psi_salesOrder set IsPay=1");
+            var unused = Get("GetConsumerBuyTaoCanAndFilterList", "Mobile=" + Mobile)["data"].Single()["OrderInfo"].Single(); // the package's goods until points are booked
+            Assert.Equal(new[] { "PP filter", "2个", "2" }, new[] { (string)unused["MaterialName"], (string)unused["Num"], (string)unused["FOtherNum"] });
             Harness.Exec("insert into sms_ConsumerPointWarehouse (billno,GoodNo,UnitPrice,Num,status,InstallDate) values ('SN1','M-F1',20,1,'811',@0),('SN1','M-F1',20,1,'810',null)", DateTime.Now);
             Harness.Exec("insert into sms_Announcement (AnnouncementID,Title,Content) values ('A1','Deal','a b')");
 

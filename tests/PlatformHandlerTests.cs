@@ -19,8 +19,8 @@ namespace Bralera.Web.WebAPI.Tests
         [Fact]
         public void HomeScreenCountsOrdersAndNotices()
         {
-            // Orders are counted by the technician's number (WorkerNo).
-            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,WorkerID,Status) values ('WO1','NW100','731'),('WO2','NW100','731'),('WO3','NW100','613'),('WO4','W100','731'),('WO5','NW100','617')");
+            // Orders are counted by the technician's code (WorkerCode), as every handler writes WorkerID.
+            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,WorkerID,Status) values ('WO1','W100','731'),('WO2','W100','731'),('WO3','W100','613'),('WO4','NW100','731'),('WO5','W100','617')");
             Harness.Exec("insert into sms_Announcement (Title) values ('a'),('b'),('c')");
             var home = Harness.Get(new PlatformHandler(), "api=GetMyHomeData&token=" + token).Json["data"];
             Assert.Equal("{\"receiveCount\":2,\"dealCount\":1,\"noticeCount\":3}", home.ToString(Newtonsoft.Json.Formatting.None));

@@ -273,19 +273,21 @@ namespace Bralera.Web.WebAPI.Tests
         {
             Harness.Clear("sms_SaleOrder", "sys_SingleSource", "sms_material", "sys_addressCode");
             Harness.Exec("insert into sys_SingleSource (Code,Name) values ('D1','Dealer')");
-            Harness.Exec("insert into sms_material (MaterialCode,MaterialName,UsedBrand,UsedType,Deleted,IsInstall) values ('M1','Purifier','BR','UT',0,0)");
+            Harness.Exec("insert into sms_material (MaterialCode,MaterialName,UsedBrand,UsedType,Deleted,IsInstall) values ('M1','Filter','BR','UT',0,0),('M2','Purifier','BR','UT',0,1)");
             Harness.Exec("insert into sys_code (Code,Text) values ('BR','Brand'),('UT','Kitchen')");
             Harness.Exec("insert into sys_addressCode (id,name,pid) values ('11','Bei','0'),('1101','Jing','11'),('110101','Dong','1101')");
             var order = "{\"Fid\":1,\"FBillno\":\"XS1\",\"FCustId\":\"D1\",\"FISINVOICEARLIER1\":true,\"F_wzrj_Address\":\"Road 1\",\"F_wzrj_CustName\":\"Wang\",\"F_wzrj_TelNo\":\"13900000009\","
                 + "\"FSalerId\":{\"Number\":\"W100\"},\"F_wzrj_Assistant\":{\"Number\":\"001\"},\"F_wzrj_Assistant2\":{\"Number\":\"11\"},\"F_wzrj_Assistant3\":{\"Number\":\"1101\"},\"F_wzrj_Assistant4\":{\"Number\":\"110101\"},"
-                + "\"ProductsEntity\":[{\"FEntryID\":7,\"FMATERIALID\":\"M1\",\"FQty\":2,\"F_wzrj_IMEI\":\"\"}]}";
+                + "\"ProductsEntity\":[{\"FEntryID\":7,\"FMATERIALID\":\"M1\",\"FQty\":2,\"F_wzrj_IMEI\":\"\"},{\"FEntryID\":8,\"FMATERIALID\":\"M2\",\"FQty\":1,\"F_wzrj_IMEI\":\"\"}]}";
             Assert.Equal("succeed", (string)Kingdee("CreateWorkOrder", order).Json["message"]);
-            var id = Harness.Scalar<string>("select WorkOrderID from sms_SaleOrder where FBillno='XS1'");
+            var id = Harness.Scalar<string>("select min(WorkOrderID) from sms_WorkOrder"); // the first visit; the sale order points to the install order
             Assert.Equal("1277|608|D1|Tester|Wang|BeiJingDongRoad 1", Harness.Scalar<string>("select concat(A.ServiceType,'|',A.Status,'|',A.Seller,'|',A.SaleWorkerCode,'|',B.Name,'|',B.DetailAddress) from sms_WorkOrder A join sms_Consumer B on A.ConsumerID=B.ConsumerID where A.WorkOrderID=@0", id));
             Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_WorkOrderProducts where BillNo=@0 and GoodNo='M1' and FEntryID=7", id));
+            // The first visit and the install order it splits into each get their creation line.
+            Assert.Equal("1277,116", Harness.Scalar<string>("select group_concat(A.ServiceType order by A.ServiceType desc) from sms_WorkOrder A join sms_serviceLog L on L.WorkOrderID=A.WorkOrderID"));
             Assert.Equal("销售订单重复！4s已存在工单！", (string)Kingdee("CreateWorkOrder", order).Json["message"]);
             Assert.Equal("销售单单位不能为空", (string)Kingdee("CreateWorkOrder", order.Replace("\"D1\"", "\"D9\"")).Json["message"]);
-            Assert.Equal("设备信息错误，物料编码【M2】", (string)Kingdee("CreateWorkOrder", order.Replace("\"Fid\":1", "\"Fid\":2").Replace("M1", "M2")).Json["message"]);
+            Assert.Equal("设备信息错误，物料编码【M3】", (string)Kingdee("CreateWorkOrder", order.Replace("\"Fid\":1", "\"Fid\":2").Replace("M2", "M3")).Json["message"]);
         }
 
         private static string Message(Answer a) => (string)a.Json["message"];
@@ -300,7 +302,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("W100|ORG01|728|10.00|10.00", Harness.Scalar<string>("select concat(A.WorkerID,'|',A.NetPointCode,'|',A.Status,'|',A.TotalMoney,'|',B.Money) from wsi_salesOut A join wsi_salesOutGoods B on A.BillNo=B.BillNo where A.FOrderNo='LL1'"));
             Assert.Equal("未找到该师傅信息", Message(Kingdee("CreateSalesOutOrder", issue.Replace("W100", "W9"))));
             Assert.Equal("设备信息错误，物料编码【P9】", Message(Kingdee("CreateSalesOutOrder", issue.Replace("P1", "P9"))));
-            Kingdee("DeleteOrder", "{\"OrderType\":\"SO\",\"OperateType\":\"Delete\",\"Ids\":[\"3\"]}");
+            Assert.Equal("succeed", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SalesOut\",\"OperateType\":\"Delete\",\"Ids\":[\"3\"]}")));
+            Assert.Equal("更新单据失败", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SalesOut\",\"OperateType\":\"Delete\",\"Ids\":[\"9\"]}")));
             Assert.Equal("Deleted", Harness.Scalar<string>("select AuditState from wsi_salesOut where Fid=3"));
             Assert.Equal("操作类型错误", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SO\",\"OperateType\":\"delete\",\"Ids\":[\"3\"]}")));
 
@@ -441,6 +444,19 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("跟进明细添加成功!", Msg(Post("api=SaveFactoryFeedBack&WorkOrderID=WS1&GDContent=called&DtStatus=S1")));
             Assert.Equal("called|S1|Tester", Harness.Scalar<string>("select concat(GDContent,'|',DtStatus,'|',GDMan) from sms_WorkOrderFactoryFeedBack where WorkOrderID='WS1'"));
             Assert.Equal("跟进明细添加失败!", Msg(Post("api=SaveFactoryFeedBack")));
+        }
+
+        [Fact]
+        public void GenerateCodeAnswersTheCodeAsText()
+        {
+            Harness.Clear("sms_WorkOrderInfo");
+            Order("WG1", "731", "W100");
+            Harness.Exec("insert into sms_WorkOrderInfo (WorkOrderID,RowId,TypeCode,Num,MaxNum) values ('WG1','R1','727',6,6)");
+            Assert.Matches("^[0-9]{6}$", (string)Get("api=GenerateCode&workorderid=WG1").Json["data"]);
+            // a 15-digit code is the mobile padded with zeros: all zeros for a consumer with none
+            Harness.Exec("update sms_WorkOrderInfo set Num=15");
+            Harness.Exec("update sms_Consumer set Mobile=''");
+            Assert.Equal("000000000000000", (string)Get("api=GenerateCode&workorderid=WG1").Json["data"]);
         }
     }
 }

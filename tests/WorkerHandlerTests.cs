@@ -168,6 +168,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(fee, (string)pay["orderNum"]);
             Assert.StartsWith("prepay_id=", (string)pay["package"]);
             Assert.Equal("该预存方案还未启用或充值失败，请联系管理员!", (string)Get("api", "SubmitWorkerContractFeePay", "Mobile", Me, "RuleNo", "R2", "id", "0", "trueMoney", "1").Json["msg"]);
+            foreach (var id in new[] { "0", "99" }) // no station leader with this mobile, no such organize id
+                Assert.Equal("电话和机构信息不可为空！", (string)Get("api", "SubmitWorkerContractFeePay", "Mobile", "13900000999", "RuleNo", "R1", "id", id, "trueMoney", "1").Json["msg"]);
 
             Assert.Empty(Data(TGet("api", "PayList")));
             new sms_WorkerContractFeePayListService().PayNotify(fee, "o1");

@@ -58,7 +58,7 @@ namespace Bralera.Web.WebAPI.API
                     // Only the first character of the trimmed name is spelled, giving the index
                     // used for grouping.
                     var st = PY.ToChineseSpell(item.WorkerName.Trim().Substring(0, 1));
-                    var workerMan = new
+                    WorkerHandler.WorkerMan workerMan = new WorkerHandler.WorkerMan()
                     {
                         name = item.WorkerName,
                         id = item.WorkerCode,

@@ -75,12 +75,12 @@ namespace Bralera.Web.WebAPI.API
             //获取接单
             var workorder = new sms_WorkOrderService();
             var receiveQuery = new Bralera.Core.ParamQuery();
-            receiveQuery.AndWhere("WorkerID", user.WorkerNo).AndWhere("Status", Bralera.Core.Core.CommonString.SEND_SERVICE_STATUS);
+            receiveQuery.AndWhere("WorkerID", user.WorkerCode).AndWhere("Status", Bralera.Core.Core.CommonString.SEND_SERVICE_STATUS);
             receiveCount=workorder.CountWorkerOrders(receiveQuery);
 
              //获取处理中
             var dealQuery = new Bralera.Core.ParamQuery();
-            dealQuery.AndWhere("WorkerID", user.WorkerNo).AndWhere("Status", Bralera.Core.Core.CommonString.RECEIVING_SERVICE_STATUS);
+            dealQuery.AndWhere("WorkerID", user.WorkerCode).AndWhere("Status", Bralera.Core.Core.CommonString.RECEIVING_SERVICE_STATUS);
             dealCount=workorder.CountWorkerOrders(dealQuery);
 
             var announcement = new sms_AnnouncementService();

@@ -38,10 +38,15 @@ namespace Bralera.Web.WebAPI.API
                     APIUtility.OLAjaxReturnInfo("", "操作类型错误", HttpStatusCode.NotImplemented, context, "0");
                     return;
                 }
-                // The result of the service call is not inspected and no reply is written on this
-                // path, so a request that passes all checks gets no response body from this
-                // method.
                 var rst = apiService.DeleteOrder(model);
+                if (rst > 0)
+                {
+                    APIUtility.OLAjaxReturnInfo("", "succeed", 0, context, "DeleteOrder");
+                }
+                else
+                {
+                    APIUtility.OLAjaxReturnInfo("", "更新单据失败", HttpStatusCode.NotImplemented, context, "0");
+                }
             }
             catch (Exception e)
             {

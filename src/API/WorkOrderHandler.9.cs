@@ -578,7 +578,7 @@ namespace Bralera.Web.WebAPI.API
                             return;
                         }
 
-                        newWorkOrderIDs1 += workmodel.WorkOrderID;
+                        newWorkOrderIDs1 += (string.IsNullOrEmpty(newWorkOrderIDs1) ? "" : ",") + workmodel.WorkOrderID;
                     }
                 }
                 #endregion

@@ -24,12 +24,12 @@ namespace Bralera.Web.WebAPI.API
             string id = context.Request["id"] ?? "";
             if (id == "0")
             {
-                var worker = new sms_workerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("mobile", Mobile).AndWhere("IsStationLeader", "1"), true);
+                var worker = new sms_workerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("mobile", Mobile).AndWhere("IsStationLeader", "1"), true) ?? new sms_worker();
                 organizeCode = worker.OrganizeName;
             }
             else
             {
-                var WorkerOrganize = new sms_WorkerOrganizeService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ID", id), true);
+                var WorkerOrganize = new sms_WorkerOrganizeService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ID", id), true) ?? new sms_WorkerOrganize();
                 organizeCode = WorkerOrganize.OrganizeCode;
             }
 

@@ -57,7 +57,7 @@ namespace Bralera.Web.WebAPI.MallApi
             foreach (dynamic dir  in lastAdd)
             {
                 string myOrganizecode = dir.OrganizeCode;
-                var whosrc = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", myOrganizecode), true);
+                var whosrc = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", myOrganizecode), true) ?? new sys_warehouse();
                 // This sums only transfers whose audit state is 'passed' and whose receiving
                 // warehouse is the branch's warehouse.
                 var itemSumhouse= new psi_transferOutService().GetField<decimal>(ParamQuery.Instance().Select("sum(TotalMoney)").AndWhere("AuditState", "passed").AndWhere("ReceiveWarehouse", whosrc.WarehouseCode));

@@ -53,7 +53,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 foreach (dynamic item in data)
                 {
                     string OrganizeCode = item.OrganizeCode;
-                    sys_warehouse sys_warehouse = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", OrganizeCode));
+                    sys_warehouse sys_warehouse = new sys_warehouseService().GetModel(ParamQuery.Instance().Select("A.*").From("sys_warehouse A INNER JOIN sys_warehouseOrganizeMap B on A.WarehouseCode=B.WarehouseCode ").AndWhere("B.OrganizeCode", OrganizeCode)) ?? new sys_warehouse();
                     decimal SumMoney = new psi_transferOutService().GetField<decimal>(ParamQuery.Instance().Select("sum(TotalMoney)").AndWhere("AuditState", "passed").AndWhere("ReceiveWarehouse", sys_warehouse.WarehouseCode));
                     item.SumMoney = SumMoney;
                 }

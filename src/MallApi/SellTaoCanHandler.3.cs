@@ -93,7 +93,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 {
                     string SerialNum = r.SerialNum;
                     mm = new sms_ConsumerPointWarehouseService().GetDynamicList(ParamQuery.Instance().Select("count(*) Num, count(*) FTotalNum,Goodno as MaterialCode,UnitPrice SalePrice,'' as MaterialName,'' as Unit,'0' AS UsedNum,'0' AS FOtherNum ").From(string.Format("dbo.sms_ConsumerPointWarehouse where billno='{0}' group by goodno,UnitPrice,Num", (SerialNum ?? "").Replace("'", "''"))));
-                    if (mm == null)
+                    if (mm.Count == 0)
                     {
                         dynamic material = new sms_materialService().GetDynamic(ParamQuery.Instance().From("sms_material A left join psi_salesOrderGoods B on B.ProductCode=A.MaterialCode").Select("A.MaterialCode,A.MaterialName,A.ServiceTimes,A.LimitedTime,A.SalePrice,A.BindSecuritys").AndWhere("B.BillNo", m.BillNo));
                         if (material != null)

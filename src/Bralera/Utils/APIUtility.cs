@@ -131,8 +131,9 @@ namespace Bralera.Utils
                 return JValue.CreateNull();
             if (!(data is string text))
                 return JToken.FromObject(data);
-            if (text.Length == 0)
-                return "";
+            // Digits with a leading zero (a code such as 012345) stay text: JSON would read them as an octal number.
+            if (text.Length == 0 || System.Text.RegularExpressions.Regex.IsMatch(text, "^0[0-9]+$"))
+                return text;
             try
             {
                 return JToken.Parse(text);
