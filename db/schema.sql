@@ -674,6 +674,7 @@ CREATE TABLE sms_ConsumerAddress (
   CreateDate    DATETIME,
   Name          VARCHAR(100),
   Mobile        VARCHAR(20),
+  Tel           VARCHAR(20),
   Area          VARCHAR(50),
   IsActived     TINYINT(1),
   CreatePerson  VARCHAR(50),

@@ -318,6 +318,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("销售订单重复！4s已存在工单！", (string)Kingdee("CreateWorkOrder", order).Json["message"]);
             Assert.Equal("销售单单位不能为空", (string)Kingdee("CreateWorkOrder", order.Replace("\"D1\"", "\"D9\"")).Json["message"]);
             Assert.Equal("设备信息错误，物料编码【M3】", (string)Kingdee("CreateWorkOrder", order.Replace("\"Fid\":1", "\"Fid\":2").Replace("M2", "M3")).Json["message"]);
+            // A second sale order of the same customer and address finds both (sms_ConsumerAddress.Tel).
+            Assert.Equal("succeed", (string)Kingdee("CreateWorkOrder", order.Replace("\"Fid\":1", "\"Fid\":2").Replace("XS1", "XS2")).Json["message"]);
         }
 
         private static string Message(Answer a) => (string)a.Json["message"];
