@@ -61,15 +61,20 @@ namespace Bralera.Models
         /// </summary>
         public int TokenLogin(View_WorkerLogin worker, string version)
         {
-            var token = GetToken(worker.WorkerCode, worker.WorkerNo);
+            return SignIn(worker.WorkerCode, worker.WorkerNo, worker.WorkerName, 7, version);
+        }
+
+        private int SignIn(string code, string no, string name, int days, string version)
+        {
+            var token = GetToken(code, no);
             var isNew = token.WorkerCode == null;
             var request = HttpContext.Current?.Request;
             token.token = Guid.NewGuid().ToString("N");
-            token.WorkerCode = worker.WorkerCode;
-            token.WorkerNo = worker.WorkerNo;
-            token.WorkerName = worker.WorkerName;
+            token.WorkerCode = code;
+            token.WorkerNo = no;
+            token.WorkerName = name;
             token.createTime = DateTime.Now;
-            token.endTime = DateTime.Now.AddDays(7);
+            token.endTime = DateTime.Now.AddDays(days);
             token.ipaddress = request == null ? "" : ApiUtils.GetIPAdress(request);
             token.WorkerAgent = request?.UserAgent;
             token.version = version;
@@ -86,21 +91,7 @@ namespace Bralera.Models
         /// <summary>Signs the agent (a sys_user row: UserCode, UserId, UserName) in as TokenLogin does, for 30 days. The rows written.</summary>
         public int TokenLoginAgent(dynamic user, string version)
         {
-            string code = user.UserCode;
-            string no = user.UserId;
-            var token = GetToken(code, no);
-            var isNew = token.WorkerCode == null;
-            var request = HttpContext.Current?.Request;
-            token.token = Guid.NewGuid().ToString("N");
-            token.WorkerCode = code;
-            token.WorkerNo = no;
-            token.WorkerName = user.UserName;
-            token.createTime = DateTime.Now;
-            token.endTime = DateTime.Now.AddDays(30);
-            token.ipaddress = request == null ? "" : ApiUtils.GetIPAdress(request);
-            token.WorkerAgent = request?.UserAgent;
-            token.version = version;
-            return isNew ? InsertModel(token) : UpdateModel(token);
+            return SignIn((string)user.UserCode, (string)user.UserId, (string)user.UserName, 30, version);
         }
     }
 }
