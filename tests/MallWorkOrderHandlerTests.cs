@@ -171,13 +171,14 @@ namespace Bralera.Web.WebAPI.Tests
             QQMapService.AddPlace("福州市鼓楼区五四路1号", 119.31, 26.09, "福建省", "福州市", "鼓楼区");
             Harness.Exec("insert into sys_addressCode (id, name, pid) values ('35', '福建省', '0'), ('3501', '福州市', '35'), ('350102', '鼓楼区', '3501')");
             Harness.Exec("insert into sys_code (Code, CodeType, Text) values ('B1', 'usedbrand', 'Bralera')");
-            Harness.Exec("insert into sms_material (MaterialCode, UsedBrand, Model, EquipmentType) values ('M1', 'B1', 'X1', '619')");
+            Harness.Exec("insert into sms_material (MaterialCode, UsedBrand, Model, EquipmentType) values ('M1', 'B1', 'X1', '618'), ('M9', 'B1', 'X9', '619')");
             var apply = "ApplyService&ClientID=T1&DeviceBrand=Bralera&ServiceType=2&DeviceSUK=X1&Name=Wu&Mobile=13800000005&Seller=S&FactoryWO=F1&Address=" + E("福州市鼓楼区五四路1号");
             Assert.Equal("0", (string)Data(apply));
             Assert.Equal("1496", Harness.Scalar<string>("select RepairType from sms_WorkOrder where ServiceType='118' and ProductNo='M1' and FactoryWO='F1' and Seller='S'"));
             Assert.Equal("350102", Harness.Scalar<string>("select Town from sms_Consumer where Mobile='13800000005' and Province='35'"));
             Assert.Equal("工单类型无法识别!", Msg(apply.Replace("ServiceType=2", "ServiceType=9")));
             Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", Msg(apply.Replace("X1", "X2")));
+            Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", Msg(apply.Replace("X1", "X9")));
             Assert.Equal("无法识别地址信息!", Msg(apply.Replace(E("福州市鼓楼区五四路1号"), "Nowhere")));
 
             Assert.Equal("0", (string)Data("AddWorkOrderFromBiHu&Name=Wu&Mobile=13800000005&Address=Road&ServiceType=117&OrderNo=BH1"));

@@ -6,6 +6,6 @@ namespace Bralera.Models
         /// <summary>Commercial machines.</summary>
         商用 = 618,
         /// <summary>Whole machines (as against filters and parts).</summary>
-        整机 = 619
+        整机 = 618
     }
 }
