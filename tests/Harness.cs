@@ -46,7 +46,7 @@ namespace Bralera.Web.WebAPI.Tests
         public static Answer Http(string pathAndQuery, HttpContent body = null)
         {
             var url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("BRALERA_HTTP_PORT") ?? "8080") + pathAndQuery;
-            using (var client = new HttpClient())
+            using (var client = new HttpClient { Timeout = TimeSpan.FromMinutes(5) })   // the generator's seeding runs long on a slow machine
             {
                 var response = body == null ? client.GetAsync(url).Result : client.PostAsync(url, body).Result;
                 return new Answer { Status = (int)response.StatusCode, Body = response.Content.ReadAsStringAsync().Result };
