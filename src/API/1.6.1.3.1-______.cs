@@ -82,7 +82,7 @@ namespace Bralera.Web.WebAPI.API
             if (GetUseNetPort("UseNetPort") == "1")
             {
                 //调用部署在网上的接口
-                string strdata = WebRequestHelper.GetData("condition=" +context.Request["condition"] + "&servicetype=" + ServiceType + "&sort=" + OrderType + "&pageSize=" + intPageSize + "&pageNum=" + intPageNum + "&sortWord=" + SortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                string strdata = WebRequestHelper.GetData("condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + HttpUtility.UrlEncode(ServiceType) + "&sort=" + HttpUtility.UrlEncode(context.Request["sort"]) + "&pageSize=" + intPageSize + "&pageNum=" + intPageNum + "&sortWord=" + SortWord + "&token=" + HttpUtility.UrlEncode(context.Request["token"]) + "&api=" + HttpUtility.UrlEncode(context.Request["api"]), GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(strdata);
             }
             else
