@@ -102,7 +102,8 @@ namespace Bralera.Web.WebAPI.Tests
         public void InternalHookMovesOrdersFromWorkerNumberToCode()
         {
             Harness.Exec("insert into sms_WorkOrder (WorkOrderID,WorkerID) values ('WO1','NW100'),('WO2','W100'),('WO3','X')");
-            Assert.Equal("1", (string)Harness.Get(new AppHandler(), "api=test").Json["data"]);
+            // the hook is called on the server itself (a request from 127.0.0.1)
+            Assert.Equal("1", (string)Harness.Post(new AppHandler(), "api=test", "", verb: "GET").Json["data"]);
             Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_WorkOrder where WorkerID='W100'"));
             var notify = Harness.Get(new AppHandler(), "api=payNotify");
             Assert.Equal(200, notify.Status);

@@ -25,7 +25,8 @@ namespace Bralera.Web.WebAPI.API
                     CompanyTel(context);
                     break;
                 case "test":
-                    UpdateManufacturerSettlementStandard(context);
+                    if (context.Request.IsLocal) UpdateManufacturerSettlementStandard(context);
+                    else APIUtility.AjaxFail("0", "Forbidden", HttpStatusCode.Forbidden, context);
                     break;
                 case "calllist":
                     CallList(context);
