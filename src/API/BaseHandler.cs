@@ -37,17 +37,8 @@ namespace Bralera.Web.WebAPI.API
 
                     if (string.IsNullOrEmpty(item.token))
                     {
-                        if (!(apiKey == "UpdateOrganizeAddress" || apiKey == "GetOrganizeAddress"))
-                        {
-                            APIUtility.AjaxFail("-1", "登陆超时，请重新登陆", HttpStatusCode.NotAcceptable, context);
-                            return;
-                        } else
-                        {
-                            // 更新地址时通过电话获取创建人标记
-                            item.WorkerCode = context.Request["Moblie"];
-                            item.endTime = DateTime.Now.AddDays(49);
-                        }
-                       
+                        APIUtility.AjaxFail("-1", "登陆超时，请重新登陆", HttpStatusCode.NotAcceptable, context);
+                        return;
                     }
                     if (item.endTime.Value <= DateTime.Now)
                     {
