@@ -40,6 +40,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("Aqua", (string)entry["children"][0]["Brand"]);
             Assert.Equal("http://127.0.0.1:8080/image/m1.png", (string)entry["children"][0]["ProductPic"]);
             Assert.Equal("call back", (string)entry["arrfollow"][0]["FollowContent"]);
+            Assert.Equal(1, (int)Harness.Get(new ConsumerHandler(), "api=GetAgentConsumer&sortWord=" + consumerId + "&token=" + token).Json["data"]["total"]);
 
             Save("ConsumerID=" + consumerId + "&ConsumerAddressID=" + addressId + "&WorkArea=浙江省/杭州市&Name=Li Lei&Mobile=13800000002&Address=No.2");
             var info = Harness.Get(new ConsumerHandler(), "api=GetConsumerinfo&ConsumerAddressID=" + addressId + "&token=" + token).Json["data"];

@@ -265,6 +265,7 @@ namespace Bralera.Web.WebAPI.API
                 .Column("UpdateDate", DateTime.Now)
                 .Column("FixReturnDate", FixReturnDate)
                 .AndWhere("ConsumerID", ConsumerID)
+                .AndWhere("Organize", user.OrganizeCode, Cp.StartWith)
                 );
             }
             else
@@ -345,6 +346,7 @@ namespace Bralera.Web.WebAPI.API
                 .Column("UpdatePerson", user.WorkerCode)
                 .Column("UpdateDate", DateTime.Now)
                 .AndWhere("ConsumerID", ConsumerID)
+                .AndWhere("Organize", user.OrganizeCode, Cp.StartWith)
                 );
 
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(result), "操作成功", context);
@@ -396,10 +398,12 @@ namespace Bralera.Web.WebAPI.API
             else
             {
                 dynamic organize = new sys_organizeService().GetDynamic(ParamQuery.Instance().AndWhere("OrganizeID", OrganizeCode), true);
-                if (organize != null)
+                if (organize == null)
                 {
-                    Organize = organize.OrganizeCode;
+                    APIUtility.AjaxFail("-1", "机构信息有误!", HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
+                Organize = organize.OrganizeCode;
 
                 ParamQuery p1 = ParamQuery.Instance().Select(
                         " a.ConsumerID as value " +
@@ -488,10 +492,10 @@ namespace Bralera.Web.WebAPI.API
 
                 if (!(String.IsNullOrEmpty(sortWord)))
                 {
-                    dynamicObj.AndWhere("", "(a.ConsumerID like '%" + sortWord+ "%' and b.DetailAddress like '%" + sortWord +"%' "
+                    dynamicObj.AndWhere("", "(a.ConsumerID like '%" + sortWord+ "%' or b.DetailAddress like '%" + sortWord +"%' "
                     + $"or a.Name like '%{sortWord}%' or a.Mobile like '%{sortWord}%' or a.Tel like '%{sortWord}%' or a.Phone like '%{sortWord}%' or a.SpareMobile like '%{sortWord}%' )", Cp.SQL);
 
-                    param.AndWhere("", "(a.ConsumerID like '%" + sortWord + "%' and b.DetailAddress like '%" + sortWord + "%' "
+                    param.AndWhere("", "(a.ConsumerID like '%" + sortWord + "%' or b.DetailAddress like '%" + sortWord + "%' "
                     + $"or a.Name like '%{sortWord}%' or a.Mobile like '%{sortWord}%' or a.Tel like '%{sortWord}%' or a.Phone like '%{sortWord}%' or a.SpareMobile like '%{sortWord}%' )", Cp.SQL);
                 }
                 if (!string.IsNullOrEmpty(type))
