@@ -68,6 +68,12 @@ namespace Bralera.Web.WebAPI.API
             }
 
             gc_WorkOrderService serviceWork = new gc_WorkOrderService();
+            gc_WorkOrder owned = serviceWork.GetModel(ParamQuery.Instance().Select("WorkOrderID").AndWhere("WorkOrderID", WorkOrderID).AndWhere("StandCode", user.WorkerCode), true);
+            if (owned == null)
+            {
+                APIUtility.AjaxFail("0", "无权审核该工单！", System.Net.HttpStatusCode.Forbidden, context);
+                return;
+            }
             sms_worker organize = new Bralera.Models.sms_workerService().GetModel(ParamQuery.Instance().Select("OrganizeName").AndWhere(sms_worker._.WorkerCode, user.WorkerCode), true);
             if (AuditState == "passed")
             {
