@@ -269,9 +269,8 @@ namespace Bralera.Web.WebAPI.API
                 String token = context.Request["token"];
                 String api = context.Request["api"];
                 
-                // Only SerialNum, token and api are posted. ServiceType is not sent to the
-                // microservice.
-                String str = WebRequestHelper.PostData("SerialNum=" + SerialNum + "&token=" + token + "&api=" + api, GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
+                // SerialNum, ServiceType, token and api are posted to the microservice.
+                String str = WebRequestHelper.PostData("SerialNum=" + SerialNum + "&ServiceType=" + HttpUtility.UrlEncode(ServiceType) + "&token=" + token + "&api=" + api, GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
                 context.Response.Write(str);
                 return;
             }
@@ -325,7 +324,7 @@ namespace Bralera.Web.WebAPI.API
             String Remark = context.Request["Remark"];
             String msg = context.Request["msg"];
 
-            // Address defaults to "" so the service never receives null. It is not included in the
+            // Address defaults to "" so the service never receives null. It is included in the
             // forwarded post.
             String Address = context.Request["Address"] == null ? "" : context.Request["Address"];
 
@@ -334,8 +333,8 @@ namespace Bralera.Web.WebAPI.API
                 String token = context.Request["token"];
                 String api = context.Request["api"];
 
-                // Address is not in the forwarded form data, so it is lost in microservice mode.
-                String str = WebRequestHelper.PostData("WorkOrderID=" + WorkOrderID + "&Remark=" + Remark + "&msg=" + msg + "&token=" + token + "&api=" + api, GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
+                // Address is part of the forwarded form data in microservice mode.
+                String str = WebRequestHelper.PostData("WorkOrderID=" + WorkOrderID + "&Remark=" + HttpUtility.UrlEncode(Remark) + "&msg=" + HttpUtility.UrlEncode(msg) + "&Address=" + HttpUtility.UrlEncode(Address) + "&token=" + token + "&api=" + api, GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
                 context.Response.Write(str);
                 return;
             }
@@ -451,7 +450,7 @@ namespace Bralera.Web.WebAPI.API
                 String token = context.Request["token"];
                 String api = context.Request["api"];
 
-                String str = WebRequestHelper.GetData("condition=" + context.Request["condition"] + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" +
+                String str = WebRequestHelper.GetData("condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" +
                 pageSize + "&pageNum=" + pageNum + "&sortWord=" + sortWord + "&token=" + token + "&api=" + api, GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
                 context.Response.Write(str);
                 return;
