@@ -34,7 +34,7 @@ namespace Bralera.Web.WebAPI.API
                 condition = (JObject)JsonConvert.DeserializeObject(context.Request["condition"]);
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string result = Bralera.Utils.WebRequestHelper.GetData("condition=" + context.Request["condition"] + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" + pagesize.ToString() + "&pageNum=" + pageindex.ToString() + "&sortWord=" + sortWord
+                string result = Bralera.Utils.WebRequestHelper.GetData("condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype + "&industrytype=" + industrytype + "&sort=" + sort + "&pageSize=" + pagesize.ToString() + "&pageNum=" + pageindex.ToString() + "&sortWord=" + sortWord
                     + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/GCWorkOrderHandler.ashx");
                 context.Response.Write(result);
             }
