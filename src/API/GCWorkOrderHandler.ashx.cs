@@ -61,7 +61,7 @@ namespace Bralera.Web.WebAPI.API
                 // in, and the caller's user is not used. The internal server returns the response
                 // text, which is written back unchanged.
                 var result = WebRequestHelper.GetData(
-                          "condition=" + context.Request["condition"] + "&servicetype=" + worktype + "&sort=" + sort +
+                          "condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + worktype + "&industrytype=" + HttpUtility.UrlEncode(industrytype) + "&sort=" + sort +
                           "&pageSize=" + pagesize.ToString() + "&pageNum=" + pagenum.ToString() +
                           "&sortWord=" + sortword +
                           "&token=" + context.Request["token"] +
@@ -195,7 +195,7 @@ namespace Bralera.Web.WebAPI.API
             if (GetUseNetPort("UseNetPort") == "1")
             {
                 var result = WebRequestHelper.GetData(
-                          "condition=" + context.Request["condition"] + "&servicetype=" + worktype + "&sort=" + strSort +
+                          "condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + worktype + "&industrytype=" + HttpUtility.UrlEncode(industrytype) + "&sort=" + strSort +
                           "&pageSize=" + pSize.ToString() + "&pageNum=" + pageNum.ToString() +
                           "&sortWord=" + strSord +
                           "&token=" + context.Request["token"] +
