@@ -35,7 +35,7 @@ namespace Bralera.Web.WebAPI.API
             {
 
                 default:
-                    base.HandleHttpGET(apiKey, context);
+                    base.HandleHttpPOST(apiKey, context);
                     break;
             }
         }
@@ -205,6 +205,13 @@ namespace Bralera.Web.WebAPI.API
             string WorkOrderID = context.Request["WorkOrderID"];
             string Remark = context.Request["Remark"];
             string membersRadio = context.Request["membersRadio"];
+            gc_WorkOrderWorkerMembers self = new gc_WorkOrderWorkerMembersService().GetModel(
+    ParamQuery.Instance().Select("*").AndWhere("WorkOrderID", WorkOrderID).AndWhere("WorkerCode", user.WorkerCode), true);
+            if (string.IsNullOrEmpty(WorkOrderID) || self == null)
+            {
+                APIUtility.AjaxFail("1", "无权修改该工单", System.Net.HttpStatusCode.Forbidden, context);
+                return;
+            }
          
             dynamic membersRadioJson = JsonConvert.DeserializeObject(membersRadio);//工作人员信息
            
@@ -243,7 +250,7 @@ namespace Bralera.Web.WebAPI.API
                         String id = membersJson["id"].ToString();//WorkOrderWorkerMembersID主表ID
                         string radio = membersJson["radio"].ToString();//工作量比例 
                         int result = new gc_WorkOrderWorkerMembersService().Update(
-                            ParamUpdate.Instance().Column("Rate", radio).AndWhere("id", id));
+                            ParamUpdate.Instance().Column("Rate", radio).AndWhere("id", id).AndWhere("WorkOrderID", WorkOrderID));
                     }
                 }
                 #endregion
