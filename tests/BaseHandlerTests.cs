@@ -89,6 +89,7 @@ namespace Bralera.Web.WebAPI.Tests
         {
             var noKey = Harness.Post(new KingdeeOrdersHandler(), "api=CreateSaleOrder", "{}", "application/json");
             Assert.Equal(" No key For Connection ", (string)noKey.Json["message"]);
+            Assert.Equal(" No key For Connection ", (string)Harness.Post(new KingdeeOrdersHandler(), "api=CreateSaleOrder", "", "application/json").Json["message"]);
             var answer = Harness.Post(new KingdeeOrdersHandler(), "api=CreateSaleOrder", "{\"key\":\"k\"}", "application/json");
             Assert.Equal(501, answer.Status);
             Assert.Equal("Not Implemented!", (string)answer.Json["message"]);

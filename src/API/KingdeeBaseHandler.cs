@@ -36,7 +36,7 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
             
-            if (string.IsNullOrEmpty(model.key))
+            if (model == null || string.IsNullOrEmpty(model.key))
             {
                 Bralera.Utils.APIUtility.OLAjaxReturnInfo("", " No key For Connection ", HttpStatusCode.Forbidden, context,"0");
                 return;
