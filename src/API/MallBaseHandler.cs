@@ -46,10 +46,10 @@ namespace Bralera.Web.WebAPI.API
                         {
                             db.Insert("app_error_log")
                                 .Column("errortime", DateTime.Now, Data.DataTypes.DateTime)
-                                .Column("targetpage", MethodBase.GetCurrentMethod().DeclaringType.Name + "." + context.Request.HttpMethod + "." + apiKey, Data.DataTypes.DateTime)
-                                .Column("errormessage", ex.Message, Data.DataTypes.DateTime)
-                                .Column("stacktrace", ex.StackTrace, Data.DataTypes.DateTime)
-                                .Column("errorlevel", "Exception", Data.DataTypes.DateTime)
+                                .Column("targetpage", MethodBase.GetCurrentMethod().DeclaringType.Name + "." + context.Request.HttpMethod + "." + apiKey, Data.DataTypes.String)
+                                .Column("errormessage", ex.Message, Data.DataTypes.String)
+                                .Column("stacktrace", ex.StackTrace, Data.DataTypes.String)
+                                .Column("errorlevel", "Exception", Data.DataTypes.String)
                                 .Execute();
                         }
 
