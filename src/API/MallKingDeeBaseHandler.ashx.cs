@@ -258,7 +258,8 @@ namespace Bralera.Web.WebAPI.API
             Hashtable signMap = new Hashtable();
             foreach (KeyValuePair<string, int> entry in dir)
             {
-                string value = context[entry.Key];
+                string value;
+                context.TryGetValue(entry.Key, out value);
                 if (entry.Value == 1)
                 {
                     if (string.IsNullOrEmpty(value))
