@@ -20,19 +20,18 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
             AcceptWorkOrder model = new AcceptWorkOrder();
+            string json = "", sOrderNo = "", sOperator = "";
             try
             {
                 Stream rq = context.Request.InputStream;
                 StreamReader streamReader = new StreamReader(rq);
-                var json = streamReader.ReadToEnd();
+                json = streamReader.ReadToEnd();
                 //操作符
                 json = json.Replace("operator", "Operator");
                 //解析参数
                 model = JsonConvert.DeserializeObject<AcceptWorkOrder>(json);
-                string sOrderNo = model.data.action.order_number;
-                string sOperator = model.data.action.Operator;
-                //记录日志
-                new Bralera.Models.gc_WorkOrderService().InsertWorkOrderLog(sOrderNo, json, 608.ToString(), "鸿远" + sOperator, "", "鸿远CSS");
+                sOrderNo = model.data.action.order_number;
+                sOperator = model.data.action.Operator;
              }
             catch (Exception)
             {
@@ -53,6 +52,8 @@ namespace Bralera.Web.WebAPI.API
             }
             try
             {
+                //记录日志
+                new Bralera.Models.gc_WorkOrderService().InsertWorkOrderLog(sOrderNo, json, 608.ToString(), "鸿远" + sOperator, "", "鸿远CSS");
                 if (context.Request.HttpMethod.ToLower() == "get")
                 {
                     HandleHttpGET(apiKey, context);
