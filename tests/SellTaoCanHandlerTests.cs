@@ -67,6 +67,10 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("M-PK", (string)Get("GetConsumerComboBuyInfo", "SaleOrderID=" + billNo)["data"]["consumerGoods"][0]["product"]["MaterialCode"]);
             Assert.Equal(billNo, (string)Get("GetConsumerComboList", "KeyWords=13800000001")["data"].Single()["SaleOrderID"]);
             Assert.Equal("M-PK", (string)Get("GetComboList", "Mobile=13800000001")["data"].Single()["ProductCode"]);
+
+            // a device whose material has no picture
+            Harness.Exec("update sms_material set Pic=null where MaterialCode='M-DEV'");
+            Assert.Equal("Purifier", (string)Get("GetConsumerDeviceComboList", "ProductCode=M-DEV&DeviceNo=D1&model=RO-1")["data"]["deviceInfo"]["MaterialName"]);
         }
 
         [Fact]

@@ -40,7 +40,7 @@ left join sms_ConsumerAddress F on F.ID=A.ConsumerAddressId")
                 // deviceInfo stays null when DeviceNo is empty or no record matches, and is
                 // serialized as null in both responses.
                 deviceInfo= new sms_DeviceRecordService().GetDynamic(deviceQuery);
-                if (deviceInfo != null)
+                if (deviceInfo != null && !string.IsNullOrEmpty(Convert.ToString(deviceInfo.Pic)))
                 {
                     // Strips the "/Upload" prefix from the stored picture path and prefixes the
                     // configured product image base, so Pic becomes a full image address.
