@@ -71,6 +71,9 @@ namespace Bralera.Web.WebAPI.Tests
             // a device whose material has no picture
             Harness.Exec("update sms_material set Pic=null where MaterialCode='M-DEV'");
             Assert.Equal("Purifier", (string)Get("GetConsumerDeviceComboList", "ProductCode=M-DEV&DeviceNo=D1&model=RO-1")["data"]["deviceInfo"]["MaterialName"]);
+            Harness.Exec("update sms_consumerProduct set DeviceNo='D1' where SaleOrderID=@0", billNo);
+            Assert.Equal("Purifier", (string)Get("GetConsumerComboBuyInfo", "SaleOrderID=" + billNo)["data"]["consumerObj"]["MaterialName"]);
+            Assert.Equal("未找到销售单", (string)Get("GetConsumerComboBuyInfo", "SaleOrderID=NONE")["msg"]);
         }
 
         [Fact]

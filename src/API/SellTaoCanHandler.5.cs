@@ -26,6 +26,7 @@ namespace Bralera.Web.WebAPI.API
               .AndWhere("C.codetype", "PayType")
               .AndWhere("A.SaleOrderID", saleOrderID)
               , true);
+            if (orderObj == null) { APIUtility.AjaxFail("-1", "未找到销售单", System.Net.HttpStatusCode.NotFound, context); return; }
             ParamQuery consumerQuery = ParamQuery.Instance()
     
              .Select(@"A.ProductCode,C.MaterialName,C.Model,A.SerialNum,E.Text as UsedBrand,E.Code as UsedBrandCode,F.DetailAddress,B.Mobile,B.Tel,B.Name,C.Pic")
@@ -41,7 +42,8 @@ left join sms_ConsumerAddress F on F.ID=A.ConsumerAddressId")
             string modelName = "";
             if (consumerObj != null)
             {
-                consumerObj.Pic = ZConfig.GetOtherConfigString("ProductImg") + consumerObj.Pic.Replace("/Upload", "");
+                if (!string.IsNullOrEmpty(Convert.ToString(consumerObj.Pic)))
+                    consumerObj.Pic = ZConfig.GetOtherConfigString("ProductImg") + consumerObj.Pic.Replace("/Upload", "");
                 modelName = consumerObj.Model;
             }
 
