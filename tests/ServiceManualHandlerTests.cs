@@ -49,6 +49,8 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sms_ServiceManual (ManualCode, Title, Content, ConsumerBrand, ModelName, CreateDate) values ('SM5', 'RO guide', 'c', 'B1', 'RO-75,RO-100', @0)", DateTime.Now);
             var detail = Harness.Get(new ServiceManualHandler(), "api=GetServiceManual&ConsumerBrand=B1&WorkOrderID=WO7&token=" + token).Json["data"];
             Assert.Equal("SM5", (string)detail["ManualCode"]);
+            // a work order without products
+            Assert.Equal("SM5", (string)Harness.Get(new ServiceManualHandler(), "api=GetServiceManual&ConsumerBrand=B1&WorkOrderID=WO8&token=" + token).Json["data"]["ManualCode"]);
         }
 
         [Fact]

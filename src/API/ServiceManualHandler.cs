@@ -212,7 +212,7 @@ namespace Bralera.Web.WebAPI.API
             if (!string.IsNullOrEmpty(ConsumerBrand) && ConsumerBrand != "undefined")
             {
                 var woPModel = new sms_WorkOrderProductsService().GetModel(ParamQuery.Instance().AndWhere("BillNo", WorkOrderID), true);
-                string modelName = woPModel.Model;
+                string modelName = woPModel == null ? "" : woPModel.Model;
                 model = new sms_ServiceManualService().GetModel(ParamQuery.Instance().AndWhere("ConsumerBrand", ConsumerBrand).AndWhere("ModelName", "(ModelName like '%" + modelName + "%')", Cp.SQL), true);
                 if (model == null || string.IsNullOrEmpty(model.ManualCode))
                 {
