@@ -161,6 +161,7 @@ namespace Bralera.Web.WebAPI.Tests
             var photo = (string)Upload("SubImage", "image/png", "lat", "30.1", "lng", "120.2").Json["data"];
             Assert.Matches(@"^http://127\.0\.0\.1:8080/Upload/WorkOrder/13888888888/13888888888_0_\d+\.png$", photo);
             Assert.Equal(png, Served(photo));
+            Assert.Equal("上传图片为空2!", (string)Upload("SubImage", "text/plain").Json["msg"]);
             var video = (string)Upload("SubVideo", "video/mp4", "WorkerCode", "W1", "OrganizeCode", "ORG1").Json["data"];
             Assert.Matches(@"^http://127\.0\.0\.1:8080/Upload/Video/ORG1/W1_0_\d+\.mp4$", video);
 

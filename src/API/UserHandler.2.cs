@@ -117,7 +117,7 @@ namespace Bralera.Web.WebAPI.API
                 }
             }
             ImagePath = ImagePath.TrimEnd('|');
-            if (string.IsNullOrEmpty(ImagePath))
+            if (string.IsNullOrEmpty(ImagePathAdd))
             {
                 APIUtility.AjaxFail("error", "上传图片为空2!", System.Net.HttpStatusCode.Forbidden, context);
                 return;
