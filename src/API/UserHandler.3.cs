@@ -13,8 +13,8 @@ namespace Bralera.Web.WebAPI.API
     public partial class UserHandler : BaseHandler
     {
         /// <summary>
-        /// Handles a service booking. An unset or unrecognised Type still sends a reply, but an
-        /// exception inside the booking is only logged, so the caller gets no response body.
+        /// Handles a service booking. An unset or unrecognised Type still sends a reply, and an
+        /// exception inside the booking is logged and answered with a failure reply.
         /// </summary>
         protected void SubmitRepairXiu(HttpContext context)
         {
@@ -196,6 +196,7 @@ namespace Bralera.Web.WebAPI.API
                         .Column("stacktrace", Remark)
                         .Column("errormessage", ex.ToString())
                     );
+                    APIUtility.AjaxFail("0", "操作失败，请稍后重试或拨打客服热线下单!", HttpStatusCode.InternalServerError, context);
                 }
             }
             else
