@@ -57,7 +57,7 @@ namespace Bralera.Web.WebAPI.API
                 ///判断配件的品牌权限
                 var klist = new sms_WorkOrderProductsService().GetDynamicList(Bralera.Core.ParamQuery.Instance().Select("Brand").AndWhere("billno", billno));
                 var bList = klist.Select(o => (string)o.Brand).ToList();
-                if (list.Count > 0)
+                if (list.Count > 0 && oWorkOrder != null)
                 {
                     foreach (var i in list)
                     {
