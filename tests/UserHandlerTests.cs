@@ -105,7 +105,7 @@ namespace Bralera.Web.WebAPI.Tests
             var c1 = MiniProgram.Login(app, "open1", "union1");
             Assert.Equal("open1", (string)Post("api=PostCode", "code=" + c1).Json["data"]);
             Assert.Null((string)Post("api=PostCode", "code=" + c1).Json["data"]);
-            Assert.Equal("union2", (string)Post("api=PostModelCode", "code=" + MiniProgram.Login(app, "open2", "union2")).Json["data"]["openId"]);
+            Assert.Equal("open2", (string)Post("api=PostModelCode", "code=" + MiniProgram.Login(app, "open2", "union2")).Json["data"]["openId"]);
             Assert.Equal("code 不能为空!", Msg(Post("api=PostModelCode", "")));
 
             using (var aes = Aes.Create())

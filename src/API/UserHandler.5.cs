@@ -116,15 +116,15 @@ namespace Bralera.Web.WebAPI.API
                 string unId = "";
                 if (reuslt["openid"] != null)
                 {
-                    sessionKey2 = reuslt["openid"].ToString();
+                    openId = reuslt["openid"].ToString();
                 }
                 if (reuslt["session_key"] != null)
                 {
-                    unId = reuslt["session_key"].ToString();
+                    sessionKey2 = reuslt["session_key"].ToString();
                 }
                 if (reuslt["unionid"] != null)
                 {
-                    openId = reuslt["unionid"].ToString();
+                    unId = reuslt["unionid"].ToString();
                 }
                 #endregion
 
