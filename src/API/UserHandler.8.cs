@@ -200,6 +200,7 @@ namespace Bralera.Web.WebAPI.API
                         }
                         else if(Type == 6){
                             List<sms_ConsumerIntegralHistory> tmpList2 = consumerIntegralHistory.GetModelList(ParamQuery.Instance().Select("top 1 ID")
+                                .AndWhere("Type",Type)
                                 .AndWhere("ClientMobile",IntegralTel.Split(',')[0]));
                             if(tmpList2.Count > 0){
                                 context.Response.Write("{\"data\":0,\"info\":\"您的账号中，已有号码领取过注册\",\"status\":501,\"NowIntegral\":" + reIntegral.JiFen.ToString() + ",\"Contact\":\"" + IntegralTel + "\",\"ConsumerID\":\"" + reConsumer.ConsumerID + "\"}");
