@@ -28,10 +28,10 @@ namespace Bralera.Web.WebAPI.API
             }
             catch (Exception ex)
             {
-                // Any exception is caught here and its full text, stack trace included, is sent
+                // Any exception is caught here and a generic failure message is sent
                 // back with status 501 and a "0" flag, so a failed query answers the request
                 // instead of propagating.
-                APIUtility.OLAjaxReturnInfo("", ex.ToString(), System.Net.HttpStatusCode.NotImplemented, context, "0");
+                APIUtility.OLAjaxReturnInfo("", "操作失败", System.Net.HttpStatusCode.NotImplemented, context, "0");
             }
         }
     }
