@@ -114,7 +114,7 @@ namespace Bralera.Web.WebAPI.API
                         .AndWhere("WaterSolutionID", WaterSolutionID)
                         .AndWhere("RowId", RowId)
                         );
-                    if (resword)
+                    if (respdf && resword)
                     {
                         APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(resword), "文件发送成功", context);
                     }
