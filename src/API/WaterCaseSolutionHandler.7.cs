@@ -88,8 +88,7 @@ namespace Bralera.Web.WebAPI.API
                     .AndWhere("DealCraft", DealCraft));
 
                 // Zero approved plans fails with NotAcceptable; only exactly one plan goes on to
-                // the detail query, and a count above one falls through both branches without
-                // writing a response here.
+                // the detail query, and a count above one fails with NotAcceptable.
                 if (ProgramList.Count == 0)
                 {
                     //返回数据状态为空
@@ -203,6 +202,12 @@ namespace Bralera.Web.WebAPI.API
                         //返回数据
                         Bralera.Utils.APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(json), "操作成功", context);
                     }
+                }
+                else
+                {
+                    //匹配到多个方案
+                    Bralera.Utils.APIUtility.AjaxFail("0", "匹配到多个方案，请重新选择条件！", System.Net.HttpStatusCode.NotAcceptable, context);
+                    return;
                 }
                 #endregion
             }
