@@ -135,12 +135,12 @@ namespace Bralera.Web.WebAPI.API
                         // The total uses the rounded int price. A price of 12.5 with Num 3 adds 12
                         // * 3 = 36.
                         MoneyA += _SalePrice * Num;
-                        // This break leaves the foreach entirely. The matching product gets no BOM
-                        // entry, and no later products are processed. Products already added are
+                        // This continue skips to the next product. The matching product gets no BOM
+                        // entry, and later products are still processed. Products already added are
                         // still returned, and this product's price is already in MoneyA.
                         if (!string.IsNullOrEmpty(product.UsedType) && product.UsedType == "170")  //水箱浮球阀
                         {
-                            break;
+                            continue;
                         }
 
                         if (!string.IsNullOrEmpty(BillNo))
