@@ -332,8 +332,10 @@ namespace Bralera.Web.WebAPI.Tests
             var issue = "{\"Fid\":3,\"FOrderNo\":\"LL1\",\"Money\":10,\"F_calbevo_BaseProperty\":{\"Number\":\"W100\"},\"ProductsEntity\":[{\"FEntryID\":1,\"FMATERIALID\":\"P1\",\"FQty\":2}]}";
             Assert.Equal("succeed", Message(Kingdee("CreateSalesOutOrder", issue)));
             Assert.Equal("W100|ORG01|728|10.00|10.00", Harness.Scalar<string>("select concat(A.WorkerID,'|',A.NetPointCode,'|',A.Status,'|',A.TotalMoney,'|',B.Money) from wsi_salesOut A join wsi_salesOutGoods B on A.BillNo=B.BillNo where A.FOrderNo='LL1'"));
-            Assert.Equal("未找到该师傅信息", Message(Kingdee("CreateSalesOutOrder", issue.Replace("W100", "W9"))));
-            Assert.Equal("设备信息错误，物料编码【P9】", Message(Kingdee("CreateSalesOutOrder", issue.Replace("P1", "P9"))));
+            Assert.Equal("succeed", Message(Kingdee("CreateSalesOutOrder", issue)));
+            Assert.Equal(1, Harness.Scalar<int>("select count(*) from wsi_salesOut where FOrderNo='LL1'"));
+            Assert.Equal("未找到该师傅信息", Message(Kingdee("CreateSalesOutOrder", issue.Replace("LL1", "LL2").Replace("W100", "W9"))));
+            Assert.Equal("设备信息错误，物料编码【P9】", Message(Kingdee("CreateSalesOutOrder", issue.Replace("LL1", "LL2").Replace("P1", "P9"))));
             Assert.Equal("succeed", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SalesOut\",\"OperateType\":\"Delete\",\"Ids\":[\"3\"]}")));
             Assert.Equal("更新单据失败", Message(Kingdee("DeleteOrder", "{\"OrderType\":\"SalesOut\",\"OperateType\":\"Delete\",\"Ids\":[\"9\"]}")));
             Assert.Equal("Deleted", Harness.Scalar<string>("select AuditState from wsi_salesOut where Fid=3"));

@@ -41,10 +41,10 @@ namespace Bralera.Web.WebAPI.API
                     APIUtility.OLAjaxReturnInfo("", "字段【FOrderNo】【出库单据编号】不能为空", HttpStatusCode.NotImplemented, context);
                     return;
                 }
-                // An order number already stored with AuditState "passed" is answered as success
+                // An order number already stored, in any audit state, is answered as success
                 // without creating anything, so a repeated call from the accounting system returns
                 // the same result and adds no second material-issue order.
-                object billNo = new wsi_salesOutService().GetDynamic(ParamQuery.Instance().Select("BillNo").AndWhere("FOrderNo", thedataKingdee.FOrderNo).AndWhere("AuditState", "passed"), true);
+                object billNo = new wsi_salesOutService().GetDynamic(ParamQuery.Instance().Select("BillNo").AndWhere("FOrderNo", thedataKingdee.FOrderNo), true);
                 //判断当前出库申请单是否已经存在wms系统中。如果不存在，则创建新的。存在，则提示
                 if (billNo != null)
                 {
