@@ -88,8 +88,8 @@ namespace Bralera.Web.WebAPI.API
 
             dynamic edefault = new System.Dynamic.ExpandoObject();
             edefault.text = DefaultSlot;
-            // The default group comes first and takes only entries whose slot is an empty string.
-            edefault.rows = workorderPlanList2.Where(x => ((string)((dynamic)x).WorkerSlot) == "").ToList();
+            // The default group comes first and takes entries whose slot is empty or the default slot text.
+            edefault.rows = workorderPlanList2.Where(x => ((string)((dynamic)x).WorkerSlot) == "" || ((string)((dynamic)x).WorkerSlot) == DefaultSlot).ToList();
 
             rows.Add(edefault);
             foreach (dynamic item in timeSlotList)
