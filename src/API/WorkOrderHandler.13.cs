@@ -106,7 +106,7 @@ namespace Bralera.Web.WebAPI.API {
                 sort = "asc";
             string WorkOrganize = "";
             sys_user user1 = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", user.WorkerCode), true);
-            sys_organize org1 = new sys_organizeService().GetModel(ParamQuery.Instance().AndWhere("OrganizeCode", user1.OrganizeCode), true);
+            sys_organize org1 = user1 == null ? null : new sys_organizeService().GetModel(ParamQuery.Instance().AndWhere("OrganizeCode", user1.OrganizeCode), true);
             if (org1 != null)
             {
                 if (org1.NetPointType == "02" || org1.NetPointType == "03")
