@@ -155,7 +155,7 @@ namespace Bralera.Web.WebAPI.API
                 condition = (JObject)JsonConvert.DeserializeObject(context.Request["condition"]);
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                var result = WebRequestHelper.GetData("condition=" + context.Request["condition"] + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" + pageSize + "&pageNum=" + pageNum + "&sortWord=" + sortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                var result = WebRequestHelper.GetData("condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" + pageSize + "&pageNum=" + pageNum + "&sortWord=" + sortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(result);
             }
             else
@@ -189,7 +189,7 @@ namespace Bralera.Web.WebAPI.API
                 condition = (JObject)JsonConvert.DeserializeObject(context.Request["condition"]);
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                var result = WebRequestHelper.GetData("condition=" + context.Request["condition"] + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" + pageSize + "&pageNum=" + pageNum + "&sortWord=" + sortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                var result = WebRequestHelper.GetData("condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype + "&sort=" + sort + "&pageSize=" + pageSize + "&pageNum=" + pageNum + "&sortWord=" + sortWord + "&keywords=" + HttpUtility.UrlEncode(keywords) + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(result);
             }
             else
