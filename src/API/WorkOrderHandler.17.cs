@@ -103,7 +103,7 @@ namespace Bralera.Web.WebAPI.API
             //远程请求
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string resultstr = WebRequestHelper.GetData("keywords=" + keywords + "&condition=" + context.Request["condition"] + "&servicetype=" + servicetype
+                string resultstr = WebRequestHelper.GetData("keywords=" + HttpUtility.UrlEncode(keywords) + "&condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype
                     + "&sort=" + sort + "&pageSize=" + pageNum + "&pageNum=" + pageSize + "&sortWord=" + sortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"]
                     , GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
 
@@ -160,7 +160,7 @@ namespace Bralera.Web.WebAPI.API
             //远程请求
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string resultstr = WebRequestHelper.GetData("lat=" + lat + "&lng=" + lng + "&keywords=" + keywords + "&condition=" + context.Request["condition"] + "&servicetype=" + servicetype
+                string resultstr = WebRequestHelper.GetData("lat=" + lat + "&lng=" + lng + "&keywords=" + HttpUtility.UrlEncode(keywords) + "&condition=" + HttpUtility.UrlEncode(context.Request["condition"]) + "&servicetype=" + servicetype
                     + "&sort=" + sort + "&pageSize=" + pageNum + "&pageNum=" + pageSize + "&sortWord=" + sortWord + "&token=" + context.Request["token"] + "&api=" + context.Request["api"]
                     , GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
 
