@@ -83,7 +83,7 @@ namespace Bralera.Web.WebAPI.API
         {
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string result = WebRequestHelper.PostData("AppointDate=" + context.Request["AppointDate"].ToString() + "&TimeSlot=" + context.Request["TimeSlot"] + "&WorkOrderID=" + context.Request["WorkOrderID"] + "&Remark=" + context.Request["Remark"] + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                string result = WebRequestHelper.PostData("AppointDate=" + context.Request["AppointDate"] + "&TimeSlot=" + context.Request["TimeSlot"] + "&WorkOrderID=" + context.Request["WorkOrderID"] + "&Remark=" + HttpUtility.UrlEncode(context.Request["Remark"]) + "&FeedBack=" + HttpUtility.UrlEncode(context.Request["FeedBack"]) + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(result);
             }
             else
