@@ -455,7 +455,8 @@ namespace Bralera.Web.WebAPI.Tests
             Order("WS2", "731", "W100");
             Harness.Exec("update sms_WorkOrder set PendingApplyRemark='wait' where WorkOrderID='WS1'");
             Assert.Equal("Li|wait", (string)Get("api=GetPendingApplyDetail&orkOrderID=WS1").Json["data"]["Name"] + "|" + Get("api=GetPendingApplyDetail&orkOrderID=WS1").Json["data"]["PendingApplyRemark"]);
-            Assert.Equal("工单信息错误！", Msg(Get("api=GetPendingApplyDetail&WorkOrderID=WS1")));
+            Assert.Equal("Li", (string)Get("api=GetPendingApplyDetail&WorkOrderID=WS1").Json["data"]["Name"]);
+            Assert.Equal("工单信息错误！", Msg(Get("api=GetPendingApplyDetail")));
             Assert.Equal("操作成功！", Msg(Post("api=ApplyReDispatch&WorkOrderID=WS2&Remark=far")));
             Assert.Equal("787|", Harness.Scalar<string>("select concat(Status,'|',ifnull(WorkerID,'')) from sms_WorkOrder where WorkOrderID='WS2'"));
             Assert.Equal("工单状态异常,不可申请改派!", Msg(Post("api=ApplyReDispatch&WorkOrderID=WS2")));

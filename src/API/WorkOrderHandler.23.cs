@@ -117,7 +117,7 @@ namespace Bralera.Web.WebAPI.API
         protected void GetPendingApplyDetail(SecureWorker user, HttpContext context)
         {
             // An empty or missing ID is rejected with 406 Not Acceptable before any query runs.
-            string workOrderID = context.Request["orkOrderID"];
+            string workOrderID = context.Request["workOrderID"] ?? context.Request["orkOrderID"];
             if (string.IsNullOrEmpty(workOrderID))
             {
                 APIUtility.AjaxFail("0", "工单信息错误！", HttpStatusCode.NotAcceptable, context);
