@@ -214,6 +214,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("操作成功！", Msg(Post("api=UpdateSerialNum&MaterialCode=M1&SerialNum=S1&orderNo=WS1")));
             Assert.Equal("S1", Harness.Scalar<string>("select SerialNum from sms_WorkOrderMaterials where BillNo='WS1'"));
             Assert.Equal("参数错误", Msg(Post("api=UpdateSerialNum&MaterialCode=M1&SerialNum=S1")));
+            Assert.Equal("操作失败", Msg(Post("api=UpdateSerialNum&MaterialCode=M9&SerialNum=S1&orderNo=WS1")));
 
             Harness.Exec("update sms_WorkOrder set RepairType='1805',ServiceType='117' where WorkOrderID='WS1'");
             Harness.Exec("insert into sms_WorkOrderProducts (BillNo,Brand) values ('WS1','B1')");

@@ -15,7 +15,7 @@ namespace Bralera.Web.WebAPI.API
         {
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string strJson = WebRequestHelper.PostData("WorkOrderID=" + context.Request["WorkOrderID"] + "&Reason=" + context.Request["Reason"] + "&Remark=" + context.Request["Remark"] + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                string strJson = WebRequestHelper.PostData("WorkOrderID=" + context.Request["WorkOrderID"] + "&Reason=" + context.Request["Reason"] + "&Remark=" + HttpUtility.UrlEncode(context.Request["Remark"]) + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(strJson);
             }
             else
@@ -46,6 +46,11 @@ namespace Bralera.Web.WebAPI.API
                 if (model.Status == thirdyclstatus.已完工.ToString() || model.Status == thirdyclstatus.已关单.ToString() || model.Status == thirdyclstatus.质控审核.ToString() || model.Status == thirdyclstatus.财务审核.ToString())
                 {
                     APIUtility.AjaxFail("0", "该工单状态为已完工或已关单或质控审核或财务审核，暂无法退回", HttpStatusCode.NotAcceptable, context);
+                    return;
+                }
+                if (!((dynamic)model.WorkerID == user.WorkerCode || (dynamic)model.DispatchWorkerID == user.WorkerCode))
+                {
+                    APIUtility.AjaxFail("0", "该工单已经分配给其他师傅，无法进行退回", HttpStatusCode.NotAcceptable, context);
                     return;
                 }
                 var masterSettings = SettingsManager.GetMasterSettings();
@@ -94,14 +99,6 @@ namespace Bralera.Web.WebAPI.API
                     }
                 }
 
-                if ((dynamic)model.WorkerID == user.WorkerCode || (dynamic)model.DispatchWorkerID == user.WorkerCode)
-                {
-                }
-                else
-                {
-                    APIUtility.AjaxFail("0", "该工单已经分配给其他师傅，无法进行退回", HttpStatusCode.NotAcceptable, context);
-                    return;
-                }
                 code = new sms_PendingApplyService().CreateBack(id, user.WorkerCode, reason, "备注:" + remark);
                 if (code > 0)
                 {
@@ -171,7 +168,10 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
             bool isSuccess = new sms_WorkOrderMaterialsService().updateSerialNum(MaterialCode, SerialNum, orderNo, user.WorkerCode);
-            APIUtility.AjaxSuccess("0", "操作成功！", context);
+            if (isSuccess)
+                APIUtility.AjaxSuccess("0", "操作成功！", context);
+            else
+                APIUtility.AjaxFail("-1", "操作失败", HttpStatusCode.ExpectationFailed, context);
 
         }
         /// <summary>
@@ -223,7 +223,7 @@ namespace Bralera.Web.WebAPI.API
             }
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string strJson = WebRequestHelper.PostData("WorkOrderID=" + WorkOrderID + "&Remark=" + Remark + "&msg=" + msg + "&getrealfee=" + getrealfee + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                string strJson = WebRequestHelper.PostData("WorkOrderID=" + HttpUtility.UrlEncode(WorkOrderID) + "&Remark=" + HttpUtility.UrlEncode(Remark) + "&msg=" + HttpUtility.UrlEncode(msg) + "&getrealfee=" + HttpUtility.UrlEncode(getrealfee) + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(strJson);
             }
             else
