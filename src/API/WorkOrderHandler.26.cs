@@ -102,7 +102,7 @@ namespace Bralera.Web.WebAPI.API
 			}
 			// This drops the trailing separator, so "a|b|" becomes "a|b".
 			imagePath = imagePath.TrimEnd('|');
-			if (string.IsNullOrEmpty(imagePath) || imagePath == "0")
+			if (string.IsNullOrEmpty(ImageRrl) || imagePath == "0")
 			{
 				APIUtility.AjaxFail("error", "上传图片为空2!", HttpStatusCode.Forbidden, context);
 				return;
