@@ -143,8 +143,30 @@ namespace Bralera.Web.WebAPI.API
             var request = context.Request;
             var consumerID = request["ConsumerID"];
             var consumerAddressID = request["ConsumerAddressID"];
+            var organize = new sys_userService().GetModel(
+                ParamQuery.Instance().Select("OrganizeCode").AndWhere("UserCode", user.WorkerCode)
+                .AndWhere("IsEnable", 1));
+            SiteSettings siteSettings = SettingsManager.GetMasterSettings(false);
+            string ParentOrgCode = "";
+            if (organize != null && !string.IsNullOrEmpty(organize.OrganizeCode))
+            {
+                ParentOrgCode = organize.OrganizeCode;
+                if (!string.IsNullOrEmpty(siteSettings.HunHeBuShu) && siteSettings.HunHeBuShu != "true")
+                {
+                    if (organize.OrganizeCode.Length >= 6)
+                    {
+                        ParentOrgCode = organize.OrganizeCode.Substring(0, 6);
+                    }
+                }
+            }
             //获取消费者信息
-            var consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ConsumerID", consumerID));
+            var consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ConsumerID", consumerID)
+                .AndWhere("Organize", ParentOrgCode));
+            if (consumer == null)
+            {
+                APIUtility.AjaxFail("0", "消费者信息不存在", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             List<object> consumerMobileList = new List<object>();
             consumerMobileList.Add(new
             {
@@ -161,7 +183,8 @@ namespace Bralera.Web.WebAPI.API
                     Tel = consumer.SpareMobile ?? ""//备用电话
                 });
             }
-            var consumerAddress = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ID", consumerAddressID));
+            var consumerAddress = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ID", consumerAddressID)
+                .AndWhere("ConsumerID", consumerID));
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new
             {
                 Info = consumer,
