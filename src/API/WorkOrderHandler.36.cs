@@ -75,7 +75,7 @@ namespace Bralera.Web.WebAPI.API
 
                 foreach (dynamic item in list)
                 {
-                    strreturn += "{ \"TDS\":\"" + item.TDS + "\",\"Lng\":\"" + item.Lng + "\",\"Lat\":\"" + item.Lat + "\",\"Remark\":\"" + item.Remark + "\",\"WorkerID\":\"" + item.WorkerID + "\",\"DetailAddress\":\"" + Bralera.Utils.ApiUtils.FilterSpecial(item.DetailAddress) + "\"},";
+                    strreturn += "{ \"TDS\":\"" + JsonText((object)item.TDS) + "\",\"Lng\":\"" + JsonText((object)item.Lng) + "\",\"Lat\":\"" + JsonText((object)item.Lat) + "\",\"Remark\":\"" + JsonText((object)item.Remark) + "\",\"WorkerID\":\"" + JsonText((object)item.WorkerID) + "\",\"DetailAddress\":\"" + Bralera.Utils.ApiUtils.FilterSpecial(item.DetailAddress) + "\"},";
                 }
                 // Drops the comma left after the last object before closing the array.
                 strreturn = strreturn.TrimEnd(',') + "]";
@@ -89,6 +89,11 @@ namespace Bralera.Web.WebAPI.API
             {
                 Bralera.Utils.APIUtility.OLAjaxReturnInfo("", ex.ToString(), System.Net.HttpStatusCode.NotImplemented, context, "0");
             }
+        }
+
+        private static string JsonText(object value)
+        {
+            return HttpUtility.JavaScriptStringEncode(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
     }
 }
