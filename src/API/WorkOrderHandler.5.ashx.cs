@@ -43,6 +43,11 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
 
+            if (!context.Request.IsLocal)
+            {
+                APIUtility.AjaxFail("0", "接口不可用！", HttpStatusCode.Forbidden, context);
+                return;
+            }
             SecureWorker swu = new SecureWorker();
             swu.WorkerCode = "13800000000";
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new sms_WorkOrderService().GetWorkOrderDetail(WorkOrderID, swu)), "操作成功", context);
