@@ -18,10 +18,11 @@ namespace Bralera.Web.WebAPI.API
             if (userMenu.Count > 0)
             {
                 string ParentCode = "";
+                var addedCodes = new HashSet<string>();
                 foreach (var item in userMenu)
                 {
-                    // Only consecutive entries with the same value are skipped, so the same value
-                    // appearing again later, after a different one, starts another group.
+                    // Only consecutive entries with the same value are skipped here; the same value
+                    // appearing again later, after a different one, is not added as another group.
                     if (ParentCode == item.value)
                     {
                         continue;
@@ -31,7 +32,7 @@ namespace Bralera.Web.WebAPI.API
                     // the adjacent run.
                     var cols = userMenu.Where(p => p.value == ParentCode).Select(p => new { value = p.Code, name = p.Name, count = p.Count }).ToList();
                     var menu = new { name = item, list = cols };
-                    if (!list.Contains(menu))
+                    if (addedCodes.Add(ParentCode))
                     {
                        list.Add(menu);
                     }
