@@ -87,9 +87,10 @@ namespace Bralera.Web.WebAPI.API
 
             var ls = new List<object>();
 
-            ls.Add(new { fullName = sms_Consumer.Name ?? sms_Consumer.RVPerson, mobile = sms_Consumer.Mobile, phone = sms_Consumer.Tel ?? "" });
+            if (sms_Consumer != null)
+                ls.Add(new { fullName = sms_Consumer.Name ?? sms_Consumer.RVPerson, mobile = sms_Consumer.Mobile, phone = sms_Consumer.Tel ?? "" });
 
-            if (!string.IsNullOrEmpty(sms_Consumer.Phone))
+            if (sms_Consumer != null && !string.IsNullOrEmpty(sms_Consumer.Phone))
             {
                 ls.Add(new { fullName = sms_Consumer.Name ?? sms_Consumer.RVPerson, mobile = sms_Consumer.Phone, phone = sms_Consumer.SpareMobile ?? "" });
             }
