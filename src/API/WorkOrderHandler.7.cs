@@ -41,7 +41,11 @@ namespace Bralera.Web.WebAPI.API
                     list = new sys_faultReasonService().GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("Brand", Brand).AndWhere("ParentCode", ""));
                 }
 
-                if (list.Count > 0) APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(list), "操作成功！", context);
+                if (list.Count > 0)
+                {
+                    APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(list), "操作成功！", context);
+                    return;
+                }
                 list = null;
             }
 
@@ -66,6 +70,12 @@ namespace Bralera.Web.WebAPI.API
                         list = new sys_faultReasonService().GetDynamicList(param);
                     }
                 }
+            }
+            else
+            {
+                param.OrderBy("IsDefault desc,  Seq asc ");
+                param.Select("distinct Code as value,Text as text,IsDefault,seq ").From(strWhere);
+                list = new sys_faultReasonService().GetDynamicList(param);
             }
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(list), "操作成功！", context);
         }
