@@ -477,6 +477,14 @@ namespace Bralera.Web.WebAPI.Tests
             var info = Get("api=WXMaintainInfo&DeviceNo=D1").Json["data"];
             Assert.Equal("117|Li|https://apiworker.example/upload/m1.jpg", (string)info["DeviceRecord"]["ServiceType"] + "|" + info["Consumer"]["Name"] + "|" + info["WXRepairGoodsLis"][0]["Pic"]);
             Assert.Equal("设备信息不存在", Msg(Get("api=WXMaintainInfo&DeviceNo=D9")));
+            // a device bound to no consumer yet, with a material that has no picture
+            Harness.Exec("insert into sms_material (MaterialCode,Deleted) values ('M2',0)");
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,ProductCode) values ('D2','M2')");
+            Assert.Equal("操作成功！", Msg(Get("api=WXMaintainInfo&DeviceNo=D2")));
+            Harness.Clear("sys_ServiceTypeIndustryType");
+            Harness.Exec("insert into sys_code (Code,CodeType,Text,ParentCode,IsEnable,Seq) values ('1801','ServiceType','Leak','117',1,1),('1802','ServiceType','Noise','117',1,2)");
+            Harness.Exec("insert into sys_ServiceTypeIndustryType (RepairTypeCode,IndustryType) values ('1801','I1'),('1801','I2'),('1802','I2')");
+            Assert.Equal("1801", string.Join(",", Get("api=WorkOrderRepairType&serviceType=117&industryType=I1").Json["data"].Select(r => (string)r["value"])));
             Order("WS1", "731", "W100");
             Assert.Equal("跟进明细添加成功!", Msg(Post("api=SaveFactoryFeedBack&WorkOrderID=WS1&GDContent=called&DtStatus=S1")));
             Assert.Equal("called|S1|Tester", Harness.Scalar<string>("select concat(GDContent,'|',DtStatus,'|',GDMan) from sms_WorkOrderFactoryFeedBack where WorkOrderID='WS1'"));

@@ -25,13 +25,15 @@ namespace Bralera.Web.WebAPI.API
                 List<dynamic> WXRepairGoodsLis= (List<dynamic>)new sms_WXRepairGoodsService().GetDynamicList(ParamQuery.Instance().Select("B.*,'1' Num ,B.MaterialType as IndustryType,c.text as BrandName,d.text as UsedTypeName").From(@" sms_DeviceRecord a left join sms_material b on a.ProductCode=b.MaterialCode left join sys_code c on b.UsedBrand=c.code left join sys_code d on b.UsedType=d.code").AndWhere("DeviceNo", DeviceNo));
                 foreach (var item in WXRepairGoodsLis)
                 {
-                    item.Pic = "https://apiworker.example/upload/" + item.Pic.Replace("/upload/", "").Replace("/Upload/", "");
+                    if (item.Pic != null)
+                        item.Pic = "https://apiworker.example/upload/" + item.Pic.Replace("/upload/", "").Replace("/Upload/", "");
                 }
                 string ConsumerID = DeviceRecord.ConsumerID;
                 sms_Consumer Consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("ConsumerID", ConsumerID), true);
                 List<dynamic> TelLis = new List<dynamic>();
-                TelLis.Add(new { Name = Consumer.Name??"", TelMobile = Consumer.Mobile, Tel = Consumer.Tel ?? "" });
-                if (!string.IsNullOrEmpty(Consumer.Phone))
+                if (Consumer != null)
+                    TelLis.Add(new { Name = Consumer.Name??"", TelMobile = Consumer.Mobile, Tel = Consumer.Tel ?? "" });
+                if (Consumer != null && !string.IsNullOrEmpty(Consumer.Phone))
                 {
                     TelLis.Add(new { Name = Consumer.Name ?? "", TelMobile = Consumer.Phone, Tel = Consumer.SpareMobile ?? "" });
                 }
@@ -104,6 +106,8 @@ namespace Bralera.Web.WebAPI.API
                 .AndWhere("A.IsEnable", 1)
                 .AndWhere("A.ParentCode", serviceType)
                 .OrderBy("A.IsDefault desc,  A.Seq asc ");
+            if (!string.IsNullOrEmpty(industryType))
+                param.AndWhere("B.IndustryType", industryType);
             var list = new sys_codeService().GetDynamicList(param);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(list), "操作成功！", context);
         }
@@ -119,6 +123,8 @@ namespace Bralera.Web.WebAPI.API
                 .AndWhere("A.IsEnable", 1)
                 .AndWhere("A.ParentCode", serviceType)
                 .OrderBy("A.IsDefault desc,  A.Seq asc ");
+            if (!string.IsNullOrEmpty(industryType))
+                param.AndWhere("B.IndustryType", industryType);
             var list = new sys_codeService().GetDynamicList(param);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(list), "操作成功！", context);
         }
