@@ -131,7 +131,7 @@ namespace Bralera.Web.WebAPI.API
                     GetWorkOrderImage(context);
                     break;
                 default:
-                    base.HandleHttpGET(apiKey, context);
+                    base.HandleHttpPOST(apiKey, context);
                     break;
             }
 
