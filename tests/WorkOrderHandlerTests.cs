@@ -104,6 +104,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("完成工单成功！", (string)Get("api=FinishOrder&WorkOrderID=WS1&UserRate=5&UserSign=s.png&orderList=[]").Json["msg"]);
             Assert.Equal("617", Harness.Scalar<string>("select Status from sms_WorkOrder where WorkOrderID='WS1'"));
             Assert.Equal("工单号不可为空！", (string)Get("api=GetPayList").Json["msg"]);
+            Order("WS2", "731", "W100");
+            Harness.Exec("update sms_WorkOrder set GetUserFee=0 where WorkOrderID='WS2'");
+            Assert.Equal("工单信息有误或支付金额为零", Msg(Harness.Http("/API/WorkOrderHandler.ashx?api=QRCodePay&WorkOrderID=WS2&token=" + token)));
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Bralera.Web.WebAPI.API
             if (GetUseNetPort("UseNetPort") == "1")
             {
 
-                string Response = WebRequestHelper.PostData("orderlist=" + orderlist + "&UserSign=" + userSign + "&WorkOrderID=" + workOrderID + "&PayBillNo=" + PayBillNo + "&PayType=" + PayType + "&UserRate=" + UserRate + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + @"/MicroAPI/WorkOrderHandler.ashx");
+                string Response = WebRequestHelper.PostData("orderlist=" + HttpUtility.UrlEncode(orderlist) + "&UserSign=" + HttpUtility.UrlEncode(userSign) + "&WorkOrderID=" + HttpUtility.UrlEncode(workOrderID) + "&PayBillNo=" + HttpUtility.UrlEncode(PayBillNo) + "&PayType=" + HttpUtility.UrlEncode(PayType) + "&UserRate=" + HttpUtility.UrlEncode(UserRate) + "&token=" + HttpUtility.UrlEncode(context.Request["token"]) + "&api=" + HttpUtility.UrlEncode(context.Request["api"]), GetUseNetPort("InternatAddress") + @"/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(Response);
             }
             else
@@ -175,7 +175,7 @@ namespace Bralera.Web.WebAPI.API
                 
 
 
-                if (!string.IsNullOrEmpty(work.WorkOrderID) || work.GetUserFee <= 0)
+                if (!string.IsNullOrEmpty(work.WorkOrderID) && work.GetUserFee > 0)
                 {
 
                     string ip = context.Request.UserHostAddress;
@@ -268,7 +268,7 @@ namespace Bralera.Web.WebAPI.API
                     }
                     try
                     {
-                        if (!string.IsNullOrEmpty(work.WorkOrderID) || work.GetUserFee <= 0)
+                        if (!string.IsNullOrEmpty(work.WorkOrderID) && work.GetUserFee > 0)
                         {
                             string ServicePoint = "up";
                             if (work.ServicePoint == "0401020304")
@@ -317,7 +317,7 @@ namespace Bralera.Web.WebAPI.API
                             }
                         }
                     }
-                    if (!string.IsNullOrEmpty(work.WorkOrderID) || work.GetUserFee <= 0)
+                    if (!string.IsNullOrEmpty(work.WorkOrderID) && work.GetUserFee > 0)
                     {
                         string UserUaddress = context.Request.UserHostAddress;
                         if (UserUaddress.StartsWith("::"))
