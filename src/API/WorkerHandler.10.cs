@@ -48,6 +48,11 @@ namespace Bralera.Web.WebAPI.API
             //地区
             string pro = context.Request["area"];
             string address = context.Request["address"];
+            if (pro == null)
+            {
+                APIUtility.AjaxFail("0", "所在区域不能为空!", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             //写到sys_organize表里面，增加工站
             #region 写出点信息
             #region 获取地址信息  字典类型
@@ -117,6 +122,11 @@ namespace Bralera.Web.WebAPI.API
                 .Column("AuditState", "passed")
                 .Column("IsServicePoint", "1")//是否直营服务点
                 );
+            if (ret <= 0)
+            {
+                APIUtility.AjaxFail("0", "提交失败", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             //插入用户表
             new sys_userService().Insert(ParamInsert.Instance()
                 .Column("UserCode", WorkerCode)
