@@ -30,7 +30,7 @@ namespace Bralera.Web.WebAPI.API
 
             string result = "{\"result\":\"0\",\"message\":\"fail\"}";
 
-            List<Bralera.Models.sms_VirtualMobileBind> SmsVirtualMobileBindCollection_data = new Bralera.Models.sms_VirtualMobileBindService().GetModelList(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID).AndWhere("bind_id", "(bind_id!='' and bind_id is not null)", Cp.SQL));
+            List<Bralera.Models.sms_VirtualMobileBind> SmsVirtualMobileBindCollection_data = new Bralera.Models.sms_VirtualMobileBindService().GetModelList(ParamQuery.Instance().AndWhere("WorkOrderID", WorkOrderID).AndWhere("bind_id", "(bind_id!='' and bind_id is not null)", Cp.SQL).AndWhere("isbind", true));
 
             if (SmsVirtualMobileBindCollection_data.Count == 0)
             {
