@@ -59,6 +59,7 @@ namespace Bralera.Web.WebAPI.API
                 sms_VirtualMobileBind cxm = new sms_VirtualMobileBindService().GetModel(ParamQuery.Instance().Select("tel_a,tel_b,tel_x,ID").AndWhere("tel_a", workercode).AndWhere("tel_b", secretOtherNo).AndWhere("isbind", 1).AndWhere("expirationtime", DateTime.Now, Cp.Greater), true);
                 if (cxm != null && cxm.ID > 0) { 
                     isReject = cxm.tel_x;
+                    VirtualDial(corp_key, corp_secret, cxm.tel_x, secretOtherNo, context);
                 }
                 else
                 {
