@@ -125,18 +125,38 @@ namespace Bralera.Web.WebAPI.API
             }
             sys_addressCodeService address = new sys_addressCodeService();
             string Province = context.Request["Province"];
+            if (string.IsNullOrEmpty(Province) || string.IsNullOrEmpty(context.Request["City"]) || string.IsNullOrEmpty(context.Request["Town"]))
+            {
+                APIUtility.AjaxFail("0", "地址信息不符合规范", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             // Each address level is matched by the first two characters of the submitted name
             // under the parent id from the level above. pid 0 is the top level. A name shorter
             // than two characters throws in Substring.
             sys_addressCode model = address.GetModel(Core.ParamQuery.Instance().Select("id,name").AndWhere("pid", 0).AndWhere("name", Province.Substring(0, 2), Core.Cp.Like), true);
+            if (model == null)
+            {
+                APIUtility.AjaxFail("0", "地址信息不符合规范", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             string Province1 = model.id;
             string ProvinceName = model.name;
             string City = context.Request["City"];
             sys_addressCode model1 = address.GetModel(Core.ParamQuery.Instance().Select("id,name").AndWhere("pid", model.id).AndWhere("name", City.Substring(0, 2), Core.Cp.Like), true);
+            if (model1 == null)
+            {
+                APIUtility.AjaxFail("0", "地址信息不符合规范", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             string City1 = model1.id;
             string CityName = model1.name;
             string Town = context.Request["Town"];
             sys_addressCode model2 = address.GetModel(Core.ParamQuery.Instance().Select("id,name").AndWhere("pid", model1.id).AndWhere("name", Town.Substring(0, 2), Core.Cp.Like), true);
+            if (model2 == null)
+            {
+                APIUtility.AjaxFail("0", "地址信息不符合规范", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             string Town1 = model2.id;
             string TownName = model2.name;
             string Street = context.Request["Street"];
@@ -159,7 +179,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 TDSNo = No,
                 WorkerID = user.WorkerCode,
-                TDS = Convert.ToInt32(TDS),
+                TDS = Convert.ToInt32(Convert.ToDecimal(TDS)),
                 Province = Province1,
                 City = City1,
                 Town = Town1,
