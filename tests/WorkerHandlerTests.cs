@@ -276,6 +276,7 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(TPost("api", "EditWorker", "WorkerNo", no, "Name", "李四四", "Mobile", "13966660002", "EmployeeType", "worker"));
             var staff = Data(TGet("api", "GetServicePointWorker", "OrganizePoint", "P1")).Single();
             Assert.Equal("李四四|L", staff["name"] + "|" + staff["index"]);
+            Assert.Equal("1", Ok(TPost("api", "EditWorker", "Name", "文员二", "Mobile", "13966660003", "EmployeeType", "clerk")));
 
             Assert.Equal("亲，请选择员工类型", (string)TPost("api", "DelWorker", "WorkerNo", no).Json["msg"]);
             Assert.Equal("亲，不能删除自己的账号信息", (string)TPost("api", "DelWorker", "WorkerNo", "N" + Me, "workertype", "worker").Json["msg"]);

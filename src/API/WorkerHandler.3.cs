@@ -159,10 +159,19 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
 
+            var owner = new sms_workerService().GetModel(ParamQuery.Instance().Select("OrganizeName").AndWhere("WorkerCode", WorkerCode));
+            string OrganizeName = owner == null ? null : owner.OrganizeName;
+
             //员工
             if (workertype == "worker")
             {
                 var model = new sms_workerService().GetModel(ParamQuery.Instance().Select("*").AndWhere("WorkerNo", WorkerNo));
+
+                if (model == null || string.IsNullOrEmpty(OrganizeName) || model.OrganizeName != OrganizeName)
+                {
+                    APIUtility.AjaxFail("0", "亲，无权删除该员工", System.Net.HttpStatusCode.NotAcceptable, context);
+                    return;
+                }
 
                 if (WorkerCode == model.WorkerCode)
                 {
@@ -179,8 +188,8 @@ namespace Bralera.Web.WebAPI.API
             if (workertype == "clerk")
             {
                 //根据Id 查询
-                var model = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserId", WorkerNo));
-                if (model != null && !string.IsNullOrEmpty(model.UserId))
+                var model = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserId", WorkerNo).AndWhere("OrganizeCode", OrganizeName));
+                if (model != null && !string.IsNullOrEmpty(model.UserId) && !string.IsNullOrEmpty(OrganizeName))
                 {
                     var result = new sys_userService().DeleteFactory(model.UserCode);
 
@@ -304,6 +313,8 @@ namespace Bralera.Web.WebAPI.API
             if (EmployeeType == "clerk")
             {
                 var result = new sys_userService().Update(ParamUpdate.Instance().Column("UserName", Name).Column("Description", Remark).AndWhere("UserCode", Mobile));
+
+                APIUtility.AjaxSuccess(result.ToString(), "修改完成", context);
 
             }
            
