@@ -45,7 +45,7 @@ namespace Bralera.Web.WebAPI.API
                 .From(@" sys_user a 
                 inner join sms_WorkerOrganize Organize on a.UserCode=Organize.WorkerCode 
                  left join sys_code b on Organize.WorkerType=b.code left join sys_code d on Organize.WorkerType=d.value and d.codetype='WorkerJob' 
-                ").AndWhere("Organize.IsDeleted", "0").AndWhere("a.UserCode", string.Format("a.UserCode!='{0}'", (WorkerCode ?? "").Replace("'", "''")), Cp.SQL).AndWhere("Organize.IsDeleted", "0").AndWhere("a.OrganizeCode", user1.OrganizeCode).OrderBy(" a.CreateDate desc ");
+                ").AndWhere("Organize.IsDeleted", "0").AndWhere("a.UserCode", string.Format("a.UserCode!='{0}'", (WorkerCode ?? "").Replace("'", "''")), Cp.SQL).AndWhere("Organize.IsDeleted", "0").AndWhere("a.OrganizeCode", user1?.OrganizeCode).OrderBy(" a.CreateDate desc ");
             if (!string.IsNullOrEmpty(keyword))
             {
                 pq1.AndWhere("", string.Format("(a.UserName like '%{0}%'  or a.UserCode like '%{0}%' )", keyword.Replace("'", "''")), Cp.SQL);
@@ -54,7 +54,7 @@ namespace Bralera.Web.WebAPI.API
 
             List<object> list = new List<object> { };
             list.AddRange(models);
-            list.AddRange(models1);
+            if (user1 != null) list.AddRange(models1);
             foreach (dynamic item in list)
             {
                 item.Leftday = (item.ServiceEndTime - DateTime.Now).Days + 1;
@@ -112,7 +112,7 @@ namespace Bralera.Web.WebAPI.API
                 return;
             }
             decimal tempIntegralNum = workerInfo.WorkerPoints ?? 0;
-            if (tempIntegralNum <= integralNum && tempIntegralNum != 0)
+            if (tempIntegralNum <= integralNum && integralNum > 0)
             {
                 Bralera.Utils.APIUtility.AjaxFail("0", "积分不够无法进行支付,请重新进行操作", HttpStatusCode.NotAcceptable, context);
                 return;
