@@ -89,6 +89,7 @@ namespace Bralera.Web.WebAPI.API
                         string[] areaDetailSplit = areaSplit[x].Trim().Split('/');
 
                         prov = areaDetailSplit[0];
+                        city1 = ""; town = ""; zone = "";
 
                         if (areaDetailSplit.Length > 1) city1 = areaDetailSplit[1];
 
