@@ -16,8 +16,8 @@ namespace Bralera.Web.WebAPI.API
         /// <param name="context"></param>
         public void WorkerStepOne(HttpContext context)
         {
-           // Reads the raw request fields. area is split before any check, so a request without
-           // area fails at the Trim call, before the mobile and code checks run.
+           // Reads the raw request fields. A request without area is rejected before area is
+           // split, ahead of the mobile and code checks.
            var area = context.Request["area"];
             var mobile = context.Request["mobile"];
             var vcode = context.Request["vcode"];
@@ -33,6 +33,11 @@ namespace Bralera.Web.WebAPI.API
             string zoneName = "";
             // The area arrives as a slash-separated path, for example "P/C/D/Z", giving four
             // names. Missing trailing parts stay empty strings rather than null.
+            if (area == null)
+            {
+                APIUtility.AjaxFail("0", "所在区域不能为空!", HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             string[] arr = area.Trim().Split('/');
             provinceName = arr[0];
             if (arr.Length > 1)
