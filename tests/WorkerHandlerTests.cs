@@ -287,6 +287,8 @@ namespace Bralera.Web.WebAPI.Tests
 
             X("insert into sms_WorkOrder (WorkOrderID,WorkerID,Status) values ('W1',@0,'731'),('W2',@0,'731')", Me);
             Assert.Equal("2|0", (string)Data(TGet("api", "WorkerStatic"))["731"] + "|" + Data(TGet("api", "WorkerStatic"))["608"]);
+            X("insert into sms_WorkOrder (WorkOrderID,ReceivePoint,Status) values ('W3','P1','608')");
+            Assert.Equal("1", (string)Data(TGet("api", "WorkerStatic"))["608"]);
             X("insert into sms_worker (WorkerCode,WorkerName,TuiMobile,AuditState) values ('13966660004','推荐',@0,'passed')", Me);
             Assert.Equal("已审核", (string)Data(TPost("api", "GetWorkerTuiList")).Single()["AuditStateName"]);
         }

@@ -111,7 +111,7 @@ namespace Bralera.Web.WebAPI.API
             // After-sales orders are counted by the receiving organisation and status 608, then
             // merged into the counts under the key "608".
             var source5 = c.GetField<int>(ParamQuery.Instance().Select("count(*)").From($@"sms_WorkOrder ").AndWhere("ReceivePoint", workerInfo.OrganizeName)
-                .AndWhere("Status", string.Format("(Status='{0}')", 608).ToString()));
+                .AndWhere("Status", "608"));
             s.Add("608", source5);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(s), "操作成功", context);
         }
