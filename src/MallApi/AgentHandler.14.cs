@@ -36,12 +36,12 @@ namespace Bralera.Web.WebAPI.MallApi
                     string newid = "";
                     int id = 0;
                     string safeMobile = Convert.ToString(mobile).Trim().Replace("'", "''");
-                    var consummodel = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("ConsumerID").From("sms_Consumer").AndWhere("", $"(Mobile = '{safeMobile}' or Tel = '{safeMobile}' or Phone = '{safeMobile}')", Cp.SQL));
+                    var consummodel = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("ConsumerID").From("sms_Consumer").AndWhere("Organize", userinfo.OrganizeCode).AndWhere("Deleted", 0).AndWhere("", $"(Mobile = '{safeMobile}' or Tel = '{safeMobile}' or Phone = '{safeMobile}')", Cp.SQL));
                     if (consummodel != null && !string.IsNullOrEmpty(consummodel.ConsumerID))
                     {
                         newid = consummodel.ConsumerID;
                         new sms_ConsumerService().Update(ParamUpdate.Instance().Column("Name", name).AndWhere("ConsumerID", newid));
-                        var jcmodel = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance().Select("ConsumerID,ID").From("sms_ConsumerAddress").AndWhere("DetailAddress", model.ProvinceName + model.CityName + model.TownName + detailaddress));
+                        var jcmodel = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance().Select("ConsumerID,ID").From("sms_ConsumerAddress").AndWhere("ConsumerID", newid).AndWhere("DetailAddress", model.ProvinceName + model.CityName + model.TownName + detailaddress));
                         if (jcmodel!=null&&!string.IsNullOrEmpty(jcmodel.ConsumerID))
                         {
                             id = jcmodel.ID;
@@ -61,7 +61,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             consumer.Deleted = 0;
                             id = new Bralera.Models.sms_ConsumerService().InsertInfo(null, consumer);
                         }
-                        new sms_DeviceRecordService().Update(ParamUpdate.Instance().Column("ConsumerAddressId", id).AndWhere("deviceno", deviceno));
+                        new sms_DeviceRecordService().Update(ParamUpdate.Instance().Column("ConsumerID", newid).Column("ConsumerAddressId", id).AndWhere("deviceno", deviceno));
                     }
                     else
                     {
