@@ -313,6 +313,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("水质良好", (string)Get("api=GetTownTDS&TownCode=110105").Json["data"].Single()["Good"]);
             Assert.Equal("160,40", string.Join(",", Get("api=GetTownTDS&Lng=121.4&Lat=31.2").Json["data"].Select(r => (string)r["TDS"])));
             Assert.Equal("0", (string)Get("api=GetTownTDS&TownCode=999").Json["data"]);
+            Harness.Exec("insert into sms_TDSLocation (TDSNo,TDS,Lng,Lat,Town,Remark,UpdateDate) values ('T3',60,'116.41','39.91','110106','tap \"A\"',now())");
+            Assert.Equal("tap \"A\"", (string)Get("api=GetTownTDS&TownCode=110106").Json["data"].Single()["Remark"]);
         }
 
         [Fact]

@@ -78,7 +78,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     if (xs > 0 && xs <= 50)
                         shuizhi = "水质良好";
 
-                    info += "{" + "\"UpdateDate\":\"" + item.UpdateDate + "\", \"TDS\":\"" + item.TDS + "\",\"Good\":\"" + shuizhi + "\",\"Lng\":\"" + item.Lng + "\",\"Lat\":\"" + item.Lat + "\",\"Remark\":\"" + item.Remark + "\",\"WorkerID\":\"" + item.WorkerID + "\",\"DetailAddress\":\"" + Bralera.Utils.ApiUtils.FilterSpecial(item.DetailAddress) + "\"},";
+                    info += "{" + "\"UpdateDate\":\"" + item.UpdateDate + "\", \"TDS\":\"" + item.TDS + "\",\"Good\":\"" + shuizhi + "\",\"Lng\":\"" + item.Lng + "\",\"Lat\":\"" + item.Lat + "\",\"Remark\":\"" + HttpUtility.JavaScriptStringEncode((string)Convert.ToString(item.Remark)) + "\",\"WorkerID\":\"" + item.WorkerID + "\",\"DetailAddress\":\"" + Bralera.Utils.ApiUtils.FilterSpecial(item.DetailAddress) + "\"},";
                 }
                 // The list is known to be non-empty here, so trimming the last comma leaves a
                 // valid array.
