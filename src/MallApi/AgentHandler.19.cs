@@ -201,16 +201,16 @@ namespace Bralera.Web.WebAPI.MallApi
                         End = Now.AddDays(DayEnd);
                         string EndTime = End.ToString("yyyy-MM-dd");
                         DateTime EndDate = System.Convert.ToDateTime(EndTime);
-                        Params.AndWhere("", " b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '" + Start + "' and NextFollowDate <= '" + EndDate + "')", Cp.SQL);
+                        Params.AndWhere("", " b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '" + Start + "' and NextFollowDate < '" + EndDate.AddDays(1) + "')", Cp.SQL);
                     }
                     if (Stage == "2")
                     {
                         //本月
-                        DateTime Start = Now.AddDays(1 - Now.Day);
-                        End = Now.AddDays(1 - Now.Day);
+                        DateTime Start = Now.Date.AddDays(1 - Now.Day);
+                        End = Now.Date.AddDays(1 - Now.Day);
                         End = End.AddMonths(1);
                         DateTime EndDate = End.AddDays(-1);
-                        Params.AndWhere("", "b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '" + Start + "' and NextFollowDate <= '" + EndDate + "')", Cp.SQL);
+                        Params.AndWhere("", "b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '" + Start + "' and NextFollowDate < '" + EndDate.AddDays(1) + "')", Cp.SQL);
                     }
                 }
 
