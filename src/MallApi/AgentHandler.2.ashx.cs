@@ -59,8 +59,10 @@ namespace Bralera.Web.WebAPI.MallApi
                     new System.Drawing.Rectangle(bgimg.Width - qrcode.Width - 195,
                         bgimg.Height - qrcode.Height - 480, qrcode.Width, qrcode.Height), 0, 0, qrcode.Width,
                     qrcode.Height, System.Drawing.GraphicsUnit.Pixel);
+                qrcode.Dispose();
                 //添加头像
                 g.DrawImage(headpicture, 330, 90, headpicture.Width, headpicture.Height);
+                headpicture.Dispose();
                 //添加昵称
                 System.Drawing.Font fontnickname = new System.Drawing.Font("Microsoft YaHei", 22, System.Drawing.FontStyle.Regular);
                 g.DrawString(nickname, fontnickname, new System.Drawing.SolidBrush(System.Drawing.Color.White), 350, 210);
@@ -77,6 +79,7 @@ namespace Bralera.Web.WebAPI.MallApi
             string saveimgpath = HttpContext.Current.Server.MapPath("/UploadImg/Agent/" + myorganizecode  + "/" + level + "/poster_" + myorganizecode + ".jpg");//海报保存路径
             EnsureInsideFolder(saveimgpath, agentRoot);
             bgimg.Save(saveimgpath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            bgimg.Dispose();
             path2 = "/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg";
             string tmpRootDir = ZConfig.GetOtherConfigString("ImagePath");
             saveimgpath = tmpRootDir + path2;
@@ -216,19 +219,22 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (ispass == "1")
                 {
                     doCount = recyclingservice.Audit(billno);
-                    doCount = recyclingservice.Update(ParamUpdate.Instance().Column("AuditState", "passed")
-                        .Column("AuditReason", reason)
-                        .Column("AuditPerson", user.WorkerCode)
-                        .Column("AuditDate", DateTime.Now)
-                        .AndWhere("BillNo", billno));
-                    //通知
-                    psi_recycling psirecycing = recyclingservice.GetModel(ParamQuery.Instance().Select("*")
-                    .AndWhere("BillNo", billno), true);
-                    if (psirecycing != null)
+                    if (doCount > 0)
                     {
-                        var warehouse = new sys_warehouseOrganizeMapService().GetModel(ParamQuery.Instance().Select("*")
-                        .AndWhere("WarehouseCode", psirecycing.Warehouse), true);
-                        new sys_WebMessageService().SendMsg(warehouse.OrganizeCode, AgentMessageType.OutStock, "退货审核通过", string.Format(AgentMicroPath.OutStock, billno, psirecycing.Warehouse), worker.UserCode, worker.OrganizeCode);
+                        doCount = recyclingservice.Update(ParamUpdate.Instance().Column("AuditState", "passed")
+                            .Column("AuditReason", reason)
+                            .Column("AuditPerson", user.WorkerCode)
+                            .Column("AuditDate", DateTime.Now)
+                            .AndWhere("BillNo", billno));
+                        //通知
+                        psi_recycling psirecycing = recyclingservice.GetModel(ParamQuery.Instance().Select("*")
+                        .AndWhere("BillNo", billno), true);
+                        if (psirecycing != null)
+                        {
+                            var warehouse = new sys_warehouseOrganizeMapService().GetModel(ParamQuery.Instance().Select("*")
+                            .AndWhere("WarehouseCode", psirecycing.Warehouse), true);
+                            new sys_WebMessageService().SendMsg(warehouse.OrganizeCode, AgentMessageType.OutStock, "退货审核通过", string.Format(AgentMicroPath.OutStock, billno, psirecycing.Warehouse), worker.UserCode, worker.OrganizeCode);
+                        }
                     }
                 }
                 else if (ispass == "0")
