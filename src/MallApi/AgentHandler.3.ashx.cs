@@ -115,7 +115,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     qu1.AndWhere("b." + sms_ConsumerAddress._.Organize, SelectOrganizeCode, Cp.StartWith);
                     queryCount.AndWhere("b." + sms_ConsumerAddress._.Organize, SelectOrganizeCode, Cp.StartWith);
                     queryTranCount.AndWhere("b." + sms_ConsumerAddress._.Organize, SelectOrganizeCode, Cp.StartWith);
-                    queryAllCust.AndWhere("b." + sms_ConsumerAddress._.Organize, userModel.OrganizeCode, Cp.StartWith);
+                    queryAllCust.AndWhere("b." + sms_ConsumerAddress._.Organize, SelectOrganizeCode, Cp.StartWith);
                 }
                 if (!string.IsNullOrEmpty(type))
                 {
@@ -126,7 +126,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (!string.IsNullOrEmpty(tags))
                 {
                     query.AndWhere("", string.Format("a.tags like '%{0}%'", tags), Cp.SQL);
-                    qu1.AndWhere("", string.Format("a.Type like '%{0}%'", type), Cp.SQL);
+                    qu1.AndWhere("", string.Format("a.tags like '%{0}%'", tags), Cp.SQL);
                 }
                 if (!string.IsNullOrEmpty(UserSource))
                 {
