@@ -29,7 +29,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     dynamic accessInfo = new AccessTokenService().GetDynamic(ParamQuery.Instance().Select(" * ").AndWhere("token", token));
                     if (accessInfo == null)
                     {
-                        accessInfo = new AccessTokenService().GetDynamic(ParamQuery.Instance().Select(" * ").AndWhere("WorkerCode", mobile));
+                        accessInfo = new AccessTokenService().GetDynamic(ParamQuery.Instance().Select(" * ").AndWhere("WorkerCode", mobile).AndWhere("token", token));
                     }
                     if (accessInfo != null && !string.IsNullOrEmpty(accessInfo.WorkerCode))
                     {
