@@ -27,7 +27,7 @@ namespace Bralera.Web.WebAPI.MallApi
             // filled in below; rows without an image keep it empty.
             paramQuery.Select("AnnouncementID,Title,Content,CreateDate,isnull(VisitNumber,0) as VisitNumber,HeadImage,'' as PicUrl,NoticeKeyWords");
             //type不为空，按照类型筛选数据，否则，取当前type，在数据字典对应值下的所有数据
-            if (AnnouncementSubType != "")
+            if (!string.IsNullOrEmpty(AnnouncementSubType))
             {
                 paramQuery.AndWhere("AnnouncementType", AnnouncementSubType);
             }
