@@ -30,7 +30,7 @@ namespace Bralera.Web.WebAPI.MallApi
             List<RecommandOrganize> recommondList = new List<RecommandOrganize>();
             // The UperOrganize prefix match takes in the whole subtree under the agent's
             // organization, not only its direct children.
-            allList = new sys_organizeService().GetModelList(ParamQuery.Instance().Select("OrganizeCode,OrganizeName,OrganizeLevel,PicUrl").AndWhere("UperOrganize", "UperOrganize like '{0}%'".FormatWith(orgCodeSql), Cp.SQL).AndWhere("IsValidPoint", 1));
+            allList = new sys_organizeService().GetModelList(ParamQuery.Instance().Select("OrganizeCode,OrganizeName,OrganizeLevel,PicUrl,CreateDate").AndWhere("UperOrganize", "UperOrganize like '{0}%'".FormatWith(orgCodeSql), Cp.SQL).AndWhere("IsValidPoint", 1));
             int seq = 0;
             string OrganizeLevel = new sys_userService().GetUserOrgnaize(UserCode, ref seq);
             string levelSql = (OrganizeLevel ?? string.Empty).Replace("'", "''");
