@@ -132,6 +132,7 @@ namespace Bralera.Web.WebAPI.MallApi
         /// <param name="context">请求HTTP上下文</param>
         public void StockCheckInConfirm(SecureWorker user, HttpContext context)
         {
+            var result = 0;
             sys_user model = new sys_userService().GetModel(ParamQuery
                           .Instance()
                           .Select("OrganizeCode").AndWhere("UserCode", user.WorkerCode)
@@ -143,7 +144,6 @@ namespace Bralera.Web.WebAPI.MallApi
                 var reason = context.Request["reason"];
                 psi_transferGoodsService transfersAgoodsService = new psi_transferGoodsService();
                 psi_transferService transfersService = new psi_transferService();
-                var result = 0;
                 new app_error_logService().Insert(ParamInsert.Instance().Column("errortime", DateTime.Now).Column("errormessage", ispass + "," + billNo + "," + reason).Column("targetpage", "StockCheckInConfirm"));
                 if (ispass == "1")
                 {
@@ -169,7 +169,14 @@ namespace Bralera.Web.WebAPI.MallApi
 
 
             }
-            APIUtility.AjaxSuccessMsg("1", "操作成功", context);
+            if (result > 0)
+            {
+                APIUtility.AjaxSuccessMsg("1", "操作成功", context);
+            }
+            else
+            {
+                APIUtility.AjaxFail(result + "", "操作失败", HttpStatusCode.MethodNotAllowed, context);
+            }
         }
         #endregion
 
