@@ -95,6 +95,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_InterestedConsumer where Mobile='13700000002' and Organize='D1'"));
             var cid = (string)Get("api=GetAgentInterestedConsumer&token=" + token).Json["data"]["rows"].Single()["KHItem"]["ConsumerID"];
             Assert.Equal("1", Ok(Post("CreateInterestedFollow", new { ConsumerID = cid, NowRemark = "called", NextRemark = "visit", NowFollowDate = "2024-05-01", NextFollowDate = "2024-05-08", InterestedDegree = "A" }, token)));
+            Assert.Equal(Dealer, Harness.Scalar<string>("select OperaterCode from gc_InterestedFollow where InterestedConsumerID=@0", cid));
             var prospect = Get("api=GetDetailInterestedConsumer&ConsumerID=" + cid + "&token=" + token).Json["data"];
             Assert.Equal("Li|visit", prospect["Detail"]["Name"] + "|" + prospect["CustomerFollow"].Single()["NextRemark"]);
             var customer = (string)Get("api=GetAgentConsumer&token=" + token).Json["data"]["item"].Single()["item"]["ConsumerID"];

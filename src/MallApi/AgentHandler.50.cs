@@ -28,7 +28,7 @@ namespace Bralera.Web.WebAPI.MallApi
             #region v验证
             // Only an enabled account with a non-empty organisation code may record a follow-up.
             // That code becomes both the target and the operating organisation of the new record.
-            sys_user sysModel = new sys_userService().GetModel(ParamQuery.Instance().Select("OrganizeCode").AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1), true);
+            sys_user sysModel = new sys_userService().GetModel(ParamQuery.Instance().Select("OrganizeCode,UserCode").AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1), true);
             if (sysModel != null && !string.IsNullOrEmpty(sysModel.OrganizeCode))
             {
                 string strJson = getJson(context);
