@@ -437,7 +437,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
             int result = service.Update(ParamUpdate.Instance().Column("Deleted", 1)
                 .Column("UpdatePerson", user.WorkerCode).Column("UpdateDate", DateTime.Now)
-                .AndWhere("id", ID));
+                .AndWhere("id", ID).AndWhere("CreatePerson", user.WorkerCode));
 
             if (result > 0)
             {
