@@ -94,6 +94,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 // appended followed by '|'. With prefix P and ids a and b, this builds "Pa|b|",
                 // which is trimmed below to "Pa|b". Only the first id carries the prefix.
                 string AttID = ZConfig.GetOtherConfigString("ImagePath");
+                int storedCount = 0;
                 bool iswatermark = false;    //是否打水印
                 HttpPostedFile file = null;
                 for (int i = 0; i < context.Request.Files.Count; i++)
@@ -118,13 +119,14 @@ namespace Bralera.Web.WebAPI.MallApi
                         if (!string.IsNullOrEmpty(fileUrid))
                         {
                             AttID = AttID + fileUrid + "|";
+                            storedCount++;
                         }
                     }
                 }
-                // Drops the trailing separator. The reply is empty only if the prefix is empty and
-                // no file was stored. In that case the request fails even though files were sent.
+                // Drops the trailing separator. If no file was stored, the request fails even
+                // though files were sent.
                 AttID = AttID.TrimEnd('|');
-                if (string.IsNullOrEmpty(AttID))
+                if (storedCount == 0)
                 {
                     APIUtility.AjaxFail("error", "上传图片为空2!", System.Net.HttpStatusCode.Forbidden, context);
                     return;
