@@ -95,7 +95,6 @@ namespace Bralera.Web.WebAPI.MallApi
                         else
                         {
 
-                            if (string.IsNullOrEmpty(BusinessMan))
                             {
                                 pm_list.AndWhere("a.Organize", model1.OrganizeCode, Cp.StartWith);
 
@@ -231,20 +230,20 @@ namespace Bralera.Web.WebAPI.MallApi
 
                         #endregion
 
-                        pm_list.AndWhere("", $@"b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '{thisMonday}' and NextFollowDate <= '{thisSunday}')", Cp.SQL);
+                        pm_list.AndWhere("", $@"b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '{thisMonday}' and NextFollowDate < '{thisSunday.AddDays(1)}')", Cp.SQL);
                     }
                     if (TaskInfo == "2")///本月
                     {
 
-                        var firstDay = dt1.AddDays(1 - dt1.Day);
+                        var firstDay = dt1.Date.AddDays(1 - dt1.Day);
 
                         // 获取本月的最后一天
-                        DateTime thisMonth = dt1.AddDays(1 - dt1.Day);
+                        DateTime thisMonth = dt1.Date.AddDays(1 - dt1.Day);
                         thisMonth = thisMonth.AddMonths(1);
 
                         DateTime lastDay2 = thisMonth.AddDays(-1);
 
-                        pm_list.AndWhere("", $@"b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '{firstDay}' and NextFollowDate <= '{lastDay2}')", Cp.SQL);
+                        pm_list.AndWhere("", $@"b.[ID] in (SELECT [ConsumerAddressID] FROM [gc_InterestedFollow] where NextFollowDate >= '{firstDay}' and NextFollowDate < '{lastDay2.AddDays(1)}')", Cp.SQL);
 
                     }
                     if (TaskInfo == "99")
