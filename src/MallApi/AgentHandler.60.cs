@@ -119,7 +119,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             CityName = cityName,
                             TownName = townName,
                             Street = street,
-                            DetailAddress = "",
+                            DetailAddress = detailAddress,
                             WorkerCode = user.WorkerCode,
                             CreatePerson = user.WorkerName,
                             CreateDate = DateTime.Now,
@@ -156,7 +156,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             CityName = cityName,
                             TownName = townName,
                             Street = street,
-                            DetailAddress = "",
+                            DetailAddress = detailAddress,
                             WorkerCode = user.WorkerCode,
                             CreatePerson = user.WorkerName,
                             CreateDate = DateTime.Now,
@@ -169,7 +169,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     {
                         var address = ApiUtils.GetAddressByLngLat(lng,lat);
 
-                        if (list2.DetailAddress == address || (speed!="0"&& avgSpeed> Convert.ToDouble(speed) * 10))
+                        if (list2.DetailAddress == address || (!string.IsNullOrEmpty(speed) && speed!="0"&& avgSpeed> Convert.ToDouble(speed) * 10))
                         {
 
                             var xished = 0;
@@ -200,7 +200,7 @@ namespace Bralera.Web.WebAPI.MallApi
                                 CityName = cityName,
                                 TownName = townName,
                                 Street = street,
-                                DetailAddress = "",
+                                DetailAddress = detailAddress,
                                 WorkerCode = user.WorkerCode,
                                 CreatePerson = user.WorkerName,
                                 CreateDate = DateTime.Now,
@@ -228,7 +228,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         CityName = cityName,
                         TownName = townName,
                         Street = street,
-                        DetailAddress = "",
+                        DetailAddress = detailAddress,
                         WorkerCode = user.WorkerCode,
                         CreatePerson = user.WorkerName,
                         CreateDate = DateTime.Now,
