@@ -69,6 +69,11 @@
 
                 // Only an enabled account is matched.
                 sys_user SysUser = new sys_userService().GetModel(ParamQuery.Instance().Select("*").AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1), true);
+                if (SysUser == null)
+                {
+                    APIUtility.AjaxFail("0", "账号信息错误!", HttpStatusCode.MethodNotAllowed, context);
+                    return;
+                }
                 // The raw request body is logged with the user's codes before the order is
                 // changed, so a submission is recorded even when the update fails.
                 int Add = new app_error_logService().Insert(ParamInsert.Instance().Column("targetpage", "SubmitSalesOrder").Column("errortime", DateTime.Now).Column("errorlevel", SysUser.UserCode).Column("errormessage", "data:" + inputData + ",OrganizeCode:" + SysUser.OrganizeCode + ",UserCode:" + SysUser.UserCode));
