@@ -70,11 +70,8 @@ namespace Bralera.Web.WebAPI.MallApi
                         }
                         else
                         {
-                            if (string.IsNullOrEmpty(UserCode))
-                            {
-                                listQuery.AndWhere("a.Organize", userinfo.OrganizeCode, Cp.StartWith);
-                                listCountQuery.AndWhere("a.Organize", userinfo.OrganizeCode, Cp.StartWith);
-                            }
+                            listQuery.AndWhere("a.Organize", userinfo.OrganizeCode, Cp.StartWith);
+                            listCountQuery.AndWhere("a.Organize", userinfo.OrganizeCode, Cp.StartWith);
                         }
                     }
                 }
