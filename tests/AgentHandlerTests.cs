@@ -103,6 +103,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", Ok(Post("AddConsumerMaintain", new { ConsumerID = customer, ConsumerAddressID = "1", Content = "filter check", NextMaintainTime = "2030-01-01" }, token)));
             var log = Get("api=GetConsumerMaintainDetail&ID=" + Harness.Scalar<int>("select ID from sms_maintainLog where ConsumerID=@0", customer) + "&token=" + token).Json["data"]["maintainDetail"];
             Assert.Equal("filter check|619|Road 1", log["Content"] + "|" + log["ReviewStatus"] + "|" + log["DetailAddress"]);
+            Assert.Equal("Dealer", Harness.Scalar<string>("select CreatePersonName from sms_maintainLog where ConsumerID=@0", customer));
             Assert.Equal("意向客户编码不能为空!", (string)Get("api=GetDetailInterestedConsumer&token=" + token).Json["msg"]);
         }
 

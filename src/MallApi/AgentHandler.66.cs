@@ -22,7 +22,7 @@ namespace Bralera.Web.WebAPI.MallApi
             // Only enabled accounts are loaded, and an account with no organisation code is
             // rejected as wrong account information.
             sys_user model = new sys_userService().GetModel(Bralera.Core.ParamQuery.Instance()
-                .Select("OrganizeCode,UserCode")
+                .Select("OrganizeCode,UserCode,UserName")
                 .AndWhere("UserCode", user.WorkerCode)
                 .AndWhere("IsEnable", 1), true);
             if (model != null && !string.IsNullOrEmpty(model.OrganizeCode))
@@ -72,6 +72,11 @@ namespace Bralera.Web.WebAPI.MallApi
                .Select("*")
                .AndWhere("UserCode", user.WorkerCode)
                .AndWhere("IsEnable", 1), true);
+            if (model == null)
+            {
+                APIUtility.AjaxFail("0", "账号信息错误!", HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             // The caller's organisation code must be at least four characters long, or Substring
             // throws; its first four characters select which organisations' station leaders are
             // listed.
