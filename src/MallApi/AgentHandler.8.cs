@@ -72,7 +72,9 @@ namespace Bralera.Web.WebAPI.MallApi
                 Bralera.Core.ParamUpdate par = new Bralera.Core.ParamUpdate();
                 var n = CommisService.Update(Bralera.Core.ParamUpdate.Instance().Column("WithDrawRowID", DrawRowId)
                .Column("WithDrawMoneyState", "1")
-               .AndWhere("RowId", s.TrimEnd(','), Bralera.Core.Cp.In));
+               .AndWhere("RowId", s.TrimEnd(','), Bralera.Core.Cp.In)
+               .AndWhere("OrganizeCode", OrganizeCode)
+               .AndWhere("WithDrawMoneyState", "0"));
 
                 if (n >= 0)
                 {
