@@ -109,6 +109,8 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(Post("WithDrawMoneyPay", new { RowIdList = new[] { new { RowId = draw, OrganizeCode = "D1" } }, PayMoney = "50", sumPrice = "50", PayTime = "2024-05-02" }));
             Assert.Equal(50m, Money("select AlreadyDrawMoneySum from sms_AgentAccount where OrganizeCode='D1'"));
             Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_AgentCommission where WithDrawMoneyState='2'"));
+            Post("WithDrawMoneyPay", new { RowIdList = new[] { new { RowId = draw, OrganizeCode = "D1" } }, PayMoney = "50", sumPrice = "50", PayTime = "2024-05-02" });
+            Assert.Equal(50m, Money("select AlreadyDrawMoneySum from sms_AgentAccount where OrganizeCode='D1'"));
         }
 
         [Fact]

@@ -77,6 +77,19 @@ namespace Bralera.Web.WebAPI.MallApi
                 return;
             }
 
+            if (!string.IsNullOrEmpty(RowId))
+            {
+                var paidDraw = new sms_AgentWithDrawService().GetModel(ParamQuery.Instance()
+                                                                     .Select("RowId")
+                                                                     .AndWhere("RowId", RowId.TrimEnd(','), Cp.In)
+                                                                     .AndWhere("PayState", "1"), true);
+                if (paidDraw != null)
+                {
+                    APIUtility.AjaxFail("0", "所选提现申请已支付!", HttpStatusCode.MethodNotAllowed, context);
+                    return;
+                }
+            }
+
 
 
             sys_userService userService = new sys_userService();
