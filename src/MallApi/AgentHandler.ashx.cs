@@ -150,6 +150,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             .Column("errorlevel", Mobile)
                             .Column("errormessage", ex.ToString() + ";" + jsondata)
                     );
+                        APIUtility.AjaxFail(string.Empty + 0, "操作失败", HttpStatusCode.MethodNotAllowed, context);
                     }
 
                 }
