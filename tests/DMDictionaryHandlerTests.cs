@@ -98,6 +98,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", (string)data["status"]);
             var expected = repairCode == "0" ? bought.AddDays(730) : DateTime.Now.AddDays(730);
             Assert.Equal(expected.ToString("yyyy-MM-dd"), (string)data["date"]);
+            Harness.Exec("insert into sms_material (MaterialCode,LimitedTime) values ('P1',400)");
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,ProductCode,Model,BuyDate) values ('D2','P1','M1',@0)", bought);
+            Assert.Equal(bought.AddDays(400 + 730).ToString("yyyy-MM-dd"), (string)Get("api=GetSecurityDate&CardNumber=CARD1&DeviceNo=D2").Json["data"]["date"]);
 
             Assert.Equal("该卡号不存在!", (string)Get("api=GetSecurityDate&CardNumber=NONE&DeviceNo=D1").Json["msg"]);
             Assert.StartsWith("该卡号未指定延保范围", (string)Get("api=GetSecurityDate&CardNumber=CARD2&DeviceNo=D1").Json["msg"]);

@@ -312,7 +312,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 }
                 else
                 {
-                    lists.Add(new { Code = p, Text = parent, childrenlist = newdata });
+                    lists.Add(new { Code = p, Text = parent, childrenlist = new ExpandoObject() });
                 }
             }
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(lists), "操作成功", context);
@@ -501,7 +501,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 if (Array.IndexOf(v_list, todel) == -1)
                     continue;
                 var limtime = data.RepairCode;
-                decimal? v_soprtTime = new sms_materialService().GetField<dynamic>(ParamQuery.Instance().Select("LimitedTime").AndWhere("MaterialCode", DeviceNo)) ?? 0;
+                decimal? v_soprtTime = new sms_materialService().GetField<dynamic>(ParamQuery.Instance().Select("LimitedTime").AndWhere("MaterialCode", deviceinfo.ProductCode)) ?? 0;
                 DateTime v_BuyDate = DateTime.Parse(deviceinfo.BuyDate.ToString() ?? "");
                 v_BuyDate = v_BuyDate.AddDays(Convert.ToDouble(v_soprtTime));
                 double v_ProductCateId = Convert.ToDouble(data.ExtendYearName);
