@@ -107,6 +107,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(new[] { 5, 3 }, new[] { (int)days["leftday"], (int)days["usedday"] });
             Harness.Exec("insert into sms_ZLFilesEdit (MaterialCode,FileName) values ('P1','Guide')");
             Assert.Equal("Guide", (string)Get("api=GetMaterialInfoAndVideo&position=POS1")["data"]["MaterialVideo"].Single()["FileName"]);
+            Assert.Null((string)Get("api=GetMaterialInfoAndVideo&position=F1")["data"]["MaterialInfo"]["Pic"]);
             Assert.Equal("F1", (string)Get("api=GetDeviceAndFilterDetail&PositionCode=POS1")["data"]["Items"].Single()["MaterialCode"]);
         }
 

@@ -28,8 +28,8 @@ namespace Bralera.Web.WebAPI.MallApi
             {
                 // Stored image paths carry an "/Upload" prefix that is stripped before joining
                 // with the configured ProductImg base, e.g. "/Upload/p/1.jpg" becomes base +
-                // "/p/1.jpg". A null Pic would throw here.
-                dic.Pic = Bralera.Utils.ZConfig.GetOtherConfigString("ProductImg") + (dic.Pic.Replace("/Upload", ""));
+                // "/p/1.jpg". A null Pic is left as it is.
+                if (dic.Pic != null) dic.Pic = Bralera.Utils.ZConfig.GetOtherConfigString("ProductImg") + (dic.Pic.Replace("/Upload", ""));
             }
             else
             {
@@ -40,7 +40,7 @@ namespace Bralera.Web.WebAPI.MallApi
                    .AndWhere("b.Deleted", 0).AndWhere("b.IsEnable", 1).AndWhere("a.DevicePositionCode", Position), true);
                 if (dic != null)
                 {
-                    dic.Pic = Bralera.Utils.ZConfig.GetOtherConfigString("ProductImg") + (dic.Pic.Replace("/Upload", ""));
+                    if (dic.Pic != null) dic.Pic = Bralera.Utils.ZConfig.GetOtherConfigString("ProductImg") + (dic.Pic.Replace("/Upload", ""));
                 }
             }
             if (dic != null)
