@@ -100,6 +100,10 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", (string)active["data"]["ActivateStatus"]);
             Assert.Equal("180", IotCloud.Devices["IOT9"].FilterLives);
             Assert.Equal("Zhao", Harness.Scalar<string>("select K.Name from sms_DeviceRecord A join sms_Consumer K on K.ConsumerID=A.ConsumerID join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId where A.NetDeviceID='IOT9' and C.DetailAddress='ZJHZXH2 Hill Rd'"));
+            IotCloud.Devices["IOT7"] = new IotCloud.Device();
+            Harness.Exec("insert into sms_DeviceIOTBoard (DeviceID,ActivateStatus) values ('IOT7','0')");
+            Get("api=NetActiveDevice&DeviceID=IOT7&DeviceModel=P1&BillingMode=1&DistributorID=7&ConsumerTel=13800000001&Province=ZJ&City=HZ&Town=XH&ConsumerDetailAddress=2 Hill Rd");
+            Assert.Equal("KH1", Harness.Scalar<string>("select C.ConsumerID from sms_DeviceRecord A join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId where A.NetDeviceID='IOT7'"));
             Assert.Equal("0", (string)Get("api=SetDevicePower&DeviceID=IOT9&Mode=0")["data"]);
             Assert.Equal("关", (string)Get("api=GetForeignDeviceBaseInfo&NetDeviceID=IOT9")["data"]["dStatus"]);
             Assert.Equal("0", (string)Get("api=NetIsActive&DeviceID=IOT9")["data"]);

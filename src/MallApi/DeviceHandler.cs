@@ -358,6 +358,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         consumerID = consumer.ConsumerID;
                         var consumerAddress = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance().Select("ConsumerID,ID")
                             .From("sms_ConsumerAddress")
+                            .AndWhere("ConsumerID", consumer.ConsumerID)
                             .AndWhere("DetailAddress", province + city + town + address));
                         if (consumerAddress != null && !string.IsNullOrEmpty(consumerAddress.ConsumerID))
                         {
