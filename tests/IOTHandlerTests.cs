@@ -29,6 +29,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("http://127.0.0.1:8080/image//p/a.jpg", (string)list[1]["Pic"]);
             var detail = Get("api=GetProductDetail&MaterialCode=M1").Json["data"];
             Assert.Equal("<img src=\"http://127.0.0.1:8080/image/x.png\">", (string)detail["Introduce"]);
+            Assert.Equal("产品不存在", (string)Get("api=GetProductDetail&MaterialCode=M9").Json["msg"]);
         }
 
         [Fact]

@@ -113,6 +113,11 @@ namespace Bralera.Web.WebAPI.MallApi
                 return;
             }
             sms_material info = new sms_materialService().GetModel(ParamQuery.Instance().Select("*").AndWhere("MaterialCode", materialcode), true);
+            if (info == null)
+            {
+                APIUtility.AjaxFail("0", "产品不存在", HttpStatusCode.NotFound, context);
+                return;
+            }
             if (!string.IsNullOrEmpty(info.Pic))
             {
                 // Same rewrite as in the product list, so list and detail return matching image
