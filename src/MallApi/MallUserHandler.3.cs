@@ -52,6 +52,16 @@ namespace Bralera.Web.WebAPI.MallApi
             }
 
 
+            if (!string.IsNullOrEmpty(consumerID))//会员id须属于当前openid
+            {
+                var ownerInfo = new sms_ConsumerService().GetDynamic(ParamQuery.Instance().AndWhere(sms_Consumer._.ConsumerID, consumerID)
+                               .AndWhere(sms_Consumer._.Deleted, false));
+                if (ownerInfo == null || (oid != (string)ownerInfo.OpenID && oid != (string)ownerInfo.MicroOpenID))
+                {
+                    APIUtility.AjaxFail("0", "会员信息不匹配", HttpStatusCode.NotAcceptable, context);
+                    return;
+                }
+            }
             var preModel = new sms_ConsumerPrestoreMapService().GetDynamic(ParamQuery.Instance().AndWhere(sms_ConsumerPrestoreMap._.ConsumerID, consumerID), true);
             APIUtility.AjaxSuccess(APIUtility.SerializeObject(typeof(JsonAllStringConvert), preModel), "操作成功", context);
         }
