@@ -178,6 +178,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("{\"ConsumerIntegral\":12,\"Continue\":1}", SignAfter(3, 6).ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal("{\"ConsumerIntegral\":14,\"Continue\":1}", SignAfter(1, 7).ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(14, Harness.Scalar<int>("select top 1 NowIntegral from sms_ConsumerIntegralHistory order by ID desc"));
+            Harness.Exec("update sys_EveryDayDateSign set AddTime=@0, ContinueDates=2", DateTime.Today.AddDays(-1).AddMinutes(-1)); // late the day before yesterday
+            Assert.Equal(1, (int)Data("UserSignIn&Mobile=13800000001")["Continue"]);
 
             Assert.Equal("请先前往注册再操作签到", Msg("UserSignIn&Mobile=13899999999"));
             Harness.Exec("update sys_code set IsEnable=0");

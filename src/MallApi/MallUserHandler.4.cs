@@ -40,7 +40,7 @@ namespace Bralera.Web.WebAPI.MallApi
             }             
             dynamic consumer = service.GetDynamic(ParamQuery.Instance()
             .Select("Name,ConsumerID,ConsumerIntegral")
-            .AndWhere("", $"(Mobile like '%{safeMobile}%' or tel like '%{safeMobile}%' or Phone='{safeMobile}' or SpareMobile like '%{safeMobile}%')", Cp.SQL)
+            .AndWhere("", $"(Mobile='{safeMobile}' or tel='{safeMobile}' or Phone='{safeMobile}' or SpareMobile='{safeMobile}')", Cp.SQL)
             .AndWhere("Deleted", 0), true);
 
             if (consumer == null)
@@ -93,7 +93,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     }
                 }
                 int Continue = Convert.ToInt32(signModel.ContinueDates)+1;
-                if(signModel.AddTime.AddDays(2) < Intime)
+                if(signModel.AddTime.Date.AddDays(1) < Intime.Date)
                 {
                     Continue = 1;
                 }
