@@ -27,7 +27,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 return;
             }
             string safeMobile = Mobile.Replace("'", "''");
-            dynamic dynamicConsumerID = new sms_ConsumerService().GetDynamic(ParamQuery.Instance().Select("ConsumerID,ConsumerIntegral").AndWhere("", $"(Mobile like '%{safeMobile}%' or tel like '%{safeMobile}%' or Phone='{safeMobile}' or SpareMobile like '%{safeMobile}%')", Cp.SQL).AndWhere("Deleted", 0), true);
+            dynamic dynamicConsumerID = new sms_ConsumerService().GetDynamic(ParamQuery.Instance().Select("ConsumerID,ConsumerIntegral").AndWhere("", $"(Mobile='{safeMobile}' or tel='{safeMobile}' or Phone='{safeMobile}' or SpareMobile='{safeMobile}')", Cp.SQL).AndWhere("Deleted", 0), true);
             if (dynamicConsumerID == null)
             {
                 APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new { rows = new List<object>(), total = 0 }), "操作成功", context);
@@ -58,7 +58,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 return;
             }
             string safeMobile = Mobile.Replace("'", "''");
-            dynamic dynamicConsumerID = new sms_ConsumerService().GetDynamic(ParamQuery.Instance().Select("ConsumerID,ConsumerIntegral").AndWhere("", $"(Mobile like '%{safeMobile}%' or tel like '%{safeMobile}%' or Phone='{safeMobile}' or SpareMobile like '%{safeMobile}%')", Cp.SQL).AndWhere("Deleted", 0), true);
+            dynamic dynamicConsumerID = new sms_ConsumerService().GetDynamic(ParamQuery.Instance().Select("ConsumerID,ConsumerIntegral").AndWhere("", $"(Mobile='{safeMobile}' or tel='{safeMobile}' or Phone='{safeMobile}' or SpareMobile='{safeMobile}')", Cp.SQL).AndWhere("Deleted", 0), true);
             if (dynamicConsumerID == null)
             {
                 APIUtility.AjaxSuccess(0.ToString(), "操作成功", context);
