@@ -45,6 +45,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 APIUtility.AjaxFail("0", "验证码错误!", HttpStatusCode.MethodNotAllowed, context);
                 return;
             }
+            sServive.Update(ParamUpdate.Instance().Column("Code", "").AndWhere("GUID", smodel.GUID));
             if (userInfo.MicroOpenID != OpenId)
                 sUser.Update(ParamUpdate.Instance().Column("MicroOpenID", OpenId).AndWhere("UserCode", Moblie));
 
