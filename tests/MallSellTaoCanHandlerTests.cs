@@ -58,6 +58,8 @@ namespace Bralera.Web.WebAPI.Tests
             var home = Get("GetConsumerDeviceList", "KeyWords=" + Mobile)["data"].Single();
             Assert.Equal("1 Lake Rd", (string)home["Key"]);
             Assert.Equal("http://127.0.0.1:8080/image/p.png", (string)home["Value"][0]["Pic"]);
+            Harness.Exec("insert into sms_DeviceRecord (DeviceNo,ConsumerID,ProductCode,SerialNum) values ('D2','C1','M-DEV','SN2')");
+            Assert.Equal(2, Get("GetConsumerDeviceList", "KeyWords=" + Mobile)["data"].Count()); // one device has no address
             var combo = Get("GetConsumerDeviceComboList", "ProductCode=M-DEV&Brand=B1&DeviceNo=D1")["data"]["combox"].Single();
             Assert.Equal("2个", (string)combo["product"][0]["Num"]);
             Assert.Equal("Extended", (string)combo["SecurityList"][0]["NameType"]);

@@ -39,14 +39,15 @@ left join sms_ConsumerAddress F on F.ID=A.ConsumerAddressId")
                         item.Pic = ProductImg + item.Pic.Replace("/Upload", "");
                     }
                     List<dynamic> tmp = new List<dynamic>() ;
-                    if (!jiaju.ContainsKey(item.DetailAddress))
+                    string addrKey = (item.DetailAddress as string) ?? "";
+                    if (!jiaju.ContainsKey(addrKey))
                     {
                         tmp.Add(item);
-                        jiaju.Add(item.DetailAddress, tmp);
+                        jiaju.Add(addrKey, tmp);
                     }
                     else
                     {
-                        jiaju.TryGetValue(item.DetailAddress, out tmp);
+                        jiaju.TryGetValue(addrKey, out tmp);
 
                         tmp.Add(item);
                     }
