@@ -166,6 +166,7 @@ namespace Bralera.Web.WebAPI.Tests
         {
             Assert.Equal("输入关键字查询", (string)Get("GetConsumerComboList")["msg"]);
             Assert.Equal("输入关键字查询", (string)Get("GetConsumerDeviceComboList")["msg"]);
+            Assert.Empty(Get("GetConsumerDeviceComboList", "ProductCode=M-NONE&DeviceNo=D9")["data"]["combox"]);
             Assert.Equal("参数信息有误,请联系管理员！", (string)Get("GetConsumerStorageLogList")["msg"]);
             Assert.Equal("电话不可为空！", (string)Get("SubmitMicroConsumerStorageLog", "trueMoney=1")["msg"]);
             Assert.Equal("该购买套餐失败，请联系管理员!", (string)Get("SubmitMicroTaoCanInfo", "Mobile=" + Mobile + "&productCode=M-NONE")["msg"]);

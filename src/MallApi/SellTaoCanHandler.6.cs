@@ -31,7 +31,13 @@ namespace Bralera.Web.WebAPI.MallApi
                  .AndWhere("A.ProductCode", ProductCode)
                  .AndWhere("A.DeviceNo", DeviceNo);
             var dynamic1 = new sms_DeviceRecordService().GetDynamic(query1, true);
-            dynamic1.Pic = ZConfig.GetOtherConfigString("ProductImg") + dynamic1.Pic.Replace("/Upload", "");
+            if (dynamic1 == null)
+            {
+                APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new { sms_DeviceRecord = dynamic1, combox = new List<dynamic>() }), "操作成功！", context);
+                return;
+            }
+            if (dynamic1.Pic is string)
+                dynamic1.Pic = ZConfig.GetOtherConfigString("ProductImg") + dynamic1.Pic.Replace("/Upload", "");
             string Model = dynamic1.Model;
             var dynamicList = new sms_PackageGoodsService().GetDynamicList(ParamQuery.Instance().Select("BillNo").AndWhere("GoodNo", ProductCode).AndWhere("EquipmentType", 618));
             if (dynamicList.Count == 0)
