@@ -37,9 +37,18 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             ParamQuery q = ParamQuery.Instance().Select("A.ProductCode,C.MaterialName,C.Model,A.SerialNum,E.Text as UsedBrand,F.DetailAddress,B.Mobile,B.Tel,B.Name,C.Pic").From("sms_DeviceRecord A \r\nleft join sms_Consumer B on B.ConsumerID=A.ConsumerID  \r\nleft join sms_material C on C.MaterialCode=A.ProductCode\r\nleft join sys_code E on E.Code=C.UsedBrand \r\nleft join sms_ConsumerAddress F on F.ID=A.ConsumerAddressId").AndWhere("A.ProductCode", ProductCode).AndWhere("A.DeviceNo", DeviceNo);
             var productinfo = new sms_DeviceRecordService().GetDynamic(q, true);
+            if (productinfo == null)
+            {
+                APIUtility.AjaxFail("-1", "未找到设备信息", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             // The image path has "/Upload" removed and the configured ProductImg prefix added,
             // which yields a full image address.
-            productinfo.Pic = ZConfig.GetOtherConfigString("ProductImg") + productinfo.Pic.Replace("/Upload", "");
+            string picPath = productinfo.Pic as string;
+            if (!string.IsNullOrEmpty(picPath))
+            {
+                productinfo.Pic = ZConfig.GetOtherConfigString("ProductImg") + picPath.Replace("/Upload", "");
+            }
             string CurrModel = productinfo.Model;
   
             //获取套餐产品和赠品商品
