@@ -57,7 +57,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 }
                 else
                 {
-                    mobile = consumerProduct.SerialNum;
+                    mobile = consumerProduct != null ? consumerProduct.SerialNum : "";
                     productList = new sms_ConsumerPointWarehouseService().GetDynamicList(ParamQuery.Instance().Select("count(*) Num, count(*) FTotalNum,Goodno as MaterialCode,UnitPrice SalePrice,'0' AS UsedNum,'0' AS FOtherNum ").From($"dbo.sms_ConsumerPointWarehouse where billno='{(mobile ?? "").Replace("'", "''")}' group by goodno,UnitPrice,Num"));
                 }
                 if (consumerProduct != null)
