@@ -62,6 +62,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("验证码不匹配", Visit("T9", "123456", "Ann"));
             Assert.Equal("该号码不存在客户档案", Visit("T5", "654321", "Ann"));
             Assert.Equal(0, Harness.Scalar<int>("select count(*) from sms_ConsumerVisitor"));
+            Harness.Exec("insert into sms_SendMsg (GUID,Moblie,Code,TimeToken,IsSucceed,SendTime) values ('G0','13800000001','111111','T4',1,@0)", DateTime.Now.AddMinutes(-5)); // an older code with the same createtime
+            Assert.Equal("操作成功", Visit("T4", "123456", "Ann"));
         }
     }
 }

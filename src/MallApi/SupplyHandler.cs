@@ -70,7 +70,7 @@ namespace Bralera.Web.WebAPI.MallApi
             else
             {
                 sms_SendMsgService msgService = new sms_SendMsgService();
-                sms_SendMsg msgModel = msgService.GetModel(ParamQuery.Instance().AndWhere("Moblie", Mobile).AndWhere("Code", Code).AndWhere("TimeToken", TimeToken), true);
+                sms_SendMsg msgModel = msgService.GetModel(ParamQuery.Instance().AndWhere("Moblie", Mobile).AndWhere("Code", Code).AndWhere("TimeToken", TimeToken).AndWhere("IsSucceed", true).AndWhere("", "DateDiff(dd,SendTime,getdate())=0 ", Cp.SQL), true);
                 if (string.IsNullOrEmpty(msgModel.GUID))
                 {
                     APIUtility.AjaxFail("0", "验证码错误!", HttpStatusCode.MethodNotAllowed, context);
@@ -246,7 +246,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
             sms_SendMsgService service = new sms_SendMsgService();
             string sql = "top 1 Code,Moblie";
-            sms_SendMsg model = service.GetModel(ParamQuery.Instance().Select(sql).AndWhere("", "DateDiff(dd,SendTime,getdate())=0 ", Cp.SQL).AndWhere("TimeToken", timeToken), true);
+            sms_SendMsg model = service.GetModel(ParamQuery.Instance().Select(sql).AndWhere("", "DateDiff(dd,SendTime,getdate())=0 ", Cp.SQL).AndWhere("TimeToken", timeToken).AndWhere("Code", Code).AndWhere("IsSucceed", true), true);
             if (string.IsNullOrEmpty(model?.Code) || model.Code != Code)
             {
                 APIUtility.AjaxFail("0", "验证码不匹配", HttpStatusCode.NotAcceptable, context);
