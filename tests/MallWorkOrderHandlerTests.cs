@@ -131,6 +131,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("2", Harness.Scalar<string>("select State from sms_ClientCashCouponList"));
             Assert.Equal("U1", Harness.Scalar<string>("select ConsumerID from sys_WebMessage where WorkOrderID=@0", key));
             Assert.Equal("优惠券不满足满减!", Msg(order.Replace("totalPrice=150", "totalPrice=50")));
+            Assert.Equal("优惠券已使用!", Msg(order));
 
             Assert.Equal("WX" + DateTime.Now.ToString("yyyyMM") + "0001", (string)Data("GetNewId&field=RepairOrder&prefix=WX"));
             Assert.Equal("1", (string)Data("UpdateImage&repairOrder=" + key + "&pUrls=a.jpg"));

@@ -143,6 +143,11 @@ namespace Bralera.Web.WebAPI.MallApi
                         APIUtility.AjaxFail("0", "优惠券不满足满减!", HttpStatusCode.NotAcceptable, context);
                         return;
                     }
+                    if (Convert.ToString(couponModel.State) == "2")
+                    {
+                        APIUtility.AjaxFail("0", "优惠券已使用!", HttpStatusCode.NotAcceptable, context);
+                        return;
+                    }
                     CashCouponMoney = couponModel.CashCouponMoney;
                 }
             }
