@@ -242,6 +242,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("done", (string)Signed("GetWorkOrderProgress", "ServiceNumber=W1", "NonceStr=n").Json["data"].Single()["Remark"]);
             Assert.Equal("1", (string)Data("GetWorkerInfo&WorkerID=N1")["FinishCount"]);
             Assert.Equal("http://127.0.0.1:8080/image/z.jpg", (string)Data("GetWorkerByName&Name=Zhang")["Pic"]);
+            Assert.Equal("操作成功", Msg("GetWorkerByName&Name=Nobody"));
 
             Assert.Equal("待处理", (string)Call("GetWXRepairList&Phone=13800000001").Json["ExtraData"].Single()["StatusName"]);
             Assert.Equal("R1", (string)Data("GetRepair&Mobile=13800000001").Single()["RepairOrder"]);

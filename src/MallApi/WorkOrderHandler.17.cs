@@ -147,12 +147,12 @@ namespace Bralera.Web.WebAPI.MallApi
             var model = new sms_workerService().GetModel(
                 ParamQuery.Instance().AndWhere("WorkerName", Name), true);
 
-            if (!string.IsNullOrEmpty(model.Pic))
+            if (model != null && !string.IsNullOrEmpty(model.Pic))
             {
                 model.Pic = ZConfig.GetOtherConfigString("ProductImg") + model.Pic.Replace("../../Upload", "");
             }
 
-            if (!string.IsNullOrEmpty(model.HealthPic))
+            if (model != null && !string.IsNullOrEmpty(model.HealthPic))
             {
                 model.HealthPic = ZConfig.GetOtherConfigString("ProductImg") + model.HealthPic.Replace("../../Upload", "");
             }
