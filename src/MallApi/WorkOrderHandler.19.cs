@@ -46,20 +46,20 @@ namespace Bralera.Web.WebAPI.MallApi {
                 {
 
                     model.Pic = (model.Pic == null ? "" : imgUrl + model.Pic.Replace("Upload", ""));
-                    array += "{ \"ConsumerName\":\"" + (model.ConsumerName == null ? "" : model.ConsumerName) + "\" , "
-                        + "\"Mobile\":\"" + model.Mobile + "\" , " + "\"DeviceName\":\"" + (model.DeviceName == null ? "" : model.DeviceName) + "\" , "
-                        + "\"Model\":\"" + (model.Model == null ? "" : model.Model) + "\" , "
+                    array += "{ \"ConsumerName\":\"" + JsonText(model.ConsumerName == null ? "" : model.ConsumerName) + "\" , "
+                        + "\"Mobile\":\"" + JsonText(model.Mobile) + "\" , " + "\"DeviceName\":\"" + JsonText(model.DeviceName == null ? "" : model.DeviceName) + "\" , "
+                        + "\"Model\":\"" + JsonText(model.Model == null ? "" : model.Model) + "\" , "
                         + "\"CreateDate\":\"" + model.CreateDate + "\", "
-                        + "\"Address\":\"" + (model.Address == null ? "" : model.Address) + "\", "
-                        + "\"Remark\":\"" + (model.Remark == null ? "" : model.Remark) + "\", "
-                        + "\"TypeName\":\"" + model.TypeName + "\", "
-                        + "\"StatusName\":\"" + model.StatusName + "\", "
-                        + "\"FilterDetailed\":\"" + (model.FilterDetailed == null ? "" : model.FilterDetailed) + "\", "
-                        + "\"Brand\":\"" + model.Brand + "\" , "
-                        + "\"ContactMobile\":\"" + (model.ContactMobile == null ? "" : model.ContactMobile) + "\" , "
-                        + "\"SaleManName\":\"" + (model.SaleManName == null ? "" : model.SaleManName) + "\" , "
-                        + "\"Text\":\"" + model.Text + "\" , "
-                        + "\"Pic\":\"" + model.Pic + "\" },";
+                        + "\"Address\":\"" + JsonText(model.Address == null ? "" : model.Address) + "\", "
+                        + "\"Remark\":\"" + JsonText(model.Remark == null ? "" : model.Remark) + "\", "
+                        + "\"TypeName\":\"" + JsonText(model.TypeName) + "\", "
+                        + "\"StatusName\":\"" + JsonText(model.StatusName) + "\", "
+                        + "\"FilterDetailed\":\"" + JsonText(model.FilterDetailed == null ? "" : model.FilterDetailed) + "\", "
+                        + "\"Brand\":\"" + JsonText(model.Brand) + "\" , "
+                        + "\"ContactMobile\":\"" + JsonText(model.ContactMobile == null ? "" : model.ContactMobile) + "\" , "
+                        + "\"SaleManName\":\"" + JsonText(model.SaleManName == null ? "" : model.SaleManName) + "\" , "
+                        + "\"Text\":\"" + JsonText(model.Text) + "\" , "
+                        + "\"Pic\":\"" + JsonText(model.Pic) + "\" },";
                 }
             }
             array = array.TrimEnd(',') + "]";
