@@ -43,7 +43,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 .Select("B.Mobile,B.Tel,B.Phone,B.SpareMobile,B.Name,C.DetailAddress,D.Text as StatusName,A.WorkOrderID,A.CreateDate")
                 .From("sms_WorkOrder A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId left join sys_code D on D.Code=A.Status ")
                 .AndWhere("A.ServiceType", ServiceType)
-                .AndWhere("", string.Format(" (B.Mobile like '%{0}%' or B.Tel like '%{0}%' or B.Phone='{0}' or B.SpareMobile like '%{0}%')", Mobile.Replace("'", "''")), where => Cp.SQL(where))
+                .AndWhere("", string.Format(" (B.Mobile='{0}' or B.Tel='{0}' or B.Phone='{0}' or B.SpareMobile='{0}')", Mobile.Replace("'", "''")), where => Cp.SQL(where))
                 .Paging(pageIndex, pageSize)
                 .OrderBy(OrderBy);
             var data = new sms_WorkOrderService().GetDynamicListWithPaging(query);
@@ -52,7 +52,7 @@ namespace Bralera.Web.WebAPI.MallApi
             {
                 foreach (var item in data.rows)
                 {
-                    jsonres += "{ \"Mobile\":\"" + item.Mobile + "\" , \"Tel\":\"" + item.Tel + "\" , \"Phone\":\"" + item.Phone + "\" , \"SpareMobile\":\"" + item.SpareMobile + "\" , \"Name\":\"" + item.Name + "\", \"DetailAddress\":\"" + item.DetailAddress + "\", \"StatusName\":\"" + item.StatusName + "\", \"WorkOrderID\":\"" + item.WorkOrderID + "\", \"CreateDate\":\"" + item.CreateDate + "\"},";
+                    jsonres += "{ \"Mobile\":\"" + item.Mobile + "\" , \"Tel\":\"" + item.Tel + "\" , \"Phone\":\"" + item.Phone + "\" , \"SpareMobile\":\"" + item.SpareMobile + "\" , \"Name\":\"" + JsonText(item.Name) + "\", \"DetailAddress\":\"" + JsonText(item.DetailAddress) + "\", \"StatusName\":\"" + item.StatusName + "\", \"WorkOrderID\":\"" + item.WorkOrderID + "\", \"CreateDate\":\"" + item.CreateDate + "\"},";
                 }
             }
             jsonres = jsonres.TrimEnd(',') + "]";
