@@ -54,7 +54,7 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             int consumerAddressId = query.ConsumerAddressID;
             var consumeraddress = db.Sql(@" select DetailAddress from sms_ConsumerAddress where id=@0", consumerAddressId).QuerySingle<sms_ConsumerAddress>();
-            query.DetailAddress = consumeraddress.DetailAddress;
+            if (consumeraddress != null) query.DetailAddress = consumeraddress.DetailAddress;
             materialName = materialName.TrimEnd(new char[] { '/' });
             usedBrand = products.Count > 0 ? products[0].BrandName : "";
             query.MaterialName = materialName;
@@ -160,7 +160,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var settings = SettingsManager.GetMasterSettings(false);
             if (!string.IsNullOrEmpty(settings.CurrentSite) && settings.CurrentSite == "XHX")
             {
-                string repairType = query.RepairType.ToString(); 
+                string repairType = query.RepairType == null ? "" : query.RepairType.ToString(); 
                 if (repairType.Contains("上门安装"))
                 {
                     factoryKindName = "常规安装";
