@@ -43,9 +43,9 @@ namespace Bralera.Web.WebAPI.MallApi
                         List<dynamic> list2 = new sms_WXRepairService().GetDynamicList(ParamQuery.Instance().Select("Mobile,totalPrice,couponPrice,CreateDate").OrderBy("CreateDate desc").AndWhere("Mobile", item.LogonMobile));
                         if (list2.Any())
                         {
+                            item.LastTime = list2.First().CreateDate;
                             foreach (var it in list2)
                             {
-                                item.LastTime = it.CreateDate;
                                 decimal totalPrice = 0;
                                 decimal couponPrice = 0;
                                 if (it.totalPrice != null)
