@@ -99,7 +99,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             b = item.couponPrice;
                         }
                         totalcommission += (a - b) * 0.05M;
-                        item.commission = Math.Round(totalcommission, 2);
+                        item.commission = Math.Round((a - b) * 0.05M, 2);
                     }
                 }
                 #endregion
