@@ -62,6 +62,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("验证成功", Msg("VeryCode&mobile=13800000001&code=" + code));
             Harness.Exec("insert into sms_ConsumerAddress (ConsumerID, DetailAddress, deleted) values ('C1', 'Road 1', 0), ('C1', 'Old', 1)");
             Assert.Equal("Road 1", (string)Call("GetCustomInfoByPhone&Phone=13800000001").Json["ExtraData"].Single()["DetailAddress"]);
+            Harness.Exec("update sms_ConsumerAddress set DetailAddress=@0 where deleted=0", "Road \"1\"");
+            Assert.Equal("Road \"1\"", (string)Call("GetCustomInfoByPhone&Phone=13800000001").Json["ExtraData"].Single()["DetailAddress"]);
         }
 
         [Fact]

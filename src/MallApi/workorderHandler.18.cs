@@ -39,16 +39,16 @@ namespace Bralera.Web.WebAPI.MallApi
                 foreach (dynamic info in infos)
                 {
                     resultjson +="{";
-                    resultjson +=" \"Province\":\"" + (info.Province ?? "") + "\"";
-                    resultjson +=" , \"City\":\"" + (info.City ?? "") + "\"";
-                    resultjson +=" , \"Town\":\"" + (info.Town ?? "") + "\"";
-                    resultjson +=" , \"DetailAddress\":\"" + (info.DetailAddress ?? "") + "\"";
-                    resultjson +=" , \"ID\":\"" + info.ID + "\"";
-                    resultjson +=", \"ConsumerID\":\"" + info.ConsumerID + "\"";
-                    resultjson +=", \"ProvinceName\":\"" + (info.ProvinceName ?? "") + "\"";
-                    resultjson +=", \"CityName\":\"" + (info.CityName ?? "") + "\"";
-                    resultjson +=", \"TownName\":\"" + (info.TownName ?? "") + "\"";
-                    resultjson +=", \"Address\":\"" + (info.Address ?? "") + "\" },";
+                    resultjson +=" \"Province\":\"" + JsonText(info.Province) + "\"";
+                    resultjson +=" , \"City\":\"" + JsonText(info.City) + "\"";
+                    resultjson +=" , \"Town\":\"" + JsonText(info.Town) + "\"";
+                    resultjson +=" , \"DetailAddress\":\"" + JsonText(info.DetailAddress) + "\"";
+                    resultjson +=" , \"ID\":\"" + JsonText(info.ID) + "\"";
+                    resultjson +=", \"ConsumerID\":\"" + JsonText(info.ConsumerID) + "\"";
+                    resultjson +=", \"ProvinceName\":\"" + JsonText(info.ProvinceName) + "\"";
+                    resultjson +=", \"CityName\":\"" + JsonText(info.CityName) + "\"";
+                    resultjson +=", \"TownName\":\"" + JsonText(info.TownName) + "\"";
+                    resultjson +=", \"Address\":\"" + JsonText(info.Address) + "\" },";
                 }
             }
             // Drops the comma after the last record. With no records "[" becomes "[]", so
@@ -56,6 +56,11 @@ namespace Bralera.Web.WebAPI.MallApi
             resultjson = resultjson.TrimEnd(new char[] { ',' })+"]";
             // "status":0 and "data":1 are sent even when no address matched.
             context.Response.Write("{\"data\":1,\"info\":\"ok\",\"status\":0,\"ExtraData\":" + resultjson + "}");
+        }
+
+        private static string JsonText(object value)
+        {
+            return HttpUtility.JavaScriptStringEncode(System.Convert.ToString(value) ?? "");
         }
 
     }
