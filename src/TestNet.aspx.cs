@@ -66,12 +66,12 @@ namespace Bralera.Web.WebAPI
                 dynamic maxCode = new sys_organizeService().GetDynamic(ParamQuery.Instance().Select("max(substring(organizecode,(" + (UperOrganize.Length + 1).ToString() + "),2)) as Num").From("sys_organize ").AndWhere("", "organizecode like '" + UperOrganize.Replace("'", "''") + "%'", Cp.SQL));
                 string parentcode = UperOrganize;
                 Models.sys_organize model = new sys_organizeService().GetModel(ParamQuery.Instance().Select("*").From("sys_organize ").AndWhere("OrganizeCode", UperOrganize));
-                if (Convert.ToInt32(model.OrganizeLevel) >= Convert.ToInt32(OrganizeLevel))
+                if (model != null && Convert.ToInt32(model.OrganizeLevel) >= Convert.ToInt32(OrganizeLevel))
                 {
                     string UperOrganizeCode = model.UperOrganize;
 
                     dynamic uperLevel = new sys_organizeService().GetDynamic(ParamQuery.Instance().Select("OrganizeLevel").From("sys_organize ").AndWhere("OrganizeCode", UperOrganizeCode));
-                    string OrganizeLevel1 = !string.IsNullOrEmpty(uperLevel.OrganizeLevel) ? uperLevel.OrganizeLevel : "01";
+                    string OrganizeLevel1 = uperLevel != null && !string.IsNullOrEmpty(uperLevel.OrganizeLevel) ? uperLevel.OrganizeLevel : "01";
                     if (uperLevel != null && Convert.ToInt32(OrganizeLevel1) >= Convert.ToInt32(OrganizeLevel))
                     {
                         parentcode = "";
@@ -124,34 +124,36 @@ namespace Bralera.Web.WebAPI
         public string Draw(string myorganizecode, string myorganizename, string tuiorganizename, string level, string headimgurl, string nickname)
         {
             string path = Server.MapPath("/MallApi/static/home/template.jpg");
-            Image fromImage = Image.FromFile(path);
             string path1 = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/" + myorganizecode + ".jpg");
-            Image qrImage = ApiUtils.ReduceImage(path1, 360, 360);
             headimgurl = "https://thirdwx.qlogo.cn/mmopen/vi_32/Q0j4TwGTfTLvDC4niccQ2ywph3bTJoLxicMmzaJeK3tMzD8F4Cq521Go0iaQFtcviade4bohbfuDNo1kxCqCDDOmqA/132";
-            Image image = ApiUtils.CircleImage(headimgurl, 100, 100);
-            using (Graphics g = Graphics.FromImage(fromImage))
+            using (Image fromImage = Image.FromFile(path))
+            using (Image qrImage = ApiUtils.ReduceImage(path1, 360, 360))
+            using (Image image = ApiUtils.CircleImage(headimgurl, 100, 100))
             {
+                using (Graphics g = Graphics.FromImage(fromImage))
+                using (Font font = new Font("Microsoft YaHei", 22, FontStyle.Regular))
+                using (Font font3 = new Font("Microsoft YaHei", 26, FontStyle.Regular))
+                using (SolidBrush white = new SolidBrush(Color.White))
+                using (SolidBrush blue = new SolidBrush(ColorTranslator.FromHtml("#24208b")))
+                {
 
-                g.DrawImage(qrImage, new Rectangle((fromImage.Width - qrImage.Width) - 195, (fromImage.Height - qrImage.Height) - 480, qrImage.Width, qrImage.Height), 0, 0, qrImage.Width, qrImage.Height, GraphicsUnit.Pixel);
+                    g.DrawImage(qrImage, new Rectangle((fromImage.Width - qrImage.Width) - 195, (fromImage.Height - qrImage.Height) - 480, qrImage.Width, qrImage.Height), 0, 0, qrImage.Width, qrImage.Height, GraphicsUnit.Pixel);
 
-                g.DrawImage(image, 330, 90, image.Width, image.Height);
-                Font font = new Font("Microsoft YaHei", 22, FontStyle.Regular);
-                g.DrawString(nickname, font, new SolidBrush(Color.White), 350, 210);
+                    g.DrawImage(image, 330, 90, image.Width, image.Height);
+                    g.DrawString(nickname, font, white, 350, 210);
 
-                Font font2 = new Font("Microsoft YaHei", 22, FontStyle.Regular);
-                g.DrawString(myorganizename, font2, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 290, 270);
+                    g.DrawString(myorganizename, font, blue, 290, 270);
 
 
-                Font font3 = new Font("Microsoft YaHei", 26, FontStyle.Regular);
-                g.DrawString("邀请您成为", font3, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 275, 370);
+                    g.DrawString("邀请您成为", font3, blue, 275, 370);
 
-                Font font4 = new Font("Microsoft YaHei", 26, FontStyle.Regular);
-                g.DrawString(tuiorganizename, font4, new SolidBrush(ColorTranslator.FromHtml("#24208b")), 290, 430);
+                    g.DrawString(tuiorganizename, font3, blue, 290, 430);
+                }
+
+                string path2 = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg");
+                fromImage.Save(path2, ImageFormat.Jpeg);
+                return path2;
             }
-
-            string path2 = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg");
-            fromImage.Save(path2, ImageFormat.Jpeg);
-            return path2;
         }
 
         private void HandleWorkOrder(JObject item)
