@@ -97,7 +97,7 @@ namespace Bralera.Web.WebAPI
                     new sys_organizeService().GetModel(
                         ParamQuery.Instance().Select("*").From("sys_organize ").AndWhere("OrganizeCode", UperOrganize), true);
 
-                if (Convert.ToInt32(organizeModel.OrganizeLevel) >= Convert.ToInt32(OrganizeLevel))
+                if (organizeModel != null && Convert.ToInt32(organizeModel.OrganizeLevel) >= Convert.ToInt32(OrganizeLevel))
                 {
                     string nUperOrganize = organizeModel.UperOrganize;
                     dynamic organizeLevel =
@@ -106,7 +106,7 @@ namespace Bralera.Web.WebAPI
                             .From("sys_organize ")
                             .AndWhere("OrganizeCode", nUperOrganize), true);
 
-                    string nLevel = !string.IsNullOrEmpty(organizeLevel.OrganizeLevel) ? organizeLevel.OrganizeLevel : "01";
+                    string nLevel = organizeLevel != null && !string.IsNullOrEmpty(organizeLevel.OrganizeLevel) ? organizeLevel.OrganizeLevel : "01";
 
                     if (organizeLevel != null && Convert.ToInt32(nLevel) >= Convert.ToInt32(OrganizeLevel))
                     {
@@ -172,40 +172,52 @@ namespace Bralera.Web.WebAPI
         {
             var TempFileName = Server.MapPath("/MallApi/static/home/template.jpg");
 
-            System.Drawing.Image TempImage = System.Drawing.Image.FromFile(TempFileName);
-
-            var fileName = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/" + myorganizecode + ".jpg");
-            //缩放二维码图片
-            System.Drawing.Image CodeImage = ApiUtils.ReduceImage(fileName, 360, 360);
-            //缩放头像图片
-            headimgurl = "https://thirdwx.qlogo.cn/mmopen/vi_32/Q0j4TwGTfTLvDC4niccQ2ywph3bTJoLxicMmzaJeK3tMzD8F4Cq521Go0iaQFtcviade4bohbfuDNo1kxCqCDDOmqA/132";
-            System.Drawing.Image avatarImage = ApiUtils.CircleImage(headimgurl, 100, 100);
-
-            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(TempImage))
+            using (System.Drawing.Image TempImage = System.Drawing.Image.FromFile(TempFileName))
             {
-                g.DrawImage(CodeImage, new System.Drawing.Rectangle(TempImage.Width - CodeImage.Width - 195, TempImage.Height - CodeImage.Height - 480, CodeImage.Width, CodeImage.Height), 0, 0, CodeImage.Width, CodeImage.Height, System.Drawing.GraphicsUnit.Pixel);
-                g.DrawImage(avatarImage, 330, 90, avatarImage.Width, avatarImage.Height);
+                var fileName = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/" + myorganizecode + ".jpg");
+                //缩放二维码图片
+                using (System.Drawing.Image CodeImage = ApiUtils.ReduceImage(fileName, 360, 360))
+                {
+                    //缩放头像图片
+                    headimgurl = "https://thirdwx.qlogo.cn/mmopen/vi_32/Q0j4TwGTfTLvDC4niccQ2ywph3bTJoLxicMmzaJeK3tMzD8F4Cq521Go0iaQFtcviade4bohbfuDNo1kxCqCDDOmqA/132";
+                    using (System.Drawing.Image avatarImage = ApiUtils.CircleImage(headimgurl, 100, 100))
+                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(TempImage))
+                    {
+                        g.DrawImage(CodeImage, new System.Drawing.Rectangle(TempImage.Width - CodeImage.Width - 195, TempImage.Height - CodeImage.Height - 480, CodeImage.Width, CodeImage.Height), 0, 0, CodeImage.Width, CodeImage.Height, System.Drawing.GraphicsUnit.Pixel);
+                        g.DrawImage(avatarImage, 330, 90, avatarImage.Width, avatarImage.Height);
 
-                //绘制昵称
-                System.Drawing.Font nameFont = new System.Drawing.Font("Microsoft YaHei", 22, System.Drawing.FontStyle.Regular);
-                g.DrawString(nickname, nameFont, new System.Drawing.SolidBrush(System.Drawing.Color.White), 350, 210);
+                        //绘制昵称
+                        using (System.Drawing.Font nameFont = new System.Drawing.Font("Microsoft YaHei", 22, System.Drawing.FontStyle.Regular))
+                        using (System.Drawing.SolidBrush nameBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White))
+                        {
+                            g.DrawString(nickname, nameFont, nameBrush, 350, 210);
+                        }
 
+                        using (System.Drawing.SolidBrush textBrush = new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml("#24208b")))
+                        {
+                            using (System.Drawing.Font cardnameFont = new System.Drawing.Font("Microsoft YaHei", 22, System.Drawing.FontStyle.Regular))
+                            {
+                                g.DrawString(myorganizename, cardnameFont, textBrush, 290, 270);
+                            }
 
-                System.Drawing.Font cardnameFont = new System.Drawing.Font("Microsoft YaHei", 22, System.Drawing.FontStyle.Regular);
-                g.DrawString(myorganizename, cardnameFont, new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml("#24208b")), 290, 270);
+                            using (System.Drawing.Font tempFont = new System.Drawing.Font("Microsoft YaHei", 26, System.Drawing.FontStyle.Regular))
+                            {
+                                g.DrawString("邀请您成为", tempFont, textBrush, 275, 370);
+                            }
 
+                            using (System.Drawing.Font tempFont2 = new System.Drawing.Font("Microsoft YaHei", 26, System.Drawing.FontStyle.Regular))
+                            {
+                                g.DrawString(tuiorganizename, tempFont2, textBrush, 290, 430);
+                            }
+                        }
+                    }
+                }
+                //保存文件
+                string FilePath = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg");
+                TempImage.Save(FilePath, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                System.Drawing.Font tempFont = new System.Drawing.Font("Microsoft YaHei", 26, System.Drawing.FontStyle.Regular);
-                g.DrawString("邀请您成为", tempFont, new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml("#24208b")), 275, 370);
-
-                System.Drawing.Font tempFont2 = new System.Drawing.Font("Microsoft YaHei", 26, System.Drawing.FontStyle.Regular);
-                g.DrawString(tuiorganizename, tempFont2, new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml("#24208b")), 290, 430);
+                return FilePath;
             }
-            //保存文件
-            string FilePath = Server.MapPath("/UploadImg/Agent/" + myorganizecode + "/" + level + "/poster_" + myorganizecode + ".jpg");
-            TempImage.Save(FilePath, System.Drawing.Imaging.ImageFormat.Jpeg);
-
-            return FilePath;
         }
 
         private void HandleWorkOrder(JObject item)
