@@ -496,7 +496,7 @@ namespace Bralera.Web.WebAPI.API
                             CityName = CityName,
                             TownName = TownName,
                             Street = Street,
-                            DetailAddress = "",
+                            DetailAddress = DetailAddress ?? "",
                             WorkerCode = user.WorkerCode,
                             CreatePerson = user.WorkerName,
                             CreateDate = DateTime.Now,
@@ -531,7 +531,7 @@ namespace Bralera.Web.WebAPI.API
                             CityName = CityName,
                             TownName = TownName,
                             Street = Street,
-                            DetailAddress = "",
+                            DetailAddress = DetailAddress ?? "",
                             WorkerCode = user.WorkerCode,
                             CreatePerson = user.WorkerName,
                             CreateDate = DateTime.Now,
@@ -543,7 +543,7 @@ namespace Bralera.Web.WebAPI.API
                     else
                     {
                         var add = ApiUtils.GetAddressByLngLat(Lng, Lat);
-                        if (prevModel.DetailAddress == add || (Speed != "0" && disTime > Convert.ToDouble(Speed) * 10))
+                        if (prevModel.DetailAddress == add || (!string.IsNullOrEmpty(Speed) && Speed != "0" && disTime > Convert.ToDouble(Speed) * 10))
                         {
                             var value = 0;
                             if (minutes != 0 && minutes >= 15)
@@ -575,7 +575,7 @@ namespace Bralera.Web.WebAPI.API
                                 CityName = CityName,
                                 TownName = TownName,
                                 Street = Street,
-                                DetailAddress = "",
+                                DetailAddress = DetailAddress ?? "",
                                 WorkerCode = user.WorkerCode,
                                 CreatePerson = user.WorkerName,
                                 CreateDate = DateTime.Now,
@@ -605,7 +605,7 @@ namespace Bralera.Web.WebAPI.API
                             CityName = CityName,
                             TownName = TownName,
                             Street = Street,
-                            DetailAddress = "",
+                            DetailAddress = DetailAddress ?? "",
                             WorkerCode = user.WorkerCode,
                             CreatePerson = user.WorkerName,
                             CreateDate = DateTime.Now,
