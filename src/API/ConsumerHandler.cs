@@ -534,18 +534,18 @@ namespace Bralera.Web.WebAPI.API
                         int sunday = 7 - WeekNow2;
                         string MondayFd = datetime.AddDays(sunday).ToString("yyyy-MM-dd");
                         DateTime MondayF = Convert.ToDateTime(MondayFd);
-                        dynamicObj.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate <= '{1}')", MondayS, MondayF), Cp.SQL);
-                        param.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate <= '{1}')", MondayS, MondayF), Cp.SQL);
+                        dynamicObj.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate < '{1}')", MondayS, MondayF.AddDays(1)), Cp.SQL);
+                        param.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate < '{1}')", MondayS, MondayF.AddDays(1)), Cp.SQL);
                     }
 
                     if (TaskInfo == "2")//本月待办
                     {
-                        DateTime NetMMonth = datetime.AddDays(1 - datetime.Day);
-                        DateTime NetMMonth2 = datetime.AddDays(1 - datetime.Day);
+                        DateTime NetMMonth = datetime.Date.AddDays(1 - datetime.Day);
+                        DateTime NetMMonth2 = datetime.Date.AddDays(1 - datetime.Day);
                         NetMMonth2 = NetMMonth2.AddMonths(1);
                         DateTime NetMMonth3 = NetMMonth2.AddDays(-1);
-                        dynamicObj.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate <= '{1}')", NetMMonth, NetMMonth3), Cp.SQL);
-                        param.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate <= '{1}')", NetMMonth, NetMMonth3), Cp.SQL);
+                        dynamicObj.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate < '{1}')", NetMMonth, NetMMonth3.AddDays(1)), Cp.SQL);
+                        param.AndWhere("", string.Format(" a.[ConsumerID] in (SELECT [ConsumerID] FROM [gc_InterestedFollow] where NextFollowDate >= '{0}' and NextFollowDate < '{1}')", NetMMonth, NetMMonth3.AddDays(1)), Cp.SQL);
                     }
                 }
 
