@@ -23,7 +23,7 @@ namespace Bralera.Web.WebAPI.API
                 String WorkOrderId = context.Request["WorkOrderID"];
                 String remark = context.Request["Remark"];
                 string result = Bralera.Utils.WebRequestHelper.PostData("AppointDate=" + Appoint
-                    + "&TimeSlot=" + Slot + "&WorkOrderID=" + WorkOrderId + "&Remark=" + remark
+                    + "&TimeSlot=" + Slot + "&WorkOrderID=" + WorkOrderId + "&Remark=" + HttpUtility.UrlEncode(remark)
                     + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(result);
             }

@@ -259,7 +259,7 @@ namespace Bralera.Web.WebAPI.API
             //同步暂停工单状态
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                var res = WebRequestHelper.PostData("WorkOrderID=" + context.Request["WorkOrderID"] + "&Reason=" + context.Request["Reason"] + "&Remark=" + context.Request["Remark"]
+                var res = WebRequestHelper.PostData("WorkOrderID=" + context.Request["WorkOrderID"] + "&Reason=" + HttpUtility.UrlEncode(context.Request["Reason"]) + "&Remark=" + HttpUtility.UrlEncode(context.Request["Remark"])
                 + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(res);
             }

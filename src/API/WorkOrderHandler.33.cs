@@ -40,7 +40,7 @@ namespace Bralera.Web.WebAPI.API
             string netPort = this.GetUseNetPort("UseNetPort");
             if (netPort == "1")
             {
-                string str = WebRequestHelper.PostData("OrderList=" + orderList + "&UsePackage=" + UsePackage + "&UserSign=" + UserSign + "&WorkOrderID=" + WorkOrderID + "&PayBillNo=" + PayBillNo + "&PayType=" + PayType + "&UserRate=" + UserRate + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], this.GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
+                string str = WebRequestHelper.PostData("OrderList=" + HttpUtility.UrlEncode(orderList) + "&UsePackage=" + UsePackage + "&UserSign=" + HttpUtility.UrlEncode(UserSign) + "&WorkOrderID=" + WorkOrderID + "&PayBillNo=" + PayBillNo + "&PayType=" + PayType + "&UserRate=" + UserRate + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], this.GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(str);
             }
             else

@@ -93,7 +93,7 @@ namespace Bralera.Web.WebAPI.API
             // are passed on.
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string con = WebRequestHelper.GetData("keywords=" + context.Request["keywords"]
+                string con = WebRequestHelper.GetData("keywords=" + HttpUtility.UrlEncode(context.Request["keywords"])
                          + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(con);
             }
@@ -161,7 +161,7 @@ namespace Bralera.Web.WebAPI.API
             }
             if (GetUseNetPort("UseNetPort") == "1")
             {
-                string con = WebRequestHelper.GetData("keywords=" + context.Request["keywords"]
+                string con = WebRequestHelper.GetData("keywords=" + HttpUtility.UrlEncode(context.Request["keywords"])
                     + "&token=" + context.Request["token"] + "&api=" + context.Request["api"], GetUseNetPort("InternatAddress") + "/MicroAPI/WorkOrderHandler.ashx");
                 context.Response.Write(con);
             }
