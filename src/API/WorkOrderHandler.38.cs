@@ -1,7 +1,0 @@
-
-namespace Bralera.Web.WebAPI.API
-{
-    public partial class WorkOrderHandler : BaseHandler
-    {
-    }
-}
