@@ -87,7 +87,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     var consumptioAmount = settingList.Where(p => p.SettingCode == "ConsumptionMoney").ToList()[0].SettingValue;//每消费多少元得一积分
                     var satisfactionCondition = settingList.Where(p => p.SettingCode == "SatisfactionCondition").ToList()[0].SettingValue;//可抵扣的条件
 
-                    var ruleInfo = new cc<string, string, string>(rule,
+                    var ruleInfo = new IntegralRuleInfo(rule,
                         "",
                         "每消费" + consumptioAmount + "元获得1积分，每" + integral.ToString() +
                                                "积分抵扣现金1元，当单次滤芯费用超过" + satisfactionCondition + "元时，可以使用积分进行支付金额抵扣。");
@@ -102,13 +102,13 @@ namespace Bralera.Web.WebAPI.MallApi
     }
 }
 
-public class cc<one, two, three>
+public class IntegralRuleInfo
 {
-    public one Source { get; set; }
-    public two ImageUrl { get; set; }
-    public three content { get; set; }
+    public string Source { get; set; }
+    public string ImageUrl { get; set; }
+    public string content { get; set; }
 
-    public cc(one Source, two ImageUrl, three content)
+    public IntegralRuleInfo(string Source, string ImageUrl, string content)
     {
         this.Source = Source;
         this.ImageUrl = ImageUrl;
