@@ -2,6 +2,7 @@ using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
 using Bralera.Web.WebAPI.API;
+using System;
 using System.Collections.Generic;
 using System.Web;
 
@@ -127,7 +128,7 @@ namespace Bralera.Web.WebAPI.MallApi
             // If no bonus calculation notice is found, an empty string is returned in its place.
             object str = notice==null? "":notice.Content;
 
-            z<object, object, int> result = new z<object, object, int>(str, data.rows, pageCount);
+            Tuple<object, object, int> result = new Tuple<object, object, int>(str, data.rows, pageCount);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(result), "操作成功", context);
         }
     }

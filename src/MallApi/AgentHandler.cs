@@ -572,7 +572,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var end = context.Request["end"];
             var online = new sys_organizeService().GetUserOnLine(workerCode, date);
             var Offline = new sys_organizeService().GetUserOffLine(workerCode, date);
-            r<List<object>,int,List<object>,int> result = new r<List<object>, int, List<object>, int>(online, online.Count, Offline, Offline.Count);
+            Tuple<List<object>, int, List<object>, int> result = new Tuple<List<object>, int, List<object>, int>(online, online.Count, Offline, Offline.Count);
             APIUtility.AjaxSuccess(Newtonsoft.Json.JsonConvert.SerializeObject(result), "操作成功", context);
         }
         protected void GetPayType(HttpContext context)
