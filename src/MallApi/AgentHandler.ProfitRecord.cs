@@ -128,8 +128,7 @@ namespace Bralera.Web.WebAPI.MallApi
             // If no bonus calculation notice is found, an empty string is returned in its place.
             object str = notice==null? "":notice.Content;
 
-            Tuple<object, object, int> result = new Tuple<object, object, int>(str, data.rows, pageCount);
-            APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(result), "操作成功", context);
+            APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new Tuple<object, object, int>(str, data.rows, pageCount)), "操作成功", context);
         }
     }
 }

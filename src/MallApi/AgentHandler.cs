@@ -572,8 +572,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var end = context.Request["end"];
             var online = new sys_organizeService().GetUserOnLine(workerCode, date);
             var Offline = new sys_organizeService().GetUserOffLine(workerCode, date);
-            Tuple<List<object>, int, List<object>, int> result = new Tuple<List<object>, int, List<object>, int>(online, online.Count, Offline, Offline.Count);
-            APIUtility.AjaxSuccess(Newtonsoft.Json.JsonConvert.SerializeObject(result), "操作成功", context);
+            APIUtility.AjaxSuccess(Newtonsoft.Json.JsonConvert.SerializeObject(new Tuple<List<object>, int, List<object>, int>(online, online.Count, Offline, Offline.Count)), "操作成功", context);
         }
         protected void GetPayType(HttpContext context)
         {

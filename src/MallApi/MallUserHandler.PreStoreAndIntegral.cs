@@ -87,12 +87,11 @@ namespace Bralera.Web.WebAPI.MallApi
                     var consumptioAmount = settingList.Where(p => p.SettingCode == "ConsumptionMoney").ToList()[0].SettingValue;//每消费多少元得一积分
                     var satisfactionCondition = settingList.Where(p => p.SettingCode == "SatisfactionCondition").ToList()[0].SettingValue;//可抵扣的条件
 
-                    var ruleInfo = new IntegralRuleInfo(rule,
+                    APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(
+                        new IntegralRuleInfo(rule,
                         "",
                         "每消费" + consumptioAmount + "元获得1积分，每" + integral.ToString() +
-                                               "积分抵扣现金1元，当单次滤芯费用超过" + satisfactionCondition + "元时，可以使用积分进行支付金额抵扣。");
-                    APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(
-                        ruleInfo), 
+                                               "积分抵扣现金1元，当单次滤芯费用超过" + satisfactionCondition + "元时，可以使用积分进行支付金额抵扣。")), 
                         "操作成功", context);
                 }
             }
