@@ -15,52 +15,52 @@ namespace Bralera.Web.WebAPI.MallApi
 			if (!string.IsNullOrEmpty(context.Request["code"]))
 			{
 				string msg = string.Empty;
-				string cont = string.Empty;
-				string cont2 = string.Empty;
-				string cont3 = string.Empty;
-				string openid = string.Empty;
+				string answer = string.Empty;
+				string errcode = string.Empty;
+				string errmsg = string.Empty;
+				string unionId = string.Empty;
 				string merchantid = context.Request["APPID"];
-				string text = "";
-				dynamic permanent = new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", merchantid, null, new object[0]), true);
+				string secretKey = "";
+				dynamic appSettings = new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", merchantid, null, new object[0]), true);
 				
-				if (permanent != null)
+				if (appSettings != null)
 				{
-					text = permanent.MerchantSecretKey;
+					secretKey = appSettings.MerchantSecretKey;
 				}
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(secretKey))
 				{
-					dynamic val5 = ApiUtils.GetMoreOpenIdAgentWxAppByCode(context.Request["code"], ref msg);
-					new app_error_logService().Insert(ParamInsert.Instance().Column("stacktrace", context.Request["code"]).Column("errortime", DateTime.Now).Column("errormessage", JsonAllStringConvert.SerializeObject(val5)));
+					dynamic session = ApiUtils.GetMoreOpenIdAgentWxAppByCode(context.Request["code"], ref msg);
+					new app_error_logService().Insert(ParamInsert.Instance().Column("stacktrace", context.Request["code"]).Column("errortime", DateTime.Now).Column("errormessage", JsonAllStringConvert.SerializeObject(session)));
 					string userOpenId = "";
 					string sessionKey = "";
-					if (val5["openid"] != null)
+					if (session["openid"] != null)
 					{
-						userOpenId = val5["openid"].ToString();
+						userOpenId = session["openid"].ToString();
 					}
-					if (val5["session_key"] != null)
+					if (session["session_key"] != null)
 					{
-						sessionKey = val5["session_key"].ToString();
+						sessionKey = session["session_key"].ToString();
 					}
-					if (val5["unionid"] != null)
+					if (session["unionid"] != null)
 					{
-						openid = val5["unionid"].ToString();
+						unionId = session["unionid"].ToString();
 					}
 					APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new
                     {
                         openid = userOpenId,
                         session_key = sessionKey,
-                        unionid = openid,
+                        unionid = unionId,
                     }), "操作成功", context);
 				}
 				else
 				{
-					string val6 = ApiUtils.GetOpenIdInIOTWxAppByCode(context.Request["code"], merchantid, text, ref msg, ref cont, ref cont2, ref cont3, ref openid);
-					new app_error_logService().Insert(ParamInsert.Instance().Column("errortime", DateTime.Now).Column("errormessage", "cont1=" + cont + ",cont2=" + cont2 + ",cont3=" + cont3).Column("targetpage", "openID"));
+					string openId = ApiUtils.GetOpenIdInIOTWxAppByCode(context.Request["code"], merchantid, secretKey, ref msg, ref answer, ref errcode, ref errmsg, ref unionId);
+					new app_error_logService().Insert(ParamInsert.Instance().Column("errortime", DateTime.Now).Column("errormessage", "cont1=" + answer + ",cont2=" + errcode + ",cont3=" + errmsg).Column("targetpage", "openID"));
 					APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(new
                     {
-                        openid = val6,
-                        session_key = cont,
-                        unionid = openid,
+                        openid = openId,
+                        session_key = answer,
+                        unionid = unionId,
                     }), "操作成功", context);
 				}
 			}
