@@ -21,7 +21,7 @@ namespace Bralera.Web.WebAPI.MallApi
 				string unionId = string.Empty;
 				string merchantid = context.Request["APPID"];
 				string secretKey = "";
-				dynamic appSettings = new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", merchantid, null, new object[0]), true);
+				dynamic appSettings = new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", merchantid), true);
 				
 				if (appSettings != null)
 				{
