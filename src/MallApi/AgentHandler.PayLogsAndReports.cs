@@ -21,17 +21,17 @@ namespace Bralera.Web.WebAPI.MallApi
         {
             int result = 0;
             var json = getJson(context);
-            JObject jsonain = (JObject)JsonConvert.DeserializeObject(json);
-            if (jsonain["payLogBillNo"] == null || jsonain["payLogBillNo"].ToString() == "")
+            JObject body = (JObject)JsonConvert.DeserializeObject(json);
+            if (body["payLogBillNo"] == null || body["payLogBillNo"].ToString() == "")
             {
                 APIUtility.AjaxFail("0", "收款单号不能为空!", HttpStatusCode.MethodNotAllowed, context);
                 return;
             }
-            var PayLogBillNo = jsonain["payLogBillNo"].ToString();
+            var PayLogBillNo = body["payLogBillNo"].ToString();
             var Remark = "";
-            if (jsonain["remark"] != null)
+            if (body["remark"] != null)
             {
-                Remark = jsonain["remark"].ToString();
+                Remark = body["remark"].ToString();
             }
             gc_RetailsalesPayLogService service = new gc_RetailsalesPayLogService();
             result = service.RetailsalesPayLogReFoundNew(PayLogBillNo, Remark, user.WorkerCode, "");
@@ -55,13 +55,13 @@ namespace Bralera.Web.WebAPI.MallApi
         public void DeleteRetailsalesPayLog(SecureWorker user, HttpContext context)
         {
             var json = getJson(context);
-            JObject jsonain = (JObject)JsonConvert.DeserializeObject(json);
-            if (jsonain["payLogBillNo"] == null || jsonain["payLogBillNo"].ToString() == "")
+            JObject body = (JObject)JsonConvert.DeserializeObject(json);
+            if (body["payLogBillNo"] == null || body["payLogBillNo"].ToString() == "")
             {
                 APIUtility.AjaxFail("0", "收款单号不能为空!", HttpStatusCode.MethodNotAllowed, context);
                 return;
             }
-            var PayLogBillNo = jsonain["payLogBillNo"].ToString();
+            var PayLogBillNo = body["payLogBillNo"].ToString();
             gc_RetailsalesPayLogService service = new gc_RetailsalesPayLogService();
             string state = service.GetField<string>(ParamQuery.Instance().Select("Status").AndWhere("PayLogBillNo", PayLogBillNo));
             if (state != "0")

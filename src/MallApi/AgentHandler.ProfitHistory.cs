@@ -18,7 +18,7 @@ namespace Bralera.Web.WebAPI.MallApi
             var Myuser = new sys_userService().GetModel(ParamQuery.Instance().Select("OrganizeCode").AndWhere("UserCode", Secureuser.WorkerCode).AndWhere("IsEnable", 1), true);
             string MyOrganizeCode = Myuser.OrganizeCode;
             string ButtonType = context.Request["ButtonType"];//1未提现 2已提现
-            var sacserveer = new sms_AgentCommissionService();
+            var commissionService = new sms_AgentCommissionService();
             var param = new ParamQuery();
             // LowerOrganizeName starts as an empty string so every row carries the field, even
             // when no lookup runs or the lookup finds nothing.
@@ -38,7 +38,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 param.AndWhere("WithDrawMoneyState", "1,2", Cp.In);//已提现
             }
 
-            var listTypes = sacserveer.GetDynamicList(param);
+            var listTypes = commissionService.GetDynamicList(param);
             // Each row costs one extra query when CommissionType is 01, 02 or 03, so a list of n
             // such rows makes n+1 round trips.
             foreach (dynamic item in listTypes)//定义列表转换
@@ -64,7 +64,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     param = new ParamQuery();
                     param.Select("OrganizeName").From("psi_Transfersapply").AndWhere("BillNO", item.SaleOrderBillNo);
 
-                    var LowerOrganizeName = sacserveer.GetField<string>(param);
+                    var LowerOrganizeName = commissionService.GetField<string>(param);
                     if (!string.IsNullOrEmpty(LowerOrganizeName))
                         item.LowerOrganizeName = LowerOrganizeName;
                 }
@@ -74,7 +74,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     param = new ParamQuery();
                     param.Select("OrganizeName").From("psi_retailsales").AndWhere("BillNO", item.SaleOrderBillNo);
 
-                    var LowerOrganizeName = sacserveer.GetField<string>(param);
+                    var LowerOrganizeName = commissionService.GetField<string>(param);
                     if (!string.IsNullOrEmpty(LowerOrganizeName))
                         item.LowerOrganizeName = LowerOrganizeName;
                 }
@@ -86,7 +86,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     // number, so it is matched against sys_organize.OrganizeCode.
                     param.Select("OrganizeName").From("sys_organize").AndWhere("OrganizeCode", item.SaleOrderBillNo);
 
-                    var LowerOrganizeName = sacserveer.GetField<string>(param);
+                    var LowerOrganizeName = commissionService.GetField<string>(param);
                     if (!string.IsNullOrEmpty(LowerOrganizeName))
                         item.LowerOrganizeName = LowerOrganizeName;
                 }

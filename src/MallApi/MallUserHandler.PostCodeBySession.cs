@@ -57,19 +57,19 @@ namespace Bralera.Web.WebAPI.MallApi
                                })
                                )
                    );
-                string openidyyy = "";
-                string session_key_ss = "";
+                string openId = "";
+                string sessionKey = "";
                 string unionid = "";
                 if (myobj != null)
                 {
                     if (myobj["openid"] != null)
                     {
-                        openidyyy = myobj["openid"].ToString();
+                        openId = myobj["openid"].ToString();
                     }
 
                     if (myobj["session_key"] != null)
                     {
-                        session_key_ss = myobj["session_key"].ToString();
+                        sessionKey = myobj["session_key"].ToString();
                     }
                     if (myobj["unionid"] != null)
                     {
@@ -80,8 +80,8 @@ namespace Bralera.Web.WebAPI.MallApi
                          AjaxSuccess(JsonAllStringConvert.
                          SerializeObject(new
                          {
-                             openid = openidyyy,
-                             session_key = session_key_ss,
+                             openid = openId,
+                             session_key = sessionKey,
                              unionid = unionid
                          }  
                          ), "操作成功", context);
