@@ -59,7 +59,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         return;
                     }
                     int addressId = 0;
-                    sms_Consumer consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("ConsumerID").From("sms_Consumer").AndWhere("ConsumerID", consumerId, new Func<WhereData, string>(Cp.Equal)), true);
+                    sms_Consumer consumer = new sms_ConsumerService().GetModel(ParamQuery.Instance().Select("ConsumerID").From("sms_Consumer").AndWhere("ConsumerID", consumerId, Cp.Equal), true);
                     if (consumer != null && !string.IsNullOrEmpty(consumer.ConsumerID))
                     {
                         new sms_ConsumerService().Update(ParamUpdate.Instance().Column("Name", name).Column("InterestedDegree", interestedDegree).Column("InterestedCategoriesCode", interestedCategoriesCode).Column("InterestedCategoriesText", interestedCategoriesText).AndWhere("ConsumerID", consumerId));

@@ -41,8 +41,8 @@ namespace Bralera.Web.WebAPI.MallApi
             else
             {
                 string XiaJiStr = new sys_userService().GetXiaJiSaler(user.WorkerCode, true);
-                query.Select("isnull(A.AuditPerson, '') AuditPerson, isnull(A.AuditDate, '') AuditDate,isnull(A.AuditState, '') AuditState ,isnull(A.AuditReason, '') AuditReason ,C.BusinessManName,A.ContractPic,A.ContractMoney,A.PayMoney,A.NotPayMoney,A.AddOtherMoney,A.BillNo,A.CreateDate,A.PayProgess,C.DetailAddress,B.Name as ClientName,B.Mobile as ClientMobile").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", string.Format("A.DoPerson in ({0})", XiaJiStr), new Func<WhereData, string>(Cp.SQL)).OrderBy("A.CreateDate desc");
-                query2.Select("sum(A.ContractMoney) as ContractMoney,sum(A.PayMoney) as PayMoney,sum(A.NotPayMoney) as NotPayMoney,sum(A.AddOtherMoney) as AddOtherMoney").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", string.Format("A.DoPerson in ({0})", XiaJiStr), new Func<WhereData, string>(Cp.SQL));
+                query.Select("isnull(A.AuditPerson, '') AuditPerson, isnull(A.AuditDate, '') AuditDate,isnull(A.AuditState, '') AuditState ,isnull(A.AuditReason, '') AuditReason ,C.BusinessManName,A.ContractPic,A.ContractMoney,A.PayMoney,A.NotPayMoney,A.AddOtherMoney,A.BillNo,A.CreateDate,A.PayProgess,C.DetailAddress,B.Name as ClientName,B.Mobile as ClientMobile").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", string.Format("A.DoPerson in ({0})", XiaJiStr), Cp.SQL).OrderBy("A.CreateDate desc");
+                query2.Select("sum(A.ContractMoney) as ContractMoney,sum(A.PayMoney) as PayMoney,sum(A.NotPayMoney) as NotPayMoney,sum(A.AddOtherMoney) as AddOtherMoney").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", string.Format("A.DoPerson in ({0})", XiaJiStr), Cp.SQL);
             }
             if (!string.IsNullOrEmpty(sDate))
             {
@@ -50,18 +50,18 @@ namespace Bralera.Web.WebAPI.MallApi
                 {
                     if (sDate == "0")
                     {
-                        query.AndWhere("", " datediff(Month,A.CreateDate,getdate())=0 ", new Func<WhereData, string>(Cp.SQL));
-                        query2.AndWhere("", " datediff(Month,A.CreateDate,getdate())=0 ", new Func<WhereData, string>(Cp.SQL));
+                        query.AndWhere("", " datediff(Month,A.CreateDate,getdate())=0 ", Cp.SQL);
+                        query2.AndWhere("", " datediff(Month,A.CreateDate,getdate())=0 ", Cp.SQL);
                     }
                     if (sDate == "1")
                     {
-                        query.AndWhere("", " datediff(qq,A.CreateDate,getdate())=0  ", new Func<WhereData, string>(Cp.SQL));
-                        query2.AndWhere("", " datediff(qq,A.CreateDate,getdate())=0  ", new Func<WhereData, string>(Cp.SQL));
+                        query.AndWhere("", " datediff(qq,A.CreateDate,getdate())=0  ", Cp.SQL);
+                        query2.AndWhere("", " datediff(qq,A.CreateDate,getdate())=0  ", Cp.SQL);
                     }
                     if (sDate == "2")
                     {
-                        query.AndWhere("", " DATEDIFF(YEAR, A.CreateDate,getdate())= 0 ", new Func<WhereData, string>(Cp.SQL));
-                        query2.AndWhere("", " DATEDIFF(YEAR, A.CreateDate,getdate())= 0 ", new Func<WhereData, string>(Cp.SQL));
+                        query.AndWhere("", " DATEDIFF(YEAR, A.CreateDate,getdate())= 0 ", Cp.SQL);
+                        query2.AndWhere("", " DATEDIFF(YEAR, A.CreateDate,getdate())= 0 ", Cp.SQL);
                     }
                 }
             }
@@ -70,19 +70,19 @@ namespace Bralera.Web.WebAPI.MallApi
             if (!string.IsNullOrEmpty(context.Request["StartTime"]))
             {
                 startDate = new DateTime?(Convert.ToDateTime(context.Request["StartTime"].ToString().Trim()));
-                query.AndWhere("", "A.CreateDate>='" + startDate + "' ", new Func<WhereData, string>(Cp.SQL));
-                query2.AndWhere("", "A.CreateDate>='" + startDate + "' ", new Func<WhereData, string>(Cp.SQL));
+                query.AndWhere("", "A.CreateDate>='" + startDate + "' ", Cp.SQL);
+                query2.AndWhere("", "A.CreateDate>='" + startDate + "' ", Cp.SQL);
             }
             if (!string.IsNullOrEmpty(context.Request["EndTime"]))
             {
                 endDate = new DateTime?(Convert.ToDateTime(context.Request["EndTime"].ToString().Trim()));
-                query.AndWhere("", "A.CreateDate<='" + endDate + "' ", new Func<WhereData, string>(Cp.SQL));
-                query2.AndWhere("", "A.CreateDate<='" + endDate + "' ", new Func<WhereData, string>(Cp.SQL));
+                query.AndWhere("", "A.CreateDate<='" + endDate + "' ", Cp.SQL);
+                query2.AndWhere("", "A.CreateDate<='" + endDate + "' ", Cp.SQL);
             }
            if (!string.IsNullOrEmpty(Organize))
             {
-                query.AndWhere("a.Organize", Organize, new Func<WhereData, string>(Cp.StartWith));
-                query2.AndWhere("a.Organize", Organize, new Func<WhereData, string>(Cp.StartWith));
+                query.AndWhere("a.Organize", Organize, Cp.StartWith);
+                query2.AndWhere("a.Organize", Organize, Cp.StartWith);
             }
 
             if (!string.IsNullOrEmpty(payStatus))
@@ -97,8 +97,8 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             if (!string.IsNullOrEmpty(context.Request["KeyWord"]))
             {
-                query.AndWhere("", string.Format("(B.Mobile like '%{0}%' or B.Name like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", context.Request["KeyWord"].Trim().Replace("'", "''")), new Func<WhereData, string>(Cp.SQL));
-                query2.AndWhere("", string.Format("(B.Mobile like '%{0}%' or B.Name like '%{0}%' or B.Tel like '%{0}%'  or C.DetailAddress like '%{0}%')", context.Request["KeyWord"].Trim().Replace("'", "''")), new Func<WhereData, string>(Cp.SQL));
+                query.AndWhere("", string.Format("(B.Mobile like '%{0}%' or B.Name like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", context.Request["KeyWord"].Trim().Replace("'", "''")), Cp.SQL);
+                query2.AndWhere("", string.Format("(B.Mobile like '%{0}%' or B.Name like '%{0}%' or B.Tel like '%{0}%'  or C.DetailAddress like '%{0}%')", context.Request["KeyWord"].Trim().Replace("'", "''")), Cp.SQL);
             }
             var dynamic = new gc_RetailsalesService().GetDynamic(query2, true);
             if (dynamic != null)
@@ -149,7 +149,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     var wxrepairmodel = new sms_WXRepairService().GetModel(ParamQuery.Instance()
                         .Select("RepairOrder")
                         .From("sms_WXRepair")
-                        .AndWhere("BillNo", BillNo).AndWhere("ServiceStatus", "2", new Func<WhereData, string>(Cp.NotEqual)), true
+                        .AndWhere("BillNo", BillNo).AndWhere("ServiceStatus", "2", Cp.NotEqual), true
                 );
                     if (wxrepairmodel != null)
                     {
