@@ -33,7 +33,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 // The CodeType condition on B also drops messages without a matching code row,
                 // despite the left join.
                 var para = ParamQuery.Instance()
-                    .Select(string.Format("A.*,B.text as MessageType"))
+                    .Select("A.*,B.text as MessageType")
                     .From(" sys_WebMessage A left join sys_code B on a.ordertype=b.value ")
 
                     .AndWhere("B.CodeType", "AgentMessageType")
