@@ -29,7 +29,7 @@ public partial class DeviceHandler : global::Bralera.Web.WebAPI.API.MallBaseHand
 			return;
 		}
 		var filterInfoByCode = new global::Bralera.Models.sms_DeviceSearchService().GetFilterInfoByCode(materialCode, deviceNo);
-		global::Bralera.Utils.APIUtility.AjaxSuccess(global::Bralera.Utils.JsonAllStringConvert.SerializeObject((object)filterInfoByCode), "操作成功", context);
+		global::Bralera.Utils.APIUtility.AjaxSuccess(global::Bralera.Utils.JsonAllStringConvert.SerializeObject(filterInfoByCode), "操作成功", context);
 	}
 
 	/// <summary>
