@@ -49,8 +49,7 @@ public partial class DeviceHandler : global::Bralera.Web.WebAPI.API.MallBaseHand
 			return;
 		}
 		var recordService = new global::Bralera.Models.sms_DeviceRecordService();
-		var action = "App.Device_DeviceCmd.GetLatestData";
-		var foreignDeviceInfo = recordService.GetForeignDeviceInfo(action, netDeviceId);
+		var foreignDeviceInfo = recordService.GetForeignDeviceInfo("App.Device_DeviceCmd.GetLatestData", netDeviceId);
 		// A null result means the remote lookup found no matching device, which is reported as a
 		// failure instead of defaults.
 		if (foreignDeviceInfo == null) {
@@ -77,7 +76,7 @@ public partial class DeviceHandler : global::Bralera.Web.WebAPI.API.MallBaseHand
 		string remainFlow = data.dRemainFlow;
 		// Traffic is saved to every record with this NetDeviceID before replying; the row count is
 		// not checked, so no match still returns success.
-		int updated = new global::Bralera.Models.sms_DeviceRecordService().Update(global::Bralera.Core.ParamUpdate.Instance().Column("UsedFlow", usedFlow).Column("RemainFlow", remainFlow)
+		new global::Bralera.Models.sms_DeviceRecordService().Update(global::Bralera.Core.ParamUpdate.Instance().Column("UsedFlow", usedFlow).Column("RemainFlow", remainFlow)
 			.AndWhere("NetDeviceID", netDeviceId));
 		global::Bralera.Utils.APIUtility.AjaxSuccess(global::Bralera.Utils.JsonAllStringConvert.SerializeObject(new {
 			dCurrentCookFlowToday = cookFlowToday,
