@@ -121,7 +121,7 @@ select UsedType from sms_material where UsedBrand='{0}' and EquipmentType='618' 
             // One extra query runs per device type to collect its distinct non-empty models.
             foreach (var item in dictype)
             { 
-                var data = matservice.GetDynamicList(ParamQuery.Instance().Select("model").AndWhere("UsedBrand", UsedBrand).AndWhere("EquipmentType", "618").
+                var data = matservice.GetDynamicList(ParamQuery.Instance().Select("model").AndWhere("UsedBrand", UsedBrand).AndWhere("EquipmentType", sms_materialService.Device).
                     AndWhere("124", "model is not null and model!=''", Cp.SQL).AndWhere("UsedType", item.UsedTypeCode.ToString()).GroupBy("model"));
                 // Each entry pairs a type code and name with its list of models under "text".
                 typedic.Add(new { id = item.UsedTypeCode, name = item.UsedTypeName, text = data });
