@@ -43,7 +43,7 @@ namespace Bralera.Web.WebAPI.API
 
                 //无序三电订单统计
 
-                Bralera.Core.ParamQuery paramairs = ParamQuery.Instance().Select("count(*)")
+                Bralera.Core.ParamQuery airConditioningInstallationQuery = ParamQuery.Instance().Select("count(*)")
       .From("sms_WorkOrder a left join sms_Consumer b on a.consumerid=b.consumerid left join sms_ConsumerAddress c on a.consumeraddressid=c.id")
       .AndWhere("a.ServiceType", WOrkServiceType.AirConditioningInstallation)
       .AndWhere("a.ReceivePoint", branchSite)
@@ -57,20 +57,20 @@ namespace Bralera.Web.WebAPI.API
                 }
                 if (!string.IsNullOrEmpty(keywords))
                 {
-                    paramairs.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
+                    airConditioningInstallationQuery.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
                 }
 
-                int airnum = sms_WorkOrderService.GetField<int>(paramairs);
+                int airConditioningInstallationCount = sms_WorkOrderService.GetField<int>(airConditioningInstallationQuery);
 
-                dic.Add(((int)WOrkServiceType.AirConditioningInstallation).ToString(), airnum);//空调移机
-
-
+                dic.Add(((int)WOrkServiceType.AirConditioningInstallation).ToString(), airConditioningInstallationCount);//空调移机
 
 
 
 
 
-                Bralera.Core.ParamQuery tdairs = ParamQuery.Instance().Select("count(*)")
+
+
+                Bralera.Core.ParamQuery airConditioningOtherRepairQuery = ParamQuery.Instance().Select("count(*)")
     .From("sms_WorkOrder a left join sms_Consumer b on a.consumerid=b.consumerid left join sms_ConsumerAddress c on a.consumeraddressid=c.id")
     .AndWhere("a.ServiceType", WOrkServiceType.AirConditioningOtherRepair)
     .AndWhere("a.ReceivePoint", branchSite)
@@ -79,18 +79,18 @@ namespace Bralera.Web.WebAPI.API
 
                 if (!string.IsNullOrEmpty(keywords))
                 {
-                    tdairs.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
+                    airConditioningOtherRepairQuery.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
                 }
 
-                int pinqsypxnum = sms_WorkOrderService.GetField<int>(tdairs);
+                int airConditioningOtherRepairCount = sms_WorkOrderService.GetField<int>(airConditioningOtherRepairQuery);
 
-                dic.Add(((int)WOrkServiceType.AirConditioningOtherRepair).ToString(), pinqsypxnum);//维修
-
-
+                dic.Add(((int)WOrkServiceType.AirConditioningOtherRepair).ToString(), airConditioningOtherRepairCount);//维修
 
 
 
-                Bralera.Core.ParamQuery ksairs = ParamQuery.Instance().Select("count(*)")
+
+
+                Bralera.Core.ParamQuery refrigeratorInstallationQuery = ParamQuery.Instance().Select("count(*)")
    .From("sms_WorkOrder a left join sms_Consumer b on a.consumerid=b.consumerid left join sms_ConsumerAddress c on a.consumeraddressid=c.id")
    .AndWhere("a.ServiceType", WOrkServiceType.RefrigeratorInstallation)
    .AndWhere("a.ReceivePoint", branchSite)
@@ -99,19 +99,19 @@ namespace Bralera.Web.WebAPI.API
 
                 if (!string.IsNullOrEmpty(keywords))
                 {
-                    ksairs.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
+                    refrigeratorInstallationQuery.AndWhere("", string.Format(" (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
                 }
 
-                int kairsnum = sms_WorkOrderService.GetField<int>(ksairs);
+                int refrigeratorInstallationCount = sms_WorkOrderService.GetField<int>(refrigeratorInstallationQuery);
 
-                dic.Add(((int)WOrkServiceType.RefrigeratorInstallation).ToString(), kairsnum);//洗衣机移机
-
-
+                dic.Add(((int)WOrkServiceType.RefrigeratorInstallation).ToString(), refrigeratorInstallationCount);//洗衣机移机
 
 
 
 
-                Bralera.Core.ParamQuery tdsxyairs = ParamQuery.Instance().Select("count(*)")
+
+
+                Bralera.Core.ParamQuery refrigeratorOtherRepairQuery = ParamQuery.Instance().Select("count(*)")
        .From("sms_WorkOrder a left join sms_Consumer b on a.consumerid=b.consumerid left join sms_ConsumerAddress c on a.consumeraddressid=c.id")
        .AndWhere("a.ServiceType", WOrkServiceType.RefrigeratorOtherRepair)
        .AndWhere("a.ReceivePoint", branchSite)
@@ -120,15 +120,15 @@ namespace Bralera.Web.WebAPI.API
 
                 if (!string.IsNullOrEmpty(keywords))
                 {
-                    tdsxyairs.AndWhere("", string.Format("  (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
+                    refrigeratorOtherRepairQuery.AndWhere("", string.Format("  (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
                 }
 
-                int sxyairsnum = sms_WorkOrderService.GetField<int>(tdsxyairs);
+                int refrigeratorOtherRepairCount = sms_WorkOrderService.GetField<int>(refrigeratorOtherRepairQuery);
 
-                dic.Add(((int)WOrkServiceType.RefrigeratorOtherRepair).ToString(), sxyairsnum);//洗衣机维修
+                dic.Add(((int)WOrkServiceType.RefrigeratorOtherRepair).ToString(), refrigeratorOtherRepairCount);//洗衣机维修
 
 
-                Bralera.Core.ParamQuery tdsAirInstallairs = ParamQuery.Instance().Select("count(*)")
+                Bralera.Core.ParamQuery airInstallQuery = ParamQuery.Instance().Select("count(*)")
                 .From("sms_WorkOrder a left join sms_Consumer b on a.consumerid=b.consumerid left join sms_ConsumerAddress c on a.consumeraddressid=c.id")
                 .AndWhere("a.ServiceType", WOrkServiceType.AirInstall)
                 .AndWhere("a.ReceivePoint", branchSite)
@@ -137,12 +137,12 @@ namespace Bralera.Web.WebAPI.API
 
                 if (!string.IsNullOrEmpty(keywords))
                 {
-                    tdsAirInstallairs.AndWhere("", string.Format("  (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
+                    airInstallQuery.AndWhere("", string.Format("  (A.WorkOrderID like '%{0}%' or B.RVPerson like '%{0}%'  or B.Name like '%{0}%' or B.Mobile like '%{0}%' or B.Tel like '%{0}%' or C.DetailAddress like '%{0}%')", keywords), Cp.SQL);
                 }
 
-                int tdsAirInstallnum = sms_WorkOrderService.GetField<int>(tdsAirInstallairs);
+                int airInstallCount = sms_WorkOrderService.GetField<int>(airInstallQuery);
 
-                dic.Add(((int)WOrkServiceType.AirInstall).ToString(), tdsAirInstallnum);//自来水安装
+                dic.Add(((int)WOrkServiceType.AirInstall).ToString(), airInstallCount);//自来水安装
 
 
                 sms_AlarmTaskService sms_AlarmTaskService = new sms_AlarmTaskService();
@@ -194,33 +194,33 @@ namespace Bralera.Web.WebAPI.API
                 {
                     sms_WorkOrderService sms_WorkOrderService = new sms_WorkOrderService();
 
-                    int paytimenum = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    int airConditioningInstallationCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("ServiceType", WOrkServiceType.AirConditioningInstallation).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL));
-                    dic.Add(((int)WOrkServiceType.AirConditioningInstallation).ToString(), paytimenum);
-                    int videopaynum = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    dic.Add(((int)WOrkServiceType.AirConditioningInstallation).ToString(), airConditioningInstallationCount);
+                    int airConditioningOtherRepairCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("ServiceType", WOrkServiceType.AirConditioningOtherRepair).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
-                    dic.Add(((int)WOrkServiceType.AirConditioningOtherRepair).ToString(), videopaynum);
-                    int rejectfromvideonum = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    dic.Add(((int)WOrkServiceType.AirConditioningOtherRepair).ToString(), airConditioningOtherRepairCount);
+                    int refrigeratorInstallationCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("ServiceType", WOrkServiceType.RefrigeratorInstallation).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
 
-                    dic.Add(((int)WOrkServiceType.RefrigeratorInstallation).ToString(), rejectfromvideonum);
+                    dic.Add(((int)WOrkServiceType.RefrigeratorInstallation).ToString(), refrigeratorInstallationCount);
 
 
-                    int rejectfromcustomerservicenum = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    int refrigeratorOtherRepairCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("ServiceType", WOrkServiceType.RefrigeratorOtherRepair).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
-                    dic.Add(((int)WOrkServiceType.RefrigeratorOtherRepair).ToString(), rejectfromcustomerservicenum);
-                    int rejectFromIntelligenceServicNum = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    dic.Add(((int)WOrkServiceType.RefrigeratorOtherRepair).ToString(), refrigeratorOtherRepairCount);
+                    int airInstallCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("ServiceType", WOrkServiceType.AirInstall).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
-                    dic.Add(((int)WOrkServiceType.AirInstall).ToString(), rejectFromIntelligenceServicNum);
+                    dic.Add(((int)WOrkServiceType.AirInstall).ToString(), airInstallCount);
 
                     sms_AlarmTaskService sms_AlarmTaskService = new sms_AlarmTaskService();
                     int bjnum = sms_AlarmTaskService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_AlarmTask").AndWhere("DispatchWorkerID", workerCode).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
                     dic.Add("998", bjnum);//报警联动订单量
 
-                    int rejectzongshu = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
+                    int totalCount = sms_WorkOrderService.GetField<int>(ParamQuery.Instance().Select("count(*)").
                         From("sms_WorkOrder").AndWhere("DispatchWorkerID", workerCode).AndWhere("Status", "(Status= '" + ((int)WOStatus.WaitDistributeAgain).ToString() + "' )", Cp.SQL).AndWhere("WorkerID", "(WorkerID is not null and WorkerID<>'')", Cp.SQL));
-                    dic.Add("999", rejectzongshu + bjnum);
+                    dic.Add("999", totalCount + bjnum);
                 }
 
                 APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(dic), "操作成功！", context);
