@@ -43,37 +43,37 @@ namespace Bralera.Web.WebAPI.API
             //查看有多少不同的派发人
             var source1 = source.Select(p => p.WorkerCode).ToList();
             // Distinct keeps first-seen order, which sets the order of workers in the JSON.
-            var distwo = source1.Distinct().ToList();
-            string ss = string.Empty;
-            if (distwo.Count > 0)
+            var workerCodes = source1.Distinct().ToList();
+            string json = string.Empty;
+            if (workerCodes.Count > 0)
             {
-                for (int i = 0; i < distwo.Count; i++)
+                for (int i = 0; i < workerCodes.Count; i++)
                 {
-                    string telnumber = distwo[i];
+                    string telnumber = workerCodes[i];
                     // This runs one name lookup per distinct worker.
                     string Name = new sms_workerService().GetField<string>(
                         ParamQuery.Instance().Select("WorkerName").From("sms_worker ").AndWhere("WorkerCode", telnumber));
 
-                    var layiddirectoutere = source.Where(p => p.WorkerCode == telnumber).ToList();
+                    var workerRows = source.Where(p => p.WorkerCode == telnumber).ToList();
 
                     // Status holds the code as a string, so each numeric code is compared through
                     // ToString().
-                    var yujianazhuangjiancha = layiddirectoutere
+                    var inHandCount = workerRows
                         .Where(p => p.Status == 613.ToString() || p.Status == 731.ToString() || p.Status == 608.ToString()).Sum(p => p.WorkCount);
-                    var jianchangtongguo = layiddirectoutere.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 618.ToString() || p.Status == 786.ToString()).Sum(p => p.WorkCount);
+                    var finishedCount = workerRows.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 618.ToString() || p.Status == 786.ToString()).Sum(p => p.WorkCount);
 
-                    var Dreagan=layiddirectoutere.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString()).Sum(p => p.WorkCount);
-                    var zonggongfa = layiddirectoutere.Where(p => p.Status == 614.ToString()).Sum(p => p.WorkCount);
-                    // The data array order is fixed for the client: jianchangtongguo,
-                    // yujianazhuangjiancha, Dreagan, zonggongfa. This differs from the order the
+                    var refusedOrBackCount=workerRows.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString()).Sum(p => p.WorkCount);
+                    var suspendedCount = workerRows.Where(p => p.Status == 614.ToString()).Sum(p => p.WorkCount);
+                    // The data array order is fixed for the client: finishedCount,
+                    // inHandCount, refusedOrBackCount, suspendedCount. This differs from the order the
                     // sums are computed in. A status outside all four sets is not counted.
-                    ss += "{\"Name\": \"" + Name + "\"," +
+                    json += "{\"Name\": \"" + Name + "\"," +
                         "\"tel\": \"" + telnumber + "\"," +
-                        "\"data\":[" + jianchangtongguo.ToString()+"," + yujianazhuangjiancha.ToString()+ "," + Dreagan.ToString()+ "," + zonggongfa.ToString()+ "]}" + ",";
+                        "\"data\":[" + finishedCount.ToString()+"," + inHandCount.ToString()+ "," + refusedOrBackCount.ToString()+ "," + suspendedCount.ToString()+ "]}" + ",";
                 }
             }
             // TrimEnd drops the comma after the last entry, and no workers gives "[]".
-            Bralera.Utils.APIUtility.AjaxSuccess("[" + ss.TrimEnd(',') + "]", "操作成功！", context);
+            Bralera.Utils.APIUtility.AjaxSuccess("[" + json.TrimEnd(',') + "]", "操作成功！", context);
         }
     }
 }
