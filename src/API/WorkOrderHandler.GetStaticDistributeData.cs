@@ -58,32 +58,32 @@ namespace Bralera.Web.WebAPI.API
                     // status, so each status group below sums WorkCount over all of them.
                     var groupedData = list.Where(p => p.workerid == telnumber).ToList();
 
-                    // Output order in "data" is processing, assigned, processed, shared, not the
+                    // Output order in "data" is finished, in hand, refused or sent back, shared, not the
                     // order these totals are declared; clients read by position.
-                    int assignedStatus =
+                    int inHandCount =
                         groupedData.Where(p => p.Status == 613.ToString() || p.Status == 731.ToString())
                             .Sum(p => (int)p.WorkCount);
 
-                    int processingStatus =
+                    int finishedCount =
                         groupedData.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 790.ToString() || p.Status == 786.ToString())
                             .Sum(p => (int)p.WorkCount);
 
-                    int processedStatus =
+                    int refusedOrBackCount =
                         groupedData.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString())
                             .Sum(p => (int)p.WorkCount);
 
                     // Shared orders count only status 614 rows with a non-empty PendingWorkerID,
                     // so 614 rows without a second worker fall into no group.
-                    int joinStatus =
+                    int sharedCount =
                         groupedData.Where(p => p.Status == 614.ToString() && (p.PendingWorkerID != null && p.PendingWorkerID != ""))
                             .Sum(p => (int)p.WorkCount);
 
                     // 构建JSON格式的数据
                     dataJSON += "{\"Name\": \"" + workername + "\",\"tel\": \"" + telnumber + "\",\"data\":[" +
-                                processingStatus + "," +
-                                assignedStatus + "," +
-                                processedStatus + "," +
-                                joinStatus + "]},";
+                                finishedCount + "," +
+                                inHandCount + "," +
+                                refusedOrBackCount + "," +
+                                sharedCount + "]},";
                 }
 
             }
