@@ -11,10 +11,10 @@ namespace Bralera.Web.WebAPI.API
     {
         public void loginTest(HttpContext context)
         {
-            string str = context.Request["username"];
-            string str2 = context.Request["password"];
-            string str1 = context.Request["createtime"];
-            if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(str2))
+            string mobile = context.Request["username"];
+            string code = context.Request["password"];
+            string timeToken = context.Request["createtime"];
+            if (string.IsNullOrEmpty(mobile) || string.IsNullOrEmpty(code))
             {
                 APIUtility.AjaxFail("0", "用户名或验证码不能为空!", HttpStatusCode.MethodNotAllowed, context);
             }
@@ -24,15 +24,15 @@ namespace Bralera.Web.WebAPI.API
                 if ("null" == appid) appid = "";
                 string device = context.Request["device"];
                 string iosToken = context.Request["iosToken"];
-                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", str, null, new object[0]), true) ?? new View_WorkerLogin();
+                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", mobile, null, new object[0]), true) ?? new View_WorkerLogin();
                 SiteSettings masterSettings = SettingsManager.GetMasterSettings(false);
                 model.WorkerType = "worker";
                 if ((model == null) || string.IsNullOrEmpty(model.WorkerCode))
                 {
-                    sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", str, null, new object[0]), true);
+                    sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", mobile, null, new object[0]), true);
                     if ((user == null) || string.IsNullOrEmpty(user.UserCode))
                     {
-                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", str, null, new object[0]), true) ?? new sys_user();
+                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", mobile, null, new object[0]), true) ?? new sys_user();
                     }
                     model.WorkerCode = user.UserMobile;
                     model.WorkerNo = user.UserCode;
@@ -47,9 +47,9 @@ namespace Bralera.Web.WebAPI.API
                     model.Mobile = user.UserMobile;
                     if ((user == null) || string.IsNullOrEmpty(user.UserCode))
                     {
-                        model.WorkerCode = str;
-                        model.OrganizeCode = str1;
-                        model.Password = str2;
+                        model.WorkerCode = mobile;
+                        model.OrganizeCode = timeToken;
+                        model.Password = code;
                         APIUtility.AjaxFail("0", "用户不存在，请加盟注册后进行登陆!", HttpStatusCode.MethodNotAllowed, context);
                         return;
                     }
@@ -64,7 +64,7 @@ namespace Bralera.Web.WebAPI.API
                 }
                 else
                 {
-                    dynamic workerOrganize = new sms_WorkerOrganizeService().GetDynamic(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", str, null, new object[0]).OrderBy(" ServiceEndTime desc "), true);
+                    dynamic workerOrganize = new sms_WorkerOrganizeService().GetDynamic(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", mobile, null, new object[0]).OrderBy(" ServiceEndTime desc "), true);
                     if (workerOrganize != null)
                     {
                         if (workerOrganize.ServiceEndTime != null && workerOrganize.ServiceEndTime < DateTime.Now && model.IsStationLeader)
@@ -86,18 +86,18 @@ namespace Bralera.Web.WebAPI.API
                     } else {
                         model.OrganizeCode += ",0";
                     }
-                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", str, null, new object[0]).AndWhere("Code", str2, null, new object[0]).AndWhere("TimeToken", str1, null, new object[0]), true) ?? new sms_SendMsg();
+                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", mobile, null, new object[0]).AndWhere("Code", code, null, new object[0]).AndWhere("TimeToken", timeToken, null, new object[0]), true) ?? new sms_SendMsg();
                     if (!string.IsNullOrEmpty(model1.GUID))
                     {
                         if (!string.IsNullOrEmpty(context.Request["openid"]))
                         {
-                            string str8 = string.Empty;
-                            string str9 = context.Request["openid"];
-                            model.WXNumber = str9;
-                            new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", str9).Column("ConfigJSON", str8).AndWhere("WorkerCode", str, null, new object[0]));
+                            string configJson = string.Empty;
+                            string openId = context.Request["openid"];
+                            model.WXNumber = openId;
+                            new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", openId).Column("ConfigJSON", configJson).AndWhere("WorkerCode", mobile, null, new object[0]));
                         }
                         model.Password = "";
-                        GetDataForLoginTest(model, str2, context);
+                        GetDataForLoginTest(model, code, context);
                     }
                     else
                     {
