@@ -24,20 +24,20 @@ namespace Bralera.Web.WebAPI.API
                 if ("null" == appid) appid = "";
                 string device = context.Request["device"];
                 string iosToken = context.Request["iosToken"];
-                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", mobile, null, new object[0]), true) ?? new View_WorkerLogin();
+                View_WorkerLogin model = new View_WorkerLoginService().GetModel(ParamQuery.Instance().AndWhere("WorkerCode", mobile), true) ?? new View_WorkerLogin();
                 SiteSettings masterSettings = SettingsManager.GetMasterSettings(false);
                 model.WorkerType = "worker";
                 if ((model == null) || string.IsNullOrEmpty(model.WorkerCode))
                 {
-                    sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", mobile, null, new object[0]), true);
+                    sys_user user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserMobile", mobile), true);
                     if ((user == null) || string.IsNullOrEmpty(user.UserCode))
                     {
-                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", mobile, null, new object[0]), true) ?? new sys_user();
+                        user = new sys_userService().GetModel(ParamQuery.Instance().AndWhere("UserCode", mobile), true) ?? new sys_user();
                     }
                     model.WorkerCode = user.UserMobile;
                     model.WorkerNo = user.UserCode;
                     model.WorkerName = user.UserName;
-                    sys_organize organize = new sys_organizeService().GetModel(ParamQuery.Instance().AndWhere("OrganizeCode", user.OrganizeCode, null, new object[0]), true);
+                    sys_organize organize = new sys_organizeService().GetModel(ParamQuery.Instance().AndWhere("OrganizeCode", user.OrganizeCode), true);
                     if (!string.IsNullOrEmpty(user.UserCode))
                     {
                         model.WorkerType = "clerk";
@@ -64,7 +64,7 @@ namespace Bralera.Web.WebAPI.API
                 }
                 else
                 {
-                    dynamic workerOrganize = new sms_WorkerOrganizeService().GetDynamic(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", mobile, null, new object[0]).OrderBy(" ServiceEndTime desc "), true);
+                    dynamic workerOrganize = new sms_WorkerOrganizeService().GetDynamic(ParamQuery.Instance().Select(" top 1 * ").AndWhere("WorkerCode", mobile).OrderBy(" ServiceEndTime desc "), true);
                     if (workerOrganize != null)
                     {
                         if (workerOrganize.ServiceEndTime != null && workerOrganize.ServiceEndTime < DateTime.Now && model.IsStationLeader)
@@ -86,7 +86,7 @@ namespace Bralera.Web.WebAPI.API
                     } else {
                         model.OrganizeCode += ",0";
                     }
-                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", mobile, null, new object[0]).AndWhere("Code", code, null, new object[0]).AndWhere("TimeToken", timeToken, null, new object[0]), true) ?? new sms_SendMsg();
+                    sms_SendMsg model1 = new sms_SendMsgService().GetModel(ParamQuery.Instance().AndWhere("Moblie", mobile).AndWhere("Code", code).AndWhere("TimeToken", timeToken), true) ?? new sms_SendMsg();
                     if (!string.IsNullOrEmpty(model1.GUID))
                     {
                         if (!string.IsNullOrEmpty(context.Request["openid"]))
@@ -94,7 +94,7 @@ namespace Bralera.Web.WebAPI.API
                             string configJson = string.Empty;
                             string openId = context.Request["openid"];
                             model.WXNumber = openId;
-                            new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", openId).Column("ConfigJSON", configJson).AndWhere("WorkerCode", mobile, null, new object[0]));
+                            new sms_workerService().Update(ParamUpdate.Instance().Column("WXNumber", openId).Column("ConfigJSON", configJson).AndWhere("WorkerCode", mobile));
                         }
                         model.Password = "";
                         GetDataForLoginTest(model, code, context);
