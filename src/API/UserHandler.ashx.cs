@@ -36,7 +36,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 countAccept = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_WorkOrder ").AndWhere("WorkerID", worker.WorkerCode).AndWhere("Status", string.Format("(Status='{0}' or Status='{1}')", WorkOrder_Enums.Status.Distribution, WorkOrder_Enums.Status.ReAssignment), Cp.SQL));//待维修订单--安维
 
-                countConsumer = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_WorkOrder ").AndWhere("ReceivePoint", worker.OrganizeCode.Split(',')[0]).AndWhere("IsDistribution_CSM", "(IsDistribution_CSM!='1')", Cp.SQL).AndWhere("Status", WorkOrder_Enums.Status.ApplyForServiceSuccess.ToString()));
+                countConsumer = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_WorkOrder ").AndWhere("ReceivePoint", worker.OrganizeCode.Split(',')[0]).AndWhere("IsDistribution_CSM", "(IsDistribution_CSM!='1')", Cp.SQL).AndWhere("Status", WorkOrder_Enums.Status.ApplyForServiceSuccess));
 
                 countConsumerReturn = new sms_ConsumerService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_Consumer ").AndWhere("Organize", worker.OrganizeCode.Split(',')[0]));//待回访订单--客服
 
@@ -50,7 +50,7 @@ namespace Bralera.Web.WebAPI.API
 
                 countAssociateOrder = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_WorkOrder")
                     .AndWhere("DispatchWorkerID", worker.WorkerCode)
-                    .AndWhere("Status", " (Status= '" + WorkOrder_Enums.Status.ReAssignment.ToString() + "' or Status= '" + WorkOrder_Enums.Status.Distribution.ToString() + "' )", Cp.SQL)
+                    .AndWhere("Status", " (Status= '" + WorkOrder_Enums.Status.ReAssignment + "' or Status= '" + WorkOrder_Enums.Status.Distribution + "' )", Cp.SQL)
                     .AndWhere("WorkerID", "(WorkerID is null or WorkerID='')", Cp.SQL)
                     );
 
@@ -116,10 +116,10 @@ namespace Bralera.Web.WebAPI.API
             var detailSvc = new sms_WorkOrderProductsService();
             string safeOrganizeCode = (OrganizeCode ?? string.Empty).Replace("'", "''");
             ParamQuery pq = ParamQuery.Instance().Select(string.Format("count(*)")).From("sms_WorkOrder A Left JOIN sms_ConsumerAddress F on A.ConsumerAddressId=F.ID LEFT JOIN sms_Consumer B on A.ConsumerID=B.ConsumerID left join dbo.sys_code D on A.ServiceType=D.Code left join  dbo.sys_code E on A.Status=E.Code ");
-            pq.AndWhere("A.Status", "(A.Status= '" + WorkOrder_Enums.Status.ApplyForServiceSuccess.ToString() + "'  )", Cp.SQL);//待维修订单
+            pq.AndWhere("A.Status", "(A.Status= '" + WorkOrder_Enums.Status.ApplyForServiceSuccess + "'  )", Cp.SQL);//待维修订单
             pq.AndWhere("A.IsDistribution_CSM ", "1");//判断是否调出
             pq.AndWhere("A.DistributionType ", "0");//判断是否未接单
-            pq.AndWhere("A.DistributionStatus ", WorkOrder_Enums.AllotOrderMethp.ForeignOrder.ToString());//调出方式为外地接单
+            pq.AndWhere("A.DistributionStatus ", WorkOrder_Enums.AllotOrderMethp.ForeignOrder);//调出方式为外地接单
             pq.AndWhere("F.Town ", string.Format(" F.Town in ( select ProvinceID from sys_userProvinceMap where UserCode='{0}')", safeOrganizeCode), Cp.SQL);//判断当前区域属于ProvinceID
             pq.AndWhere("A.ReceivePoint ", string.Format("A.ReceivePoint!='{0}'", safeOrganizeCode), Cp.SQL);//判断不是本机构的订单
 
