@@ -10,7 +10,7 @@ namespace Bralera.Web.WebAPI.API
         {
 
             string AssignCode = user.WorkerCode;
-            string tabName = string.Format(" [dbo].[gc_WorkOrder] "); ;
+            string tabName = " [dbo].[gc_WorkOrder] "; ;
             string flagtime = context.Request["flagtime"] ?? "0";
             string datetime = string.Empty;
             // flagtime picks the window: "0" for today, "1" for this week, "2" for this month.

@@ -115,7 +115,7 @@ namespace Bralera.Web.WebAPI.API
             var svc = new sms_WorkOrderService();
             var detailSvc = new sms_WorkOrderProductsService();
             string safeOrganizeCode = (OrganizeCode ?? string.Empty).Replace("'", "''");
-            ParamQuery pq = ParamQuery.Instance().Select(string.Format("count(*)")).From("sms_WorkOrder A Left JOIN sms_ConsumerAddress F on A.ConsumerAddressId=F.ID LEFT JOIN sms_Consumer B on A.ConsumerID=B.ConsumerID left join dbo.sys_code D on A.ServiceType=D.Code left join  dbo.sys_code E on A.Status=E.Code ");
+            ParamQuery pq = ParamQuery.Instance().Select("count(*)").From("sms_WorkOrder A Left JOIN sms_ConsumerAddress F on A.ConsumerAddressId=F.ID LEFT JOIN sms_Consumer B on A.ConsumerID=B.ConsumerID left join dbo.sys_code D on A.ServiceType=D.Code left join  dbo.sys_code E on A.Status=E.Code ");
             pq.AndWhere("A.Status", "(A.Status= '" + WorkOrder_Enums.Status.ApplyForServiceSuccess + "'  )", Cp.SQL);//待维修订单
             pq.AndWhere("A.IsDistribution_CSM ", "1");//判断是否调出
             pq.AndWhere("A.DistributionType ", "0");//判断是否未接单

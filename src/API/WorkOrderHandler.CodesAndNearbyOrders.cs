@@ -76,7 +76,7 @@ namespace Bralera.Web.WebAPI.API
                 string d = "";
                 if (string.IsNullOrEmpty(lng) || string.IsNullOrEmpty(lat))
                 {
-                    d = string.Format("0 AS distance,");
+                    d = "0 AS distance,";
                 }
                 else
                 {

@@ -12,7 +12,7 @@ namespace Bralera.Web.WebAPI.API
         protected void GetStaticDistributeData(SecureWorker user, HttpContext context)
         {
             string assigner = user.WorkerCode;
-            string tbname = string.Format(" [dbo].[sms_WorkOrder] ");
+            string tbname = " [dbo].[sms_WorkOrder] ";
             string flagtime = context.Request["flagtime"] ?? "0";
             string condtime = string.Empty;
             if (flagtime == "0")
