@@ -454,10 +454,10 @@ namespace Bralera.Web.WebAPI.API
                 var type = String.IsNullOrEmpty(context.Request["ConsumerType"]) ? "" : EscapeSql(context.Request["ConsumerType"]);
                 var InterestedDegree = String.IsNullOrEmpty(context.Request["InterestedDegree"]) ? "" : EscapeSql(context.Request["InterestedDegree"]);
                 var TaskInfo = string.IsNullOrEmpty(context.Request["TaskInfo"]) ? "" : context.Request["TaskInfo"];
-                ParamQuery dynamicObj = ParamQuery.Instance().Select($"b.CommunityName,b.Building,b.Unit,b.Layer,b.Room,a.Type,a.CreateDate, a.ConsumerID,a.Name,a.Mobile,a.Tel,b.DetailAddress as Address, isnull(b.Address,'') as DetailAddress,b.ID,b.ProvinceName,b.CityName,b.TownName,b.ZoneName,a.InterestedDegree,a.InterestedCategoriesCode,a.InterestedCategoriesText,a.Designer")
+                ParamQuery dynamicObj = ParamQuery.Instance().Select("b.CommunityName,b.Building,b.Unit,b.Layer,b.Room,a.Type,a.CreateDate, a.ConsumerID,a.Name,a.Mobile,a.Tel,b.DetailAddress as Address, isnull(b.Address,'') as DetailAddress,b.ID,b.ProvinceName,b.CityName,b.TownName,b.ZoneName,a.InterestedDegree,a.InterestedCategoriesCode,a.InterestedCategoriesText,a.Designer")
                         .From("sms_Consumer a left join sms_ConsumerAddress b  on a.ConsumerID=b.ConsumerID ")
                         .AndWhere("a.Deleted","0");
-                var param = ParamQuery.Instance().Select($" count(*)")
+                var param = ParamQuery.Instance().Select(" count(*)")
                        .From("sms_Consumer a left join sms_ConsumerAddress b  on a.ConsumerID=b.ConsumerID ")
                        .AndWhere("a.Deleted", "0");
                 dynamic organize = new sys_organizeService().GetDynamic(ParamQuery.Instance().Select("NetPointType").AndWhere("",("OrganizeCode='" + EscapeSql(users.OrganizeCode) + "'"), Cp.SQL),true);

@@ -65,7 +65,7 @@ namespace Bralera.Web.WebAPI.API
                 bool temp = new sms_VirtualMobileBindService().GetDetailIsDial(user.WorkerCode,id,tel,phone, workerOrderID, "0");
                 if (!temp)
                 {
-                    APIUtility.AjaxFail("0", $"你未拨打电话或通话时长小于10秒，不能进行当前操作", System.Net.HttpStatusCode.NotAcceptable, context);
+                    APIUtility.AjaxFail("0", "你未拨打电话或通话时长小于10秒，不能进行当前操作", System.Net.HttpStatusCode.NotAcceptable, context);
                         return;
                 }
             }

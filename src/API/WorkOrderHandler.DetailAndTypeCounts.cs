@@ -124,7 +124,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     if (bookTime == "-1")
                     {
-                        pq.AndWhere("", $"(A.Status='731')", Cp.SQL);
+                        pq.AndWhere("", "(A.Status='731')", Cp.SQL);
                     }
                     else if (bookTime == "-2")
                     {
