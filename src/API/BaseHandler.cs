@@ -138,8 +138,7 @@ namespace Bralera.Web.WebAPI.API
                 var origVal = context.Request[key.ToString()];
                 jsonValue[key.ToString()] = origVal;
             }
-            var jsonReq = JsonConvert.SerializeObject(jsonValue);
-            return jsonReq;
+            return JsonConvert.SerializeObject(jsonValue);
 
         }
         public string getJson(HttpContext context)

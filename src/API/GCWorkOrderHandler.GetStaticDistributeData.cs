@@ -10,7 +10,6 @@ namespace Bralera.Web.WebAPI.API
         {
 
             string AssignCode = user.WorkerCode;
-            string tabName = " [dbo].[gc_WorkOrder] "; ;
             string flagtime = context.Request["flagtime"] ?? "0";
             string datetime = string.Empty;
             // flagtime picks the window: "0" for today, "1" for this week, "2" for this month.
@@ -31,7 +30,7 @@ namespace Bralera.Web.WebAPI.API
             //获取员工派单次数 ，员工派单数量（）
             ParamQuery param = ParamQuery.Instance()
                                    .Select(" COUNT(*) as WorkCount, Status, WorkerCode")
-                                   .From(tabName)
+                                   .From(" [dbo].[gc_WorkOrder] ")
                                    .AndWhere("AssignTime ", datetime, Cp.SQL)
                                    .AndWhere("Assigner ", AssignCode)
                                    .AndWhere("WorkerCode", "WorkerCode <> '' and WorkerCode is not null", Cp.SQL)

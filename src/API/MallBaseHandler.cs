@@ -73,8 +73,7 @@ namespace Bralera.Web.WebAPI.API
             context.Request.InputStream.Read(bytedata, 0, (int)context.Request.InputStream.Length);
            
             String json = Encoding.UTF8.GetString(bytedata);
-            string res = json.TrimStart('"').TrimEnd('"').Replace("\\", "");
-            return res;
+            return json.TrimStart('"').TrimEnd('"').Replace("\\", "");
         }
 
         protected virtual void HandleHttpGET(string apiKey, HttpContext context, string sign)

@@ -124,8 +124,7 @@ namespace Bralera.Web.WebAPI.API
             byte[] requestStream = new byte[context.Request.InputStream.Length];
             context.Request.InputStream.Read(requestStream, 0, (int)context.Request.InputStream.Length);
             string json = System.Text.Encoding.UTF8.GetString(requestStream);
-            string result = json.TrimStart('"').TrimEnd('"').Replace("\\", "");
-            return result;
+            return json.TrimStart('"').TrimEnd('"').Replace("\\", "");
         }
 
         /// <summary>

@@ -123,8 +123,7 @@ namespace Bralera.Web.WebAPI.API
             pq.AndWhere("F.Town ", string.Format(" F.Town in ( select ProvinceID from sys_userProvinceMap where UserCode='{0}')", safeOrganizeCode), Cp.SQL);//判断当前区域属于ProvinceID
             pq.AndWhere("A.ReceivePoint ", string.Format("A.ReceivePoint!='{0}'", safeOrganizeCode), Cp.SQL);//判断不是本机构的订单
 
-            int totalCount = svc.GetField<int>(pq);
-            return totalCount;
+            return svc.GetField<int>(pq);
         }
         public static void GetDataForLogin(sms_worker worker, string pass, HttpContext context)
         {

@@ -12,7 +12,6 @@ namespace Bralera.Web.WebAPI.API
         protected void GetStaticDistributeData(SecureWorker user, HttpContext context)
         {
             string assigner = user.WorkerCode;
-            string tbname = " [dbo].[sms_WorkOrder] ";
             string flagtime = context.Request["flagtime"] ?? "0";
             string condtime = string.Empty;
             if (flagtime == "0")
@@ -31,7 +30,7 @@ namespace Bralera.Web.WebAPI.API
             }
             var query = ParamQuery.Instance()
                 .Select(" COUNT(*) as WorkCount, Status, workerid,PendingWorkerID ")
-                .From(tbname)
+                .From(" [dbo].[sms_WorkOrder] ")
                 .AndWhere("assigntime ", condtime, Cp.SQL)
                 .AndWhere("assigner ", assigner)
                 .AndWhere("workerid", "workerid <> '' and workerid is not null", Cp.SQL)
