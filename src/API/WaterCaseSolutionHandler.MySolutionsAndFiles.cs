@@ -143,12 +143,12 @@ namespace Bralera.Web.WebAPI.API
                 {
                     Directory.CreateDirectory(Destination);
                 }
-                bool Amind = global::ConvertPDF.CreatConvertFile(Solution.Solution, Solution.Company + Solution.DealCraftName, Destination);
-                if (Amind)
+                bool written = global::ConvertPDF.CreatConvertFile(Solution.Solution, Solution.Company + Solution.DealCraftName, Destination);
+                if (written)
                 {
-                    if (Amind)
+                    if (written)
                     {
-                        APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(Amind), "文件发送成功", context);
+                        APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(written), "文件发送成功", context);
                     }
                     else
                     {
