@@ -107,7 +107,7 @@ namespace Bralera.Web.WebAPI.API
 
                 //根据联系电话查找客户
                 string safePhone = customerContactPhone.Replace("'", "''");
-                consumerInfo = consumerService.GetModel(ParamQuery.Instance().AndWhere("Deleted", "0").AndWhere("", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", safePhone), new Func<WhereData, string>(Cp.SQL)).AndWhere("Deleted", 0)) ?? new sms_Consumer();
+                consumerInfo = consumerService.GetModel(ParamQuery.Instance().AndWhere("Deleted", "0").AndWhere("", string.Format("(Mobile = '{0}' or Tel like '%{0}%' or Phone = '{0}' or SpareMobile like '%{0}%')", safePhone), Cp.SQL).AndWhere("Deleted", 0)) ?? new sms_Consumer();
 
 
 
@@ -136,11 +136,11 @@ namespace Bralera.Web.WebAPI.API
                         {
                             case 0:
                                 provinceInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                    AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0)) ?? new sys_addressCode();
+                                    AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", 0)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(provinceInfo.id))
                                 {
                                     provinceInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1,1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", 0)) ?? new sys_addressCode();
+                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1,1).Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", 0)) ?? new sys_addressCode();
 
                                     if (string.IsNullOrEmpty(provinceInfo.id))
                                     {
@@ -153,11 +153,11 @@ namespace Bralera.Web.WebAPI.API
                                 break;
                             case 1:
                                 cityInfo = adCodeSrv.GetModel(ParamQuery.Instance().
-                                    Select("id,name").AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
+                                    Select("id,name").AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(cityInfo.id))
                                 {
                                     cityInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name").
-                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
+                                        AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", ProvinceId)) ?? new sys_addressCode();
 
                                     if (string.IsNullOrEmpty(cityInfo.id))
                                     {
@@ -171,9 +171,9 @@ namespace Bralera.Web.WebAPI.API
                                 break;
                             case 2:
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", CityId));
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", CityId));
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", CityId)) ?? new sys_addressCode();
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", CityId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(countyInfo.id))
                                 {
                                     APIUtility.OLAjaxReturnInfo("", "地址格式有误!", HttpStatusCode.NotImplemented, context, "0");
@@ -184,9 +184,9 @@ namespace Bralera.Web.WebAPI.API
                                 break;
                             case 3:
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", DistrictId));
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", DistrictId));
                                 countyInfo = adCodeSrv.GetModel(ParamQuery.Instance().Select("id,name")
-                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", new Func<WhereData, string>(Cp.SQL)).AndWhere("pid", DistrictId)) ?? new sys_addressCode();
+                                    .AndWhere("name", "(name like '%" + strAgg[i].Remove(strAgg[i].Length - 1, 1).Replace("'", "''") + "%')", Cp.SQL).AndWhere("pid", DistrictId)) ?? new sys_addressCode();
                                 if (string.IsNullOrEmpty(countyInfo.id))
                                 {
                                     APIUtility.OLAjaxReturnInfo("", "地址格式有误!", HttpStatusCode.NotImplemented, context, "0");
@@ -319,7 +319,7 @@ namespace Bralera.Web.WebAPI.API
                 bool updateOrRepeat = false;
                 string updripOrderID = "";
                 var orderList = srv.GetModelList(ParamQuery.Instance().Select("WorkOrderID,Status,FactoryWO,FactoryWO_Id")
-                    .AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("", "(IsNeedReback=1 and FinishDate is not null)", new Func<WhereData, string>(Cp.SQL)).AndWhere("RebackStatus", "4519").AndWhere("ServiceType", info.ServiceType).AndWhere("", " SettlePerson is not null and SettlePerson<>'' ", new Func<WhereData, string>(Cp.SQL)));
+                    .AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("", "(IsNeedReback=1 and FinishDate is not null)", Cp.SQL).AndWhere("RebackStatus", "4519").AndWhere("ServiceType", info.ServiceType).AndWhere("", " SettlePerson is not null and SettlePerson<>'' ", Cp.SQL));
 
 
                 if (orderList.Count > 0)
