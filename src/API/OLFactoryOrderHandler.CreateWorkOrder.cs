@@ -56,7 +56,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     materialInfo = wms.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("Deleted", 0).AndWhere("UsedBrand", usedBrand)
                         .AndWhere("IsEnable", 1).AndWhere("FactoryCode", product.product_code)
-                        .AndWhere("EquipmentType", 618)) ?? new sms_material();//略过型号匹配条件，获取的只有商用机信息
+                        .AndWhere("EquipmentType", (int)EquipmentType.商用)) ?? new sms_material();//略过型号匹配条件，获取的只有商用机信息
                 }
 
 
@@ -64,7 +64,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     materialInfo = wms.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("Deleted", 0).AndWhere("UsedBrand", usedBrand)
                         .AndWhere("IsEnable", 1)
-                        .AndWhere("Model", product.machine_type).AndWhere("EquipmentType", 618)) ?? new sms_material();
+                        .AndWhere("Model", product.machine_type).AndWhere("EquipmentType", (int)EquipmentType.商用)) ?? new sms_material();
                 }
 
 

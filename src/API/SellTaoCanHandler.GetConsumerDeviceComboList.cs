@@ -51,7 +51,7 @@ left join sms_ConsumerAddress F on F.ID=A.ConsumerAddressId")
             ParamQuery query = ParamQuery.Instance();
             // Package goods of equipment type 618 map a main product code to the package bill
             // numbers used as MaterialCode below.
-            query.Select("BillNo").AndWhere("EquipmentType", 618);
+            query.Select("BillNo").AndWhere("EquipmentType", (int)EquipmentType.整机);
             if (ProductCode != "")
             {
                 query.AndWhere("GoodNo", ProductCode);

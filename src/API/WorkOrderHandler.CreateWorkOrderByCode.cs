@@ -156,7 +156,7 @@ namespace Bralera.Web.WebAPI.API
             resIns.UsedTypeName = UsedTypeName;
             resIns.CreateDate = DateTime.Now;
             resIns.CreatePerson = user.WorkerCode;
-            resIns.EquipmentType = "618";
+            resIns.EquipmentType = sms_materialService.Device;
             resIns.IsDeleted = 0;
             resIns.Name = productmodel.MaterialName;
             resIns.SaleType = productmodel.SaleType;

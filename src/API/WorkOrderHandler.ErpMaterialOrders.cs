@@ -73,7 +73,7 @@ namespace Bralera.Web.WebAPI.API
                 salesOutModel.Fid = thedataKingdee.Fid;
                 salesOutModel.FOrderNo = thedataKingdee.FOrderNo;
                 //根据matercode 找到sellprice price
-                List<sms_material> metarialList = materialService.GetModelList(ParamQuery.Instance().Select("MaterialCode,ManagementStyle,Model,SalePrice,Specifications,Unit").AndWhere("Deleted", 0).AndWhere("EquipmentType", "618", Cp.NotEqual));//排除设备台帐物料
+                List<sms_material> metarialList = materialService.GetModelList(ParamQuery.Instance().Select("MaterialCode,ManagementStyle,Model,SalePrice,Specifications,Unit").AndWhere("Deleted", 0).AndWhere("EquipmentType", sms_materialService.Device, Cp.NotEqual));//排除设备台帐物料
                 foreach (ProductEntity product in thedataKingdee.ProductsEntity)
                 {
                     // Validation happens line by line and returns on the first bad line, before

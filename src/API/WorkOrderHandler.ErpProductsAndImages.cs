@@ -30,7 +30,7 @@ namespace Bralera.Web.WebAPI.API
                 UsedTypeName = codeService.GetModel(ParamQuery.Instance().AndWhere("Code", material.UsedType)).Text,
                 CreateDate = DateTime.Now,
                 CreatePerson = "金蝶接口",
-                EquipmentType = "618",
+                EquipmentType = sms_materialService.Device,
                 IsDeleted = 0,
                 Name = material.MaterialName,
                 SaleType = material.SaleType,
