@@ -53,7 +53,7 @@ namespace Bralera.Web.WebAPI.API
             try
             {
                 //记录日志
-                new Bralera.Models.gc_WorkOrderService().InsertWorkOrderLog(sOrderNo, json, 608.ToString(), "鸿远" + sOperator, "", "鸿远CSS");
+                new Bralera.Models.gc_WorkOrderService().InsertWorkOrderLog(sOrderNo, json, ((int)Bralera.Models.OrderStatus.未派).ToString(), "鸿远" + sOperator, "", "鸿远CSS");
                 if (context.Request.HttpMethod.ToLower() == "get")
                 {
                     HandleHttpGET(apiKey, context);

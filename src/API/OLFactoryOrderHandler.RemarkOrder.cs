@@ -28,7 +28,7 @@ namespace Bralera.Web.WebAPI.API
                 var modelWorkOrder = serviceResume.GetModel(ParamQuery.Instance()
                     .Select("WorkOrderID")
                     .AndWhere("FactoryWO", word)
-                    .AndWhere("Status", 788.ToString(), Cp.NotEqual), true) ?? new sms_WorkOrder();
+                    .AndWhere("Status", ((int)WorkOrder_StatusEnum.repair).ToString(), Cp.NotEqual), true) ?? new sms_WorkOrder();
                 if (string.IsNullOrEmpty(modelWorkOrder.WorkOrderID))
                 {
                     APIUtility.OLAjaxReturnInfo("", "不存在此工单", HttpStatusCode.NotImplemented, context);

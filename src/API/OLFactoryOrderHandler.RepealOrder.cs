@@ -22,7 +22,7 @@ namespace Bralera.Web.WebAPI.API
                 string order_number = action.order_number;
                 // The lookup skips rows already in status 788, the status this method writes, so a
                 // repeated cancel finds no open order and gets the already-cancelled reply.
-                sms_WorkOrder sms_WorkOrder = serviceBase.GetModel(ParamQuery.Instance().Select("WorkOrderID,DeviceNo").AndWhere("FactoryWO",order_number).AndWhere("Status", 788.ToString(), Cp.NotEqual), true) ?? new Bralera.Models.sms_WorkOrder();
+                sms_WorkOrder sms_WorkOrder = serviceBase.GetModel(ParamQuery.Instance().Select("WorkOrderID,DeviceNo").AndWhere("FactoryWO",order_number).AndWhere("Status", ((int)WorkOrder_StatusEnum.repair).ToString(), Cp.NotEqual), true) ?? new Bralera.Models.sms_WorkOrder();
                 // GetModel gives null when nothing matches; an empty model stands in, so an empty
                 // WorkOrderID means "not found".
                 if (string.IsNullOrEmpty(sms_WorkOrder.WorkOrderID))
@@ -58,7 +58,7 @@ namespace Bralera.Web.WebAPI.API
                 }
                 updataRealRows = serviceBase.Update(ParamUpdate.Instance()
                             .Column("Remark", action.type + ":" + action.remarks + "  " + data.cancel_reason)
-                            .Column("Status", 788.ToString())
+                            .Column("Status", ((int)WorkOrder_StatusEnum.repair).ToString())
                                 .Column("CancelReason", "1541")
                                     .Column("UpdatePerson", "zenreza" + action.Operator)
                                         .Column("UpdateDate", DateTime.Now)
@@ -70,7 +70,7 @@ namespace Bralera.Web.WebAPI.API
                     // failure while logging reaches the catch after the client was already
                     // answered.
                     APIUtility.OLAjaxReturnInfo(model.key, "succeed", 0, context, "ReminderOrder");
-                    serviceBase.InsertWorkOrderLog(sms_WorkOrder.WorkOrderID, action.type + "-" + data.cancel_reason + ":" + action.remarks, 788.ToString(), "zenreza" + action.Operator, "", "");
+                    serviceBase.InsertWorkOrderLog(sms_WorkOrder.WorkOrderID, action.type + "-" + data.cancel_reason + ":" + action.remarks, ((int)WorkOrder_StatusEnum.repair).ToString(), "zenreza" + action.Operator, "", "");
                 }
                 else
                 {

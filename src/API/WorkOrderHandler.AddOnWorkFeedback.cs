@@ -38,7 +38,7 @@ namespace Bralera.Web.WebAPI.API
             pu = pu.Select("A.WorkOrderID,A.DistributeDate, A.ExpectDate, A.ExpectTimeSlot,A.BackDateTime,A.BackType,A.BackRemark,F.DetailAddress,B.Name,D.Text as ServiceType,E.Code,E.Text as Status,A.WorkerAppointedTime,CAST(Round(convert(float,A.UsedTime)/convert(float,60,2),2) as numeric(10,2)) as WorkOrderUsedTime")
                 .From(@"sms_WorkOrder A Left JOIN sms_ConsumerAddress F on A.ConsumerAddressId=F.ID  LEFT JOIN sms_Consumer B on A.ConsumerID=B.ConsumerID left join dbo.sys_code D on A.ServiceType=D.Code left join  dbo.sys_code E on A.Status=E.Code ")
                 .AndWhere("WorkerID", user.WorkerCode)
-                .AndWhere("A.Status", 713.ToString())
+                .AndWhere("A.Status", WorkOrderStatus.BACK.ToString())
                 .OrderBy(sortWord + " " + Sort)
                 .Paging(pageIndex, pageSize);
             if (!string.IsNullOrEmpty(keyword))

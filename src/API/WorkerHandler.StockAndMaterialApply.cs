@@ -100,7 +100,7 @@ namespace Bralera.Web.WebAPI.API
             else
             {
                 var salesOutService = new wsi_salesOutService();
-                var model = salesOutService.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("WorkerID", user.WorkerCode).AndWhere("", " isnull(AuditState,'')=''", Cp.SQL).AndWhere("", "(Status is null or Status='" + 728.ToString() + "')", Cp.SQL).AndWhere("CreateDate", DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Cp.Greater), true) ?? new wsi_salesOut();
+                var model = salesOutService.GetModel(ParamQuery.Instance().Select("top 1 *").AndWhere("WorkerID", user.WorkerCode).AndWhere("", " isnull(AuditState,'')=''", Cp.SQL).AndWhere("", "(Status is null or Status='" + wsi_salesOutService.Applied + "')", Cp.SQL).AndWhere("CreateDate", DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Cp.Greater), true) ?? new wsi_salesOut();
                 if (string.IsNullOrEmpty(model.BillNo))
                     Num = new wsi_salesOutGoodsService().CreateSalesOutBySingle(user.WorkerCode, materialstr, materialArray, remark);
                 else
