@@ -42,7 +42,7 @@ namespace Bralera.Web.WebAPI.API
             }
 
             List<dynamic> reslut = new gc_WorkOrderService().GetDynamicList(query);
-            int auditNum = (int)reslut.Where(p => p.Status == "617").Sum(p => p.WorkCount);
+            int auditNum = (int)reslut.Where(p => p.Status == ((int)SystemCodes.WorkOrderStatus.GCApproval).ToString()).Sum(p => p.WorkCount);
             int passAudit = (int)reslut.Where(p => p.ApproveState == "passed").Sum(p => p.WorkCount);
             int rejectAudit = (int)reslut.Where(p => p.ApproveState == "rejected").Sum(p => p.WorkCount);
 
@@ -78,7 +78,7 @@ namespace Bralera.Web.WebAPI.API
             if (AuditState == "passed")
             {
                 nRet = serviceWork.Update(ParamUpdate.Instance()
-                    .Column(gc_WorkOrder._.Status, "786")
+                    .Column(gc_WorkOrder._.Status, ((int)SystemCodes.WorkOrderStatus.GCSucceed).ToString())
                     .Column(gc_WorkOrder._.StatusName, "待回访")
                     .Column(gc_WorkOrder._.ApprovePerson, user.WorkerName)
                     .Column(gc_WorkOrder._.ApproveState, "passed")
@@ -88,7 +88,7 @@ namespace Bralera.Web.WebAPI.API
                     .Column(gc_WorkOrder._.UpdateDate, DateTime.Now)
                     .AndWhere(gc_WorkOrder._.WorkOrderID, WorkOrderID));
                 //添加工单日志
-                nRet = new sms_WorkOrderService().InsertWorkOrderLog(WorkOrderID, "监理审核完成！", "786", user.WorkerName, organize.OrganizeName, organize.OrganizeName);
+                nRet = new sms_WorkOrderService().InsertWorkOrderLog(WorkOrderID, "监理审核完成！", ((int)SystemCodes.WorkOrderStatus.GCSucceed).ToString(), user.WorkerName, organize.OrganizeName, organize.OrganizeName);
 
                 if (nRet > 0)
                 {
@@ -100,7 +100,7 @@ namespace Bralera.Web.WebAPI.API
             else
             {
                 nRet = serviceWork.Update(ParamUpdate.Instance()
-                    .Column(gc_WorkOrder._.Status, "618")
+                    .Column(gc_WorkOrder._.Status, ((int)SystemCodes.WorkOrderStatus.QaApproval).ToString())
                     .Column(gc_WorkOrder._.StatusName, "财务待审核")
                     .Column(gc_WorkOrder._.ApprovePerson, user.WorkerName)
                     .Column(gc_WorkOrder._.ApproveState, "rejected")
@@ -110,7 +110,7 @@ namespace Bralera.Web.WebAPI.API
                     .Column(gc_WorkOrder._.UpdateDate, DateTime.Now)
                     .AndWhere(gc_WorkOrder._.WorkOrderID, WorkOrderID));
                 //添加工单日志
-                nRet = new sms_WorkOrderService().InsertWorkOrderLog(WorkOrderID, "客服审核完成！", "618", user.WorkerName, organize.OrganizeName, organize.OrganizeName);
+                nRet = new sms_WorkOrderService().InsertWorkOrderLog(WorkOrderID, "客服审核完成！", ((int)SystemCodes.WorkOrderStatus.QaApproval).ToString(), user.WorkerName, organize.OrganizeName, organize.OrganizeName);
             }
             APIUtility.AjaxSuccess("0", "操作成功！", context);
         }
