@@ -55,14 +55,13 @@ namespace Bralera.Web.WebAPI.API
 
                     var workerRows = source.Where(p => p.WorkerCode == telnumber).ToList();
 
-                    // Status holds the code as a string, so each numeric code is compared through
-                    // ToString().
+                    // Status holds the code as a string, so each code is compared as a string.
                     var inHandCount = workerRows
-                        .Where(p => p.Status == 613.ToString() || p.Status == 731.ToString() || p.Status == 608.ToString()).Sum(p => p.WorkCount);
-                    var finishedCount = workerRows.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 618.ToString() || p.Status == 786.ToString()).Sum(p => p.WorkCount);
+                        .Where(p => p.Status == "613" || p.Status == "731" || p.Status == "608").Sum(p => p.WorkCount);
+                    var finishedCount = workerRows.Where(p => p.Status == "616" || p.Status == "617" || p.Status == "793" || p.Status == "618" || p.Status == "786").Sum(p => p.WorkCount);
 
-                    var refusedOrBackCount=workerRows.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString()).Sum(p => p.WorkCount);
-                    var suspendedCount = workerRows.Where(p => p.Status == 614.ToString()).Sum(p => p.WorkCount);
+                    var refusedOrBackCount=workerRows.Where(p => p.Status == "1596" || p.Status == "713").Sum(p => p.WorkCount);
+                    var suspendedCount = workerRows.Where(p => p.Status == "614").Sum(p => p.WorkCount);
                     // The data array order is fixed for the client: finishedCount,
                     // inHandCount, refusedOrBackCount, suspendedCount. This differs from the order the
                     // sums are computed in. A status outside all four sets is not counted.

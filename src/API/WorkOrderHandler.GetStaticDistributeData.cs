@@ -60,21 +60,21 @@ namespace Bralera.Web.WebAPI.API
                     // Output order in "data" is finished, in hand, refused or sent back, shared, not the
                     // order these totals are declared; clients read by position.
                     int inHandCount =
-                        groupedData.Where(p => p.Status == 613.ToString() || p.Status == 731.ToString())
+                        groupedData.Where(p => p.Status == "613" || p.Status == "731")
                             .Sum(p => (int)p.WorkCount);
 
                     int finishedCount =
-                        groupedData.Where(p => p.Status == 616.ToString() || p.Status == 617.ToString() || p.Status == 793.ToString() || p.Status == 790.ToString() || p.Status == 786.ToString())
+                        groupedData.Where(p => p.Status == "616" || p.Status == "617" || p.Status == "793" || p.Status == "790" || p.Status == "786")
                             .Sum(p => (int)p.WorkCount);
 
                     int refusedOrBackCount =
-                        groupedData.Where(p => p.Status == 1596.ToString() || p.Status == 713.ToString())
+                        groupedData.Where(p => p.Status == "1596" || p.Status == "713")
                             .Sum(p => (int)p.WorkCount);
 
                     // Shared orders count only status 614 rows with a non-empty PendingWorkerID,
                     // so 614 rows without a second worker fall into no group.
                     int sharedCount =
-                        groupedData.Where(p => p.Status == 614.ToString() && (p.PendingWorkerID != null && p.PendingWorkerID != ""))
+                        groupedData.Where(p => p.Status == "614" && (p.PendingWorkerID != null && p.PendingWorkerID != ""))
                             .Sum(p => (int)p.WorkCount);
 
                     // 构建JSON格式的数据
