@@ -103,8 +103,7 @@ namespace Bralera.Web.WebAPI.API
             }
 
             // The count is every entry fetched, including any that appear in no group.
-            GroupedListResult<string, int, List<object>> result = new GroupedListResult<string, int, List<object>>(status, workorderPlanList.Count, rows);
-            APIUtility.AjaxSuccess(Newtonsoft.Json.JsonConvert.SerializeObject(result), "操作成功!", context);
+            APIUtility.AjaxSuccess(Newtonsoft.Json.JsonConvert.SerializeObject(new GroupedListResult<string, int, List<object>>(status, workorderPlanList.Count, rows)), "操作成功!", context);
         }
     }
 }
