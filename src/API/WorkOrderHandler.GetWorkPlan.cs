@@ -44,9 +44,9 @@ namespace Bralera.Web.WebAPI.API
                
                 workorderPlanList = svc.GetDynamicList(ParamQuery.Instance()
                         .Select($"WorkerAppointDate  WorkerDate,isnull(WorkerTimeSlot,'{DefaultSlot}') WorkerSlot,C.DetailAddress ,B.Mobile,B.Name,A.WorkOrderID,d.Text ServiceType  ")
-                        .From($" sms_WorkOrder A INNER JOIN sms_Consumer B  on A.ConsumerID=b.ConsumerID inner join sms_ConsumerAddress C on A.ConsumerAddressId=C.ID\r\n                    LEFT JOIN sys_code D on A.ServiceType=d.Code")
+                        .From(" sms_WorkOrder A INNER JOIN sms_Consumer B  on A.ConsumerID=b.ConsumerID inner join sms_ConsumerAddress C on A.ConsumerAddressId=C.ID\r\n                    LEFT JOIN sys_code D on A.ServiceType=d.Code")
                         .AndWhere("A.Status", status).AndWhere("WorkerAppointDate", date).AndWhere("A.WorkerID", user.WorkerCode)
-                        .OrderBy($"WorkerTimeSlot,A.WorkerAppointedTime ASC"));
+                        .OrderBy("WorkerTimeSlot,A.WorkerAppointedTime ASC"));
             }
             else if (status == "731")
             {
@@ -54,9 +54,9 @@ namespace Bralera.Web.WebAPI.API
                 //计划工单
                 workorderPlanList = svc.GetDynamicList(ParamQuery.Instance()
                         .Select($"CONVERT(varchar(100), ExpectDate, 23)  WorkerDate,isnull(ExpectTimeSlot,'{DefaultSlot}') WorkerSlot,C.DetailAddress ,B.Mobile,B.Name,A.WorkOrderID,d.Text ServiceType  ")
-                        .From($" sms_WorkOrder A INNER JOIN sms_Consumer B on A.ConsumerID=b.ConsumerID inner join sms_ConsumerAddress C on A.ConsumerAddressId=C.ID\r\n                        LEFT JOIN sys_code D on A.ServiceType=d.Code")
+                        .From(" sms_WorkOrder A INNER JOIN sms_Consumer B on A.ConsumerID=b.ConsumerID inner join sms_ConsumerAddress C on A.ConsumerAddressId=C.ID\r\n                        LEFT JOIN sys_code D on A.ServiceType=d.Code")
                         .AndWhere("A.Status", status).AndWhere("ExpectDate", "DATEDIFF(DAY,'" + date + "',ExpectDate)=0", Cp.SQL).AndWhere("A.WorkerID", user.WorkerCode)
-                        .OrderBy($"ExpectTimeSlot,A.CreateDate ASC"));
+                        .OrderBy("ExpectTimeSlot,A.CreateDate ASC"));
             }
 
             List<object> workorderPlanList2 = new List<object>();
@@ -67,11 +67,11 @@ namespace Bralera.Web.WebAPI.API
                 // One query per entry for its installed products: undeleted rows of EquipmentType
                 // 618 whose BillNo is the WorkOrderID.
                 var productList = svc.GetDynamicList(ParamQuery.Instance()
-                      .Select($"Name,model")
-                      .From($"sms_WorkOrderProducts")
-                      .AndWhere($"BillNo", billNo)
-                      .AndWhere($"IsDeleted", 0)
-                      .AndWhere($"EquipmentType", "618"));
+                      .Select("Name,model")
+                      .From("sms_WorkOrderProducts")
+                      .AndWhere("BillNo", billNo)
+                      .AndWhere("IsDeleted", 0)
+                      .AndWhere("EquipmentType", "618"));
                 v["Product"] = productList;
                 workorderPlanList2.Add(x);
             }
@@ -81,7 +81,7 @@ namespace Bralera.Web.WebAPI.API
             var timeSlotList = new Bralera.Models.sys_codeService().GetDynamicList(ParamQuery.Instance()
                 .AndWhere("codeType", "TimeSlot")
                 .AndWhere("IsEnable", 1)
-                .OrderBy($"seq asc"));
+                .OrderBy("seq asc"));
             var rows = new List<object>();
 
 
