@@ -71,7 +71,7 @@ namespace Bralera.Web.WebAPI.API
                       .From("sms_WorkOrderProducts")
                       .AndWhere("BillNo", billNo)
                       .AndWhere("IsDeleted", 0)
-                      .AndWhere("EquipmentType", "618"));
+                      .AndWhere("EquipmentType", Bralera.Web.Areas.Sms.Models.sms_materialService.Device));
                 v["Product"] = productList;
                 workorderPlanList2.Add(x);
             }

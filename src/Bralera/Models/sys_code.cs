@@ -237,7 +237,7 @@ namespace Bralera.Models
         {
             var pairs = GetDynamicList(ParamQuery.Instance().Select("distinct B.Code as BrandCode,B.Text as BrandName,T.Code as TypeCode,T.Text as TypeName,B.Seq")
                 .From("sms_material M inner join sys_code B on B.Code=M.UsedBrand inner join sys_code T on T.Code=M.UsedType")
-                .AndWhere("M.Deleted", 0).AndWhere("M.IsEnable", 1).AndWhere("M.EquipmentType", "618").AndWhere("B.IsEnable", 1).AndWhere("T.IsEnable", 1)
+                .AndWhere("M.Deleted", 0).AndWhere("M.IsEnable", 1).AndWhere("M.EquipmentType", Bralera.Web.Areas.Sms.Models.sms_materialService.Device).AndWhere("B.IsEnable", 1).AndWhere("T.IsEnable", 1)
                 .AndWhere("", organize ?? "", w => "(isnull(B.OrganizeCode,'')='' or B.OrganizeCode=" + w.Param() + ")")
                 .OrderBy("B.Seq,B.Code,T.Code"));
             return pairs.GroupBy(p => (string)p.BrandCode).Select(g => (object)new
