@@ -36,7 +36,7 @@ namespace Bralera.Models
                 return false;
             var query = ParamQuery.Instance().Select("count(*)").From("sms_CallInfoList").AndWhere("Duration", 10, Cp.GreaterEqual);
             var calls = new sms_CallInfoListService().GetField<int>(query.AndWhere("", "Destination in (" + string.Join(",", numbers.Select((n, i) => "@n" + i)) + ")",
-                (Func<WhereData, string>)(w => { var sql = (string)w.Value; for (var i = 0; i < numbers.Count; i++) sql = sql.Replace("@n" + i, w.Param(numbers[i])); return sql; })));
+                w => { var sql = (string)w.Value; for (var i = 0; i < numbers.Count; i++) sql = sql.Replace("@n" + i, w.Param(numbers[i])); return sql; }));
             if (calls > 0)
                 return true;
             return type == "1" && GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("WorkOrderID", workOrderId).AndWhere("isbind", 1)) > 0;

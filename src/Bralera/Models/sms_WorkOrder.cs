@@ -184,7 +184,7 @@ namespace Bralera.Models
             if (string.IsNullOrEmpty(keywords))
                 return query;
             return query.AndWhere("", "(B.Name like @k or B.Mobile like @k or B.Tel like @k or C.DetailAddress like @k or A.WorkOrderID like @k)",
-                (Func<WhereData, string>)(w => ((string)w.Value).Replace("@k", w.Param("%" + keywords + "%"))));
+                w => ((string)w.Value).Replace("@k", w.Param("%" + keywords + "%")));
         }
 
         private const string CountFrom = "sms_WorkOrder A left join sms_Consumer B on A.ConsumerID=B.ConsumerID left join sms_ConsumerAddress C on A.ConsumerAddressId=C.ID";
@@ -279,7 +279,7 @@ namespace Bralera.Models
             var rows = Update(ParamUpdate.Instance().Column("Status", status).Column("WorkerID", workerCode).Column("DistributeDate", DateTime.Now)
                 .Column("WorkerConfirmTime", DateTime.TryParse(confirmTime, out var time) ? time : DateTime.Now)
                 .AndWhere("WorkOrderID", workOrderId).AndWhere("", "(WorkerID is null or WorkerID='' or WorkerID=@w)",
-                    (Func<WhereData, string>)(w => ((string)w.Value).Replace("@w", w.Param(workerCode)))));
+                    w => ((string)w.Value).Replace("@w", w.Param(workerCode))));
             if (rows > 0)
                 Log(workOrderId, remark, status, workerCode, organize, "Rob");
             return rows;

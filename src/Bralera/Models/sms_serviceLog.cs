@@ -12,7 +12,7 @@ namespace Bralera.Models
         {
             var query = ParamQuery.Instance().AndWhere("OperaterCode", workerCode).OrderBy("OperateDate desc").Paging(pageNum, pageSize);
             if (!string.IsNullOrEmpty(keyword))
-                query.AndWhere("", "(WorkOrderID like @k or Remark like @k)", (Func<WhereData, string>)(w => ((string)w.Value).Replace("@k", w.Param("%" + keyword + "%"))));
+                query.AndWhere("", "(WorkOrderID like @k or Remark like @k)", w => ((string)w.Value).Replace("@k", w.Param("%" + keyword + "%")));
             if (startDate.HasValue)
                 query.AndWhere("OperateDate", startDate.Value, Cp.GreaterEqual);
             if (endDate.HasValue)

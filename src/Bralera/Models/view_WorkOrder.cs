@@ -81,7 +81,7 @@ namespace Bralera.Models
             if (!string.IsNullOrWhiteSpace(keywords))
             {
                 var key = "%" + keywords.Trim() + "%";
-                query.AndWhere("", "(A.Name like @0 or A.Mobile like @0 or A.Tel like @0 or A.Phone like @0 or A.DetailAddress like @0 or A.WorkOrderID like @0)", (Func<WhereData, string>)(w => ((string)w.Value).Replace("@0", w.Param(key))));
+                query.AndWhere("", "(A.Name like @0 or A.Mobile like @0 or A.Tel like @0 or A.Phone like @0 or A.DetailAddress like @0 or A.WorkOrderID like @0)", w => ((string)w.Value).Replace("@0", w.Param(key)));
             }
             return GetDynamicListWithPaging(query);
         }
@@ -203,7 +203,7 @@ namespace Bralera.Models
 
         private static ParamQuery Leader(string workerCode)
         {
-            return ParamQuery.Instance().AndWhere("", "A.ServicePoint=(select max(W.OrganizeName) from sms_worker W where W.WorkerCode=" + "@0)", (Func<WhereData, string>)(w => ((string)w.Value).Replace("@0", w.Param(workerCode))));
+            return ParamQuery.Instance().AndWhere("", "A.ServicePoint=(select max(W.OrganizeName) from sms_worker W where W.WorkerCode=" + "@0)", w => ((string)w.Value).Replace("@0", w.Param(workerCode)));
         }
 
         /// <summary>The orders a clerk (of the organization) has to dispatch (608), keywords as in Page.</summary>
