@@ -203,7 +203,7 @@ namespace Bralera.Models
 
         private static ParamQuery Leader(string workerCode)
         {
-            return ParamQuery.Instance().AndWhere("", "A.ServicePoint=(select max(W.OrganizeName) from sms_worker W where W.WorkerCode=" + "@0)", w => ((string)w.Value).Replace("@0", w.Param(workerCode)));
+            return ParamQuery.Instance().AndWhere("", "A.ServicePoint=(select max(W.OrganizeName) from sms_worker W where W.WorkerCode=@0)", w => ((string)w.Value).Replace("@0", w.Param(workerCode)));
         }
 
         /// <summary>The orders a clerk (of the organization) has to dispatch (608), keywords as in Page.</summary>
