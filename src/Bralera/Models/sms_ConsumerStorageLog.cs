@@ -38,7 +38,7 @@ namespace Bralera.Models
                 .Select("A.ID,A.ConsumerID,B.Name,B.Mobile,A.StorageNo,C.StorageName,A.SaleOrderNo,A.PrincipalMoney,A.InterestsMoney,(A.PrincipalMoney+A.InterestsMoney) as PrestoreMoney,A.PayMoney,A.PayStatus,A.platform,A.Remark,A.CreateDate")
                 .From("sms_ConsumerStorageLog A inner join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_MoneyStorage C on C.StorageNo=A.StorageNo")
                 .AndWhere("B.Mobile", mobile ?? "")
-                .OrderBy("A.CreateDate desc,A.ID desc")).Cast<object>().ToList();
+                .OrderBy("A.CreateDate desc,A.ID desc"));
         }
 
         /// <summary>The withdrawals of the consumers with this mobile, newest first.</summary>

@@ -82,13 +82,13 @@ namespace Bralera.Models
         /// <summary>The devices of the consumer with this mobile.</summary>
         public List<object> GetMyDeviceList(string mobile)
         {
-            return GetMyDevices(mobile, "", "", "").Cast<object>().ToList();
+            return GetMyDevices(mobile, "", "", "");
         }
 
         /// <summary>The consumer's devices that have an extended warranty (LastSecurityTime set).</summary>
         public List<object> GetMySecurityDeviceList(string mobile)
         {
-            return GetMyDevices(mobile, "", "", "").Where(d => d.LastSecurityTime != null).Cast<object>().ToList();
+            return GetMyDevices(mobile, "", "", "").Where(d => d.LastSecurityTime != null).ToList();
         }
 
         /// <summary>All the consumer's devices, each with SecurityStatus "1" while its extended warranty runs, else "0".</summary>
@@ -97,7 +97,7 @@ namespace Bralera.Models
             var devices = GetMyDevices(mobile, "", "", "");
             foreach (var d in devices)
                 d.SecurityStatus = d.LastSecurityTime != null && (DateTime)d.LastSecurityTime >= DateTime.Now ? "1" : "0";
-            return devices.Cast<object>().ToList();
+            return devices;
         }
 
         /// <summary>The device with its consumer and product; only when it is the consumer's with this mobile, when one is given. Null when none.</summary>
@@ -216,7 +216,7 @@ namespace Bralera.Models
             {
                 var all = WithPic(GetDynamicList(query));
                 total = all.Count;
-                return all.Cast<object>().ToList();
+                return all;
             }
             int.TryParse(request["PageNum"], out var pageNum);
             var page = GetDynamicListWithPaging(query.Paging(pageNum, pageSize));
@@ -281,14 +281,14 @@ namespace Bralera.Models
         public List<object> GetMyDevicesByConsumerID(string consumerId)
         {
             return GetDynamicList(ParamQuery.Instance().Select(DeviceFields).From("sms_DeviceRecord A left join sms_material B on B.MaterialCode=A.ProductCode")
-                .AndWhere("A.ConsumerID", consumerId ?? "").OrderBy("A.CreateDate desc")).Cast<object>().ToList();
+                .AndWhere("A.ConsumerID", consumerId ?? "").OrderBy("A.CreateDate desc"));
         }
 
         /// <summary>The devices at one address of a consumer.</summary>
         public List<object> GetMyDevicesByConsumerAddressId(string consumerAddressId)
         {
             return GetDynamicList(ParamQuery.Instance().Select(DeviceFields).From("sms_DeviceRecord A left join sms_material B on B.MaterialCode=A.ProductCode")
-                .AndWhere("A.ConsumerAddressID", consumerAddressId ?? "").OrderBy("A.CreateDate desc")).Cast<object>().ToList();
+                .AndWhere("A.ConsumerAddressID", consumerAddressId ?? "").OrderBy("A.CreateDate desc"));
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Bralera.Models
                 query.AndWhere("A.DeviceStatus", request["DeviceStatus"]);
             var page = GetDynamicListWithPaging(query.OrderBy("A.CreateDate desc").Paging(pageNum < 1 ? 1 : pageNum, pageSize < 1 ? 10 : pageSize));
             count = page.total;
-            return ((List<dynamic>)page.rows).Cast<object>().ToList();
+            return (List<dynamic>)page.rows;
         }
     }
     /// <summary>A device installed at a consumer (table sms_DeviceRecord).</summary>

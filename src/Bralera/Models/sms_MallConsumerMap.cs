@@ -113,7 +113,7 @@ namespace Bralera.Models
                 query.AndWhere("A.RebackStatus", backStates);
             if (!string.IsNullOrEmpty(organize))
                 query.AndWhere("B.Organize", organize);
-            return GetDynamicList(query).Cast<object>().ToList();
+            return GetDynamicList(query);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Bralera.Models
                 query.AndWhere("A.CreateDate", startDate, Cp.GreaterEqual);
             if (!string.IsNullOrEmpty(type))
                 query.AndWhere("A.ServiceType", type);
-            return GetDynamicList(query).Cast<object>().ToList();
+            return GetDynamicList(query);
         }
 
         /// <summary>A work order with its consumer, address, technician and products (Products); null for an unknown order.</summary>

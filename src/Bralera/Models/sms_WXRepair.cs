@@ -148,7 +148,7 @@ namespace Bralera.Models
             totalCount = page.total;
             pageCount = pageSize > 0 ? (totalCount + pageSize - 1) / pageSize : 0;
             currIndex = query.PageIndex;
-            return ((List<dynamic>)page.rows).Cast<object>().ToList();
+            return (List<dynamic>)page.rows;
         }
         private List<object> Page(ParamQuery query, string keywords, string status, int pageIndex, int pageSize, ref int totalCount, ref int pageCount, ref int currIndex)
         {
@@ -160,7 +160,7 @@ namespace Bralera.Models
             totalCount = page.total;
             pageCount = pageSize > 0 ? (totalCount + pageSize - 1) / pageSize : 0;
             currIndex = pageIndex < 1 ? 1 : pageIndex;
-            return ((List<dynamic>)page.rows).Cast<object>().ToList();
+            return (List<dynamic>)page.rows;
         }
 
         /// <summary>One page of the reports the service point passed on to other points, as GetUserWXReportServiceList.</summary>

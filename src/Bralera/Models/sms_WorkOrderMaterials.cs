@@ -123,7 +123,7 @@ from sms_productGoods A left join sms_material B on B.MaterialCode=A.GoodNo wher
         private List<object> Lines(string workOrderId, string group)
         {
             return GetDynamicList(ParamQuery.Instance().Select("A.*,M.MaterialName,M.Pic").From("sms_WorkOrderMaterials A left join sms_material M on A.GoodNo=M.MaterialCode")
-                .AndWhere("A.BillNo", workOrderId).AndWhere("A.MaterialGroup", group).OrderBy("A.Seq,A.ID")).ConvertAll(r => (object)r);
+                .AndWhere("A.BillNo", workOrderId).AndWhere("A.MaterialGroup", group).OrderBy("A.Seq,A.ID"));
         }
 
         private decimal Total(string workOrderId, string group)

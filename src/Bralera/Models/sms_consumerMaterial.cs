@@ -29,7 +29,7 @@ namespace Bralera.Models
             if (order == null)
                 return new List<object>();
             return GetDynamicList(ParamQuery.Instance().Select("A.*,M.MaterialName").From("sms_consumerMaterial A left join sms_material M on A.MaterialCode=M.MaterialCode")
-                .AndWhere("A.ConsumerID", order.ConsumerID)).ConvertAll(r => (object)r);
+                .AndWhere("A.ConsumerID", order.ConsumerID));
         }
     }
 }
