@@ -58,7 +58,7 @@ namespace Bralera.Models
         /// <summary>The codes of a type for an organize (its own and the shared ones), read anew.</summary>
         public List<object> GetCodeTextListByTypeNoCache(string codeType, dynamic organize)
         {
-            return GetDynamicList(OfOrganize(Codes(codeType), (string)organize)).Cast<object>().ToList();
+            return GetDynamicList(OfOrganize(Codes(codeType), (string)organize));
         }
 
         /// <summary>The codes of a type for an organize (its own and the shared ones).</summary>
@@ -138,7 +138,7 @@ namespace Bralera.Models
         public List<object> GetValueTextListByType(string codeType)
         {
             return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text")
-                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code")).Cast<object>().ToList();
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code"));
         }
 
         /// <summary>As GetValueTextListByType, for the mini programs: only the codes under parentCode when one is given.</summary>
@@ -147,14 +147,14 @@ namespace Bralera.Models
             var query = ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code");
             if (!string.IsNullOrEmpty(parentCode))
                 query.AndWhere("ParentCode", parentCode);
-            return GetDynamicList(query).Cast<object>().ToList();
+            return GetDynamicList(query);
         }
 
         /// <summary>The enabled codes of a list as {value = Value, text = Text} (lists whose rows are matched by Value, e.g. WorkerJob); first an "all" item (value "") when withAll.</summary>
         public List<object> GetValueTextListByTypegendan(string codeType, bool withAll)
         {
             var list = GetDynamicList(ParamQuery.Instance().Select("Value as value,Text as text")
-                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code")).Cast<object>().ToList();
+                .AndWhere("CodeType", codeType).AndWhere("IsEnable", 1).OrderBy("Code"));
             if (withAll)
                 list.Insert(0, new { value = "", text = "全部" });
             return list;
@@ -199,7 +199,7 @@ namespace Bralera.Models
         /// <summary>The enabled codes of a list as {value, text}, less those of parts (配件, e.g. the parts brand).</summary>
         public List<object> GetValueTextListByTypeNoPeiJianBrand(string codeType)
         {
-            return GetDynamicList(Codes(codeType).AndWhere("isnull(Text,'')", "%配件%", w => w.Column + " not like " + w.Param())).Cast<object>().ToList();
+            return GetDynamicList(Codes(codeType).AndWhere("isnull(Text,'')", "%配件%", w => w.Column + " not like " + w.Param()));
         }
 
         /// <summary>Every code with its text.</summary>
@@ -220,7 +220,7 @@ namespace Bralera.Models
         /// <summary>The enabled codes under parentCode as {value, text}.</summary>
         public List<object> GetValueTextListByParentCodeAndCode(string parentCode)
         {
-            return GetDynamicList(Codes(null).AndWhere("ParentCode", parentCode)).Cast<object>().ToList();
+            return GetDynamicList(Codes(null).AndWhere("ParentCode", parentCode));
         }
 
         /// <summary>The options of an MUI picker: the enabled codes of a list under parentCode, as {value, text}.</summary>
@@ -257,7 +257,7 @@ namespace Bralera.Models
             var query = Codes(type ?? "");
             if (!string.IsNullOrEmpty(brand) && !string.Equals(type, "UsedBrand", StringComparison.OrdinalIgnoreCase))
                 query.AndWhere("Code", brand, w => w.Column + " in (select UsedType from sms_material where Deleted=0 and UsedBrand=" + w.Param() + ")");
-            return GetDynamicList(query).Cast<object>().ToList();
+            return GetDynamicList(query);
         }
 
         /// <summary>The enabled codes of a type for an organize (its own and the shared ones) as {value (Value), text, Seq}, in Seq order, read anew.</summary>
@@ -271,14 +271,14 @@ namespace Bralera.Models
         public List<object> GetValueTextListByTypeNoNull(string codeType)
         {
             return GetDynamicList(ParamQuery.Instance().Select("Code as value,Text as text").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
-                .AndWhere("Text", null, Cp.NotFitNULL).OrderBy("Seq asc")).Cast<object>().ToList();
+                .AndWhere("Text", null, Cp.NotFitNULL).OrderBy("Seq asc"));
         }
 
         /// <summary>The company's pay accounts of a type: {value (the account, Value), text (its name), description (bank)}.</summary>
         public List<object> GetPayAccountListByType(string codeType)
         {
             return GetDynamicList(ParamQuery.Instance().Select("Code,Value as value,Text as text,Description as description").AndWhere("CodeType", codeType).AndWhere("IsEnable", 1)
-                .OrderBy("Seq asc")).Cast<object>().ToList();
+                .OrderBy("Seq asc"));
         }
     }
 }

@@ -135,7 +135,7 @@ namespace Bralera.Models
         {
             return GetDynamicList(ParamQuery.Instance().Select("A.OrganizeCode,B.OrganizeName,B.PointAddress,B.PointManageMan,B.PointManageTel")
                 .From("sys_userOrganizeMapLook A inner join sys_organize B on B.OrganizeCode=A.OrganizeCode").AndWhere("A.UserCode", userCode)
-                .OrderBy("A.OrganizeCode")).Cast<object>().ToList();
+                .OrderBy("A.OrganizeCode"));
         }
 
         /// <summary>The users of the viewer's map organizes who reported a place (sms_workerLocation) on the day.</summary>
@@ -158,7 +158,7 @@ namespace Bralera.Models
                 .AndWhere("", date.Date, w => (online ? "" : "not ") + "exists (select 1 from sms_workerLocation L where L.WorkerCode=U.UserCode and L.CreateDate>="
                     + w.Param() + " and L.CreateDate<" + w.Param(date.Date.AddDays(1)) + ")")
                 .OrderBy("U.UserCode");
-            return GetDynamicList(query).Cast<object>().ToList();
+            return GetDynamicList(query);
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Bralera.Models
         public List<object> GetWorkerApplyGoodsDetail(string billNo)
         {
             return GetDynamicList(ParamQuery.Instance().Select("G.GoodNo,M.MaterialName,G.Num,G.UnitPrice,G.Money")
-                .From("wsi_salesOutGoods G left join sms_material M on M.MaterialCode=G.GoodNo").AndWhere("G.BillNo", billNo).OrderBy("G.ID")).Cast<object>().ToList();
+                .From("wsi_salesOutGoods G left join sms_material M on M.MaterialCode=G.GoodNo").AndWhere("G.BillNo", billNo).OrderBy("G.ID"));
         }
 
         /// <summary>A page of a technician's bills (alias. = the bill table's alias) within the dates, bill numbers containing key.</summary>
