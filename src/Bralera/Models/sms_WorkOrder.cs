@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Bralera.Data;
 using Newtonsoft.Json.Linq;
+using Bralera.Utils;
 
 namespace Bralera.Models
 {
@@ -464,12 +465,12 @@ namespace Bralera.Models
                 return workOrderId;
             }
             workOrderId = GetNewWorkorderIDs();
-            var insert = ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("Status", "608").Column("ReceivePoint", organizeCode)
+            var insert = ParamInsert.Instance().Column("WorkOrderID", workOrderId).Column("Status", WorkOrder_Enums.Status.ApplyForServiceSuccess).Column("ReceivePoint", organizeCode)
                 .Column("ServicePoint", organizeCode).Column("CreatePerson", workerCode).Column("CreateDate", DateTime.Now).Column("InformationSources", repairOrder);
             foreach (var f in fields.Properties().Where(f => columns.Contains(f.Name) && !new[] { "WorkOrderID", "Status", "ReceivePoint", "ServicePoint", "CreatePerson", "CreateDate", "InformationSources" }.Contains(f.Name)))
                 insert.Column(f.Name, (string)f.Value);
             Insert(insert);
-            Log(workOrderId, workerName + "创建工单", "608", workerCode, organizeCode, "Create");
+            Log(workOrderId, workerName + "创建工单", WorkOrder_Enums.Status.ApplyForServiceSuccess, workerCode, organizeCode, "Create");
             return workOrderId;
         }
 
@@ -498,10 +499,10 @@ namespace Bralera.Models
         /// <summary>Dispatches a newly made order to its station (status 608, the service point), on db's unit of work; the rows changed.</summary>
         public int OperateWorkOrderAPI(IDbContext db, string workOrderId, string servicePoint, string workerCode)
         {
-            var rows = db.Sql("update sms_WorkOrder set ServicePoint=@1,Status=@2,UpdatePerson=@3,UpdateDate=@4 where WorkOrderID=@0", workOrderId, servicePoint, "608", workerCode, DateTime.Now).Execute();
+            var rows = db.Sql("update sms_WorkOrder set ServicePoint=@1,Status=@2,UpdatePerson=@3,UpdateDate=@4 where WorkOrderID=@0", workOrderId, servicePoint, WorkOrder_Enums.Status.ApplyForServiceSuccess, workerCode, DateTime.Now).Execute();
             if (rows > 0)
                 db.Sql("insert into sms_serviceLog (WorkOrderID,Remark,ServiceStatus,OperaterCode,OperateOrgnaize,OperateType,OperateDate) values (@0,@1,@2,@3,@4,@5,@6)",
-                    workOrderId, "工单派至" + servicePoint, "608", workerCode, servicePoint, "Create", DateTime.Now).Execute();
+                    workOrderId, "工单派至" + servicePoint, WorkOrder_Enums.Status.ApplyForServiceSuccess, workerCode, servicePoint, "Create", DateTime.Now).Execute();
             return rows;
         }
 
@@ -522,7 +523,7 @@ namespace Bralera.Models
             order = new sms_WorkOrder
             {
                 WorkOrderID = GetNewWorkorderIDs(), ConsumerID = device.ConsumerID, ConsumerAddressId = device.ConsumerAddressId ?? 0, DeviceNo = device.DeviceNo,
-                ServiceType = serviceType, Status = "608", ServicePoint = user.OrganizeCode, ReceivePoint = user.OrganizeCode,
+                ServiceType = serviceType, Status = WorkOrder_Enums.Status.ApplyForServiceSuccess, ServicePoint = user.OrganizeCode, ReceivePoint = user.OrganizeCode,
                 CreateDate = DateTime.Now, CreatePerson = user.WorkerCode, Remark = "扫码报修"
             };
             Insert(InsertOf(order));

@@ -150,7 +150,7 @@ namespace Bralera.Models
         /// <summary>Orders of the service point that wait for dispatch to outside (foreign) workers (608).</summary>
         public dynamic GetWorkForeign(string workerCode, string organizeCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
-            var query = ByServiceType(Q("A.ServicePoint", organizeCode), serviceType).AndWhere("A.Status", "608");
+            var query = ByServiceType(Q("A.ServicePoint", organizeCode), serviceType).AndWhere("A.Status", WorkOrder_Enums.Status.ApplyForServiceSuccess);
             return Page(query, pageNum, pageSize, orderBy, condition, keywords);
         }
 
@@ -192,7 +192,7 @@ namespace Bralera.Models
         /// <summary>The orders the station leader (his service point) has to dispatch (608).</summary>
         public dynamic GetWorkderDistributeList(string workerCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition)
         {
-            return Page(ByServiceType(Leader(workerCode), serviceType).AndWhere("A.Status", "608"), pageNum, pageSize, orderBy, condition);
+            return Page(ByServiceType(Leader(workerCode), serviceType).AndWhere("A.Status", WorkOrder_Enums.Status.ApplyForServiceSuccess), pageNum, pageSize, orderBy, condition);
         }
 
         /// <summary>The orders the station leader has to dispatch again (787).</summary>
@@ -209,7 +209,7 @@ namespace Bralera.Models
         /// <summary>The orders a clerk (of the organization) has to dispatch (608), keywords as in Page.</summary>
         public dynamic GetClerkDistributeOrder(string workerCode, string organizeCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
-            var query = ByServiceType(ParamQuery.Instance().AndWhere("A.ServicePoint", organizeCode, Cp.StartWith), serviceType).AndWhere("A.Status", "608");
+            var query = ByServiceType(ParamQuery.Instance().AndWhere("A.ServicePoint", organizeCode, Cp.StartWith), serviceType).AndWhere("A.Status", WorkOrder_Enums.Status.ApplyForServiceSuccess);
             return Page(query, pageNum, pageSize, orderBy, condition, keywords);
         }
 
