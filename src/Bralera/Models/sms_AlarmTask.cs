@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bralera.Core;
+using Bralera.Core.Core;
 
 namespace Bralera.Models
 {
@@ -20,10 +21,10 @@ namespace Bralera.Models
         /// <summary>The leader dispatches the alarm order to a worker: worker, status 731, history; the rows changed.</summary>
         public int DistributeWorkerOrder(string workOrderId, string leaderCode, string workerCode, string wxNumber)
         {
-            var rows = Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("DispatchWorkerID", leaderCode).Column("Status", "731")
+            var rows = Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("DispatchWorkerID", leaderCode).Column("Status", CommonString.SEND_SERVICE_STATUS)
                 .Column("DistributeDate", DateTime.Now).AndWhere("WorkOrderID", workOrderId));
             if (rows > 0)
-                new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, "派单给" + workerCode, "731", leaderCode, "", "Distribute");
+                new gc_WorkOrderService().InsertWorkOrderLog(workOrderId, "派单给" + workerCode, CommonString.SEND_SERVICE_STATUS, leaderCode, "", "Distribute");
             return rows;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bralera.Core;
+using Bralera.Core.Core;
 
 namespace Bralera.Models
 {
@@ -54,9 +55,9 @@ namespace Bralera.Models
             foreach (var id in (workOrderIds ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var changed = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("ServicePoint", servicePoint)
-                    .Column("Status", "731").Column("DistributeDate", DateTime.Now).Column("IsInPool", 0).AndWhere("WorkOrderID", id));
+                    .Column("Status", CommonString.SEND_SERVICE_STATUS).Column("DistributeDate", DateTime.Now).Column("IsInPool", 0).AndWhere("WorkOrderID", id));
                 if (changed > 0)
-                    Log(id, "派单给" + workerCode, "731", workerCode, servicePoint, "Distribute");
+                    Log(id, "派单给" + workerCode, CommonString.SEND_SERVICE_STATUS, workerCode, servicePoint, "Distribute");
                 rows += changed;
             }
             return rows;

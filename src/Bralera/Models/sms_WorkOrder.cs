@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Bralera.Data;
 using Newtonsoft.Json.Linq;
 using Bralera.Utils;
+using Bralera.Core.Core;
 
 namespace Bralera.Models
 {
@@ -326,10 +327,10 @@ namespace Bralera.Models
         /// <summary>The leader dispatches the order to a worker: worker, status 731, dispatch date, history; the rows changed.</summary>
         public int DistributeWorkerOrder(string workOrderId, string leaderCode, string workerCode, string wxNumber)
         {
-            var rows = Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("DispatchWorkerID", leaderCode).Column("Status", "731")
+            var rows = Update(ParamUpdate.Instance().Column("WorkerID", workerCode).Column("DispatchWorkerID", leaderCode).Column("Status", CommonString.SEND_SERVICE_STATUS)
                 .Column("DistributeDate", DateTime.Now).AndWhere("WorkOrderID", workOrderId));
             if (rows > 0)
-                Log(workOrderId, "派单给" + workerCode, "731", leaderCode, "", "Distribute");
+                Log(workOrderId, "派单给" + workerCode, CommonString.SEND_SERVICE_STATUS, leaderCode, "", "Distribute");
             return rows;
         }
 
@@ -355,12 +356,12 @@ namespace Bralera.Models
         public int Complete(string workOrderId, string workerCode, string workerName, string userRate, string userSign, string orderList,
             string usePackage, string usedIntegral, string cashCouponMoney, string cashCouponId, object db = null)
         {
-            var rows = Update(ParamUpdate.Instance().Column("Status", "617").Column("FinishDate", DateTime.Now).Column("UserRate", userRate)
+            var rows = Update(ParamUpdate.Instance().Column("Status", CommonString.COMPLETE_SERVICE_STATUS).Column("FinishDate", DateTime.Now).Column("UserRate", userRate)
                 .Column("UserSign", userSign).Column("UserFeeJson", orderList).Column("InetgralNumber", usedIntegral)
                 .Column("ConvertMoney", decimal.TryParse(cashCouponMoney, out var coupon) ? coupon : (decimal?)null).Column("UsePackage", usePackage)
                 .AndWhere("WorkOrderID", workOrderId).AndWhere("WorkerID", workerCode).AndWhere("", "Status not in (" + FinishedIn + ")", Cp.SQL));
             if (rows > 0)
-                Log(workOrderId, workerName + "完工", "617", workerCode, "", "Complete");
+                Log(workOrderId, workerName + "完工", CommonString.COMPLETE_SERVICE_STATUS, workerCode, "", "Complete");
             if (rows > 0 && !string.IsNullOrEmpty(cashCouponId))
                 new sms_ClientCashCouponListService().Update(ParamUpdate.Instance().Column("State", 2).AndWhere("State", "0")
                     .AndWhere(int.TryParse(cashCouponId, out _) ? "ID" : "DealCode", cashCouponId));
@@ -408,7 +409,7 @@ namespace Bralera.Models
         private object Settlement(ParamQuery query, string serviceType, string dateSelect, string dateMonth, int pageSize, int pageNum)
         {
             query.Select("A.WorkOrderID,A.ServiceType,T.Text as ServiceTypeName,A.FinishDate,A.CreateDate,A.GetUserFee,A.Status")
-                .From("sms_WorkOrder A left join sys_code T on A.ServiceType=T.Code").AndWhere("A.Status", "617").OrderBy("A.FinishDate desc").Paging(pageNum, pageSize);
+                .From("sms_WorkOrder A left join sys_code T on A.ServiceType=T.Code").AndWhere("A.Status", CommonString.COMPLETE_SERVICE_STATUS).OrderBy("A.FinishDate desc").Paging(pageNum, pageSize);
             if (!string.IsNullOrEmpty(serviceType))
                 query.AndWhere("A.ServiceType", serviceType);
             var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);

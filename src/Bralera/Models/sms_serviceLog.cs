@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bralera.Core;
+using Bralera.Core.Core;
 
 namespace Bralera.Models
 {
@@ -23,9 +24,9 @@ namespace Bralera.Models
         /// <summary>Takes a suspended (614) order up again: back to booked (613) with a history line; the rows changed.</summary>
         public int RecoveryPendingApply(sms_WorkOrder order, SecureWorker user)
         {
-            var rows = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("Status", "613").AndWhere("WorkOrderID", order.WorkOrderID).AndWhere("Status", "614"));
+            var rows = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("Status", CommonString.RECEIVING_SERVICE_STATUS).AndWhere("WorkOrderID", order.WorkOrderID).AndWhere("Status", "614"));
             if (rows > 0)
-                new gc_WorkOrderService().InsertWorkOrderLog(order.WorkOrderID, user.WorkerName + "恢复挂起工单", "613", user.WorkerCode, user.OrganizeCode, "Recovery");
+                new gc_WorkOrderService().InsertWorkOrderLog(order.WorkOrderID, user.WorkerName + "恢复挂起工单", CommonString.RECEIVING_SERVICE_STATUS, user.WorkerCode, user.OrganizeCode, "Recovery");
             return rows;
         }
 

@@ -4,6 +4,7 @@ using Bralera.Utils;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using Bralera.Core.Core;
 
 namespace Bralera.Models
 {
@@ -99,7 +100,7 @@ namespace Bralera.Models
         /// <summary>The technician's booked orders (613).</summary>
         public dynamic GetWorkAppiontList(string workerCode, int pageNum, int pageSize, string orderBy, dynamic condition)
         {
-            return Page(Q("A.WorkerID", workerCode).AndWhere("A.Status", "613"), pageNum, pageSize, orderBy, condition);
+            return Page(Q("A.WorkerID", workerCode).AndWhere("A.Status", CommonString.RECEIVING_SERVICE_STATUS), pageNum, pageSize, orderBy, condition);
         }
 
         /// <summary>The technician's open orders (confirmed 731, booked 613, suspended 614); booktime "-1" only 731, a number of days: booked that day from today.</summary>
@@ -112,7 +113,7 @@ namespace Bralera.Models
         private static ParamQuery BookTime(ParamQuery query, string bookTime)
         {
             if (bookTime == "-1")
-                return query.AndWhere("A.Status", "731");
+                return query.AndWhere("A.Status", CommonString.SEND_SERVICE_STATUS);
             if (int.TryParse(bookTime, out var days))
                 query.AndWhere("A.WorkerAppointDate", DateTime.Today.AddDays(days), Cp.GreaterEqual).AndWhere("A.WorkerAppointDate", DateTime.Today.AddDays(days + 1), Cp.Less);
             return query;
