@@ -341,9 +341,9 @@ namespace Bralera.Models
                 .AndWhere("", "Status in ('613','731')", Cp.SQL));
             if (open == 0)
                 return -1;
-            var rows = Update(ParamUpdate.Instance().Column("Status", "787").Column("WorkerID", null).AndWhere("WorkOrderID", workOrderId));
+            var rows = Update(ParamUpdate.Instance().Column("Status", sms_AlarmTaskService.WaitDistributeAgain).Column("WorkerID", null).AndWhere("WorkOrderID", workOrderId));
             if (rows > 0)
-                Log(workOrderId, "申请改派:" + remark, "787", workerCode, organize, "ReDispatch");
+                Log(workOrderId, "申请改派:" + remark, sms_AlarmTaskService.WaitDistributeAgain, workerCode, organize, "ReDispatch");
             return rows;
         }
 

@@ -199,7 +199,7 @@ namespace Bralera.Models
         /// <summary>The orders the station leader has to dispatch again (787).</summary>
         public dynamic GetWorkderAgainDistributeList(string workerCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition)
         {
-            return Page(ByServiceType(Leader(workerCode), serviceType).AndWhere("A.Status", "787"), pageNum, pageSize, orderBy, condition);
+            return Page(ByServiceType(Leader(workerCode), serviceType).AndWhere("A.Status", sms_AlarmTaskService.WaitDistributeAgain), pageNum, pageSize, orderBy, condition);
         }
 
         private static ParamQuery Leader(string workerCode)
@@ -217,7 +217,7 @@ namespace Bralera.Models
         /// <summary>The orders a clerk has to dispatch again (787).</summary>
         public dynamic GetClerkDistributeOrderAgain(string workerCode, string organizeCode, string serviceType, int pageNum, int pageSize, string orderBy, dynamic condition, string keywords)
         {
-            var query = ByServiceType(ParamQuery.Instance().AndWhere("A.ServicePoint", organizeCode, Cp.StartWith), serviceType).AndWhere("A.Status", "787");
+            var query = ByServiceType(ParamQuery.Instance().AndWhere("A.ServicePoint", organizeCode, Cp.StartWith), serviceType).AndWhere("A.Status", sms_AlarmTaskService.WaitDistributeAgain);
             return Page(query, pageNum, pageSize, orderBy, condition, keywords);
         }
 
