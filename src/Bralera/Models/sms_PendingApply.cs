@@ -58,7 +58,7 @@ namespace Bralera.Models
         /// <summary>An application to suspend the order; the rows written.</summary>
         public int CreateApply(string workOrderId, string workerCode, string reason, string remark)
         {
-            return Create(workOrderId, workerCode, reason, remark, "Pending", "614");
+            return Create(workOrderId, workerCode, reason, remark, "Pending", ((int)Status.OrderHanging).ToString());
         }
 
         /// <summary>An application to send the order back; the rows written.</summary>

@@ -24,7 +24,7 @@ namespace Bralera.Models
         /// <summary>Takes a suspended (614) order up again: back to booked (613) with a history line; the rows changed.</summary>
         public int RecoveryPendingApply(sms_WorkOrder order, SecureWorker user)
         {
-            var rows = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("Status", CommonString.RECEIVING_SERVICE_STATUS).AndWhere("WorkOrderID", order.WorkOrderID).AndWhere("Status", "614"));
+            var rows = new sms_WorkOrderService().Update(ParamUpdate.Instance().Column("Status", CommonString.RECEIVING_SERVICE_STATUS).AndWhere("WorkOrderID", order.WorkOrderID).AndWhere("Status", ((int)Status.OrderHanging).ToString()));
             if (rows > 0)
                 new gc_WorkOrderService().InsertWorkOrderLog(order.WorkOrderID, user.WorkerName + "恢复挂起工单", CommonString.RECEIVING_SERVICE_STATUS, user.WorkerCode, user.OrganizeCode, "Recovery");
             return rows;

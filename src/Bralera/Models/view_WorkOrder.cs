@@ -224,7 +224,7 @@ namespace Bralera.Models
         /// <summary>The technician's suspended orders (614) with their pending reason.</summary>
         public dynamic GetPendingApplyList(string workerCode, int pageNum, int pageSize, dynamic condition)
         {
-            return Page(Q("A.WorkerID", workerCode).AndWhere("A.Status", "614"), pageNum, pageSize, "A.WorkOrderID desc", condition);
+            return Page(Q("A.WorkerID", workerCode).AndWhere("A.Status", ((int)Status.OrderHanging).ToString()), pageNum, pageSize, "A.WorkOrderID desc", condition);
         }
 
         /// <summary>The technician's orders of the customer whose phone (mobile) matches, in any status.</summary>
