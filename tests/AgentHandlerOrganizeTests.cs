@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Bralera.Web.WebAPI.Tests
 {
-    /// <summary>MallApi/AgentHandler J1 (sign-in and menu) and J2 (dealer onboarding, profile and team).</summary>
+    /// <summary>MallApi/AgentHandler: sign-in and menu, dealer onboarding, profile and team.</summary>
     [Collection("db")]
     public class AgentHandlerOrganizeTests
     {
@@ -34,7 +34,7 @@ namespace Bralera.Web.WebAPI.Tests
         static string Msg(Answer a) => (string)a.Json["msg"];
 
         [Fact]
-        public void J1_AgentSignsInWithWeChatAndLoadsHisMenu()
+        public void AgentSignsInWithWeChatAndLoadsHisMenu()
         {
             Harness.Exec("insert into sys_userRoleMap (RoleCode,UserCode) values ('R',@0)", Dealer);
             Harness.Exec("insert into sys_rolePermissionMap (RoleCode,PermissionCode) values ('R','A1'),('R','A11')");
@@ -53,7 +53,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J1_LoginRulesCheckCodeAccountAndRole()
+        public void LoginRulesCheckCodeAccountAndRole()
         {
             Harness.Exec("insert into sms_SendMsg (GUID,Moblie,Code,TimeToken) values ('g1',@0,'1234','t1')", Hq);
             Assert.Equal("验证码错误!", Msg(Post("NetLogin", new { mobile = Hq, code = "9", createtime = "t1" })));
@@ -68,7 +68,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J2_OutletAppliesAndTheSuperiorApprovesIt()
+        public void OutletAppliesAndTheSuperiorApprovesIt()
         {
             Assert.Equal("新增:HQ02", (string)Ok(Post("SubmitOrganize", new { OrganizeName = "New shop", PointManageMan = "Zhao", PointManageTel = Shop,
                 IsPractice = "0", OrganizeLevel = "3", UperOrganize = "7", MicroOpenID = "om", PicUrl = "p.jpg" })));
@@ -82,7 +82,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J2_ProfileTeamAndAuditRules()
+        public void ProfileTeamAndAuditRules()
         {
             Assert.Equal("未设置经销商网点!", Msg(Post("SubmitOrganize", new { OrganizeName = "X", OrganizeLevel = "3", UperOrganize = "99" })));
             Assert.Equal("组织机构编码不能为空,请检查参数信息!", Msg(Post("SubmitOrganizeAuthentication", new { Type = "1" })));

@@ -75,7 +75,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J1_ANewWorkerRegisters()
+        public void ANewWorkerRegisters()
         {
             const string m = "13911110001", m2 = "13911110002";
             X("insert into sms_materialType (MaterialType,MaterialTypeName) values ('MT1','净水器')");
@@ -109,7 +109,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J1_RegistrationMistakesGetTheirAnswers()
+        public void RegistrationMistakesGetTheirAnswers()
         {
             Assert.Equal("手机号码格式错误", (string)Post("api", "SendWorkerVerifyCode", "mobile", "139").Json["msg"]);
             Assert.Equal("获取参数错误", (string)Post("api", "SendWorkerVerifyCode", "mobile", "13911110003").Json["msg"]);
@@ -123,7 +123,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J2_WorkerMaintainsHisProfile()
+        public void WorkerMaintainsHisProfile()
         {
             X("update sms_worker set RoleName='R2' where WorkerCode=@0", Me);
             X("insert into sys_code (Code,CodeType,Text,IsEnable) values ('R2','Position','高级工程师',1),('I1','Industry','净水',1)");
@@ -156,7 +156,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J3_WorkerPaysHisServiceFee()
+        public void WorkerPaysHisServiceFee()
         {
             X("insert into sms_WorkerContractFee (RuleNo,RuleName,FullAmount,AmountReduced,IsEnable) values ('R1','年费',100,20,1),('R2','停用',0,0,0)");
             X("insert into sms_WorkerOrganize (WorkerCode,OrganizeCode,IsPay,IsDeleted,ServiceEndTime) values (@0,'P1',0,0,@1)", Me, DateTime.Today.AddDays(5));
@@ -185,7 +185,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J4_WorkerRequisitionsAndReturnsMaterials()
+        public void WorkerRequisitionsAndReturnsMaterials()
         {
             X("insert into sys_warehouse (WarehouseCode,MoneyLimited) values (@0,1000)", Me);
             X("insert into sms_material (MaterialCode,MaterialName,SalePrice,UsedBrand,Unit) values ('M1','滤芯',50,'B1','U1'),('M2','龙头',100,'B2','U1')");
@@ -224,7 +224,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J4_MaterialRulesRefuseAndWriteNothing()
+        public void MaterialRulesRefuseAndWriteNothing()
         {
             X("insert into sys_warehouse (WarehouseCode,MoneyLimited) values (@0,300)", Me);
             X("insert into wsi_warehouseStock (WorkerCode,MaterialCode,Num,NormalNum,RecoveryNum,UnitPrice) values (@0,'M1',2,2,0,50)", Me);
@@ -239,7 +239,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J5_WorkerCallsAConsumerThroughAPrivacyNumber()
+        public void WorkerCallsAConsumerThroughAPrivacyNumber()
         {
             X("insert into sms_WorkOrder (WorkOrderID,ServicePoint) values ('WO5','04010101010101')");
             var bind = TGet("api", "VirtualAXBBind", "WorkOrderID", "WO5", "Mobile", "13800001111");
@@ -261,7 +261,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J6_ServicePointManagesItsStaff()
+        public void ServicePointManagesItsStaff()
         {
             X("insert into sms_materialType (MaterialType,MaterialTypeName) values ('MT1','净水器')");
             Ok(TGet("api", "AddWorker", "WorkerName", "李四", "Mobile", "13966660002", "WorkerShopType", "S1", "MaterialType", "MT1", "EmployeeType", "worker"));
@@ -294,7 +294,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J7_WorkerChecksInDailyAndReviewsPoints()
+        public void WorkerChecksInDailyAndReviewsPoints()
         {
             Assert.Equal("签到功能暂未开启", (string)TPost("api", "WorkerSignIn").Json["msg"]);
             Assert.Equal(406, TGet("api", "GetIntegralRule").Status);
@@ -321,7 +321,7 @@ namespace Bralera.Web.WebAPI.Tests
         }
 
         [Fact]
-        public void J8_WorkerKeepsMemosRepairReportsAndTds()
+        public void WorkerKeepsMemosRepairReportsAndTds()
         {
             var memo = Ok(TPost("api", "AddWorkerMemo", "Name", "王五", "Mobile", "13800003333", "area", "广东省/深圳市", "Address", "1号"));
             Assert.Equal("44|4403|广东省深圳市1号", Q<string>("select concat(Province,'|',City,'|',DetailAddress) from sms_WorkerMemo where MemoID=@0", memo));
