@@ -3,7 +3,7 @@
 # test database ${BRALERA_DB_NAME}_test from db/schema.sql, starts the program in the background
 # (as ./start.sh does, same ports, on the test database) for the tests that ask it over HTTP, runs
 # the xunit console runner under Mono, then stops the program. Exits non-zero when a test fails.
-# Extra arguments go to the xunit runner, e.g. ./test.sh -class Bralera.Web.WebAPI.Tests.UserTests
+# Extra arguments go to the xunit runner, e.g. ./test.sh -class Bralera.Web.WebAPI.Tests.UserHandlerTests
 # MariaDB is left running (as with ./start.sh); ./start.sh --stop stops it.
 set -euo pipefail
 cd "$(dirname "${BASH_SOURCE[0]}")"
