@@ -25,12 +25,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 {
                     JObject postDataObj = JsonConvert.DeserializeObject<JObject>(postdata);
                     string token = postDataObj["token"] != null ? postDataObj["token"].ToString() : "";
-                    string mobile = postDataObj["mobile"] != null ? postDataObj["mobile"].ToString() : "";
                     dynamic accessInfo = new AccessTokenService().GetDynamic(ParamQuery.Instance().Select(" * ").AndWhere("token", token));
-                    if (accessInfo == null)
-                    {
-                        accessInfo = new AccessTokenService().GetDynamic(ParamQuery.Instance().Select(" * ").AndWhere("WorkerCode", mobile).AndWhere("token", token));
-                    }
                     if (accessInfo != null && !string.IsNullOrEmpty(accessInfo.WorkerCode))
                     {
                         dynamic userInfo = new sys_userService().GetDynamic(ParamQuery.Instance().Select(" *,'sale' as Userlevel ").AndWhere("IsEnable","1").AndWhere("UserCode", accessInfo.WorkerCode));
