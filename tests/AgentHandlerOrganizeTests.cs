@@ -79,6 +79,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("HQ02|WH", Harness.Scalar<string>("select concat(U.OrganizeCode,'|',W.ParentCode) from sys_user U join sys_warehouse W on W.WarehouseCode=U.OrganizeCode where U.UserCode=@0 and U.IsEnable=1", Shop));
             var profile = Ok(Get("api=GetOrganizeByCode&token=" + Harness.SignIn(Shop, "HQ02")));
             Assert.Equal("New shop|是", profile["OrganizeName"] + "|" + profile["IsPractice"]);
+            // an appid that names no app of an organize reads no setting of its name
+            Assert.Equal("Bralera", (string)Ok(Get("api=GetOrganize&OrganizeCode=HQ02&appid=MallWxAppSecret"))["data"]["AuthorizedUnit"]);
         }
 
         [Fact]

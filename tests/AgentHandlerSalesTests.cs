@@ -52,6 +52,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("Wang", (string)detail["Contact"]["Name"]);
             Assert.Equal("30.00", (string)detail["PayLog"].Single()["PayMoney"]);
             Assert.Equal(bill, (string)Ok(Get("api=GetSalesOrderList"))["agentlist"].Single()["BillNo"]);
+            Assert.Equal("该号码无权限访问，请联系平台核实", (string)Get("api=GetSalesOrderList&UserCode=13900009999").Json["msg"]);
         }
 
         [Fact]

@@ -173,10 +173,13 @@ namespace Bralera.Web.WebAPI.Tests
             var today = DateTime.Now.ToString("yyyy-MM-dd");
             Assert.Equal("Tester", (string)Get("api=GetResidenceLocation&workerCode=" + Dealer + "&start=" + today + "&end=" + today + "&token=" + token).Json["data"]["workername"]);
             Assert.Equal(Dealer, (string)Get("api=GetLocationNew&workerCode=" + Dealer + "&token=" + token).Json["data"].Single()["WorkerCode"]);
+            Assert.Equal("该号码无权限访问，请联系平台核实", (string)Get("api=GetLocationNew&workerCode=" + Hq + "&token=" + token).Json["msg"]);
+            Assert.Equal("该号码无权限访问，请联系平台核实", (string)Get("api=GetResidenceLocation&workerCode=" + Hq + "&start=" + today + "&token=" + token).Json["msg"]);
             Assert.Equal("30.2", Harness.Scalar<string>("select Lat from sys_user where UserCode=@0", Dealer));
             Harness.Exec("insert into sys_userOrganizeMapLook (UserCode,OrganizeCode) values (@0,'D1'),(@0,'HQ')", Dealer);
             var onOff = Get("api=GetUserOnOrOffline&searchdate=" + today + "&token=" + token).Json["data"];
             Assert.Equal(Dealer + "|" + Hq, onOff["Item1"].Single()["UserCode"] + "|" + onOff["Item3"].Single()["UserCode"]);
+            Assert.Empty(Get("api=GetLocationNew&workerCode=" + Hq + "&token=" + token).Json["data"]);
             Assert.Equal("用户2000-01-01未打卡", (string)Get("api=GetResidenceLocation&workerCode=" + Dealer + "&start=2000-01-01&token=" + token).Json["msg"]);
         }
 
@@ -245,6 +248,8 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(Post("EditCustomer", new { consumerID = id, name = "Wu2", detailaddress = "Road 9", address = body.address }, token));
             Assert.Equal("Wu2|2", Harness.Scalar<string>("select concat(Name,'|',(select count(*) from sms_ConsumerAddress where ConsumerID=@0)) from sms_Consumer where ConsumerID=@0", id));
             Assert.Equal("Wu2", (string)Get("api=GetConsumerByCode&ConsumerID=" + id + "&token=" + token).Json["data"]["conSumerList"]["Name"]);
+            Harness.Exec("insert into sms_Consumer (ConsumerID,Name,Organize,Deleted) values ('KH9','Other','D9',0)");
+            Assert.Equal("客户档案信息错误!", (string)Get("api=GetConsumerByCode&ConsumerID=KH9&token=" + token).Json["msg"]);
             Assert.Equal("客户档案信息错误!", (string)Post("EditCustomer", new { consumerID = "none", name = "x", detailaddress = "", address = body.address }, token).Json["msg"]);
             Assert.Equal("地址信息不能为空!", (string)Post("CreateCustomer", new { name = "x", mobile = "1", detailaddress = "", address = "" }, token).Json["msg"]);
 

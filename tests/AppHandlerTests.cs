@@ -66,6 +66,11 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", (string)Harness.Post(new AppHandler(), "api=Delete&token=" + token, "ID=" + id).Json["status"]);
             Assert.Equal(0, Harness.Scalar<int>("select count(*) from AppMsg where ID=@0", id));
             Assert.Equal("操作失败", (string)Harness.Post(new AppHandler(), "api=Delete&token=" + token, "ID=" + id).Json["msg"]);
+            // another technician's message is neither read nor deleted
+            var other = Harness.Scalar<int>("select ID from AppMsg where WorkerCode='W999'");
+            Assert.Equal("操作失败", (string)Harness.Post(new AppHandler(), "api=View&token=" + token, "ID=" + other).Json["msg"]);
+            Assert.Equal("操作失败", (string)Harness.Post(new AppHandler(), "api=Delete&token=" + token, "ID=" + other).Json["msg"]);
+            Assert.Equal(1, Harness.Scalar<int>("select count(*) from AppMsg where WorkerCode='W999' and IsView=0"));
         }
 
         private static Answer Locate(string token, string type, string lng, string lat, string speed = "0") =>

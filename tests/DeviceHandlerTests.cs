@@ -47,7 +47,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1", (string)Get("api=UpdateDeviceNickName&DeviceNo=DN1&DeviceNickName=Kitchen")["data"]);
             Assert.Equal("1", (string)Get("api=UpdateDeviceDetail&deviceid=IOT1&days=10")["data"]);
             Assert.Equal(DateTime.Today.AddDays(15), Harness.Scalar<DateTime>("select ServiceEndTime from sms_DeviceRecord where DeviceNickName='Kitchen'"));
-            Assert.Equal("1", (string)Get("api=Del&table=sms_DeviceRecord&col=DeviceNo&id=DN1")["data"]);
+            Assert.Equal("Verification Fail!", (string)Get("api=Del&table=sms_DeviceRecord&col=DeviceNo&id=DN1")["msg"]);
+            Assert.Equal("1", (string)Signed("Del", "table=sms_DeviceRecord", "col=DeviceNo", "id=DN1")["data"]);
             Assert.Empty(Get("api=MyDevices&mobile=13800000001")["data"]);
         }
 

@@ -18,24 +18,36 @@ namespace Bralera.Web.WebAPI.Tests
                 "('M3','Hidden','ORG1',null,null,1,0,0,@1),('M4','Other shop','ORG2',null,null,1,1,0,@1)", DateTime.Now.AddDays(-1), DateTime.Now);
         }
 
-        private static Answer Get(string query) => Harness.Get(new IOTHandler(), "sign=s&" + query);
+        private static Answer Get(string api, params string[] pairs) =>
+            Harness.Get(new IOTHandler(), "api=" + api + string.Concat(pairs.Select(p => "&" + p)) + "&sign=" + IntegralShopHandlerTests.Sign(pairs));
 
         [Fact]
         public void MerchantMallShowsItsCatalogue()
         {
-            Assert.Equal("Shop one", (string)Get("api=GetOrganizeSetting&appid=APP1").Json["data"]["OrganizeName"]);
-            var list = Get("api=GetProductList&appid=APP1").Json["data"];
+            Assert.Equal("Shop one", (string)Get("GetOrganizeSetting", "appid=APP1").Json["data"]["OrganizeName"]);
+            var list = Get("GetProductList", "appid=APP1").Json["data"];
             Assert.Equal(new[] { "M2", "M1" }, list.Select(p => (string)p["MaterialCode"]).ToArray());
             Assert.Equal("http://127.0.0.1:8080/image//p/a.jpg", (string)list[1]["Pic"]);
-            var detail = Get("api=GetProductDetail&MaterialCode=M1").Json["data"];
+            var detail = Get("GetProductDetail", "MaterialCode=M1").Json["data"];
             Assert.Equal("<img src=\"http://127.0.0.1:8080/image/x.png\">", (string)detail["Introduce"]);
-            Assert.Equal("产品不存在", (string)Get("api=GetProductDetail&MaterialCode=M9").Json["msg"]);
+            Assert.Equal("产品不存在", (string)Get("GetProductDetail", "MaterialCode=M9").Json["msg"]);
+        }
+
+        [Fact]
+        public void UnsignedCallsAreRefused()
+        {
+            foreach (var query in new[] { "api=GetOrganizeSetting&appid=APP1", "api=GetProductList&appid=APP1", "api=GetProductDetail&MaterialCode=M1" })
+            {
+                var answer = Harness.Get(new IOTHandler(), query + "&sign=s");
+                Assert.Equal(403, answer.Status);
+                Assert.Equal("Verification Fail!", (string)answer.Json["msg"]);
+            }
         }
 
         [Fact]
         public void ProductWithoutCodeIsRefusedOnce()
         {
-            var answer = Get("api=GetProductDetail");
+            var answer = Get("GetProductDetail", "MaterialCode=");
             Assert.Equal(404, answer.Status);
             Assert.Equal("产品编码不能为空", (string)answer.Json["msg"]);
         }

@@ -24,6 +24,18 @@ namespace Bralera.Web.WebAPI.Tests
         private static string E(string value) => HttpUtility.UrlEncode(value);
         private static Answer Signed(string api, params string[] pairs) =>
             Harness.Get(new MallWorkOrder(), "api=" + api + "&" + string.Join("&", pairs) + "&sign=" + IntegralShopHandlerTests.Sign(pairs));
+        /// <summary>The random SendVerifyCode expects: MD5 of its own address with the mobile, and the salt.</summary>
+        private static string Random(string mobile) => string.Concat(System.Security.Cryptography.MD5.Create().ComputeHash(
+            System.Text.Encoding.UTF8.GetBytes("WorkOrderHandler.ashx?api=SendVerifyCode&mobile=" + mobile + "SIGN_SALT_PLACEHOLDER")).Select(b => b.ToString("x2")));
+        private static readonly string[] ApplyFields = { "ClientID=T1", "ProID=", "FactoryWO=F1", "DeviceBrand=Bralera", "ServiceType=2", "DeviceSUK=X1", "BuyTime=",
+            "Name=Wu", "Mobile=13800000005", "ServiceTime=", "Address=福州市鼓楼区五四路1号", "Seller=S", "MaterialJson=", "NonceStr=1", "Remark=" };
+        /// <summary>ApplyService signed over all its fields, those of the same name in changes taking their place.</summary>
+        private static Answer Apply(params string[] changes)
+        {
+            var fields = ApplyFields.Select(f => changes.FirstOrDefault(c => c.Split('=')[0] == f.Split('=')[0]) ?? f).ToArray();
+            return Harness.Get(new MallWorkOrder(), "api=ApplyService&" + string.Join("&", fields.Select(f => f.Split('=')[0] + "=" + E(f.Substring(f.IndexOf('=') + 1))))
+                + "&sign=" + IntegralShopHandlerTests.Sign(fields));
+        }
 
         public MallWorkOrderHandlerTests()
         {
@@ -56,7 +68,7 @@ namespace Bralera.Web.WebAPI.Tests
         [Fact]
         public void ConsumerIdentifiesHimselfBySmsCode()
         {
-            Assert.Equal("", (string)Data("SendVerifyCode&mobile=13800000001&keyvalue=k&createtime=T1")["verifycode"]);
+            Assert.Equal("", (string)Data("SendVerifyCode&mobile=13800000001&keyvalue=k&createtime=T1&random=" + Random("13800000001"))["verifycode"]);
             var code = AliYunSMS.Sent.Last().Value;
             Assert.Equal("验证成功", Msg("CheckCode&mobile=13800000001&keyvalue=" + code + "&createtime=T1"));
             Assert.Equal("验证成功", Msg("VeryCode&mobile=13800000001&code=" + code));
@@ -64,6 +76,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("Road 1", (string)Call("GetCustomInfoByPhone&Phone=13800000001").Json["ExtraData"].Single()["DetailAddress"]);
             Harness.Exec("update sms_ConsumerAddress set DetailAddress=@0 where deleted=0", "Road \"1\"");
             Assert.Equal("Road \"1\"", (string)Call("GetCustomInfoByPhone&Phone=13800000001").Json["ExtraData"].Single()["DetailAddress"]);
+            // a third code of the day is sent, not shown
+            Data("SendVerifyCode&mobile=13800000001&keyvalue=k&createtime=T3&random=" + Random("13800000001"));
+            Assert.Equal("", (string)Data("SendVerifyCode&mobile=13800000001&keyvalue=k&createtime=T4&random=" + Random("13800000001"))["verifycode"]);
         }
 
         [Fact]
@@ -72,6 +87,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("手机号码格式错误", Msg("SendVerifyCode&mobile=1380&keyvalue=k&createtime=T2"));
             Assert.Equal("发送错误，已写入日志", Msg("SendVerifyCode&mobile=13800000002&keyvalue=k&createtime=T2&random=bad"));
             Assert.Equal(2, Harness.Scalar<int>("select count(*) from sms_SendMsg where IsSucceed=0"));
+            Assert.Equal("发送错误，已写入日志", Msg("SendVerifyCode&mobile=13800000002&keyvalue=k&createtime=T2"));
+            Assert.Equal("手机号码格式错误", Msg("SendVerifyCode&mobile=&keyvalue=k&createtime=T2"));
             var wrong = Call("CheckCode&mobile=13800000002&keyvalue=1&createtime=T2");
             Assert.Equal(405, wrong.Status);
             Assert.Equal("验证码错误!", (string)wrong.Json["msg"]);
@@ -175,14 +192,16 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sys_addressCode (id, name, pid) values ('35', '福建省', '0'), ('3501', '福州市', '35'), ('350102', '鼓楼区', '3501')");
             Harness.Exec("insert into sys_code (Code, CodeType, Text) values ('B1', 'usedbrand', 'Bralera')");
             Harness.Exec("insert into sms_material (MaterialCode, UsedBrand, Model, EquipmentType) values ('M1', 'B1', 'X1', '618'), ('M9', 'B1', 'X9', '619')");
-            var apply = "ApplyService&ClientID=T1&DeviceBrand=Bralera&ServiceType=2&DeviceSUK=X1&Name=Wu&Mobile=13800000005&Seller=S&FactoryWO=F1&Address=" + E("福州市鼓楼区五四路1号");
-            Assert.Equal("0", (string)Data(apply));
+            Assert.Equal("Verification Fail!", Msg("ApplyService&ClientID=T1&DeviceBrand=Bralera&ServiceType=2&DeviceSUK=X1&Name=Wu&Mobile=13800000005&Seller=S&NonceStr=1&Address=" + E("福州市鼓楼区五四路1号")));
+            Assert.Equal("DeviceBrand不可为空", (string)Apply("DeviceBrand=").Json["msg"]);
+            Assert.Equal(0, Harness.Scalar<int>("select count(*) from sms_WorkOrder"));
+            Assert.Equal("0", (string)Apply().Json["data"]);
             Assert.Equal("1496", Harness.Scalar<string>("select RepairType from sms_WorkOrder where ServiceType='118' and ProductNo='M1' and FactoryWO='F1' and Seller='S'"));
             Assert.Equal("350102", Harness.Scalar<string>("select Town from sms_Consumer where Mobile='13800000005' and Province='35'"));
-            Assert.Equal("工单类型无法识别!", Msg(apply.Replace("ServiceType=2", "ServiceType=9")));
-            Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", Msg(apply.Replace("X1", "X2")));
-            Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", Msg(apply.Replace("X1", "X9")));
-            Assert.Equal("无法识别地址信息!", Msg(apply.Replace(E("福州市鼓楼区五四路1号"), "Nowhere")));
+            Assert.Equal("工单类型无法识别!", (string)Apply("ServiceType=9").Json["msg"]);
+            Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", (string)Apply("DeviceSUK=X2").Json["msg"]);
+            Assert.Equal("该设备不在服务范围或是设备型号有误,请联系客服进行处理!", (string)Apply("DeviceSUK=X9").Json["msg"]);
+            Assert.Equal("无法识别地址信息!", (string)Apply("Address=Nowhere").Json["msg"]);
 
             Assert.Equal("0", (string)Data("AddWorkOrderFromBiHu&Name=Wu&Mobile=13800000005&Address=Road&ServiceType=117&OrderNo=BH1"));
             Assert.Equal("117", Harness.Scalar<string>("select ServiceType from sms_WorkOrder where FactoryWO='BH1' and Source='BiHu'"));

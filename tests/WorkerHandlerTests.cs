@@ -148,6 +148,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("sig-data", (string)Data(TPost("api", "GetWorkerSign"))[0]["text"]);
             Ok(TPost("api", "DelWorkerSign", "RowId", row));
             Assert.Equal(0, Q<int>("select count(*) from sms_WorkerSign"));
+            X("insert into sms_WorkerSign (RowId,WorkerCode,SignName) values ('S9','13900000499','other')");
+            Ok(TPost("api", "DelWorkerSign", "RowId", "S9"));
+            Assert.Equal(1, Q<int>("select count(*) from sms_WorkerSign"));
 
             Assert.Equal("http://127.0.0.1:8080/UploadImg/MicroSoftQR/P1/" + Me + ".jpg", (string)Data(TPost("api", "GetWorkertQRCode"))["WXSharePic"]);
             var poster = Http(F("api", "GetServicePointCode", "organizecode", "P1", "APPID", "none", "token", token));
@@ -228,8 +231,11 @@ namespace Bralera.Web.WebAPI.Tests
         {
             X("insert into sys_warehouse (WarehouseCode,MoneyLimited) values (@0,300)", Me);
             X("insert into wsi_warehouseStock (WorkerCode,MaterialCode,Num,NormalNum,RecoveryNum,UnitPrice) values (@0,'M1',2,2,0,50)", Me);
+            X("insert into sms_material (MaterialCode,MaterialName,SalePrice) values ('M2','龙头',100)");
             var over = TGet("api", "ApplyMaterial", "material", "[{\"MaterialCode\":\"M2\",\"Num\":3,\"SalePrice\":100}]");
             Assert.Equal("师傅剩余额度不足！[当前可调配额度：200.00]", (string)over.Json["msg"]);
+            // the price is the material's own, whatever the app sends
+            Assert.Equal((string)over.Json["msg"], (string)TGet("api", "ApplyMaterial", "material", "[{\"MaterialCode\":\"M2\",\"Num\":3,\"SalePrice\":0}]").Json["msg"]);
             Assert.Equal("领料单申请报错", (string)TGet("api", "ApplyMaterial", "material", "[{\"MaterialCode\":\"M2\",\"Num\":0}]").Json["msg"]);
             Assert.Equal(0, Q<int>("select count(*) from wsi_salesOut"));
             Assert.StartsWith("操作失败", (string)TGet("api", "ApplyMaterialRecycle", "material", "[{\"MaterialCode\":\"M1\",\"Num\":3}]").Json["msg"]);
@@ -333,6 +339,12 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("1|done", Q<string>("select concat(Status,'|',FinishRemark) from sms_WorkerMemo"));
             Ok(TPost("api", "DeleteWorkerMemo", "MemoID", memo));
             Assert.Empty(Data(TPost("api", "GetWorkerMemoList"))["List"]);
+            // another worker's memo is neither shown, finished nor deleted
+            X("insert into sms_WorkerMemo (MemoID,WorkerCode,Name,Deleted,status) values ('WM9','13900000499','赵',0,0)");
+            Assert.Equal(JTokenType.Null, Data(TGet("api", "GetWorkerMemoDetail", "MemoID", "WM9")).Type);
+            Ok(TPost("api", "FinishWorkerMemo", "MemoID", "WM9", "Remark", "x"));
+            Ok(TPost("api", "DeleteWorkerMemo", "MemoID", "WM9"));
+            Assert.Equal("0|0", Q<string>("select concat(status,'|',Deleted) from sms_WorkerMemo where MemoID='WM9'"));
 
             X("insert into sms_WXRepair (RepairOrder,RepairID,ConsumerName,Organize,ServicePoint,RecommendOrganize,ServiceStatus) values ('R1','R1','甲','P1','P1','',1),('R2','R2','乙','P9','P9','P1',1)");
             Assert.Equal("R1|1", Data(TGet("api", "GetUserRepairList"))["list"][0]["RepairOrder"] + "|" + Data(TGet("api", "GetUserRepairList"))["totalCount"]);

@@ -368,7 +368,7 @@ namespace Bralera.Web.WebAPI.API
         public void Delete(HttpContext context, SecureWorker user)
         {
             int ID = CheckNum(context.Request["ID"]);
-            int outData = new AppMsgService().Delete(ID);
+            int outData = new AppMsgService().Delete(ID, user.WorkerCode);
             if (outData > 0) APIUtility.AjaxSuccess("0", "操作成功", context);
             else APIUtility.AjaxFail("0", "操作失败", HttpStatusCode.ExpectationFailed, context);
         }
@@ -376,7 +376,7 @@ namespace Bralera.Web.WebAPI.API
         public void View(HttpContext context, SecureWorker user)
         {
             int ID = CheckNum(context.Request["ID"]);
-            int outData = new AppMsgService().ViewMsg(ID);
+            int outData = new AppMsgService().ViewMsg(ID, user.WorkerCode);
             if (outData > 0) APIUtility.AjaxSuccess("0", "操作成功", context);
             else APIUtility.AjaxFail("0", "操作失败", HttpStatusCode.ExpectationFailed, context);
         }

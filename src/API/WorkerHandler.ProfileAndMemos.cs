@@ -255,7 +255,7 @@ namespace Bralera.Web.WebAPI.API
         {
             string memoid = context.Request["MemoID"];
             var dicMemo = new sms_WorkerMemoService().GetModel(ParamQuery.Instance()
-                .AndWhere("MemoID", memoid), true);
+                .AndWhere("MemoID", memoid).AndWhere("WorkerCode", user.WorkerCode), true);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(dicMemo), "操作成功", context);
         }
 

@@ -85,7 +85,7 @@ namespace Bralera.Web.WebAPI.API
             string rowid = context.Request["RowId"];
             //删除数据
             new sms_WorkerSignService().Delete(ParamDelete.Instance().
-                AndWhere("RowId",rowid));
+                AndWhere("RowId",rowid).AndWhere("WorkerCode", user.WorkerCode));
 
             APIUtility.AjaxSuccess("1", "删除完成", context);
         }
@@ -193,7 +193,7 @@ namespace Bralera.Web.WebAPI.API
         protected void DeleteWorkerMemo(SecureWorker user, HttpContext context)
         {
             string memoId = context.Request["MemoID"];
-            new sms_WorkerMemoService().Update(ParamUpdate.Instance().Column("Deleted", true).AndWhere("MemoID", memoId));
+            new sms_WorkerMemoService().Update(ParamUpdate.Instance().Column("Deleted", true).AndWhere("MemoID", memoId).AndWhere("WorkerCode", user.WorkerCode));
             APIUtility.AjaxSuccess("1", "删除成功", context); // 返回体
         }
 
@@ -207,7 +207,7 @@ namespace Bralera.Web.WebAPI.API
             string memoId = context.Request["MemoID"];
             string fremark = context.Request["Remark"];
             new sms_WorkerMemoService().Update(ParamUpdate.Instance().Column("FinishRemark", fremark).Column("FinishTime", DateTime.Now)
-                .Column("Status", "1").Column("Remark", fremark).AndWhere("MemoID", memoId));
+                .Column("Status", "1").Column("Remark", fremark).AndWhere("MemoID", memoId).AndWhere("WorkerCode", user.WorkerCode));
             APIUtility.AjaxSuccess("1", "完成", context); // 返回体
         }
 
@@ -258,7 +258,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 whiteStr = setting.MessageWhiteSheet;
             }
-            if (whiteStr.Contains(mobile))
+            if (mobile != "" && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(whiteStr, @"\D+"), mobile) >= 0)
             {
                 APIUtility.AjaxSuccess("{\"verifycode\":\"666666\",\"isview\":\"1\"}"
                     , "操作成功", context);

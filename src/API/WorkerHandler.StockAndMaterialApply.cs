@@ -79,7 +79,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 var MaterialCode = item["MaterialCode"].ToString().Trim();
                 var num = item["Num"] == null ? 0 : Convert.ToDecimal(item["Num"]);
-                var price = item["SalePrice"] == null ? 0 : Convert.ToDecimal(item["SalePrice"]);
+                var price = new sms_materialService().GetField<decimal>(ParamQuery.Instance().Select("SalePrice").AndWhere("MaterialCode", MaterialCode));
                 Applytotalbudget += price * num;
             }
             var userLimitedAndStock = new sms_UsedAmoutService().GetLessMoneyLimited(user.WorkerCode);

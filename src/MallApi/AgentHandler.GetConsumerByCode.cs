@@ -17,7 +17,12 @@ namespace Bralera.Web.WebAPI.MallApi
             var consumers = new sms_ConsumerService().GetDynamic(ParamQuery.Instance()
                                                 .Select("b.ProvinceName,b.CityName,b.TownName,b.ZoneName,A.Name,A.ConsumerID,A.Status,A.CreateDate,A.RVPerson,A.Tel,A.Mobile,B.Address,B.DetailAddress,A.Remark,A.InterestedDegree,A.InterestedCategoriesCode,A.InterestedCategoriesText")
                                                 .From("[dbo].[sms_Consumer] A left join sms_ConsumerAddress b on a.ConsumerID = b.ConsumerID and b.Deleted != '2'")
-                                                .AndWhere("A.ConsumerID", ConsumerID).OrderBy("b.ID desc"), true);
+                                                .AndWhere("A.ConsumerID", ConsumerID).AndWhere("A.Organize", user.OrganizeCode, Cp.StartWith).OrderBy("b.ID desc"), true);
+            if (consumers == null)
+            {
+                APIUtility.AjaxFail("0", "客户档案信息错误!", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             consumers.CreateDate = consumers.CreateDate.ToString("yyyy-MM-dd HH:mm:ss");
             List<object> listnew = new List<object>();
             var servicearchives = new psi_retailsalesService().GetDynamicList(ParamQuery.Instance()

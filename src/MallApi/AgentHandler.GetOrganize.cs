@@ -65,7 +65,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     i.Date = "";
                 }
                 i.ContractCode = "S" + i.ContractCode.ToString("yyyyMMddHHmmss");
-                if (appid == null)
+                if (appid == null || new sys_OrganizeAppSettingsService().GetDynamic(ParamQuery.Instance().AndWhere("MerchantNo", appid), true) == null)
                 {
                     i.AuthorizedUnit = ZConfig.GetConfigString("UseCompany");
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Collections.Generic;
+using System.Linq;
 using Bralera.Core;
 using Bralera.Models;
 using Bralera.Utils;
@@ -35,6 +36,11 @@ namespace Bralera.Web.WebAPI.MallApi
             }
             else if (username != "all")
             {
+                if (!new sys_userService().GetXiaJiSaler(user.WorkerCode, true).Split(',').Contains("'" + username.Replace("'", "''") + "'"))
+                {
+                    APIUtility.AjaxFail("0", "该号码无权限访问，请联系平台核实", System.Net.HttpStatusCode.MethodNotAllowed, context);
+                    return;
+                }
                 query.Select("isnull(A.AuditPerson, '') AuditPerson, isnull(A.AuditDate, '') AuditDate,isnull(A.AuditState, '') AuditState ,isnull(A.AuditReason, '') AuditReason ,C.BusinessManName,A.ContractPic,A.ContractMoney,A.PayMoney,A.NotPayMoney,A.AddOtherMoney,A.BillNo,A.CreateDate,A.PayProgess,C.DetailAddress,B.Name as ClientName,B.Mobile as ClientMobile").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", "0|" + username).OrderBy("A.CreateDate desc");
                 query2.Select("sum(A.ContractMoney) as ContractMoney,sum(A.PayMoney) as PayMoney,sum(A.NotPayMoney) as NotPayMoney,sum(A.AddOtherMoney) as AddOtherMoney").From("[dbo].gc_Retailsales A left join sms_Consumer B on B.ConsumerID=A.ConsumerID left join sms_ConsumerAddress C on C.ID=A.ConsumerAddressId").AndWhere("A.Deleted", "0").AndWhere("A.DoPerson", "0|" + username);
             }

@@ -272,6 +272,11 @@ namespace Bralera.Web.WebAPI.MallApi
                 var workerCode = context.Request["workerCode"];
                 var start = context.Request["start"];
                 var end = context.Request["end"];
+                if (!MaySeeLocation(user, workerCode))
+                {
+                    APIUtility.AjaxFail("0", "该号码无权限访问，请联系平台核实", HttpStatusCode.MethodNotAllowed, context);
+                    return;
+                }
                 var model = new sms_workerLocationService().GetModel(ParamQuery.Instance()
                     .AndWhere("Type", 1)
                     .AndWhere("WorkerCode", workerCode)

@@ -552,8 +552,21 @@ namespace Bralera.Web.WebAPI.MallApi
             var workerCode = context.Request["workerCode"];
             var start = context.Request["start"];
             var end = context.Request["end"];
+            if (!MaySeeLocation(user, workerCode))
+            {
+                APIUtility.AjaxFail("0", "该号码无权限访问，请联系平台核实", HttpStatusCode.MethodNotAllowed, context);
+                return;
+            }
             var result = new sms_workerLocationService().GetLocation(workerCode, start, end);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(result), "操作成功", context);
+        }
+
+        /// <summary>The caller's own places, or those of a user in the organizes he may look at on the map.</summary>
+        private static bool MaySeeLocation(SecureWorker user, string workerCode)
+        {
+            return workerCode == user.WorkerCode || new sys_userService().GetField<int>(ParamQuery.Instance().Select("count(*)")
+                .From("sys_user U inner join sys_userOrganizeMapLook A on A.OrganizeCode=U.OrganizeCode")
+                .AndWhere("A.UserCode", user.WorkerCode).AndWhere("U.UserCode", workerCode)) > 0;
         }
 
         //查询当日在线情况

@@ -25,8 +25,14 @@ namespace Bralera.Web.WebAPI.MallApi
         /// 删除记录
         /// </summary>
         /// <param name="context"></param>
-        public void Del(HttpContext context)
+        public void Del(HttpContext context, string sign)
         {
+            string msg = checkParam(new Dictionary<string, int> { { "id", 0 }, { "col", 0 }, { "table", 0 } }, context, sign);
+            if (!string.IsNullOrEmpty(msg))
+            {
+                APIUtility.AjaxFail("0", msg, System.Net.HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             var request = context.Request;
             string id = request["id"];
             string col = request["col"];

@@ -88,7 +88,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     break;
 
                 case "Del":
-                    Del(context);
+                    Del(context, sign);
                     break;
 
                 case "ResponseRecord":

@@ -16,10 +16,16 @@ namespace Bralera.Web.WebAPI.MallApi
     {
         /// <summary>
         /// POST keys map one-to-one to device import methods. Each import reads the request body
-        /// itself, and the sign value is not passed on to them.
+        /// itself; the sign is checked here (it covers no request parameter) and not passed on.
         /// </summary>
         protected override void HandleHttpPOST(string apiKey, HttpContext context,string sign)
         {
+            string error = checkParam(new Dictionary<string, int>(), context, sign);
+            if (!string.IsNullOrEmpty(error))
+            {
+                APIUtility.AjaxFail("0", error, HttpStatusCode.Forbidden, context);
+                return;
+            }
             switch (apiKey)
             {
                 case "ImportDeviceRenewReminder":
@@ -65,6 +71,12 @@ namespace Bralera.Web.WebAPI.MallApi
         public void GetOrganizeSetting(HttpContext context, string sign)
         {
          
+            string error = checkParam(new Dictionary<string, int> { { "appid", 0 } }, context, sign);
+            if (!string.IsNullOrEmpty(error))
+            {
+                APIUtility.AjaxFail("0", error, HttpStatusCode.Forbidden, context);
+                return;
+            }
             string appid = context.Request["appid"];
             // The WHERE filter on B.MerchantNo drops organisations that have no matching settings
             // row. That makes the left join behave as an inner join for this query.
@@ -77,6 +89,12 @@ namespace Bralera.Web.WebAPI.MallApi
 
         public void GetProductList(HttpContext context, string sign)
         {
+            string error = checkParam(new Dictionary<string, int> { { "appid", 0 } }, context, sign);
+            if (!string.IsNullOrEmpty(error))
+            {
+                APIUtility.AjaxFail("0", error, HttpStatusCode.Forbidden, context);
+                return;
+            }
             string appid = context.Request["appid"];
             // Only products that are not deleted, are enabled and are marked for mall use are
             // returned, newest update first. Products come from the organisation linked to the
@@ -106,6 +124,12 @@ namespace Bralera.Web.WebAPI.MallApi
 
         public void GetProductDetail(HttpContext context, string sign)
         {
+            string error = checkParam(new Dictionary<string, int> { { "MaterialCode", 0 } }, context, sign);
+            if (!string.IsNullOrEmpty(error))
+            {
+                APIUtility.AjaxFail("0", error, HttpStatusCode.Forbidden, context);
+                return;
+            }
             string materialcode = context.Request["MaterialCode"];
             if (string.IsNullOrEmpty(materialcode))
             {

@@ -47,10 +47,16 @@ namespace Bralera.Web.WebAPI.MallApi
             pargram.Add("Remark", 0);
 
             var req = context.Request;
+            string error = checkParam(pargram, context, sign);
+            if (!string.IsNullOrEmpty(error))
+            {
+                APIUtility.AjaxFail("0", error, HttpStatusCode.NotAcceptable, context);
+                return;
+            }
 
-            // Geocoding the address comes first. Region fields of the customer and the city passed
-            // to ApplyWorkOrder both come from it, so an address that can't be found ends the
-            // request with 406.
+            // After the sign and required fields, geocoding the address comes first. Region fields
+            // of the customer and the city passed to ApplyWorkOrder both come from it, so an
+            // address that can't be found ends the request with 406.
             var addgeo = ApiUtils.GetGeoFromAddress("", req["Address"]);
             if (addgeo == null)
             {

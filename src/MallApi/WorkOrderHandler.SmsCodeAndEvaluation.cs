@@ -44,7 +44,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 {
                     strWhiteSheet = setting.MessageWhiteSheet;
                 }
-                if (strWhiteSheet.Contains(mobile))
+                if (mobile != "" && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(strWhiteSheet, @"\D+"), mobile) >= 0)
                 {
                     int Insertsms = new sms_SendMsgService().Insert(ParamInsert.Instance().Column("GUID", ApiUtils.GetGUID()).Column("Moblie", mobile)
                     .Column("SendTime", DateTime.Now).Column("Code", "666666").Column("Method", "workerlogin").Column("TimeToken", TimeToken).Column("IP", ApiUtils.GetClientIp()));
@@ -94,7 +94,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         return;
                     }
                     string sign = FormsAuthentication.HashPasswordForStoringInConfigFile("WorkOrderHandler.ashx?api=SendVerifyCode&mobile=" + mobile + "SIGN_SALT_PLACEHOLDER", "MD5");
-                    if (!string.IsNullOrEmpty(Random) && !Random.Equals(sign, StringComparison.OrdinalIgnoreCase))
+                    if (!Random.Equals(sign, StringComparison.OrdinalIgnoreCase))
                     {
                         APIUtility.AjaxFail("0", "发送错误，已写入日志", HttpStatusCode.NotAcceptable, context);
                         sms.MsgInsert(mobile, ApiUtils.GetGUID(), TimeToken + "," + Random, ApiUtils.GetClientIp(), "时间戳有问题", false);
@@ -141,7 +141,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     List<object> lstmessages10 = sms.GetDynamicList(query10);
                     if (lstmessages10.Count > 2)
                     {
-                        APIUtility.AjaxSuccess("{\"verifycode\":\"" + strRandom + "\"}", "发送成功", context);
+                        APIUtility.AjaxSuccess("{\"verifycode\":\"" + (setting.AliYunMsgSend == "2" ? strRandom : "") + "\"}", "发送成功", context);
                         return;
                     }
                     else

@@ -16,16 +16,16 @@ namespace Bralera.Models
                 .Paging(pageNum, pageSize));
         }
 
-        /// <summary>Marks the message read; the rows changed.</summary>
-        public int ViewMsg(int id)
+        /// <summary>Marks the technician's message read; the rows changed.</summary>
+        public int ViewMsg(int id, string workerCode)
         {
-            return Update(ParamUpdate.Instance().Column("IsView", true).Column("ViewDate", DateTime.Now).AndWhere("ID", id));
+            return Update(ParamUpdate.Instance().Column("IsView", true).Column("ViewDate", DateTime.Now).AndWhere("ID", id).AndWhere("WorkerCode", workerCode));
         }
 
-        /// <summary>Deletes the message; the rows deleted.</summary>
-        public int Delete(int id)
+        /// <summary>Deletes the technician's message; the rows deleted.</summary>
+        public int Delete(int id, string workerCode)
         {
-            return Delete(ParamDelete.Instance().AndWhere("ID", id));
+            return Delete(ParamDelete.Instance().AndWhere("ID", id).AndWhere("WorkerCode", workerCode));
         }
     }
 }
