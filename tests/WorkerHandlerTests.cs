@@ -345,6 +345,10 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(TPost("api", "FinishWorkerMemo", "MemoID", "WM9", "Remark", "x"));
             Ok(TPost("api", "DeleteWorkerMemo", "MemoID", "WM9"));
             Assert.Equal("0|0", Q<string>("select concat(status,'|',Deleted) from sms_WorkerMemo where MemoID='WM9'"));
+            // unless his account sees the memos of his organize's technicians, as the list does
+            X("insert into sms_worker (WorkerCode,WorkerName,OrganizeName) values ('13900000499','赵','P1')");
+            X("update sys_user set IsSelfView=0 where UserCode=@0", Me);
+            Assert.Equal("赵", (string)Data(TGet("api", "GetWorkerMemoDetail", "MemoID", "WM9"))["Name"]);
 
             X("insert into sms_WXRepair (RepairOrder,RepairID,ConsumerName,Organize,ServicePoint,RecommendOrganize,ServiceStatus) values ('R1','R1','甲','P1','P1','',1),('R2','R2','乙','P9','P9','P1',1)");
             Assert.Equal("R1|1", Data(TGet("api", "GetUserRepairList"))["list"][0]["RepairOrder"] + "|" + Data(TGet("api", "GetUserRepairList"))["totalCount"]);

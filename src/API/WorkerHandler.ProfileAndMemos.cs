@@ -254,8 +254,8 @@ namespace Bralera.Web.WebAPI.API
         public void GetWorkerMemoDetail(SecureWorker user, HttpContext context)
         {
             string memoid = context.Request["MemoID"];
-            var dicMemo = new sms_WorkerMemoService().GetModel(ParamQuery.Instance()
-                .AndWhere("MemoID", memoid).AndWhere("WorkerCode", user.WorkerCode), true);
+            var account = new sys_userService().GetModel(ParamQuery.Instance().Select("OrganizeCode,IsSelfView,UserCode").AndWhere("UserCode", user.WorkerCode).AndWhere("IsEnable", 1), true);
+            var dicMemo = new sms_WorkerMemoService().GetMemo(memoid, user.WorkerCode, account);
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(dicMemo), "操作成功", context);
         }
 

@@ -34,6 +34,17 @@ namespace Bralera.Models
             openCount = GetField<int>(ParamQuery.Instance().Select("count(*)").AndWhere("WorkerCode", workerCode).AndWhere("Deleted", 0).AndWhere("Status", "0"));
             return page.rows;
         }
+
+        /// <summary>The memo when GetWorkerMemoList would show it to the technician (account as there); else null.</summary>
+        public sms_WorkerMemo GetMemo(string memoId, string workerCode, sys_user account)
+        {
+            var query = ParamQuery.Instance().AndWhere("MemoID", memoId);
+            if (account != null && account.IsSelfView == false && !string.IsNullOrEmpty(account.OrganizeCode))
+                query.AndWhere("WorkerCode", account.OrganizeCode, w => w.Column + " in (select WorkerCode from sms_worker where OrganizeName=" + w.Param() + ")");
+            else
+                query.AndWhere("WorkerCode", workerCode);
+            return GetModel(query, true);
+        }
     }
     /// <summary>A technician's memo about a (possible) customer (table sms_WorkerMemo); Status "1" = done.</summary>
     public class sms_WorkerMemo
