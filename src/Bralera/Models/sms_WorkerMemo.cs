@@ -16,11 +16,7 @@ namespace Bralera.Models
         public List<dynamic> GetWorkerMemoList(string workerCode, string memoId, string keywords, string organizeCode, int pageNum, int pageSize, sys_user account,
             ref int recordCount, ref int pageCount, ref int openCount, string status)
         {
-            var query = ParamQuery.Instance().Select("*").AndWhere("Deleted", 0);
-            if (account != null && account.IsSelfView == false && !string.IsNullOrEmpty(organizeCode))
-                query.AndWhere("WorkerCode", organizeCode, w => w.Column + " in (select WorkerCode from sms_worker where OrganizeName=" + w.Param() + ")");
-            else
-                query.AndWhere("WorkerCode", workerCode);
+            var query = Visible(ParamQuery.Instance().Select("*").AndWhere("Deleted", 0), workerCode, organizeCode, account);
             if (!string.IsNullOrEmpty(memoId))
                 query.AndWhere("MemoID", memoId);
             if (!string.IsNullOrEmpty(status))
@@ -38,12 +34,15 @@ namespace Bralera.Models
         /// <summary>The memo when GetWorkerMemoList would show it to the technician (account as there); else null.</summary>
         public sms_WorkerMemo GetMemo(string memoId, string workerCode, sys_user account)
         {
-            var query = ParamQuery.Instance().AndWhere("MemoID", memoId);
-            if (account != null && account.IsSelfView == false && !string.IsNullOrEmpty(account.OrganizeCode))
-                query.AndWhere("WorkerCode", account.OrganizeCode, w => w.Column + " in (select WorkerCode from sms_worker where OrganizeName=" + w.Param() + ")");
-            else
-                query.AndWhere("WorkerCode", workerCode);
-            return GetModel(query, true);
+            return GetModel(Visible(ParamQuery.Instance().AndWhere("MemoID", memoId), workerCode, account?.OrganizeCode, account), true);
+        }
+
+        /// <summary>The technician's own memos, or those of every technician of organizeCode when his account sees more than his own.</summary>
+        private static ParamQuery Visible(ParamQuery query, string workerCode, string organizeCode, sys_user account)
+        {
+            if (account != null && account.IsSelfView == false && !string.IsNullOrEmpty(organizeCode))
+                return query.AndWhere("WorkerCode", organizeCode, w => w.Column + " in (select WorkerCode from sms_worker where OrganizeName=" + w.Param() + ")");
+            return query.AndWhere("WorkerCode", workerCode);
         }
     }
     /// <summary>A technician's memo about a (possible) customer (table sms_WorkerMemo); Status "1" = done.</summary>
