@@ -44,7 +44,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(Dealer, (string)Ok(Get("api=GetUserPhone&session_key=" + Uri.EscapeDataString((string)session["session_key"])
                 + "&encryptedData=" + Uri.EscapeDataString(phone[0]) + "&iv=" + Uri.EscapeDataString(phone[1]))));
 
-            var login = Ok(Post("AuthLogin", new { mobile = Dealer, password = "x", openid = "oD" }));
+            Harness.Exec("update sys_user set Password='81dc9bdb52d04dc20036dbd8313ed055' where UserCode=@0", Dealer);
+            var login = Ok(Post("AuthLogin", new { mobile = Dealer, password = "81dc9bdb52d04dc20036dbd8313ed055", openid = "oD" }));
             Assert.Equal("agent|Dealer one", login["Agent"]["Userlevel"] + "|" + login["Agent"]["OrganizeName"]);
             Assert.Equal("oD", Harness.Scalar<string>("select MicroOpenID from sys_user where UserCode=@0", Dealer));
             var menu = Ok(Get("api=GetMenuByRole&token=" + login["token"]));
@@ -59,6 +60,12 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("验证码错误!", Msg(Post("NetLogin", new { mobile = Hq, code = "9", createtime = "t1" })));
             Assert.Equal("信用额度:100.00,剩余:70.00", (string)Ok(Post("NetLogin", new { mobile = Hq, code = "1234", createtime = "t1" }))["Agent"]["Description"]);
             Assert.Equal("账号不存在，请联系管理员!", Msg(Post("AuthLogin", new { mobile = "13900009999", openid = "o" })));
+            Assert.Equal("账号不存在，请联系管理员!", Msg(Post("AuthLogin", new { mobile = Hq, password = "x", openid = "o" })));
+            Assert.Null(Harness.Scalar<string>("select MicroOpenID from sys_user where UserCode=@0", Hq));
+            // a salesman whose organize has no row signs in as a clerk
+            Harness.Exec("insert into sys_user (UserCode,UserId,UserMobile,UserName,OrganizeCode,IsEnable) values ('13900001204','13900001204','13900001204','Sales','NOORG',1)");
+            Harness.Exec("insert into sms_SendMsg (GUID,Moblie,Code,TimeToken) values ('g4','13900001204','4321','t4')");
+            Assert.Equal("saler", (string)Ok(Post("NetLogin", new { mobile = "13900001204", code = "4321", createtime = "t4" }))["Agent"]["Userlevel"]);
             Assert.Equal("号码不能为空!", Msg(Post("ThirdLogin", new { openid = "o" })));
             // an unknown number signs in through ThirdLogin as a new clerk
             Assert.Equal("saler", (string)Ok(Post("ThirdLogin", new { mobile = Shop, name = "New", openid = "o3" }))["Agent"]["Userlevel"]);

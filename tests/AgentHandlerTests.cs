@@ -120,7 +120,7 @@ namespace Bralera.Web.WebAPI.Tests
             var list = Get("api=GetAgentRepairList&token=" + token).Json["data"];
             Assert.Equal(repair, (string)list["list"][0]["RepairOrder"]);
 
-            Harness.Exec("insert into sms_Consumer (ConsumerID,Name,Mobile,Organize) values ('C1','Zhao','13700000003','D1')");
+            Harness.Exec("insert into sms_Consumer (ConsumerID,Name,Mobile,Organize) values ('C1','Zhao','13700000003','D1'),('C2','Qian','13700000005','D9')");
             Harness.Exec("insert into sys_code (Code,CodeType,Text,Value) values ('116','ServiceType','安装','116'),('S1','WorkOrderStatus','Open','S1')");
             Harness.Exec("insert into sms_WorkOrder (WorkOrderID,ConsumerID,ServicePoint,ServiceType,Status,CreateDate,RepairType,RebackStatus,ServiceCategory) values ('W1','C1','D1','116','S1',now(),'R1','B1','I1'),('W2','C2','D9','116','S1',now(),'R1','B1','I1')");
             var orders = Get("api=GetWorkOrderList&Status=S1&Type=R1&BackStates=B1&industryType=I1&token=" + token).Json["data"];
@@ -128,6 +128,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.All(new[] { "Type=R9", "BackStates=B9", "industryType=I9" }, f => Assert.Empty(Get("api=GetWorkOrderList&" + f + "&token=" + token).Json["data"]["rows"]));
             var detail = Get("api=GetWorkOrderDetail&ServiceNumber=W1&token=" + token).Json["data"];
             Assert.Equal("安装|Zhao", detail["ServiceTypeName"] + "|" + detail["Name"]);
+            Assert.Equal(JTokenType.Null, Get("api=GetWorkOrderDetail&ServiceNumber=W2&token=" + token).Json["data"].Type); // another organize's
 
             token = Harness.SignIn("13900001103", "D100");
             Harness.Exec("insert into sys_user (UserCode,UserName,OrganizeCode,IsEnable) values ('13900001103','Boss','D100',1)");

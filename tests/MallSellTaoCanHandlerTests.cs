@@ -171,6 +171,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("电话不可为空！", (string)Get("SubmitMicroConsumerStorageLog", "trueMoney=1")["msg"]);
             Assert.Equal("该购买套餐失败，请联系管理员!", (string)Get("SubmitMicroTaoCanInfo", "Mobile=" + Mobile + "&productCode=M-NONE")["msg"]);
             Assert.Equal("微信报单编码不能为空！", (string)Get("SubmitWXRepairOrder", "openid=o1")["msg"]);
+            Assert.Equal("微信报单不存在！", (string)Get("SubmitWXRepairOrder", "RepairOrder=NONE&openid=o1")["msg"]);
+            Assert.Equal("微信报单不存在！", (string)Get("PayOfflineWorkSheet", "orderNum=NONE")["msg"]);
             Assert.Equal("appsecret未设置", (string)Get("PayMicroTaoCanInfoYouSa", "APPID=unknown")["msg"]);
             foreach (var pay in new[] { "SubmitMicroStoragePay", "PayMicroTaoCanInfo", "PayMicroTaoCanInfoYouSa&APPID=wxshop1", "PayMicroUserWorkSheet", "PayUserWorkSheet" })
                 Assert.Equal("费用金额有问题", (string)Get(pay, "orderNum=NONE")["msg"]); // unknown order or report

@@ -151,6 +151,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("U1", Harness.Scalar<string>("select ConsumerID from sys_WebMessage where WorkOrderID=@0", key));
             Assert.Equal("优惠券不满足满减!", Msg(order.Replace("totalPrice=150", "totalPrice=50")));
             Assert.Equal("优惠券已使用!", Msg(order));
+            Assert.Equal("预约失败!", Msg(order.Replace("&couponCode=D1", "") + "&remark=" + new string('x', 600))); // longer than the column
 
             Assert.Equal("WX" + DateTime.Now.ToString("yyyyMM") + "0001", (string)Data("GetNewId&field=RepairOrder&prefix=WX"));
             Assert.Equal("1", (string)Data("UpdateImage&repairOrder=" + key + "&pUrls=a.jpg"));

@@ -32,7 +32,7 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Exec("insert into sms_productGoods (BillNo,GoodNo,Num,Seq,deleted) values ('M-DEV','M-F1',1,1,0),('M-PK','M-F1',2,1,0)");
             Harness.Exec("insert into sms_PackageGoods (BillNo,GoodNo,EquipmentType) values ('M-PK','M-DEV','618')");
             Harness.Exec("insert into sms_product (ProductCode,ProductName,Price,IsService,IsEnable,Deleted,Seq) values ('SV1','Install',50,1,1,0,1),('PR1','Tap',10,0,1,0,2)");
-            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,Status,ReceivePoint,RepairType,ProductNo) values ('WO-P1','613','P401','R1','M-DEV')");
+            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,Status,ReceivePoint,RepairType,ProductNo,WorkerID) values ('WO-P1','613','P401','R1','M-DEV',@0)", Worker);
             Harness.Exec("insert into sys_warehouse (WarehouseCode,WarehouseName) values ('WH1','Van')");
             Harness.Exec("insert into sys_userWarehouseMap (UserCode,WarehouseCode) values (@0,'WH1')", Worker);
             Harness.Exec("insert into wsi_warehouseStock (WarehouseCode,MaterialCode,StockNum) values ('WH1','M-F1',5)");
@@ -110,6 +110,13 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(0, Count("select count(*) from sms_WorkOrderMaterialsTemp"));
             Assert.Equal("1", (string)Post("DelMaterial", "WorkOrderID=WO-P1&PackageID=M-F1")["status"]);
             Assert.Equal(0, Count("select count(*) from sms_WorkOrderMaterials"));
+            // another technician's order keeps its materials
+            Harness.Exec("insert into sms_WorkOrder (WorkOrderID,Status,WorkerID) values ('WO-P2','613','13900000999')");
+            Harness.Exec("insert into sms_WorkOrderMaterials (BillNo,GoodNo,Num) values ('WO-P2','M-F1',1)");
+            Assert.Equal("工单信息异常，请重试或联系管理员！", (string)Post("SubmitMaterial", "WorkOrderID=WO-P2&material=" + Json("[{\"GoodNo\":\"M-F1\",\"Num\":2}]"))["msg"]);
+            Assert.Equal("删除失败", (string)Post("DelMaterial", "WorkOrderID=WO-P2&PackageID=M-F1")["msg"]);
+            Assert.Equal(1, Count("select count(*) from sms_WorkOrderMaterials where BillNo='WO-P2'"));
+            Harness.Exec("delete from sms_WorkOrderMaterials");
 
             Assert.Equal("1", (string)Post("ApplyWorkProduct", "WorkOrderID=WO-P1&MaterialCode=M-DEV")["status"]);
             Assert.Equal("产品已经存在，请勿重新添加！", (string)Post("ApplyWorkProduct", "WorkOrderID=WO-P1&MaterialCode=M-DEV")["msg"]);

@@ -162,6 +162,11 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("该预存方案还未启用或充值失败，请联系管理员!", (string)Get("SubmitConsumerStorageLog", "Mobile=13800000001&trueMoney=1&StorageNo=MS-NONE")["msg"]);
             Assert.Equal("该购买套餐失败，请联系管理员!", (string)Get("SubmitTaoCanInfo", "Mobile=13800000001&productCode=M-NONE")["msg"]);
             Assert.Equal("微信报单编码不能为空！", (string)Pay("SubmitWXRepairOrder", "openid=o1")["msg"]);
+            // an unknown report, as the mall's handler answers it
+            Assert.Equal("微信报单不存在！", (string)Pay("SubmitWXRepairOrder", "RepairOrder=NONE&openid=o1")["msg"]);
+            Assert.Equal("微信报单不存在！", (string)Get("PayOfflineWorkSheet", "orderNum=NONE")["msg"]);
+            Assert.Equal("费用金额有问题", (string)Pay("PayUserWorkSheet", "orderNum=NONE&openid=o1")["msg"]);
+            Assert.Equal("0", (string)Get("PayLeftMoneyWorkSheet", "orderNum=NONE")["data"]);
             Assert.Equal(0, Harness.Scalar<int>("select count(*) from psi_salesOrder") + Harness.Scalar<int>("select count(*) from sms_ConsumerStorageLog"));
         }
 

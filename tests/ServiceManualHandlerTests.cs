@@ -68,9 +68,15 @@ namespace Bralera.Web.WebAPI.Tests
                 "{\"Manualcode\":\"" + code + "\",\"Title\":\"Descale 2\",\"Content\":\"Use citric acid\"}", "application/json");
             Assert.Equal("Descale 2", Harness.Scalar<string>("select Title from sms_ServiceManual"));
 
+            // another organize's guide is neither edited nor deleted
+            Harness.Exec("insert into sms_ServiceManual (ManualCode, Title, Content, Organize) values ('SM9', 'Theirs', 'x', 'ORG99')");
+            Harness.Post(new ServiceManualHandler(), "api=AddServiceManual&token=" + token, "{\"Manualcode\":\"SM9\",\"Title\":\"Mine\",\"Content\":\"y\"}", "application/json");
+            Assert.Equal(0, (int)Harness.Post(new ServiceManualHandler(), "api=DelServiceManual&token=" + token, "ManualCode=SM9").Json["data"]);
+            Assert.Equal("Theirs", Harness.Scalar<string>("select Title from sms_ServiceManual where ManualCode='SM9'"));
+
             var deleted = Harness.Post(new ServiceManualHandler(), "api=DelServiceManual&token=" + token, "ManualCode=" + code);
             Assert.Equal(1, (int)deleted.Json["data"]);
-            Assert.Equal(0, Harness.Scalar<int>("select count(*) from sms_ServiceManual"));
+            Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_ServiceManual"));
         }
 
         [Fact]

@@ -236,16 +236,17 @@ namespace Bralera.Web.WebAPI.Tests
         public void CouponTakenIsListedAndHandsOnTheWaitingOnes()
         {
             Harness.Clear("sms_ClientCashCouponList", "sms_Consumer", "sys_OrganizeAppSettings");
-            Harness.Exec("insert into sms_ClientCashCouponList (CashCouponID, DealCode, State, EndDate) values ('CC9', 'D9', '0', @0), ('CC8', 'D8', '0', @1)",
+            Harness.Exec("insert into sms_ClientCashCouponList (CashCouponID, DealCode, State, EndDate, ConsumerID) values ('CC9', 'D9', '0', @0, 'C1'), ('CC8', 'D8', '0', @1, 'C1'), ('CC7', 'D7', '0', @0, 'C2')",
                 DateTime.Now.AddDays(5), DateTime.Now.AddDays(-1));
             Assert.Equal("{\"data\":1,\"info\":\"ok\",\"status\":0,\"ExtraData\":[{ \"CashCouponID\":\"CC9\" , \"DealCode\":\"D9\" }]}",
                 Get("api=PostCashCouponChangeInfo&ConsumerID=C1&CashCouponID=CC1&CashCouponName=Ten&ClientID=K&State=0&Months=2&OpenID=o1" +
                     "&CashCouponMoney=10&ClientMobile=13500000000&UseToMoney=100&CouponCode=R1").Body);
             Assert.Equal("13500000000", Harness.Scalar<string>("select ClientMobile from sms_ClientCashCouponList where CashCouponID='CC9'"));
+            Assert.Null(Harness.Scalar<string>("select ClientMobile from sms_ClientCashCouponList where CashCouponID='CC7'")); // another customer's
 
             Harness.Exec("insert into sms_Consumer (ConsumerID, OpenID) values ('C1', 'o1')");
             Harness.Exec("insert into sys_OrganizeAppSettings (MerchantNo, Organize) values ('wxA', 'ORG1')");
-            var coupon = Get("api=GetClientCashCoupon&APPID=wxA&openid=o1").Json["data"].Single();
+            var coupon = Get("api=GetClientCashCoupon&APPID=wxA&openid=o1").Json["data"].Single(c => (string)c["CashCouponName"] == "Ten");
             Assert.Equal("Ten|" + DateTime.Now.AddMonths(2).ToString("yyyy-MM-dd") + "|10", coupon["CashCouponName"] + "|" + coupon["EndDate"] + "|" + coupon["CashCouponMoney"]);
         }
     }

@@ -43,6 +43,13 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("Li", (string)detail["Name"]);
             Assert.Equal("Booked", (string)detail["StatusName"]);
             Assert.Equal("工单号不可为空！", (string)Get("api=GetWorkOrderDetail").Json["msg"]);
+
+            // the customer's products and materials come in data
+            Harness.Clear("sms_consumerProduct", "sms_consumerMaterial");
+            Harness.Exec("insert into sms_consumerProduct (ConsumerID,ProductName) values ('C1','Purifier')");
+            Harness.Exec("insert into sms_consumerMaterial (ConsumerID,MaterialCode,SerialNum) values ('C1','M9','S9')");
+            Assert.Equal("Purifier", (string)Get("api=GetConsumerProduct&WorkOrderID=WS3").Json["data"].Single()["ProductName"]);
+            Assert.Equal("M9", (string)Get("api=GetConsumerMaterial&SerialNum=S9&ConsumerID=C1").Json["data"].Single()["MaterialCode"]);
         }
 
         [Fact]
@@ -410,6 +417,14 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("用户信息有误!", Msg(Get("api=WorkOrderStatistics")));
             Harness.Exec("update sms_worker set UseStatus=1");
             Assert.Equal("1", (string)Get("api=WorkOrderStatistics").Json["data"]["dayNum"]);
+            // visits of the technician's maintenance logs this month, and the settled orders with their amount
+            Harness.Clear("sms_maintainLog", "sms_ReviewLog", "sms_ServicePointWorkOrderSettlement");
+            Harness.Exec("insert into sms_maintainLog (DeviceNo,OperateOrgnaize,WorkerID) values ('D1','ORG01','W100')");
+            Harness.Exec("insert into sms_ReviewLog (ReviewLogId,DeviceNo,CreateDate) values ('R1','D1',now())");
+            Harness.Exec("update sms_WorkOrder set Status='790'");
+            Harness.Exec("insert into sms_ServicePointWorkOrderSettlement (WorkOrderID,TotalMoney) values ('WS1',66)");
+            var stats = Get("api=WorkOrderStatistics").Json["data"];
+            Assert.Equal("1|1|1|66.00", stats["dayVisit"] + "|" + stats["monthVisit"] + "|" + stats["settled"]["settleNum"] + "|" + stats["settled"]["settledAmount"]);
             Harness.Exec("insert into sys_userRoleMap (RoleCode,UserCode) values ('R1','W100')");
             Harness.Exec("insert into sys_roleMenuMap (RoleCode,MenuCode) values ('R1','M1'),('R1','M2')");
             Harness.Exec("insert into sys_menu (MenuCode,MenuName,MenuLevel,Sort) values ('M1','Orders',3,1),('M2','Top',1,2)");

@@ -216,8 +216,12 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(0m, Q<decimal>("select RecoveryNum from wsi_warehouseStock where WorkerCode=@0", Me));
             Assert.Single(Data(TGet("api", "GetWorkerBackApply"))["rows"]);
 
-            X("insert into sms_WorkOrderMaterials (BillNo,GoodNo,Num) values ('WO1','M2',1),('WO2','M1',3)");
+            X("insert into sms_WorkOrder (WorkOrderID,WorkerID) values ('WO1',@0),('WO3','13900000402')", Me);
+            X("insert into sms_WorkOrderMaterials (BillNo,GoodNo,Num) values ('WO1','M2',1),('WO2','M1',3),('WO3','M2',1)");
             Ok(TPost("api", "DelWorkerMaterial", "workorderid", "WO1", "materialcode", "M2"));
+            Ok(TPost("api", "DelWorkerMaterial", "workorderid", "WO3", "materialcode", "M2")); // another technician's order keeps it
+            Assert.Equal(1, Q<int>("select count(*) from sms_WorkOrderMaterials where BillNo='WO3'"));
+            X("delete from sms_WorkOrderMaterials where BillNo='WO3'");
             Assert.Equal("1", Ok(TGet("api", "UpdateStockTest", "workOrderId", "WO2")));
             Assert.Equal(1m, Q<decimal>("select NormalNum from wsi_warehouseStock where WorkerCode=@0", Me));
             Assert.Equal(1, Q<int>("select count(*) from sms_WorkOrderMaterials"));

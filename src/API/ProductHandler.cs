@@ -879,7 +879,7 @@ namespace Bralera.Web.WebAPI.API
             var workOrderID = context.Request["WorkOrderID"];
             string material = context.Request["material"];
 
-            var worderModel = new sms_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderID),true);
+            var worderModel = new sms_WorkOrderService().GetModel(ParamQuery.Instance().AndWhere("WorkOrderID", workOrderID).AndWhere("WorkerID", user.WorkerCode),true);
             if (worderModel == null)
             {
                 APIUtility.AjaxFail("0", "工单信息异常，请重试或联系管理员！", HttpStatusCode.NotAcceptable, context);

@@ -70,7 +70,11 @@ namespace Bralera.Web.WebAPI.API
                 sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true);
                 int pay_total_fee = 0;
 
-                if (wxModel.totalPrice > 0M)
+                if (wxModel == null)
+                {
+                    APIUtility.AjaxFail("0", "微信报单不存在！", HttpStatusCode.NotAcceptable, context);
+                }
+                else if (wxModel.totalPrice > 0M)
                 {
                     pay_total_fee = Convert.ToInt32(wxModel.totalPrice * WxAppPrice);//物品总价格
                     var payPackage = service.GetWXPayPackage(AppSettingConfigGet.WxSupplyID, AppSettingConfigGet.WxSupplyKey, wxModel.Remark, repairOrder, pay_total_fee, userIp, AppSettingConfigGet.GetCallBackUrl(), openId);
@@ -201,6 +205,11 @@ namespace Bralera.Web.WebAPI.API
 
             sms_WXRepairService WxSer = new sms_WXRepairService();
             sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true);
+            if (wxModel == null)
+            {
+                APIUtility.AjaxFail("0", "微信报单不存在！", HttpStatusCode.NotAcceptable, context);
+                return;
+            }
             if (wxModel.IsPay.GetValueOrDefault(false))
             {
                 APIUtility.AjaxFail("1", "该报单已经支付，请误重新支付", HttpStatusCode.NotImplemented, context);
@@ -234,7 +243,7 @@ namespace Bralera.Web.WebAPI.API
             string openId = context.Request["openid"];
 
             sms_WXRepairService WxSer = new sms_WXRepairService();
-            sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true);
+            sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true) ?? new sms_WXRepair();
             if (wxModel.IsPay.GetValueOrDefault(false))
             {
                 APIUtility.AjaxFail("1", "该报单已经支付，请误重新支付", HttpStatusCode.NotImplemented, context);
@@ -280,7 +289,7 @@ namespace Bralera.Web.WebAPI.API
             string openId = context.Request["openid"];
 
             sms_WXRepairService WxSer = new sms_WXRepairService();
-            sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true);
+            sms_WXRepair wxModel = WxSer.GetModel(ParamQuery.Instance().Select("*").AndWhere("RepairOrder", repairOrder), true) ?? new sms_WXRepair();
             if (wxModel.IsPay.GetValueOrDefault(false))
             {
                 APIUtility.AjaxFail("1", "该报单已经支付，请误重新支付", HttpStatusCode.NotImplemented, context);

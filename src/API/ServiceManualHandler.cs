@@ -90,7 +90,7 @@ namespace Bralera.Web.WebAPI.API
                     }
                     else
                     {
-                        rows = new sms_ServiceManualService().Update(ParamUpdate.Instance().Column("title", Title).Column("content", Content).AndWhere("ManualCode", ManualCode));
+                        rows = new sms_ServiceManualService().Update(ParamUpdate.Instance().Column("title", Title).Column("content", Content).AndWhere("ManualCode", ManualCode).AndWhere("Organize", user.OrganizeCode));
                     }
                     APIUtility.AjaxSuccess(JsonConvert.SerializeObject(rows), "操作成功！", context);
                 }
@@ -112,7 +112,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 int rows = 0;
                 //清空维修指导记录
-                rows = new sms_ServiceManualService().Delete(ParamDelete.Instance().AndWhere("ManualCode", ManualCode));
+                rows = new sms_ServiceManualService().Delete(ParamDelete.Instance().AndWhere("ManualCode", ManualCode).AndWhere("Organize", user.OrganizeCode));
                 APIUtility.AjaxSuccess(JsonConvert.SerializeObject(rows), "操作成功！", context);
             }
         }

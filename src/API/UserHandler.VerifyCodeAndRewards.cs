@@ -279,6 +279,7 @@ namespace Bralera.Web.WebAPI.API
                 List<sms_ClientCashCouponList> clientCashCouponList 
                     = clientCashCouponListService.GetModelList(ParamQuery.Instance()
                     .Select("ID,CashCouponID,DealCode")
+                    .AndWhere("ConsumerID", ConsumerID ?? "")
                     .AndWhere("State", State)
                     .AndWhere("", " (ClientMobile is null or ClientMobile ='') and EndDate>'" + DateTime.Now.ToString() + "' ", Cp.SQL)
                 );//增加查询向回填补新券的可选的新券列表，仅选有效时间之内的券 转入到页面返回

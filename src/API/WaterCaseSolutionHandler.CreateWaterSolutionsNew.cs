@@ -121,6 +121,7 @@ namespace Bralera.Web.WebAPI.API
                     int num = 0;
                     string memo = "";
                     string _memo = "";
+                    DeviceCodeList = "";
                     DeviceCode = devItem.value;
                     foreach (var item in devItem.list)
                     {

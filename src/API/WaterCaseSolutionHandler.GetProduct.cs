@@ -291,7 +291,7 @@ namespace Bralera.Web.WebAPI.API
             }
             catch (Exception ex)
             {
-                APIUtility.OLAjaxReturnInfo("", ex.ToString(), System.Net.HttpStatusCode.NotImplemented, context);
+                APIUtility.OLAjaxReturnInfo("", ex.Message, System.Net.HttpStatusCode.NotImplemented, context);
                 return;
             }
 

@@ -41,7 +41,7 @@ namespace Bralera.Web.WebAPI.API
             // The first argument is passed empty and the lookup is also scoped to the calling
             // worker's code.
             var ConsumerProduct = new sms_consumerProductService().GetConsumerProduct("", workorder.ConsumerID, workorder.DeviceNo, user.WorkerCode);
-            APIUtility.AjaxSuccess("操作成功！", JsonAllStringConvert.SerializeObject(ConsumerProduct), context);
+            APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(ConsumerProduct), "操作成功！", context);
         }
 
 
@@ -63,7 +63,7 @@ namespace Bralera.Web.WebAPI.API
             }
 
             var Material = new sms_consumerProductService().GetConsumerMaterials(ConsumerID, SerialNum, user.WorkerCode);
-            APIUtility.AjaxSuccess("操作成功！", JsonAllStringConvert.SerializeObject(Material), context);
+            APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(Material), "操作成功！", context);
         }
 
 

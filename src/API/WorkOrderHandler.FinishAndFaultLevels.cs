@@ -52,7 +52,7 @@ namespace Bralera.Web.WebAPI.API
                 {
                     case "2155":
                         {
-                            WorkOrderModel = ws.GetModel(ParamQuery.Instance().Select("IsReject,ServiceType,WorkerID,FactoryWO,FactoryOrderType").AndWhere("WorkOrderID", WorkOrderID));
+                            WorkOrderModel = ws.GetModel(ParamQuery.Instance().Select("IsReject,ServiceType,WorkerID,FactoryWO,FactoryOrderType,Lng,Lat").AndWhere("WorkOrderID", WorkOrderID));
                             if (!string.IsNullOrEmpty(WorkOrderModel.FactoryWO) && !string.IsNullOrEmpty(WorkOrderModel.FactoryOrderType))
                             {
                                 string Longitude = "";

@@ -179,7 +179,7 @@ namespace Bralera.Web.WebAPI.API
                     query11.AndWhere("WorkerID", workerModel.WorkerCode)
                         .AndWhere("ReviewLog.DeviceNo", "isnull(ReviewLog.DeviceNo,'')!=''", Cp.SQL)
                         .AndWhere("", "datediff(d,ReviewLog.createdate,'" + time + "')=0", Cp.SQL);
-                    query12.AndWhere("maintainLog.OperateOrgnaize", workerModel.WorkerCode)
+                    query12.AndWhere("WorkerID", workerModel.WorkerCode)
                         .AndWhere("ReviewLog.DeviceNo", "isnull(ReviewLog.DeviceNo,'')!=''", Cp.SQL)
                         .AndWhere("", "datediff(m,ReviewLog.createdate,'" + time + "')=0", Cp.SQL);
                     // The pending-visit count filters by organization in this branch too, so a
@@ -217,8 +217,8 @@ namespace Bralera.Web.WebAPI.API
                 dynamic mymonthOutStockMoney = workOrderService.GetField<decimal>(query15);
                 dynamic mydaySaleMoney = workOrderService.GetField<decimal>(query16);
                 dynamic mymonthSaleMoney = workOrderService.GetField<decimal>(query17);
-                dynamic myUnsettled = workOrderService.GetField<decimal>(query18);
-                dynamic mysettled = workOrderService.GetField<decimal>(query19);
+                dynamic myUnsettled = workOrderService.GetDynamic(query18);
+                dynamic mysettled = workOrderService.GetDynamic(query19);
                 // These keys are what the client reads, so they must keep their exact spelling,
                 // including "dayNdayOutStockMoneyum".
                 Dictionary<string, object> myMessage = new Dictionary<string, object>();

@@ -124,7 +124,7 @@ namespace Bralera.Web.WebAPI.API
             string materialCode = req["materialcode"];
             if (!string.IsNullOrEmpty(workorder) && !string.IsNullOrEmpty(materialCode))
             {
-                int result = new sms_WorkOrderMaterialsService().DelMaterial(workorder, materialCode);
+                int result = new sms_WorkOrderMaterialsService().DelMaterial(workorder, materialCode, user.WorkerCode);
                 if (result > 0)
                 {
                     APIUtility.AjaxSuccess("1", "操作成功", context);

@@ -36,7 +36,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         return;
                     }
 
-                    var usermodel = new sys_userService().GetDynamic(ParamQuery.Instance().Select(" *,'sale' as Userlevel ").AndWhere(sys_user._.IsEnable, "1").AndWhere(sys_user._.UserCode, mobile));
+                    var usermodel = new sys_userService().GetDynamic(ParamQuery.Instance().Select(" *,'sale' as Userlevel ").AndWhere(sys_user._.IsEnable, "1").AndWhere(sys_user._.UserCode, mobile).AndWhere("Password", password));
 
                     if (usermodel != null && !string.IsNullOrEmpty(usermodel.UserCode) && !string.IsNullOrEmpty(openid))
                     {

@@ -51,7 +51,7 @@ namespace Bralera.Web.WebAPI.MallApi
 
                         //获取组织信息
                         sys_organize sys_organizeMode = new sys_organizeService().GetModel(Core.ParamQuery.Instance().AndWhere("OrganizeCode", userObj.OrganizeCode));
-                        userObj.OrganizeID = sys_organizeMode.OrganizeID;
+                        userObj.OrganizeID = sys_organizeMode?.OrganizeID;
                         if (sys_organizeMode != null && !string.IsNullOrEmpty(sys_organizeMode.OrganizeLevel))
                         {
                             string RoleName = sys_organizeMode.OrganizeLevel;
@@ -76,7 +76,7 @@ namespace Bralera.Web.WebAPI.MallApi
                         else
                         {
                             userObj.RoleName = new sys_codeService().GetTextByCode(userObj.PositionCode);
-                            userObj.OrganizeName = sys_organizeMode.OrganizeName;
+                            userObj.OrganizeName = sys_organizeMode?.OrganizeName;
                             userObj.Description = "";
                             userObj.Userlevel = "saler";//销售员登录
                         }

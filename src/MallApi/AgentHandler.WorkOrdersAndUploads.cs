@@ -158,7 +158,7 @@ namespace Bralera.Web.WebAPI.MallApi
         {
             HttpRequest request = context.Request;
             sms_MallConsumerMapService smc = sms_MallConsumerMapService.GetInstance();
-            var structureInfo =smc.GetWorkOrderDetailByMobile(request["ServiceNumber"]);
+            var structureInfo =smc.GetWorkOrderDetailByMobile(request["ServiceNumber"], user.OrganizeCode ?? "");
             APIUtility.AjaxSuccess(JsonAllStringConvert.SerializeObject(structureInfo), "操作成功", context);
         }
 

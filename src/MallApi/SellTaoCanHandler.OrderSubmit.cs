@@ -52,6 +52,11 @@ public partial class SellTaoCanHandler : MallBaseHandler
         var repairUpload = new sms_WXRepairService()
             .GetModel(ParamQuery.Instance().Select()
                 .AndWhere("RepairOrder", RepairOrder), true);
+        if (repairUpload == null)
+        {
+            AjaxFail("0", "微信报单不存在！", System.Net.HttpStatusCode.NotAcceptable, context);
+            return;
+        }
         var Amout = 0;
         if (repairUpload.totalPrice > 0)
         {
@@ -210,6 +215,11 @@ public partial class SellTaoCanHandler : MallBaseHandler
         var repairUpload = new sms_WXRepairService()
             .GetModel(ParamQuery.Instance().Select()
                 .AndWhere("RepairOrder", RepairOrder), true);
+        if (repairUpload == null)
+        {
+            AjaxFail("0", "微信报单不存在！", System.Net.HttpStatusCode.NotAcceptable, context);
+            return;
+        }
         if (repairUpload.IsPay == true)
         {
             AjaxFail("1", "该报单已经支付，请误重新支付", System.Net.HttpStatusCode.NotImplemented, context);

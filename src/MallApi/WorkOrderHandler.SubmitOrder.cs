@@ -219,7 +219,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     .Column("errorlevel", mobile + "," + mobile)
                     .Column("stacktrace", serviceTypeName + "," + remark)
                     .Column("errormessage", ex.ToString()));
-
+                APIUtility.AjaxFail("0", "预约失败!", HttpStatusCode.NotAcceptable, context);
             }
 
 

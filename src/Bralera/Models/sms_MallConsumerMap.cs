@@ -133,8 +133,9 @@ namespace Bralera.Models
             return GetDynamicList(query);
         }
 
-        /// <summary>A work order with its consumer, address, technician and products (Products); null for an unknown order.</summary>
-        public dynamic GetWorkOrderDetailByMobile(string workOrderId)
+        /// <summary>A work order with its consumer, address, technician and products (Products); null for an unknown order
+        /// (or, when organizeCode is given, one neither served by nor of a consumer of that organize).</summary>
+        public dynamic GetWorkOrderDetailByMobile(string workOrderId, string organizeCode = null)
         {
             using (var db = Db.Context())
             {
@@ -142,7 +143,8 @@ namespace Bralera.Models
                     + "A.CreateDate,A.ExpectDate,A.FinishDate,A.Feedback,A.GetUserFee,A.HasWXReview,B.Name,B.Mobile,isnull(E.DetailAddress,B.DetailAddress) as DetailAddress,"
                     + "W.WorkerNo,W.WorkerName,W.Mobile as WorkerMobile from sms_WorkOrder A inner join sms_Consumer B on B.ConsumerID=A.ConsumerID "
                     + "left join sms_ConsumerAddress E on E.ID=A.ConsumerAddressId left join sys_code C on C.Code=A.ServiceType left join sys_code R on R.Code=A.RepairType "
-                    + "left join sys_code D on D.Code=A.Status left join sms_worker W on W.WorkerCode=A.WorkerID where A.WorkOrderID=@0", workOrderId ?? "").QuerySingle();
+                    + "left join sys_code D on D.Code=A.Status left join sms_worker W on W.WorkerCode=A.WorkerID where A.WorkOrderID=@0"
+                    + (organizeCode == null ? "" : " and (A.ServicePoint=@1 or B.Organize=@1)"), workOrderId ?? "", organizeCode).QuerySingle();
                 if (detail != null)
                     detail.Products = db.Sql("select GoodNo,Name,Model,BrandName,SerialNum,Num from sms_WorkOrderProducts where BillNo=@0 order by ID", workOrderId).QueryMany<dynamic>();
                 return detail;

@@ -85,12 +85,12 @@ namespace Bralera.Models
             }
         }
 
-        /// <summary>Takes a material or package (with its lines) off the work order, only the line rowId when given; whether any was there.</summary>
+        /// <summary>Takes a material or package (with its lines) off the technician's own work order, only the line rowId when given; whether any was there.</summary>
         public bool DelMaterial(string workOrderID, string packageCode, string rowId, string workerCode)
         {
             using (var db = Db.Context())
-                return db.Sql("delete from sms_WorkOrderMaterials where BillNo=@0 and (GoodNo=@1 or SourceGoodNo=@1) and (@2='' or RowId=@2)",
-                    workOrderID, packageCode, rowId ?? "").Execute() > 0;
+                return db.Sql("delete from sms_WorkOrderMaterials where BillNo=@0 and (GoodNo=@1 or SourceGoodNo=@1) and (@2='' or RowId=@2)"
+                    + " and BillNo in (select WorkOrderID from sms_WorkOrder where WorkerID=@3)", workOrderID, packageCode, rowId ?? "", workerCode).Execute() > 0;
         }
 
         /// <summary>A package's goods (BOM) with the pieces of each already used from it on the work order.</summary>
@@ -110,10 +110,11 @@ from sms_productGoods A left join sms_material B on B.MaterialCode=A.GoodNo wher
                 .Select("PackageCode,GoodNo as MaterialCode,MaterialName,Num,SalePrice,UnitPrice,Money,ServiceYear,RuleNo")
                 .AndWhere("WorkOrderID", workOrderID).AndWhere("PackageCode", materialCode).AndWhere("WorkerCode", workerCode).OrderBy("ID"));
         }
-        /// <summary>Takes a material off a work order: the lines removed.</summary>
-        public int DelMaterial(string workOrderId, string materialCode)
+        /// <summary>Takes a material off the technician's own work order: the lines removed.</summary>
+        public int DelMaterial(string workOrderId, string materialCode, string workerCode)
         {
-            return Delete(ParamDelete.Instance().AndWhere("BillNo", workOrderId).AndWhere("GoodNo", materialCode));
+            return Delete(ParamDelete.Instance().AndWhere("BillNo", workOrderId).AndWhere("GoodNo", materialCode)
+                .AndWhere("", workerCode, w => "BillNo in (select WorkOrderID from sms_WorkOrder where WorkerID=" + w.Param() + ")"));
         }
         public static sms_WorkOrderMaterialsService GetInstance()
         {
