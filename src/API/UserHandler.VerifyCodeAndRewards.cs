@@ -59,7 +59,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 strmsgwhite = masterSettings.MessageWhiteSheet;   
             }
-            if (mobile != "" && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(strmsgwhite, @"\D+"), mobile) >= 0)
+            if (ApiUtils.InWhiteSheet(strmsgwhite, mobile))
             {
                 APIUtility.AjaxSuccess("{\"verifycode\":\"666666\",\"isview\":\"1\"}", "操作成功", context);
                 int res = new sms_SendMsgService().Insert(ParamInsert.Instance()

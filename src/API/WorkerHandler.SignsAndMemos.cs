@@ -258,7 +258,7 @@ namespace Bralera.Web.WebAPI.API
             {
                 whiteStr = setting.MessageWhiteSheet;
             }
-            if (mobile != "" && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(whiteStr, @"\D+"), mobile) >= 0)
+            if (ApiUtils.InWhiteSheet(whiteStr, mobile))
             {
                 APIUtility.AjaxSuccess("{\"verifycode\":\"666666\",\"isview\":\"1\"}"
                     , "操作成功", context);

@@ -55,7 +55,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 bool IsWhiteSheet = false;//默认false
                 if (MessageWhiteSheet != null && !string.IsNullOrEmpty(MessageWhiteSheet))//判断手机是否未测试白名单手机号
                 {
-                    if (Array.IndexOf(System.Text.RegularExpressions.Regex.Split(MessageWhiteSheet, @"\D+"), Mobile) >= 0)
+                    if (ApiUtils.InWhiteSheet(MessageWhiteSheet, Mobile))
                         IsWhiteSheet = true;
                 }
                 if (!IsWhiteSheet)

@@ -44,7 +44,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 {
                     strWhiteSheet = setting.MessageWhiteSheet;
                 }
-                if (mobile != "" && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(strWhiteSheet, @"\D+"), mobile) >= 0)
+                if (ApiUtils.InWhiteSheet(strWhiteSheet, mobile))
                 {
                     int Insertsms = new sms_SendMsgService().Insert(ParamInsert.Instance().Column("GUID", ApiUtils.GetGUID()).Column("Moblie", mobile)
                     .Column("SendTime", DateTime.Now).Column("Code", "666666").Column("Method", "workerlogin").Column("TimeToken", TimeToken).Column("IP", ApiUtils.GetClientIp()));

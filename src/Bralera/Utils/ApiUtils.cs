@@ -116,6 +116,12 @@ namespace Bralera.Utils
             return new string(bytes.Select(b => chars[b % (letters ? chars.Length : 10)]).ToArray());
         }
 
+        /// <summary>Whether the mobile is one of the numbers of the SMS whitelist (the digit runs of the setting); an empty mobile never is.</summary>
+        public static bool InWhiteSheet(string sheet, string mobile)
+        {
+            return !string.IsNullOrEmpty(mobile) && Array.IndexOf(System.Text.RegularExpressions.Regex.Split(sheet, @"\D+"), mobile) >= 0;
+        }
+
         /// <summary>A random code of length digits (e.g. to make an order number unique per payment).</summary>
         public static string RandomNumber(int length)
         {
