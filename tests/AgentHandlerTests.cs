@@ -343,6 +343,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Contains("/Upload/WorkOrder/" + Dealer + "/", Upload("api=UpLoadMiroImage&token=" + token));
             Assert.Contains("/Upload/WorkOrder/reg/", Upload("api=UpLoadMiroImage"));
             Assert.Equal("上传图片为空!", (string)Harness.Http("/MallApi/AgentHandler.ashx?api=UpLoadMiroImage", new System.Net.Http.StringContent("a=b")).Json["msg"]);
+            foreach (var query in new[] { "api=UpLoadMiroImage&token=" + token, "api=UpLoadMiroImage" }) // only a file of another type: nothing stored
+                Assert.Equal("上传图片为空2!", (string)Harness.Http("/MallApi/AgentHandler.ashx?" + query, new System.Net.Http.MultipartFormDataContent { { new System.Net.Http.StringContent("x"), "f", "a.txt" } }).Json["msg"]);
         }
     }
 }

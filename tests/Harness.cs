@@ -84,6 +84,24 @@ namespace Bralera.Web.WebAPI.Tests
             return token;
         }
 
+        /// <summary>Runs body with the site settings (the copy in-process handlers read) changed by change, then puts the file back.</summary>
+        public static void WithSettings(Action<SiteSettings> change, Action body)
+        {
+            var original = File.ReadAllBytes(SettingsManager.FilePath);
+            try
+            {
+                var settings = SettingsManager.GetMasterSettings();
+                change(settings);
+                SettingsManager.Save(settings);
+                body();
+            }
+            finally
+            {
+                File.WriteAllBytes(SettingsManager.FilePath, original);
+                SettingsManager.GetMasterSettings();
+            }
+        }
+
         private class PostRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;

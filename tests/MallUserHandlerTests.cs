@@ -115,6 +115,14 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("u6", Harness.Scalar<string>("select ClientId from Client where OpenID='om6'"));
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_ConsumerRecommend"));
 
+            // Where the site registers members and keeps each organize's consumers apart, the new one is the organize's and is found again.
+            Harness.WithSettings(s => { s.CurrentSite = "RalbeRix"; s.HunHeBuShu = "true"; }, () =>
+            {
+                var first = (string)Data("login&mobile=13800000007&openid=om7&type=2&APPID=wxshop1")["worker"]["consumerinfo"]["ConsumerID"];
+                Assert.Equal(first, (string)Data("login&mobile=13800000007&openid=om7&type=2&APPID=wxshop1")["worker"]["consumerinfo"]["ConsumerID"]);
+                Assert.Equal("ORG1", Harness.Scalar<string>("select Organize from sms_Consumer where Mobile='13800000007'"));
+            });
+
             Assert.Equal("号码不能为空!", Msg("login&openid=x"));
             Harness.Exec("insert into sms_worker (WorkerCode, IsEnable) values ('13800000006', 1)");
             Assert.Equal("该号码暂无法绑定，请联系管理员!", Msg("login&mobile=13800000006"));

@@ -176,6 +176,8 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(1, Harness.Scalar<int>("select DeclarationNum from sys_WXPushLog"));
             Assert.True(Harness.Scalar<bool>("select IsDeclaration from sys_WXPushRecord"));
             Assert.Equal("您已预约，请勿重复预约!", Msg(repair));
+            var unrecorded = (string)Data("SubmitRepair&DeviceNo=D2&Type=wx&Address=Road&Mobile=13800000002"); // a device with no record
+            Assert.Equal("D2", Harness.Scalar<string>("select DeviceNo from sms_WXRepair where RepairOrder=@0", unrecorded));
             Assert.Equal("未获取业务类型，请刷新页面重或拨打客服热线下单!", Msg("SubmitRepair&DeviceNo=D1"));
 
             var sale = "SubmitRepairSaleMan&Mobile=13800000001&Type=安装&ContactMobile=13900000003&Model=X1&SaleManName=Sun&AddressArea=350102";

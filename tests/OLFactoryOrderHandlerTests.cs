@@ -28,9 +28,9 @@ namespace Bralera.Web.WebAPI.Tests
             Harness.Post(new OLFactoryOrderHandler(), "api=" + api,
                 JsonConvert.SerializeObject(new { key = "ol-partner-key", data = new { action, order, product, data } }), "application/json");
 
-        private static Answer Create(string number, string item = "维修", string type = "漏水维修", string code = "F-100", string model = "X5", string address = "浙江省/宁波市/鄞州区") =>
+        private static Answer Create(string number, string item = "维修", string type = "漏水维修", string code = "F-100", string model = "X5", string address = "浙江省/宁波市/鄞州区", string detail = "1 Road") =>
             Call("CreateWorkOrder", new { order_number = number, @operator = "Li", type = "工单派发", remarks = "r" },
-                new { customer_name = "Wang", service_contact = "Wang", service_contact_phone = "13800000001", service_address = address, service_detail_address = "1 Road",
+                new { customer_name = "Wang", service_contact = "Wang", service_contact_phone = "13800000001", service_address = address, service_detail_address = detail,
                     service_type = type, service_category = "普通", service_item = item, expected_time = "2030-01-02 09:30:00", rework = "0", associated_order = "" },
                 new { product_brand = "OL", product_code = code, machine_type = model, sn_number2 = "SN1", order_warranty = "保内", service_policy = "std" });
 
@@ -53,6 +53,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("[浙江省宁波市]鄞州区1 Road", Harness.Scalar<string>("select DetailAddress from sms_ConsumerAddress where ID=@0", Wo("ConsumerAddressId")));
             Assert.Equal("M1|SN1|1", Harness.Scalar<string>("select concat(GoodNo,'|',SerialNum,'|',IsInContract) from sms_WorkOrderProducts where BillNo=@0", id));
             Assert.Equal(1, Harness.Scalar<int>("select count(*) from sms_serviceLog where WorkOrderID=@0", id));
+
+            Create("HY5", detail: "2 Street"); // the same customer at another address
+            Assert.Equal("[浙江省宁波市]鄞州区2 Street", Harness.Scalar<string>("select DetailAddress from sms_ConsumerAddress where ID=@0", Wo("ConsumerAddressId", "HY5")));
         }
 
         [Fact]

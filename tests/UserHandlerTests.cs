@@ -36,7 +36,9 @@ namespace Bralera.Web.WebAPI.Tests
         {
             Worker();
             Harness.Exec("insert into sms_WorkerOrganize (WorkerCode, OrganizeCode, ServiceEndTime) values (@0, 'ORG1', @1)", Mobile, DateTime.Now.AddDays(10).AddHours(1));
-            Harness.Exec("insert into sms_WorkOrder (WorkOrderID, WorkerID, Status) values ('WO1', @0, '613'), ('WO2', @0, '608')", Mobile);
+            Harness.Exec("insert into sms_WorkOrder (WorkOrderID, WorkerID, Status, IsDistribution_CSM, ReceivePoint) values ('WO1', @0, '613', 0, null), ('WO2', @0, '608', 1, 'ORG1')", Mobile);
+            Harness.Clear("sms_WXRepair");
+            Harness.Exec("insert into sms_WXRepair (RepairOrder, ServiceStatus, Organize) values ('WX1', '0', 'ORG1')");
             var sent = Get("api=sendVerifyCode&mobile=" + Mobile + "&keyvalue=k&createtime=T1");
             Assert.Equal("0", (string)sent.Json["data"]["isview"]);
             var code = AliYunSMS.Sent.Last(m => m.Key == Mobile).Value;
@@ -48,7 +50,7 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal(token, Harness.Scalar<string>("select token from AccessToken where WorkerCode=@0", Mobile));
             Assert.Equal("2.1", Harness.Scalar<string>("select version from sys_LoginLog where token=@0", token));
             Assert.Equal(10, (int)login["leftDay"]);
-            Assert.Equal("1", (string)login["workcount"]["workcount"]);
+            Assert.Equal("1|1|1", login["workcount"]["workcount"] + "|" + login["workcount"]["workWXcount"] + "|" + login["workcount"]["workDistibutionCSRCount"]);
             Assert.Equal("ORG1,0", (string)login["worker"]["OrganizeCode"]);
 
             Assert.Equal("1", (string)Post("api=postCid&token=" + token, "appid=cid-9&device=android").Json["status"]);

@@ -114,6 +114,14 @@ namespace Bralera.Web.WebAPI.Tests
             Order("WS2", "731", "W100");
             Harness.Exec("update sms_WorkOrder set GetUserFee=0 where WorkOrderID='WS2'");
             Assert.Equal("工单信息有误或支付金额为零", Msg(Harness.Http("/API/WorkOrderHandler.ashx?api=QRCodePay&WorkOrderID=WS2&token=" + token)));
+
+            // with virtual numbers bound by the plain service, a rejected order keeps its binding when finished
+            Harness.Clear("sms_VirtualMobileBind");
+            Order("WS7", "731", "W100");
+            Harness.Exec("update sms_WorkOrder set IsReject=1 where WorkOrderID='WS7'");
+            Harness.Exec("insert into sms_VirtualMobileBind (WorkOrderID,isbind) values ('WS7',1)");
+            Harness.WithSettings(s => s.VirtualMobile = "true", () => Assert.Equal("完成工单成功！", Msg(Get("api=FinishOrder&WorkOrderID=WS7&orderList=[]"))));
+            Assert.Equal(1, Harness.Scalar<int>("select isbind from sms_VirtualMobileBind where WorkOrderID='WS7'"));
         }
 
         [Fact]
@@ -417,9 +425,9 @@ namespace Bralera.Web.WebAPI.Tests
             Assert.Equal("用户信息有误!", Msg(Get("api=WorkOrderStatistics")));
             Harness.Exec("update sms_worker set UseStatus=1");
             Assert.Equal("1", (string)Get("api=WorkOrderStatistics").Json["data"]["dayNum"]);
-            // visits of the technician's maintenance logs this month, and the settled orders with their amount
+            // visits of the technician's maintenance logs this month (a review of a device he kept twice counts once), and the settled orders with their amount
             Harness.Clear("sms_maintainLog", "sms_ReviewLog", "sms_ServicePointWorkOrderSettlement");
-            Harness.Exec("insert into sms_maintainLog (DeviceNo,OperateOrgnaize,WorkerID) values ('D1','ORG01','W100')");
+            Harness.Exec("insert into sms_maintainLog (DeviceNo,OperateOrgnaize,WorkerID) values ('D1','ORG01','W100'),('D1','ORG01','W100')");
             Harness.Exec("insert into sms_ReviewLog (ReviewLogId,DeviceNo,CreateDate) values ('R1','D1',now())");
             Harness.Exec("update sms_WorkOrder set Status='790'");
             Harness.Exec("insert into sms_ServicePointWorkOrderSettlement (WorkOrderID,TotalMoney) values ('WS1',66)");

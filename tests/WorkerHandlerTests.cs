@@ -43,7 +43,7 @@ namespace Bralera.Web.WebAPI.Tests
         static void X(string sql, params object[] v) => Harness.Exec(sql, v);
 
         /// <summary>Asks the started program over HTTP (multipart when a file is given).</summary>
-        static JObject Http(string query, byte[] file = null)
+        static JObject Http(string query, byte[] file = null, string type = "image/png")
         {
             var url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("BRALERA_HTTP_PORT") ?? "8080") + "/API/WorkerHandler.ashx?" + query;
             using (var web = new WebClient())
@@ -54,7 +54,7 @@ namespace Bralera.Web.WebAPI.Tests
                         return JObject.Parse(web.DownloadString(url));
                     var boundary = "b" + Guid.NewGuid().ToString("N");
                     web.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
-                    var head = Encoding.ASCII.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"f\"; filename=\"a.png\"\r\nContent-Type: image/png\r\n\r\n");
+                    var head = Encoding.ASCII.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"f\"; filename=\"a.png\"\r\nContent-Type: " + type + "\r\n\r\n");
                     var tail = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
                     return JObject.Parse(Encoding.UTF8.GetString(web.UploadData(url, head.Concat(file).Concat(tail).ToArray())));
                 }
@@ -97,6 +97,7 @@ namespace Bralera.Web.WebAPI.Tests
 
             var upload = Http(F("api", "SubImage", "WorkerCode", m), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
             Assert.Matches("^http://127.0.0.1:8080/Upload/WorkOrder/" + m + "/\\d{14}_0_\\d+.png$", (string)upload["data"]);
+            Assert.Equal("上传图片为空2!", (string)Http(F("api", "SubImage", "WorkerCode", m), new byte[] { 1 }, "text/plain")["msg"]);
 
             X("insert into sys_code (Code,CodeType,Text,Value,IsEnable,ParentCode) values ('S1','WorkerShopType','个人','',1,''),('U1','Unit','个','',1,'618'),('J1','WorkerJob','师傅','worker',1,''),('T1','NoticeTags','新品','',1,'')");
             var codes = Data(Get("api", "WorkerSysCode"));
@@ -134,6 +135,8 @@ namespace Bralera.Web.WebAPI.Tests
             Ok(TPost("api", "EditWorkerInfo", "workarea", "广东省/深圳市", "Name", "新名", "WorkerShopType", "S2", "IndustryParentType", "I1", "IsDistribute", "true"));
             Assert.Equal("新名|净水", Q<string>("select concat(WorkerName,'|',IndustryParentTypeName) from sms_worker where WorkerCode=@0", Me));
             Assert.Equal("1|广东省,深圳市", Q<string>("select concat(IsDistribute,'|',ManageAreaName) from sys_organize where OrganizeCode='P1'"));
+            Ok(TPost("api", "EditWorkerInfo", "Name", "新名", "WorkerShopType", "S2", "IndustryParentType", "I1")); // no work area sent: the areas stay
+            Assert.Equal("广东省,深圳市|3", Q<string>("select concat(ManageAreaName,'|',(select count(*) from sys_userProvinceMap where UserCode='P1')) from sys_organize where OrganizeCode='P1'"));
             Assert.Equal("4403", (string)Data(TGet("api", "GetWorkerInfo"))["models"][0]["City"]);
             Assert.Equal("新名", (string)Data(Get("api", "GetWorkerInfo", "WorkerNo", Me))["model"]["WorkerName"]);
 

@@ -199,6 +199,7 @@ namespace Bralera.Web.WebAPI.API
                     }
                 }
 
+                int InsertResult = 0;
                 if (string.IsNullOrEmpty(consumerInfo.ConsumerID))
                 {
                     consumerInfo.ConsumerID = consumerService.StoreKeyWithType("KH", "yymmdd", 5, "sms_Consumer", "ConsumerID"); //客户编号
@@ -260,10 +261,9 @@ namespace Bralera.Web.WebAPI.API
                 }
                 else
                 {
-                    int InsertResult = 0;
                     //判断地址是否存在
                     sms_ConsumerAddress consumerAddressInfo = new sms_ConsumerAddressService().GetModel(
-                        ParamQuery.Instance().Select("top 1 ConsumerID").AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("DetailAddress", "[" + ProvinceName + CityName + "]" + DistrictName + TownName + order.service_detail_address)) ?? new sms_ConsumerAddress();
+                        ParamQuery.Instance().Select("top 1 ID,ConsumerID").AndWhere("ConsumerID", consumerInfo.ConsumerID).AndWhere("DetailAddress", "[" + ProvinceName + CityName + "]" + DistrictName + TownName + order.service_detail_address)) ?? new sms_ConsumerAddress();
                     if (string.IsNullOrEmpty(consumerAddressInfo.ConsumerID))
                     {
 
@@ -485,7 +485,7 @@ namespace Bralera.Web.WebAPI.API
                 info.Assigner = order.service_contact_phone;
                 info.WorkOrderOldID = order.associated_order;
                 info.ConsumerID = consumerInfo.ConsumerID;
-                info.ConsumerAddressId = new sms_ConsumerAddressService().GetModel(ParamQuery.Instance()
+                info.ConsumerAddressId = InsertResult > 0 ? InsertResult : new sms_ConsumerAddressService().GetModel(ParamQuery.Instance()
                     .Select("top 1 ID").AndWhere("ConsumerID", consumerInfo.ConsumerID),true).ID;
                 info.ServicePolicy = product.service_policy; //服务标准
 

@@ -161,9 +161,9 @@ namespace Bralera.Web.WebAPI.API
 
             int pointMessageCount = new sms_WorkerMemoService().GetField<int>(ParamQuery.Instance().Select("count(*)").From("sms_WorkerMemo ").AndWhere("status", "0").AndWhere("Deleted", "0").AndWhere("WorkerCode", worker.WorkerCode));
 
-            int workWXRepairCount = new sms_WXRepairService().GetField<int>(ParamQuery.Instance().Select("count(*)").From(" sms_WXRepair ").AndWhere("ServiceStatus", "0").AndWhere("Organize", worker.OrganizeCode));
+            int workWXRepairCount = new sms_WXRepairService().GetField<int>(ParamQuery.Instance().Select("count(*)").From(" sms_WXRepair ").AndWhere("ServiceStatus", "0").AndWhere("Organize", worker.OrganizeCode.Split(',')[0]));
 
-            int workDistibutionCSRCount = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From(" sms_WorkOrder ").AndWhere("IsDistribution_CSM", "1").AndWhere("ReceivePoint", worker.OrganizeCode));
+            int workDistibutionCSRCount = new sms_WorkOrderService().GetField<int>(ParamQuery.Instance().Select("count(*)").From(" sms_WorkOrder ").AndWhere("IsDistribution_CSM", "1").AndWhere("ReceivePoint", worker.OrganizeCode.Split(',')[0]));
 
             var messageUnreadNum = new sys_WebMessageService().GetDynamic(ParamQuery.Instance().Select("count(*) UnreadNum").AndWhere("ConsumerID", worker.WorkerNo).AndWhere("HasCheck", 0), true);
 

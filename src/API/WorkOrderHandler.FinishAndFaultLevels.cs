@@ -135,7 +135,7 @@ namespace Bralera.Web.WebAPI.API
                     //新增服务解绑方式
                     if (masterSettings.VirtualMobile != null && masterSettings.VirtualMobile == "true")
                     {
-                        if (!(WorkOrderModel.IsReject ?? false))
+                        if (!ws.GetField<bool>(ParamQuery.Instance().Select("IsReject").AndWhere("WorkOrderID", WorkOrderID)))
                         {
                             new sms_VirtualMobileBindService().GetVirtualMobileUnBind(WorkOrderID);
                         }

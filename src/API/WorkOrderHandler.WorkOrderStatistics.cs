@@ -63,11 +63,11 @@ namespace Bralera.Web.WebAPI.API
                 ParamQuery query10 = ParamQuery.Instance();
                 query10.Select(" count(*) as Num").From("sms_WorkOrder");
                 ParamQuery query11 = ParamQuery.Instance();
-                // The review-log join is on device number alone. A maintenance log matches every
-                // review row for the same device, and the count grows with them.
-                query11.Select(" count(*) as Num").From("sms_maintainLog maintainLog left join  sms_ReviewLog ReviewLog on maintainLog.deviceno=ReviewLog.deviceno");
+                // The review-log join is on device number alone: a review row meets every maintenance
+                // log of its device, so the visits count distinct review rows.
+                query11.Select(" count(distinct ReviewLog.ReviewLogId) as Num").From("sms_maintainLog maintainLog left join  sms_ReviewLog ReviewLog on maintainLog.deviceno=ReviewLog.deviceno");
                 ParamQuery query12 = ParamQuery.Instance();
-                query12.Select(" count(*) as Num").From("sms_maintainLog maintainLog left join  sms_ReviewLog ReviewLog on maintainLog.deviceno=ReviewLog.deviceno");
+                query12.Select(" count(distinct ReviewLog.ReviewLogId) as Num").From("sms_maintainLog maintainLog left join  sms_ReviewLog ReviewLog on maintainLog.deviceno=ReviewLog.deviceno");
                 ParamQuery query13 = ParamQuery.Instance();
                 query13.Select(" count(*) as Num").From("View_MaintainLog_DeviceRecord_Consumer");
                 ParamQuery query14 = ParamQuery.Instance();

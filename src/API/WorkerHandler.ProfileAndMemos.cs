@@ -145,7 +145,7 @@ namespace Bralera.Web.WebAPI.API
             sms_worker worker = new sms_workerService().GetModel(ParamQuery.Instance()
                   .AndWhere("WorkerCode", workercode), true);
             //判断 是否是负责人,并且变更区域,修改服务范围
-            if (worker != null && !string.IsNullOrEmpty(worker.WorkerName) && worker.IsStationLeader.GetValueOrDefault(false))
+            if (worker != null && !string.IsNullOrEmpty(worker.WorkerName) && worker.IsStationLeader.GetValueOrDefault(false) && !string.IsNullOrEmpty(workarea))
             {
                 //1.先删除之前关系
                 new sys_userProvinceMapService().Delete(ParamDelete.Instance()

@@ -174,7 +174,7 @@ namespace Bralera.Web.WebAPI.API
             }
             imagePath = imagePath.TrimEnd('|');
 
-            if (string.IsNullOrEmpty(imagePath))
+            if (string.IsNullOrEmpty(MicroSoftQRsaveDir))
             {
                 APIUtility.AjaxFail("error", "上传图片为空2!", HttpStatusCode.Forbidden, context);
                 return;

@@ -72,7 +72,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 }
             }
             filepath = filepath.TrimEnd(new char[] { '|' });
-            if (string.IsNullOrEmpty(filepath))
+            if (filepath == ZConfig.GetOtherConfigString("ImagePath"))
             {
                 APIUtility.AjaxFail("error", "上传图片为空2!", HttpStatusCode.Forbidden, context);
             }
@@ -117,7 +117,7 @@ namespace Bralera.Web.WebAPI.MallApi
                 }
             }
             filepath = filepath.TrimEnd(new char[] { '|' });
-            if (string.IsNullOrEmpty(filepath))
+            if (filepath == ZConfig.GetOtherConfigString("ImagePath"))
             {
                 APIUtility.AjaxFail("error", "上传图片为空2!", HttpStatusCode.Forbidden, context);
             }

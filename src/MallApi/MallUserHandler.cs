@@ -175,6 +175,7 @@ namespace Bralera.Web.WebAPI.MallApi
                                    .Column("Unionid", Unionid)
                                    .Column("MicroOpenID", openID)
                                    .Column("Deleted", 0)
+                                   .Column("Organize", Organize)
                                    .Column("ConsumerIntegral",0)
                                    .Column("BindCreateDate", DateTime.Now));
 

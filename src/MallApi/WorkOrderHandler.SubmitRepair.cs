@@ -105,7 +105,7 @@ namespace Bralera.Web.WebAPI.MallApi
                     Model = new Bralera.Models.sys_codeService().GetTextByCode(Model);
                 }
             }
-            if (!string.IsNullOrEmpty(Brand))
+            if (!string.IsNullOrEmpty(Brand) && (string.IsNullOrEmpty(Model) || string.IsNullOrEmpty(DeviceNo)))
             {
                 Brand = new Bralera.Models.sys_codeService().GetTextByCode(Brand);
             }
@@ -216,7 +216,7 @@ namespace Bralera.Web.WebAPI.MallApi
                                 ParamQuery pq11 = ParamQuery.Instance().Select("B.Town").From("sms_DeviceRecord A left join sms_ConsumerAddress B on A.ConsumerAddressId=B.ID").AndWhere("A.DeviceNo", DeviceNo);
                                 dynamic dy = WXRepairService.GetDynamic(pq11, true);
 
-                                List<string> listadmin = self_WebMessageService.GetTargetUser("WXWebMessageService", dy.Town, OrderType);
+                                List<string> listadmin = self_WebMessageService.GetTargetUser("WXWebMessageService", dy?.Town, OrderType);
                                 string zidanshouli = string.Empty;
                                 if (listadmin.Count > 0)
                                 {
@@ -270,6 +270,7 @@ namespace Bralera.Web.WebAPI.MallApi
                             else
                             {
                                 APIUtility.AjaxFail("0", "预约失败!", System.Net.HttpStatusCode.NotAcceptable, context);
+                                return;
                             }
 
 
@@ -315,6 +316,11 @@ namespace Bralera.Web.WebAPI.MallApi
                                     sms_WXRepairGoodsService WXRepairGoodsService = new sms_WXRepairGoodsService();
                                     WXRepairGoodsService.InsertList(WXRepairGoodsList, WXRepairModel.ID, of);
                                 }
+                            }
+                            else
+                            {
+                                APIUtility.AjaxFail("0", "预约失败!", System.Net.HttpStatusCode.NotAcceptable, context);
+                                return;
                             }
                             //通知小组长抢单
 
